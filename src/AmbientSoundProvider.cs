@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class AmbientSoundProvider : MonoBehaviour {
+	
+	/// <summary>
+	/// Makes this object's AudioSource the active ambient source.
+	/// </summary>
+	void Start () {
+		AmbientSoundManager.instance.SetSoundSource(audio);
+	}
+}

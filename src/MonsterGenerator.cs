@@ -1,0 +1,21 @@
+using UnityEngine;
+ 
+/// <summary>
+/// Maps the old fields onto Spawner settings; spawns are always made in order.
+/// </summary>
+public class MonsterGenerator : Spawner
+{
+    public GameObject[] monsters;
+    public float timeBetweenBirth = 5.0f;
+    public float waitForAnimationTilSpawn = 4.5f;
+    
+    public override void Startup()
+    {
+        Debug.LogWarning("MonsterGenerator script is deprecated, please replace with Spawner");
+
+        spawns = monsters;
+        spawnDelay = timeBetweenBirth;
+        spawnInOrder = true;
+        animationDelay = waitForAnimationTilSpawn;
+    }
+}

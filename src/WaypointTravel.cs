@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class WaypointTravel : MonoBehaviour
+{
+    public Waypoint[] waypoints;
+}
