@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Xml.Serialization;
-using Steamworks;
 
 /// <summary>
 /// Shows achievement pop-ups and handles reward claims. Progress itself is stored through
@@ -152,7 +151,7 @@ public class AchievementManager : MonoBehaviour {
 		if (ach != null)
 		{
 
-            GameGUIManager.instance.PlayGUISound(GameGUIManager.instance.diamondCollectSound);
+            GameGUIManager.instance.PlayGUISound(GameGUIManager.instance.diamondCollectSound, 1f);
             ResearchResourceManager.instance.AddResource(ach.rewardAmount);
 
             WebSocial.instance.LogAchievementClaimed(ach.name);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using LevelType = LevelSpecifics.LevelType;
 using System.Collections;
 using System.Collections.Generic;
 using System;
@@ -597,7 +598,7 @@ public class CampaignMap : MonoBehaviour {
             }
         }
 
-        if (XInput.inputType == XInput.InputType.KB_MOUSE)
+        if (XInput.inputType == XInput.InputType.MOUSE)
         {
             // F11 only switches a full-screen window to windowed, never the other way.
             if (XInput.GetKeyDown(KeyCode.F11) && Screen.fullScreen)

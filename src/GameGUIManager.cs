@@ -1961,7 +1961,7 @@ public class GameGUIManager : MonoBehaviour
         labelPos.y += stride;
         togglePos.y += stride;
 
-        if (XInput.inputType == XInput.InputType.MOUSE_KEYBOARD)
+        if (XInput.inputType == XInput.InputType.MOUSE)
         {
             GUI.Label(labelPos, Localization.instance.Get("MOUSELOOK SENSITIVITY") + " (" + Mathf.FloorToInt(mouseSensitivity * 100f) + "%)", menuLabel);
         }
@@ -1981,7 +1981,7 @@ public class GameGUIManager : MonoBehaviour
         labelPos.y += stride;
         togglePos.y += stride;
 
-        if (XInput.inputType == XInput.InputType.MOUSE_KEYBOARD)
+        if (XInput.inputType == XInput.InputType.MOUSE)
         {
             GUI.Label(labelPos, Localization.instance.Get("INVERT MOUSELOOK"), menuLabel);
         }
@@ -3421,7 +3421,7 @@ public class GameGUIManager : MonoBehaviour
     {
         GUI.color = Color.white;
         Texture2D controlsImage;
-        if (XInput.inputType == XInput.InputType.MOUSE_KEYBOARD)
+        if (XInput.inputType == XInput.InputType.MOUSE)
         {
             controlsImage = WASD;
         }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using LevelType = LevelSpecifics.LevelType;
 
 /// <summary>
 /// One difficulty entry of a stage. Its padlock, exit and screenshot are siblings under the same

@@ -1,4 +1,5 @@
 using UnityEngine;
+using LevelType = LevelSpecifics.LevelType;
 using System.Collections;
 using System.Collections.Generic;
 using System;
@@ -676,7 +677,7 @@ public class Level : MonoBehaviour
 
 		GameGUIManager.instance.hideGUI = true;
 		
-		if (XInput.inputType == XInput.InputType.MOUSEKEYBOARD)
+		if (XInput.inputType == XInput.InputType.MOUSE)
 		{
 			CustomCursor.lockCursor = false;
 			Player.me.lockedView = false;
@@ -909,7 +910,7 @@ public class Level : MonoBehaviour
 
 		GameGUIManager.instance.hideGUI = true;
 
-		if (XInput.inputType == XInput.InputType.MOUSEKEYBOARD)
+		if (XInput.inputType == XInput.InputType.MOUSE)
 		{
 			CustomCursor.lockCursor = false;
 			Player.me.lockedView = false;

@@ -396,7 +396,7 @@ public class LevelManager : MonoBehaviour {
 	/// Remote players are told to restart before the local reload begins.
 	/// </summary>
 	public void RestartLevel() {
-		if(XInput.inputType==InputType.XBOX360) {
+		if(XInput.inputType==XInput.InputType.GAMEPAD) {
 			CustomCursor.lockCursor = false;
 			Player.me.lockedView = false;
 		}
@@ -411,7 +411,7 @@ public class LevelManager : MonoBehaviour {
 	}
 	
 	public void RestartGame() {
-		if(XInput.inputType==InputType.XBOX360) {
+		if(XInput.inputType==XInput.InputType.GAMEPAD) {
 			CustomCursor.lockCursor = false;
 			Player.me.lockedView = false;
 		}
@@ -475,7 +475,7 @@ public class LevelManager : MonoBehaviour {
 	public void ClientBackToMenu() {
 		HideGameUI();
 		
-		if(XInput.inputType==InputType.XBOX360) {
+		if(XInput.inputType==XInput.InputType.GAMEPAD) {
 			CustomCursor.lockCursor = false;
 			Player.me.lockedView = false;
 		}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using LevelType = LevelSpecifics.LevelType;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;

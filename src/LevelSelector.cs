@@ -1,4 +1,5 @@
 using UnityEngine;
+using LevelType = LevelSpecifics.LevelType;
 using System.Collections;
 
 /// <summary>
@@ -182,7 +183,7 @@ public class LevelSelector : MonoBehaviour {
         if (buttons[difficulty] == null) {
             // Info buttons are created lazily, once per difficulty, and anchored above the
             // padlock.
-            buttons[difficulty] = GameGUIManager.instance.AddInfoButton(levels[difficulty].padlock.transform, Vector3.up);
+            buttons[difficulty] = GameGUIManager.instance.AddInfoButton(levels[difficulty].padlock.transform, Vector3.up, (string)null);
             buttons[difficulty].slowTime = false;
         }
         return buttons[difficulty];

@@ -1,4 +1,5 @@
 using UnityEngine;
+using LevelType = LevelSpecifics.LevelType;
 
 public class LevelTitleSignWriting : MonoBehaviour
 {

@@ -233,7 +233,7 @@ public class MouseOrbitAndZoomCamera : MonoBehaviour {
 
             else {
                 // Mouse look - with mouse held down by default
-				if (XInput.inputType == XInput.InputType.KEYBOARDMOUSE && (distance <= minDistance || XInput.mouseLook))
+				if (XInput.inputType == XInput.InputType.MOUSE && (distance <= minDistance || XInput.mouseLook))
                 {
                     CustomCursor.lockCursor = true;
                     Player.me.lockedView = distance <= minDistance;

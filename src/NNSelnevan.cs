@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using XInputDotNetPure;
 
 /// <summary>
 /// Singleton panel that plays its root animation forward to show and in reverse to hide.

@@ -1512,7 +1512,7 @@ public class Player : Stats {
 			&& currentTurret.weapon != null
 			&& ((1<<t.gameObject.layer) & currentTurret.weapon.affect) != 0);
 	}
-	public bool CommandAttack(Collider col, Vector3 pos, Stats stats) {
+	public bool CommandAttack(Collider col, Vector3 pos, Stats stats = null) {
 		if (NetworkManager.connected 
 			&& !NetworkManager.isMaster
 			&& photonView) {

@@ -47,7 +47,7 @@ public class ScorePickup : MonoBehaviour {
 			if (pitchMod > 1f) pitchMod = 1f;
 		}
 		lastPick = NetworkManager.time;
-		Level.instance.AddScore(pickup.scoreValue, pickup.transform.position);
+		Level.instance.AddScore(pickup.scoreValue, pickup.transform.position, false);
 		var go = RecycleManager.instance.InstantiateGameObject(ObjectManager.instance.pickupScoreSound, pickup.transform.position, Quaternion.identity);
 		go.audio.volume = factor + 0.1f;
 		go.audio.pitch = 0.5f + pitchMod;

@@ -713,7 +713,7 @@ public class Shop : MonoBehaviour {
                     canDeploy = false;
                 }
 
-                if(XInput.inputType == XInput.InputType.KEYBOARD && selectedCategory == null) {
+                if(XInput.inputType == XInput.InputType.MOUSE && selectedCategory == null) {
                     Rect bgRect = XGUI.GScale(shortCutTextRect);
                     bgRect.x += deployRect.x;
                     bgRect.y += deployRect.y;
@@ -917,7 +917,7 @@ public class Shop : MonoBehaviour {
 						}
 					}
 
-                	if((selectedCategory == null || selectedCategory.products == null) && isCurrentTurretSection && XInput.inputType == XInput.InputType.KEYBOARD) {
+                	if((selectedCategory == null || selectedCategory.products == null) && isCurrentTurretSection && XInput.inputType == XInput.InputType.MOUSE) {
                 	    Rect labelRect = XGUI.GScale(shortCutTextRect);
                 	    labelRect.x += buttonRect.x;
                 	    labelRect.y += buttonRect.y;
@@ -959,7 +959,7 @@ public class Shop : MonoBehaviour {
                 deselectRect.x += buttonRect.x;
                 deselectRect.y += buttonRect.y;
 
-                if(XInput.inputType == XInput.InputType.KEYBOARD) {
+                if(XInput.inputType == XInput.InputType.MOUSE) {
                     GUI.Label(deselectRect, "TAB", scTinyTextStyle);
                 } else {
                     GUI.DrawTexture(deselectRect, gamepadCancelButtonIcon);
@@ -1165,7 +1165,7 @@ public class Shop : MonoBehaviour {
             }
         }
 
-		if(XInput.inputType == XInput.InputType.KEYBOARD) {
+		if(XInput.inputType == XInput.InputType.MOUSE) {
 	        Rect shortCutRect = XGUI.GScale(shortCutTextRect);
 	        shortCutRect.x += vr.x;
 	        shortCutRect.y += vr.y;
@@ -1237,7 +1237,7 @@ public class Shop : MonoBehaviour {
 	                GUI.Label(upgradeRect, turret.upgrade.icon, st);
 	            }
 
-                if(allowPurchase && XInput.inputType == XInput.InputType.KEYBOARD) {
+                if(allowPurchase && XInput.inputType == XInput.InputType.MOUSE) {
 	                Rect shortCutRect = XGUI.GScale(shortCutTextRect);
 	                shortCutRect.x += upgradeRect.x;
 	                shortCutRect.y += upgradeRect.y;
@@ -1276,7 +1276,7 @@ public class Shop : MonoBehaviour {
 	                GUI.color = new Color(0.0f, 1.0f, 1.0f, 1.0f);
 	                growBackR.width = growBackR.width * turret.upgradeTimer / turret.timeToUpgrade;
 	                GUI.DrawTexture(growBackR, ObjectManager.instance.growBar);
-	            } else if(active || (XInput.inputType == XInput.InputType.KEYBOARD && upgradeRect.Contains(Event.current.mousePosition))) {
+	            } else if(active || (XInput.inputType == XInput.InputType.MOUSE && upgradeRect.Contains(Event.current.mousePosition))) {
 	                Research r = ResearchResourceManager.instance.GetResearch(turret.upgrade.researchName);
 	                if(r != null) {
 	                    Rect infoBg = XGUI.GScale(shortCutInfoBGRect);
@@ -1435,7 +1435,7 @@ public class Shop : MonoBehaviour {
                     GUI.color = Color.white;
                 }
 
-                if(keyNum < 11 && canAfford && XInput.inputType == XInput.InputType.KEYBOARD) {
+                if(keyNum < 11 && canAfford && XInput.inputType == XInput.InputType.MOUSE) {
                     Rect shortCutRect = XGUI.GScale(shortCutTextRect);
                     shortCutRect.x += r.x;
                     shortCutRect.y += r.y;
@@ -1451,7 +1451,7 @@ public class Shop : MonoBehaviour {
 	            }
             }
 
-	    	if(active || (XInput.inputType == XInput.InputType.KEYBOARD && r.Contains(Event.current.mousePosition))) {
+	    	if(active || (XInput.inputType == XInput.InputType.MOUSE && r.Contains(Event.current.mousePosition))) {
 		        Rect infoBg = XGUI.GScale(shortCutInfoBGRect);
 		        if(direction < 0) {
 		            infoBg.x = r.x - infoBg.width;
@@ -2906,7 +2906,7 @@ public class Shop : MonoBehaviour {
           }
         }
 
-		if(XInput.inputType == XInput.InputType.KEYBOARD && Input.GetKeyDown(KeyCode.Escape) && !CampaignMap.instance.chatOpen) {
+		if(XInput.inputType == XInput.InputType.MOUSE && Input.GetKeyDown(KeyCode.Escape) && !CampaignMap.instance.chatOpen) {
 			selectedCategory = null;
 		}
     }

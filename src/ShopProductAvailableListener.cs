@@ -181,7 +181,7 @@ public class ShopProductAvailableListener : GameEventListener {
 					Shop.Purchaseable p = cat.products[j];
 					if(Shop.instance.IsResearched(p))
 					{
-						if((p.purchaseType == Shop.PurchaseType.UPGRADE && !Shop.instance.IsUnavailableUpgrade(p)) || !Shop.instance.IsLockedOut(p))
+						if((p.purchaseType == Shop.PurchaseType.OTHER && !Shop.instance.IsUnavailableUpgrade(p)) || !Shop.instance.IsLockedOut(p))
 						{
 							products.Add(p);
 						}
@@ -253,7 +253,7 @@ public class ShopProductAvailableListener : GameEventListener {
 			{
 				PurchaseHighlight ph = new PurchaseHighlight();
 				ph.name = "IN SHOP";
-				if(XInput.inputType == XInput.InputType.KEYBOARD)
+				if(XInput.inputType == XInput.InputType.MOUSE)
 				{
 					ph.shortcut = Shop.instance.GetShortcut(products[i]);
 				}
@@ -463,7 +463,7 @@ public class ShopProductAvailableListener : GameEventListener {
 				GUI.Label(nameRect, "AVAILABLE\n"+showing.name, GUI.skin.GetStyle("product highlight name"));
 				GUI.Label(costRect, ""+showing.cost, GUI.skin.GetStyle("shop shortcut upgrade cost"));
 				
-				if(XInput.inputType == XInput.InputType.KEYBOARD)
+				if(XInput.inputType == XInput.InputType.MOUSE)
 				{
 					Rect shortcutRect = XGUI.GScale(productHighlightShortcutRect);
 					shortcutRect.x+=highlightRect.x;
@@ -526,7 +526,7 @@ public class ShopProductAvailableListener : GameEventListener {
 				GUI.Label(nameRect, "AVAILABLE\n"+showingResearch.name, GUI.skin.GetStyle("product highlight name"));
 				GUI.Label(costRect, ""+showingResearch.cost, GUI.skin.GetStyle("shop shortcut diamond cost"));
 				
-				if(showingResearch.shortcut != string.Empty && XInput.inputType == XInput.InputType.KEYBOARD)
+				if(showingResearch.shortcut != string.Empty && XInput.inputType == XInput.InputType.MOUSE)
 				{
 					Rect shortcutRect = XGUI.GScale(researchHighlightShortcutRect);
 					shortcutRect.x+=highlightRect.x;

@@ -303,7 +303,7 @@ using UnityEngine;
 			}
 			else
 			{
-				if(XInput.inputType == XInput.InputType.KEYBOARD)
+				if(XInput.inputType == XInput.InputType.MOUSE)
 				{
 					v = XInput.GetAxis("Vertical");
 					h = XInput.GetAxis("Horizontal");

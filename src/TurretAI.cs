@@ -1,5 +1,4 @@
 using UnityEngine;
-using RDG;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using TinyJSON;
 
 /// <summary>
 /// A socket that holds one mounted turret or upgrade, animates its stand open and closed, and

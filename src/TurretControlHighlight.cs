@@ -1,5 +1,4 @@
 using UnityEngine;
-using TinyJSON;
 
 /// <summary>
 /// Spinning marker that grows in over about 0.125 s when shown and shrinks back when hidden.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TinyJSON;
 
 public class TurretGimbal : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using TinyJSON;
 
 /// <summary>
 /// A world pickup that gives its turret to the first player without one to touch it; only the

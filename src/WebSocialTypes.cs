@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using UnityEngine.SocialPlatforms;
+using Range = UnityEngine.SocialPlatforms.Range;
 using System.Security.Cryptography;
 
 /// <summary>

@@ -23,7 +23,7 @@ public class XGUI : MonoBehaviour {
 	}
 
 	public static void CheckInGUI(Rect rect){
-		if(XInput.inputType == XInput.InputType.MOUSEKEYBOARD ){
+		if(XInput.inputType == XInput.InputType.MOUSE ){
 			// Tells the game the mouse is over a GUI rect, so world input can ignore the click.
 			if(rect.Contains(Event.current.mousePosition)) Interaction.isInGUI = true;
 		}

@@ -1,0 +1,7 @@
+// Stand-in for the ambient obscurance camera image effect (Unity 4 standard image effects): a component the
+// game only turns on and off; no image is rendered.
+using UnityEngine;
+
+public class AmbientObscurance : MonoBehaviour
+{
+}

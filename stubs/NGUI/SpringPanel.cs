@@ -1,0 +1,42 @@
+// Stand-in for NGUI's SpringPanel (NGUI 2.x): eases a panel's local position toward a target, moving its clip rectangle the other way so the visible window stays put.
+using UnityEngine;
+
+public class SpringPanel : MonoBehaviour
+{
+	public Vector3 target = Vector3.zero;
+	public float strength = 10f;
+
+	void Update ()
+	{
+		Vector3 before = transform.localPosition;
+		Vector3 after = Vector3.Lerp(before, target, 1f - Mathf.Exp(-strength * Time.deltaTime));
+		if ((after - target).sqrMagnitude < 0.0001f)
+		{
+			after = target;
+			enabled = false;
+		}
+		transform.localPosition = after;
+
+		UIPanel panel = GetComponent<UIPanel>();
+		if (panel != null)
+		{
+			Vector4 cr = panel.clipRange;
+			cr.x -= after.x - before.x;
+			cr.y -= after.y - before.y;
+			panel.clipRange = cr;
+		}
+	}
+
+	/// <summary>
+	/// Springs the panel's local position to pos; a higher strength gets there sooner.
+	/// </summary>
+	static public SpringPanel Begin (GameObject go, Vector3 pos, float strength)
+	{
+		SpringPanel sp = go.GetComponent<SpringPanel>();
+		if (sp == null) sp = go.AddComponent<SpringPanel>();
+		sp.target = pos;
+		sp.strength = strength;
+		sp.enabled = true;
+		return sp;
+	}
+}

@@ -1,0 +1,22 @@
+// Stand-in for UnityEngine.Gizmos (Unity 4): editor-only debug drawing; nothing is drawn, the colour is held.
+namespace UnityEngine
+{
+	public sealed class Gizmos
+	{
+		public static Color color = Color.white;
+
+		public static void DrawLine(Vector3 from, Vector3 to) { }
+
+		public static void DrawRay(Vector3 from, Vector3 direction) { }
+
+		public static void DrawRay(Ray r) { }
+
+		public static void DrawCube(Vector3 center, Vector3 size) { }
+
+		public static void DrawWireCube(Vector3 center, Vector3 size) { }
+
+		public static void DrawSphere(Vector3 center, float radius) { }
+
+		public static void DrawWireSphere(Vector3 center, float radius) { }
+	}
+}

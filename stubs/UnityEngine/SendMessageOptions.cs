@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.SendMessageOptions and UnityEngine.Space (Unity 4).
+namespace UnityEngine
+{
+	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
+	public enum Space { World, Self }
+}

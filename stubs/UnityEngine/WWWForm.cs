@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.WWWForm (Unity 4): form fields sent by WWW as application/x-www-form-urlencoded.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class WWWForm
+	{
+		internal List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+		public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
+
+		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
+	}
+}

@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine.WrapMode (Unity 4): what an animation does at the end of its clip.
+namespace UnityEngine
+{
+	public enum WrapMode
+	{
+		Default = 0,
+		Once = 1,
+		Loop = 2,
+		ClampForever = 8
+	}
+}
