@@ -21,10 +21,10 @@ namespace UnityEngine
 		public static string loadedLevelName { get { return Engine.loadedLevelName; } }
 		public static bool isLoadingLevel { get { return Engine.isLoadingLevel; } }
 
-		public static void LoadLevel(int index) { Engine.RequestLoad(index, null); }
-		public static void LoadLevel(string name) { Engine.RequestLoad(-1, name); }
-		public static AsyncOperation LoadLevelAsync(int index) { return Engine.RequestLoad(index, null); }
-		public static AsyncOperation LoadLevelAsync(string name) { return Engine.RequestLoad(-1, name); }
+		public static void LoadLevel(int index) { Engine.RequestLoad(index, null, false); }
+		public static void LoadLevel(string name) { Engine.RequestLoad(-1, name, false); }
+		public static AsyncOperation LoadLevelAsync(int index) { return Engine.RequestLoad(index, null, true); }
+		public static AsyncOperation LoadLevelAsync(string name) { return Engine.RequestLoad(-1, name, true); }
 		public static bool CanStreamedLevelBeLoaded(int index) { return Engine.CanLoad(index); }
 		public static bool CanStreamedLevelBeLoaded(string name) { return Engine.CanLoad(name); }
 

@@ -79,6 +79,14 @@ namespace UnityEngine
 		/// <summary>Clears every object, scene, timer and input: a fresh engine for the next test.</summary>
 		public static void Reset()
 		{
+			List<GameObject> all = new List<GameObject>(liveObjects);
+			foreach (GameObject asset in assets)
+				foreach (Transform t in asset.transform.SelfAndDescendants()) all.Add(t.gameObject);
+			foreach (GameObject go in all)
+			{
+				foreach (Component c in go.components) c.destroyed = true;
+				go.destroyed = true;
+			}
 			liveObjects.Clear();
 			scenes.Clear();
 			pendingDestroy.Clear();
@@ -209,7 +217,7 @@ namespace UnityEngine
 			List<Object> found = new List<Object>();
 			foreach (GameObject go in liveObjects.ToArray())
 			{
-				if (go.destroyed || !go.activeInHierarchy) continue;
+				if (go.destroyed || !go.activeInHierarchy || IsAsset(go)) continue;
 				if (type.IsInstanceOfType(go)) found.Add(go);
 				foreach (Component c in go.components)
 					if (!c.destroyed && type.IsInstanceOfType(c)) found.Add(c);
@@ -224,7 +232,7 @@ namespace UnityEngine
 			string[] parts = path.TrimStart('/').Split(new char[] { '/' }, 2);
 			foreach (GameObject go in liveObjects)
 			{
-				if (go.destroyed || !go.activeInHierarchy || go.name != parts[0]) continue;
+				if (go.destroyed || !go.activeInHierarchy || go.name != parts[0] || IsAsset(go)) continue;
 				if (parts.Length == 1) return go;
 				if (go.transform.parentTransform != null) continue;
 				Transform t = go.transform.Find(parts[1]);
@@ -440,7 +448,7 @@ namespace UnityEngine
 		{
 			List<MonoBehaviour> list = new List<MonoBehaviour>();
 			foreach (GameObject go in liveObjects.ToArray())
-				if (!go.destroyed && go.activeInHierarchy)
+				if (!go.destroyed && go.activeInHierarchy && !IsAsset(go))
 					foreach (Component c in go.components)
 						if (c is MonoBehaviour && !c.destroyed && ((MonoBehaviour)c).awoken) list.Add((MonoBehaviour)c);
 			return list;
@@ -466,7 +474,11 @@ namespace UnityEngine
 		public static void Step()
 		{
 			Time.Advance(frameTime);
-			if (pendingLoad != null && Time.frameCount > frameOfLoadRequest) DoLoad();
+			if (pendingLoad != null && Time.frameCount > frameOfLoadRequest)
+			{
+				if (pendingLoadOperation.progressValue < 0.9f) pendingLoadOperation.progressValue = Mathf.Min(0.9f, pendingLoadOperation.progressValue + 0.3f);
+				else DoLoad();
+			}
 			StartPending();
 			CallAll("FixedUpdate");
 			Physics.Step(Time.deltaTime);
@@ -588,7 +600,7 @@ namespace UnityEngine
 
 		internal static bool CanLoad(int index) { return FindScene(index, null) != null; }
 
-		internal static AsyncOperation RequestLoad(int index, string name)
+		internal static AsyncOperation RequestLoad(int index, string name, bool async)
 		{
 			Scene s = FindScene(index, name);
 			if (s == null)
@@ -600,7 +612,7 @@ namespace UnityEngine
 			frameOfLoadRequest = Time.frameCount;
 			isLoadingLevel = true;
 			pendingLoadOperation = new AsyncOperation();
-			pendingLoadOperation.progressValue = 0.9f;
+			pendingLoadOperation.progressValue = async ? 0f : 0.9f;
 			return pendingLoadOperation;
 		}
 

@@ -124,7 +124,7 @@ namespace UnityEngine
 		{
 			List<GameObject> found = new List<GameObject>();
 			foreach (GameObject g in Engine.liveObjects)
-				if (g.ownTag == tag && g.activeInHierarchy) found.Add(g);
+				if (g.ownTag == tag && g.activeInHierarchy && Engine.InScene(g)) found.Add(g);
 			return found.ToArray();
 		}
 
