@@ -46,11 +46,12 @@ namespace UnityEngine
 
 		internal Color[] GetPixels() { return (Color[])pixels.Clone(); }
 
+		// An array longer than the texture fills it from its start; a shorter one is refused.
 		public void SetPixels(Color[] colors)
 		{
-			if (colors == null || colors.Length != pixels.Length)
-				throw new ArgumentException("Texture2D.SetPixels: array size does not match the texture (" + texWidth + "x" + texHeight + ")");
-			for (int i = 0; i < colors.Length; i++) pixels[i] = Stored(colors[i]);
+			if (colors == null || colors.Length < pixels.Length)
+				throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of data available in the source array (" + texWidth + "x" + texHeight + ")");
+			for (int i = 0; i < pixels.Length; i++) pixels[i] = Stored(colors[i]);
 		}
 
 		public void SetPixels32(Color32[] colors)
