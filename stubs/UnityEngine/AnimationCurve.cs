@@ -23,12 +23,16 @@ namespace UnityEngine
 	[Serializable]
 	public class AnimationCurve
 	{
-		Keyframe[] m_Keys;
+		// Serialized, so Instantiate copies a curve with its keys as the engine's serializer does.
+		[SerializeField] Keyframe[] m_Keys;
 
 		public AnimationCurve(params Keyframe[] keys)
 		{
 			this.keys = keys;
 		}
+
+		// The engine's serializer makes a curve field of a new script an empty curve.
+		AnimationCurve() : this(new Keyframe[0]) { }
 
 		// A copy of the keys, sorted by time; setting replaces them all.
 		public Keyframe[] keys
