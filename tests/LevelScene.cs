@@ -1,0 +1,376 @@
+// The objects a level scene holds, built as the scene file would hold them and loaded through
+// Application.LoadLevel: the managers, the UI panels the level shows, the Level with its LevelSpecifics,
+// the shuttle and the player; the art is blank. Tests add what their job needs (waves, turrets, pickups ...)
+// in the extra build step and ready-made prefabs come from the helpers below.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class LevelScene
+{
+	public const string levelName = "test level";
+
+	/// <summary>Layers the scene gives its units; the game names them only through the inspector masks.</summary>
+	public const int EnemyLayer = 15, FriendLayer = 16;
+
+	public Level level;
+	public LevelSpecifics specifics;
+	public Shuttle shuttle;
+	public Player player;
+
+	public static int Layer(string name) { return LayerMask.NameToLayer(name); }
+
+	static GameObject Make(string name, Transform parent = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null) go.transform.parent = parent;
+		return go;
+	}
+
+	/// <summary>Registers the level as scene 2 and loads it as the game does; the level runs once its intro is over.</summary>
+	public static LevelScene Load(Action<LevelScene> extra = null)
+	{
+		LevelScene scene = new LevelScene();
+		Engine.AddScene(2, levelName, () =>
+		{
+			scene.Build();
+			if (extra != null) extra(scene);
+		});
+		Application.LoadLevel(levelName);
+		Engine.RunUntil(() => Application.loadedLevelName == levelName, 10);
+		Engine.Step();
+		// The end of the level's start script: the players wake and it tells the listeners it has finished.
+		foreach (Player p in Player.players) p.thirdPerson.Wakeup();
+		GameEventManager.instance.OnLevelStartScriptFinished();
+		return scene;
+	}
+
+	void Build()
+	{
+		UnityEngine.Object.Instantiate(UI());
+		ObjectManager objects = Make("ObjectManager").AddComponent<ObjectManager>();
+		objects.prefabSkin = new GUISkin();
+		objects.prefabSkin.font = new Font("Body 16");
+		objects.damageFloatText = FloatText();
+		Make("RecycleManager").AddComponent<RecycleManager>();
+		Make("GameEventManager").AddComponent<GameEventManager>();
+		Make("NetworkManager").AddComponent<NetworkManager>();
+		Make("Analytics").AddComponent<Analytics>();
+		ResearchResourceManager research = Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
+		research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { name = "turrets", category = Research.Category.TURRET } };
+		research.researchable = new Research[] {
+			new Research { name = "laser", treeName = "laser", freeResearchGivenAtStart = true, additionalRequirements = new string[0] },
+			new Research { name = "laser mk2", parent = "laser", cost = 10, additionalRequirements = new string[0] } };
+		// The campaign map turned itself off when it loaded the level.
+		Make("CampaignMap").AddComponent<CampaignMap>().enabled = false;
+		Make("BlissManager").AddComponent<BlissManager>();
+		SoundManager sounds = Make("SoundManager").AddComponent<SoundManager>();
+		sounds.waveWarningSound = Effect("Wave Warning");
+		objects.klaxon = Effect("Klaxon");
+		objects.klaxon.AddComponent<AudioSource>();
+		Make("PerformanceManager").AddComponent<PerformanceManager>();
+		Make("CustomCursor").AddComponent<CustomCursor>();
+		CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();
+		customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green } };
+		customise.spiderDecals = new CustomiseManager.SpiderDecal[] { new CustomiseManager.SpiderDecal { name = "plain" } };
+		GameObject ground = Make("Ground");
+		ground.layer = Layer("GROUND");
+		ground.transform.position = new Vector3(0f, -0.5f, 0f);
+		Box(ground, new Vector3(200f, 1f, 200f));
+
+		GameObject camera = Make("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.AddComponent<SetCameraFX>();
+		camera.AddComponent<Radar>().enabled = false;
+		camera.AddComponent<MouseOrbitAndZoomCamera>();
+		LevelManager levels = Make("LevelManager").AddComponent<LevelManager>();
+		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
+		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
+		gui.incomingWaveBG = new Texture2D(48, 48);
+		gui.incomingWaveTicks = new Texture[] { new Texture2D(48, 48) };
+
+
+		shuttle = BuildShuttle();
+		player = BuildPlayer();
+		Make("MissionManager").AddComponent<MissionManager>();
+		Make("GlobalGameEventListener").AddComponent<GlobalGameEventListener>();
+		Make("Interaction").AddComponent<Interaction>();
+		specifics = Make("LevelSpecifics").AddComponent<LevelSpecifics>();
+		level = Make("Level").AddComponent<Level>();
+	}
+
+	/// <summary>The UI root with the in-level panels the level shows.</summary>
+	static GameObject UI()
+	{
+		GameObject root = Host.Boot.UIContainer();
+
+		NNMissionListing missions = Make("NNMissionListing", root.transform).AddComponent<NNMissionListing>();
+		missions.showModes = new List<NNMODE>();
+		missions.anim = Make("Missions Panel", missions.transform).AddComponent<Animation>();
+		missions.anim.AddClip(missions.anim.clip = new AnimationClip("missions show", 0.5f), "missions show");
+		missions.grid = Make("Grid", missions.anim.transform).AddComponent<UIGrid>();
+		missions.source = missions.gameObject.AddComponent<AudioSource>();
+		GameObject row = Make("Mission");
+		NNMission mission = row.AddComponent<NNMission>();
+		mission.label = Make("Label", row.transform).AddComponent<UILabel>();
+		mission.bg = Make("Background", row.transform).AddComponent<UISprite>();
+		mission.bonusBerryGO = Make("Berry", row.transform);
+		mission.bonusBerryL = mission.bonusBerryGO.AddComponent<UILabel>();
+		mission.bonusDiamondGO = Make("Diamond", row.transform);
+		mission.bonusDiamondL = mission.bonusDiamondGO.AddComponent<UILabel>();
+		mission.checkmark = Make("Checkmark", row.transform);
+		mission.tween = row.AddComponent<TweenPosition>();
+		missions.missionItemPrefab = Engine.Prefab(row);
+
+		NNWaveCounter waves = Make("NNWaveCounter", root.transform).AddComponent<NNWaveCounter>();
+		waves.showModes = new List<NNMODE>();
+		Animation anim = waves.gameObject.AddComponent<Animation>();
+		anim.AddClip(anim.clip = new AnimationClip("wave counter show", 0.5f), "wave counter show");
+		waves.childToHide = Make("Counter", waves.transform);
+		waves.progressBarWaves = Make("Waves Bar", waves.childToHide.transform).AddComponent<UISlider>();
+		waves.progressBarMonsters = Make("Monsters Bar", waves.childToHide.transform);
+		waves.infinityLabel = Make("Infinity", waves.childToHide.transform);
+		waves.counterLabel = Make("Count", waves.childToHide.transform).AddComponent<UILabel>();
+		waves.counterTweener = waves.counterLabel.gameObject.AddComponent<TweenScale>();
+		waves.lastWave = Banner("Last Wave", waves.childToHide.transform);
+		waves.levelClear = Banner("Level Clear", waves.childToHide.transform);
+
+		NNNewSpecies species = Make("NNNewSpecies", root.transform).AddComponent<NNNewSpecies>();
+		species.root = Banner("Species Panel", species.transform);
+		species.label = Make("Name", species.root.transform).AddComponent<UILabel>();
+		species.creatureImage = Make("Picture", species.root.transform).AddComponent<UITexture>();
+		species.audio = species.gameObject.AddComponent<AudioSource>();
+
+		NNHealthDashboard health = Make("NNHealthDashboard", root.transform).AddComponent<NNHealthDashboard>();
+		health.showModes = new List<NNMODE>();
+		health.root = Banner("Dashboard", health.transform).animation;
+		health.grid = Make("Grid", health.root.transform).AddComponent<UIGrid>();
+		health.scoreBounce = Banner("Score", health.root.transform).animation;
+		health.bloodBump = Banner("Blood Bump", health.root.transform);
+		health.tweenBlood = Make("Blood", health.root.transform).AddComponent<TweenColor>();
+		health.shuttleGauge = Gauge("Shuttle Gauge", health.grid.transform);
+		for (int i = 0; i < 4; i++) health.spiderGauges.Add(Gauge("Spider Gauge " + i, health.grid.transform));
+		return root;
+	}
+
+	static NNHealthDashboard.Gauge Gauge(string name, Transform parent)
+	{
+		GameObject go = Make(name, parent);
+		NNHealthDashboard.Gauge gauge = new NNHealthDashboard.Gauge();
+		gauge.label = Make("Label", go.transform).AddComponent<UILabel>();
+		gauge.colorizer = Make("Colour", go.transform).AddComponent<UISprite>();
+		gauge.tweener = go.AddComponent<UIButtonTween>();
+		gauge.progressBar = Make("Bar", go.transform).AddComponent<NNProgressBar>();
+		gauge.progressBar.progressFG = Make("Fill", gauge.progressBar.transform).AddComponent<UISprite>();
+		gauge.progressBar.progressBG = Make("Back", gauge.progressBar.transform).AddComponent<UISprite>();
+		gauge.progressBar.colorValues = new Color[] { Color.green };
+		gauge.progressBar.colorThresholds = new float[] { 0f };
+		return gauge;
+	}
+
+	static DamageFloatText FloatText()
+	{
+		GameObject go = Make("Damage Float Text");
+		DamageFloatText text = go.AddComponent<DamageFloatText>();
+		text.alphaChange = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+		foreach (string side in new string[] { "Foreground", "Background" })
+		{
+			GameObject t = Make(side, go.transform);
+			t.AddComponent<MeshRenderer>();
+			if (side == "Foreground") text.foreground = t.AddComponent<TextMesh>();
+			else text.background = t.AddComponent<TextMesh>();
+		}
+		Engine.Prefab(go);
+		return text;
+	}
+
+	static GameObject Banner(string name, Transform parent)
+	{
+		GameObject go = Make(name, parent);
+		go.AddComponent<AudioSource>();
+		Animation anim = go.AddComponent<Animation>();
+		anim.AddClip(anim.clip = new AnimationClip(name, 0.5f), name);
+		return go;
+	}
+
+	/// <summary>A prefab with nothing to show: the sound or sparks a script instantiates.</summary>
+	public static GameObject Effect(string name)
+	{
+		return Engine.Prefab(Make(name));
+	}
+
+	/// <summary>An animation holding blank clips of these names (and lengths, one second when not given).</summary>
+	public static Animation Anim(GameObject go, params string[] clips)
+	{
+		Animation anim = go.AddComponent<Animation>();
+		foreach (string c in clips) anim.AddClip(new AnimationClip(c, 1f), c);
+		return anim;
+	}
+
+	/// <summary>A melee monster prefab: an AISoldier on the enemy layer that goes for the player and friendly
+	/// units, with a trigger in front that hits during the swing.</summary>
+	public static AISoldier Monster(string name, float health, int damage)
+	{
+		GameObject go = Make(name);
+		go.layer = EnemyLayer;
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		Box(go, new Vector3(1f, 1f, 1f));
+		go.AddComponent<NavMeshAgent>();
+		go.AddComponent<AudioSource>();
+		go.AddComponent<SoundController>();
+		AnimationQueue queue = go.AddComponent<AnimationQueue>();
+		queue.anim = Anim(go, "attack");
+		queue.animationQueues = new AnimationQueue.Queue[] { new AnimationQueue.Queue { name = "attack", animations = new string[] { "attack" } } };
+		MeleeAttack melee = go.AddComponent<MeleeAttack>();
+		melee.affect = (1 << Layer("PLAYER")) | (1 << FriendLayer);
+		melee.hitDamage = damage;
+		melee.attackRange = 1.5f;
+		melee.attackDelay = 1f;
+		melee.damageType = Damageable.DamageType.PHYSICAL;
+		GameObject trigger = Make("Claw", go.transform);
+		trigger.transform.localPosition = new Vector3(0f, 0f, 1f);
+		melee.weaponTriggers = new Collider[] { Box(trigger, new Vector3(1.5f, 1f, 1.5f), true) };
+		trigger.AddComponent<WeaponTrigger>();
+		AISoldier ai = go.AddComponent<AISoldier>();
+		ai.baseName = ai.friendlyName = name;
+		ai.maxHealth = health;
+		ai.walkSpeed = 3f;
+		ai.runSpeed = 4f;
+		ai.attackMe = melee.affect;
+		Engine.Prefab(go);
+		return ai;
+	}
+
+	/// <summary>The level's wave generator: one spawn point 20 units ahead of the shuttle; each wave is the list of
+	/// monster prefabs it spawns, in order, half a second apart, with delay seconds before the next wave.</summary>
+	public WaveGenerator Waves(float delay, params GameObject[][] waves)
+	{
+		GameObject go = Make("WaveGenerator");
+		go.AddComponent<PhotonView>();
+		Transform point = Make("Spawn Point", go.transform).transform;
+		point.position = new Vector3(0f, 1f, 10f);
+		WaveGenerator generator = go.AddComponent<WaveGenerator>();
+		generator.spawnBubblePrefab = Bubble();
+		foreach (GameObject[] monsters in waves)
+		{
+			WaveGenerator.Spawn spawn = new WaveGenerator.Spawn { spawnThis = new List<GameObject>(monsters), spawnPoint = point };
+			spawn.createWaveSpawnerMother = false;
+			spawn.spawnDelay = 0.5f;
+			generator.waves.Add(new WaveGenerator.Wave { delayTillNextWave = delay, spawns = new List<WaveGenerator.Spawn> { spawn }, enableThis = new GameObject[0] });
+		}
+		return generator;
+	}
+
+	/// <summary>An endless generator with one spawn point 10 units ahead: it buys each wave from the troops by
+	/// points (a cost and the monsters of each troop); the static waves are fixed waves at those numbers.</summary>
+	public EndlessWaveGenerator EndlessWaves(float delay, EndlessWaveGenerator.Troop[] troops, params EndlessWaveGenerator.WaveEvent[] staticWaves)
+	{
+		GameObject go = Make("EndlessWaveGenerator");
+		go.AddComponent<PhotonView>();
+		Transform point = Make("Spawn Point", go.transform).transform;
+		point.position = new Vector3(0f, 1f, 10f);
+		EndlessWaveGenerator generator = go.AddComponent<EndlessWaveGenerator>();
+		generator.spawnBubblePrefab = Bubble().gameObject;
+		generator.waveSpawnerPrefab = Spawner();
+		generator.spawnPoints = new EndlessWaveGenerator.SpawnPoint[] { new EndlessWaveGenerator.SpawnPoint { transform = point } };
+		generator.troops = troops;
+		generator.waveEvents = staticWaves;
+		foreach (EndlessWaveGenerator.WaveEvent e in staticWaves) { e.staticWave = true; e.enable = new GameObject[0]; }
+		generator.startingPoints = 1;
+		generator.pointsPerWave = 1;
+		generator.delayBeforeFirstWave = generator.delayBetweenWaves = delay;
+		return generator;
+	}
+
+	/// <summary>The monster that comes up out of the ground at a spawn point and opens for each wave.</summary>
+	public static WaveSpawnPointMonster Spawner()
+	{
+		GameObject go = Make("Spawner");
+		go.AddComponent<AudioSource>();
+		go.AddComponent<SoundController>();
+		go.AddComponent<AnimationQueue>();
+		go.AddComponent<Booster>();
+		WaveSpawnPointMonster spawner = go.AddComponent<WaveSpawnPointMonster>();
+		Engine.Prefab(go);
+		return spawner;
+	}
+
+	/// <summary>The bubble a wave's monster grows in before it pops out.</summary>
+	public static SpawnBubble Bubble()
+	{
+		GameObject go = Make("Spawn Bubble");
+		SpawnBubble bubble = go.AddComponent<SpawnBubble>();
+		bubble.baseName = "Spawn Bubble";
+		bubble.anim = Anim(go, "initiate", "grow", "burst");
+		GameObject skin = Make("Bubble Skin", go.transform);
+		bubble.bubbleCollider = skin.AddComponent<SphereCollider>();
+		bubble.popFX = Effect("Pop");
+		Engine.Prefab(go);
+		return bubble;
+	}
+
+	/// <summary>A box collider of the given size centred on the object.</summary>
+	public static BoxCollider Box(GameObject go, Vector3 size, bool trigger = false)
+	{
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.size = size;
+		box.isTrigger = trigger;
+		return box;
+	}
+
+	/// <summary>Gives every AnimationClip field of the component that is still empty a blank clip named after
+	/// the field, held by the animation.</summary>
+	public static Animation Clips(Animation anim, Component owner)
+	{
+		foreach (System.Reflection.FieldInfo f in owner.GetType().GetFields())
+			if (f.FieldType == typeof(AnimationClip) && f.GetValue(owner) == null)
+			{
+				AnimationClip clip = new AnimationClip(f.Name, 0.5f);
+				anim.AddClip(clip, clip.name);
+				f.SetValue(owner, clip);
+			}
+		return anim;
+	}
+
+	Shuttle BuildShuttle()
+	{
+		GameObject go = Make("Shuttle");
+		go.transform.position = new Vector3(0f, 0f, -10f);
+		go.layer = FriendLayer;
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		Box(go, new Vector3(4f, 3f, 4f));
+		ShuttleStats stats = go.AddComponent<ShuttleStats>();
+		stats.isEnemy = false;
+		stats.maxHealth = 500f;
+		stats.damageWarningKlaxon = Make("Klaxon", go.transform).AddComponent<AudioSource>();
+		Shuttle s = go.AddComponent<Shuttle>();
+		return s;
+	}
+
+	Player BuildPlayer()
+	{
+		GameObject go = Make("Player");
+		go.layer = Layer("PLAYER");
+		go.tag = "Player";
+		go.transform.position = new Vector3(0f, 1f, -4f);
+		go.AddComponent<CharacterController>();
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		go.AddComponent<AudioSource>();
+		go.AddComponent<SoundController>();
+		go.AddComponent<AnimationQueue>();
+		PickupCollector fruit = go.AddComponent<PickupCollector>();
+		fruit.fruitSockets = new Transform[] { Make("Socket", go.transform).transform };
+		Player p = go.AddComponent<Player>();
+		p.isEnemy = false;
+		p.revivable = true;
+		p.damageWarningKlaxon = Make("Klaxon", go.transform).AddComponent<AudioSource>();
+		p.turretLocation = Make("Turret Location", go.transform).transform;
+		p.turretLocation.localPosition = new Vector3(0f, 1f, 0f);
+		ThirdPersonControllerStrafe control = go.AddComponent<ThirdPersonControllerStrafe>();
+		control.landEffect = control.stopMovingEffect = Effect("Dust");
+		control.landEffectPosition = control.stopEffectPosition = go.transform;
+		control._animation = Clips(go.AddComponent<Animation>(), control);
+		return p;
+	}
+}
