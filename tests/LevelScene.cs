@@ -52,6 +52,7 @@ public class LevelScene
 		objects.prefabSkin = new GUISkin();
 		objects.prefabSkin.font = new Font("Body 16");
 		objects.damageFloatText = FloatText();
+		objects.splatterEffects = Effect("Splatter");
 		Make("RecycleManager").AddComponent<RecycleManager>();
 		Make("GameEventManager").AddComponent<GameEventManager>();
 		Make("NetworkManager").AddComponent<NetworkManager>();
@@ -83,6 +84,8 @@ public class LevelScene
 		camera.AddComponent<Camera>();
 		camera.AddComponent<SetCameraFX>();
 		camera.AddComponent<Radar>().enabled = false;
+		camera.AddComponent<ExplosionShake>();
+		Make("CameraShakeManager").AddComponent<CameraShakeManager>();
 		camera.AddComponent<MouseOrbitAndZoomCamera>();
 		LevelManager levels = Make("LevelManager").AddComponent<LevelManager>();
 		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
@@ -310,6 +313,17 @@ public class LevelScene
 		return bubble;
 	}
 
+	/// <summary>The beam arm a player or turret repairs, upgrades and researches with.</summary>
+	public static GameObject Arm(string name)
+	{
+		GameObject go = Make(name);
+		go.AddComponent<AudioSource>();
+		go.AddComponent<SoundController>();
+		RepairArm arm = go.AddComponent<RepairArm>();
+		arm.anim = Anim(go, "extend", "retract", "repair");
+		return Engine.Prefab(go);
+	}
+
 	/// <summary>A box collider of the given size centred on the object.</summary>
 	public static BoxCollider Box(GameObject go, Vector3 size, bool trigger = false)
 	{
@@ -364,9 +378,12 @@ public class LevelScene
 		Player p = go.AddComponent<Player>();
 		p.isEnemy = false;
 		p.revivable = true;
+		p.reviveIcon = new Texture2D(32, 32);
 		p.damageWarningKlaxon = Make("Klaxon", go.transform).AddComponent<AudioSource>();
 		p.turretLocation = Make("Turret Location", go.transform).transform;
 		p.turretLocation.localPosition = new Vector3(0f, 1f, 0f);
+		p.armPosition = Make("Arm Position", go.transform).transform;
+		p.repairArmPrefab = Arm("Repair Arm");
 		ThirdPersonControllerStrafe control = go.AddComponent<ThirdPersonControllerStrafe>();
 		control.landEffect = control.stopMovingEffect = Effect("Dust");
 		control.landEffectPosition = control.stopEffectPosition = go.transform;
