@@ -53,6 +53,16 @@ public class LevelScene
 		objects.prefabSkin.font = new Font("Body 16");
 		objects.damageFloatText = FloatText();
 		objects.splatterEffects = Effect("Splatter");
+		objects.pickup3dSound = Effect("Pickup Sound");
+		objects.pickup3dSound.AddComponent<AudioSource>();
+		objects.turretConnectEffect = Effect("Connect");
+		objects.turretDisconnectEffect = Effect("Disconnect");
+		objects.turretUpgradeAvailableAlphaCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		GameObject range = Make("Range Indicator");
+		range.AddComponent<Projector>();
+		objects.turretRangeIndicatorPrefab = Engine.Prefab(range).AddComponent<RangeIndicator>();
+		GameObject scaffold = Make("Scaffold");
+		objects.upgradeScaffold = Engine.Prefab(scaffold).AddComponent<UpgradeScaffold>();
 		Make("RecycleManager").AddComponent<RecycleManager>();
 		Make("GameEventManager").AddComponent<GameEventManager>();
 		Make("NetworkManager").AddComponent<NetworkManager>();
@@ -97,6 +107,8 @@ public class LevelScene
 		shuttle = BuildShuttle();
 		player = BuildPlayer();
 		Make("MissionManager").AddComponent<MissionManager>();
+		Make("MessageManager").AddComponent<MessageManager>();
+		Make("DialogueManager").AddComponent<DialogueManager>();
 		Make("GlobalGameEventListener").AddComponent<GlobalGameEventListener>();
 		Make("Interaction").AddComponent<Interaction>();
 		specifics = Make("LevelSpecifics").AddComponent<LevelSpecifics>();
@@ -154,6 +166,54 @@ public class LevelScene
 		health.tweenBlood = Make("Blood", health.root.transform).AddComponent<TweenColor>();
 		health.shuttleGauge = Gauge("Shuttle Gauge", health.grid.transform);
 		for (int i = 0; i < 4; i++) health.spiderGauges.Add(Gauge("Spider Gauge " + i, health.grid.transform));
+
+		NNVictory victory = Make("NNVictory", root.transform).AddComponent<NNVictory>();
+		victory.showModes = new List<NNMODE>();
+		victory.gameObject.AddComponent<AudioSource>();
+		Animation victoryAnim = victory.gameObject.AddComponent<Animation>();
+		victoryAnim.AddClip(victoryAnim.clip = new AnimationClip("victory show", 0.5f), "victory show");
+		victory.childToHide = Make("Victory Panel", victory.transform);
+		victory.countDownLabel = Make("Count Down", victory.childToHide.transform).AddComponent<UILabel>();
+		victory.countDownTweener = victory.countDownLabel.gameObject.AddComponent<TweenScale>();
+
+		NNDefeat defeat = Make("NNDefeat", root.transform).AddComponent<NNDefeat>();
+		defeat.root = Banner("Defeat Panel", defeat.transform);
+
+		NNBack back = Make("NNBack", root.transform).AddComponent<NNBack>();
+		back.showModes = new List<NNMODE>();
+		back.root = Banner("Back Button", back.transform);
+
+		NNSnapshot snapshot = Make("NNSnapshot", root.transform).AddComponent<NNSnapshot>();
+		snapshot.showModes = new List<NNMODE>();
+		snapshot.root = Make("Snapshot", snapshot.transform);
+
+		NNAfterGame after = Make("NNAfterGame", root.transform).AddComponent<NNAfterGame>();
+		after.showModes = new List<NNMODE> { NNMODE.INGAME_AFTERGAME };
+		after.childToHide = Make("After Game Panel", after.transform);
+		Animation afterAnim = after.childToHide.AddComponent<Animation>();
+		foreach (string clip in new string[] { "after game", "show score", "hide" }) afterAnim.AddClip(new AnimationClip(clip, 0.5f), clip);
+		after.afterGameClip = afterAnim.GetClip("after game");
+		after.ShowScoreClip = afterAnim.GetClip("show score");
+		after.HideClip = afterAnim.GetClip("hide");
+		Transform panel = after.childToHide.transform;
+		after.WinPanel = Make("Win", panel);
+		after.LosePanel = Make("Lose", panel);
+		after.clientPanel = Make("Client", panel);
+		after.invite = Make("Invite", panel);
+		after.blueprintContainer = Make("Blueprints", panel);
+		after.blueprintIcons = new UITexture[] { Make("Blueprint Icon", after.blueprintContainer.transform).AddComponent<UITexture>() };
+		after.blueprintLabels = new UILabel[] { Make("Blueprint Label", after.blueprintContainer.transform).AddComponent<UILabel>() };
+		foreach (string label in new string[] { "turretsBuiltLabel", "levelScoreLabel", "totalScoreLabel", "rankLabel", "diamondsGatheredLabel", "strawberriesHarvestedLabel", "loseLabel" })
+			typeof(NNAfterGame).GetField(label).SetValue(after, Make(label, panel).AddComponent<UILabel>());
+		after.stars = new Animation[3];
+		after.starScoreThresholdsLabel = new UILabel[3];
+		for (int i = 0; i < 3; i++)
+		{
+			after.stars[i] = Banner("Star " + i, panel).animation;
+			after.starScoreThresholdsLabel[i] = Make("Star Threshold " + i, panel).AddComponent<UILabel>();
+		}
+		after.scoreSound = Effect("Score Sound");
+		after.scoreSound.AddComponent<AudioSource>();
 		return root;
 	}
 
@@ -313,6 +373,79 @@ public class LevelScene
 		return bubble;
 	}
 
+	/// <summary>A turret prefab of the player's side: it shoots the nearest monster in range with an instant
+	/// ray, once a second; upgrade is the turret it becomes when upgraded.</summary>
+	public static TurretAI Turret(string name, int cost, int damage, TurretAI upgrade = null)
+	{
+		GameObject go = Make(name);
+		go.layer = FriendLayer;
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		Box(go, new Vector3(1f, 1f, 1f)).center = new Vector3(0f, 0.5f, 0f);
+		go.AddComponent<AudioSource>();
+		go.AddComponent<SoundController>();
+		go.AddComponent<AnimationQueue>();
+		RaycastAttack gun = go.AddComponent<RaycastAttack>();
+		gun.endOfBarrel = Make("Barrel", go.transform).transform;
+		gun.endOfBarrel.localPosition = new Vector3(0f, 0.5f, 0f);
+		gun.affect = 1 << EnemyLayer;
+		gun.hitDamage = damage;
+		gun.attackRange = 10f;
+		gun.attackDelay = 1f;
+		gun.attackAngle = 180f;
+		TurretAI turret = go.AddComponent<TurretAI>();
+		turret.baseName = turret.friendlyName = name;
+		turret.isEnemy = false;
+		turret.researchName = "laser";
+		turret.cost = cost;
+		turret.upgrade = upgrade;
+		turret.timeToUpgrade = 2f;
+		turret.enemy = gun.affect;
+		turret.eyeTransform = gun.endOfBarrel;
+		turret.voiceAudio = Make("Voice", go.transform).AddComponent<AudioSource>();
+		Engine.Prefab(go);
+		return turret;
+	}
+
+	/// <summary>A turret base at the position: the place a turret may be set down.</summary>
+	public static TurretBase Base(Vector3 at)
+	{
+		GameObject go = Make("Turret Base");
+		go.transform.position = at;
+		Box(go, new Vector3(1.5f, 0.2f, 1.5f));
+		return go.AddComponent<TurretBase>();
+	}
+
+	/// <summary>The shuttle's shop, with one category of the given turrets for sale.</summary>
+	public Shop Shop(params TurretAI[] turrets)
+	{
+		GameObject go = Make("Shop");
+		Shop shop = go.AddComponent<Shop>();
+		shop.beam = go.AddComponent<LineRenderer>();
+		shop.scaleActiveTurretUpgradeCurve = shop.shopShortcutShowCurve = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
+		Shop.Purchaseable[] products = new Shop.Purchaseable[turrets.Length];
+		for (int i = 0; i < turrets.Length; i++)
+			products[i] = new Shop.Purchaseable { name = turrets[i].name, purchaseType = global::Shop.PurchaseType.TURRET, turret = turrets[i], purchaseRequirements = new string[0] };
+		shop.categories.Add(new Shop.ProductCategory { name = "turrets", categoryType = global::Shop.PurchaseType.TURRET, products = products });
+		return shop;
+	}
+
+	/// <summary>Presses a key or button for one frame, as the player does.</summary>
+	public static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Engine.Step();
+		Input.SetKey(key, false);
+		Engine.Step();
+	}
+
+	public static void Press(string button)
+	{
+		Input.SetButton(button, true);
+		Engine.Step();
+		Input.SetButton(button, false);
+		Engine.Step();
+	}
+
 	/// <summary>The beam arm a player or turret repairs, upgrades and researches with.</summary>
 	public static GameObject Arm(string name)
 	{
@@ -384,6 +517,9 @@ public class LevelScene
 		p.turretLocation.localPosition = new Vector3(0f, 1f, 0f);
 		p.armPosition = Make("Arm Position", go.transform).transform;
 		p.repairArmPrefab = Arm("Repair Arm");
+		p.upgradeArmPrefab = Arm("Upgrade Arm");
+		p.deployables = Make("Deployables", go.transform).AddComponent<DeployableCollector>();
+		p.deployables.maxDeployables = 0;
 		ThirdPersonControllerStrafe control = go.AddComponent<ThirdPersonControllerStrafe>();
 		control.landEffect = control.stopMovingEffect = Effect("Dust");
 		control.landEffectPosition = control.stopEffectPosition = go.transform;
