@@ -100,6 +100,7 @@ namespace UnityEngine
 			loadedLevel = 0;
 			loadedLevelName = "";
 			Time.Reset();
+			Screen.Reset();
 			Physics.Reset();
 			Input.Reset();
 			GUI.EndFrame();
