@@ -20,10 +20,14 @@ public class LevelScene
 
 	public static int Layer(string name) { return LayerMask.NameToLayer(name); }
 
+	/// <summary>A GameObject, placed at its parent's origin when it has one, as a scene file places a child.</summary>
 	static GameObject Make(string name, Transform parent = null)
 	{
 		GameObject go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent;
+		if (parent == null) return go;
+		go.transform.parent = parent;
+		go.transform.localPosition = Vector3.zero;
+		go.transform.localRotation = Quaternion.identity;
 		return go;
 	}
 
@@ -52,7 +56,13 @@ public class LevelScene
 		objects.prefabSkin = new GUISkin();
 		objects.prefabSkin.font = new Font("Body 16");
 		objects.damageFloatText = FloatText();
+		objects.kickbackMultiplier = 0.2f;
 		objects.splatterEffects = Effect("Splatter");
+		objects.pickupFailCurve = AnimationCurve.Linear(0f, 1f, 0.5f, 1f);
+		objects.pickupScoreSound = Effect("Score Sound");
+		objects.pickupScoreSound.AddComponent<AudioSource>();
+		objects.scorePickupPrefab = Pickup("Score", global::Pickup.PickupType.SCORE).gameObject.AddComponent<ScorePickup>();
+		objects.scorePickupPrefab.text = Make("Text", objects.scorePickupPrefab.transform).AddComponent<TextMesh>();
 		objects.pickup3dSound = Effect("Pickup Sound");
 		objects.pickup3dSound.AddComponent<AudioSource>();
 		objects.turretConnectEffect = Effect("Connect");
@@ -71,7 +81,7 @@ public class LevelScene
 		research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { name = "turrets", category = Research.Category.TURRET } };
 		research.researchable = new Research[] {
 			new Research { name = "laser", treeName = "laser", freeResearchGivenAtStart = true, additionalRequirements = new string[0] },
-			new Research { name = "laser mk2", parent = "laser", cost = 10, additionalRequirements = new string[0] } };
+			new Research { name = "laser mk2", parent = "laser", cost = 10, freeResearchGivenAtStart = true, additionalRequirements = new string[0] } };
 		// The campaign map turned itself off when it loaded the level.
 		Make("CampaignMap").AddComponent<CampaignMap>().enabled = false;
 		Make("BlissManager").AddComponent<BlissManager>();
@@ -100,7 +110,7 @@ public class LevelScene
 		LevelManager levels = Make("LevelManager").AddComponent<LevelManager>();
 		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
 		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
-		gui.incomingWaveBG = new Texture2D(48, 48);
+		gui.incomingWaveBG = gui.goldIcon = gui.resourceBGIcon = new Texture2D(48, 48);
 		gui.incomingWaveTicks = new Texture[] { new Texture2D(48, 48) };
 
 
@@ -284,7 +294,7 @@ public class LevelScene
 		go.AddComponent<SoundController>();
 		AnimationQueue queue = go.AddComponent<AnimationQueue>();
 		queue.anim = Anim(go, "attack");
-		queue.animationQueues = new AnimationQueue.Queue[] { new AnimationQueue.Queue { name = "attack", animations = new string[] { "attack" } } };
+		queue.animationQueues = new AnimationQueue.Queue[] { new AnimationQueue.Queue { name = "attack", animations = new string[] { "attack" }, mixingTransforms = new Transform[0] } };
 		MeleeAttack melee = go.AddComponent<MeleeAttack>();
 		melee.affect = (1 << Layer("PLAYER")) | (1 << FriendLayer);
 		melee.hitDamage = damage;
@@ -383,7 +393,7 @@ public class LevelScene
 		Box(go, new Vector3(1f, 1f, 1f)).center = new Vector3(0f, 0.5f, 0f);
 		go.AddComponent<AudioSource>();
 		go.AddComponent<SoundController>();
-		go.AddComponent<AnimationQueue>();
+		go.AddComponent<AnimationQueue>().anim = Anim(go, "fire");
 		RaycastAttack gun = go.AddComponent<RaycastAttack>();
 		gun.endOfBarrel = Make("Barrel", go.transform).transform;
 		gun.endOfBarrel.localPosition = new Vector3(0f, 0.5f, 0f);
@@ -406,6 +416,20 @@ public class LevelScene
 		return turret;
 	}
 
+	/// <summary>A pickup prefab of the given kind on the PICKUP layer, a small body that falls to the ground.</summary>
+	public static Pickup Pickup(string name, Pickup.PickupType type)
+	{
+		GameObject go = Make(name);
+		go.layer = Layer("PICKUP");
+		go.AddComponent<Rigidbody>();
+		Box(go, new Vector3(0.3f, 0.3f, 0.3f));
+		Pickup pickup = go.AddComponent<Pickup>();
+		pickup.baseName = name;
+		pickup.pickupType = type;
+		Engine.Prefab(go);
+		return pickup;
+	}
+
 	/// <summary>A turret base at the position: the place a turret may be set down.</summary>
 	public static TurretBase Base(Vector3 at)
 	{
@@ -421,7 +445,10 @@ public class LevelScene
 		GameObject go = Make("Shop");
 		Shop shop = go.AddComponent<Shop>();
 		shop.beam = go.AddComponent<LineRenderer>();
-		shop.scaleActiveTurretUpgradeCurve = shop.shopShortcutShowCurve = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
+		shop.scaleActiveTurretUpgradeCurve = AnimationCurve.Linear(0f, 1f, 0.5f, 1f);
+		// The shortcut bar slides up into view (offset 1 is hidden) once the shop is at hand.
+		shop.shopShortcutShowCurve = AnimationCurve.Linear(0f, 1f, 0.5f, 0f);
+		shop.purchaseSound = shop.upgradeSound = shop.failSound = shop.shopOpenSound = shop.shopCloseSound = shop.shopCategoryMoveSound = shop.shopProductMoveSound = new AudioClip("shop sound", 0.2f);
 		Shop.Purchaseable[] products = new Shop.Purchaseable[turrets.Length];
 		for (int i = 0; i < turrets.Length; i++)
 			products[i] = new Shop.Purchaseable { name = turrets[i].name, purchaseType = global::Shop.PurchaseType.TURRET, turret = turrets[i], purchaseRequirements = new string[0] };
@@ -518,6 +545,9 @@ public class LevelScene
 		p.armPosition = Make("Arm Position", go.transform).transform;
 		p.repairArmPrefab = Arm("Repair Arm");
 		p.upgradeArmPrefab = Arm("Upgrade Arm");
+		GameObject scoop = Make("Scoop", go.transform);
+		Box(scoop, new Vector3(1.5f, 1f, 1.5f), true);
+		scoop.AddComponent<PickupScoop>();
 		p.deployables = Make("Deployables", go.transform).AddComponent<DeployableCollector>();
 		p.deployables.maxDeployables = 0;
 		ThirdPersonControllerStrafe control = go.AddComponent<ThirdPersonControllerStrafe>();
