@@ -63,6 +63,7 @@ public class LevelScene
 		objects.pickupScoreSound.AddComponent<AudioSource>();
 		objects.scorePickupPrefab = Pickup("Score", global::Pickup.PickupType.SCORE).gameObject.AddComponent<ScorePickup>();
 		objects.scorePickupPrefab.text = Make("Text", objects.scorePickupPrefab.transform).AddComponent<TextMesh>();
+		objects.shuttleCollectStrawberrySound = Effect("Sell Sound");
 		objects.pickup3dSound = Effect("Pickup Sound");
 		objects.pickup3dSound.AddComponent<AudioSource>();
 		objects.turretConnectEffect = Effect("Connect");
@@ -87,6 +88,7 @@ public class LevelScene
 		Make("BlissManager").AddComponent<BlissManager>();
 		SoundManager sounds = Make("SoundManager").AddComponent<SoundManager>();
 		sounds.waveWarningSound = Effect("Wave Warning");
+		sounds.pickupFruitSound = sounds.plantSeedSound = sounds.dropSeed = sounds.grabSeed = sounds.sellFruitSound = new AudioClip("pickup sound", 0.2f);
 		objects.klaxon = Effect("Klaxon");
 		objects.klaxon.AddComponent<AudioSource>();
 		Make("PerformanceManager").AddComponent<PerformanceManager>();
@@ -426,6 +428,12 @@ public class LevelScene
 		Pickup pickup = go.AddComponent<Pickup>();
 		pickup.baseName = name;
 		pickup.pickupType = type;
+		// What a collector holds of it: the pickup's look, flying to a socket.
+		GameObject gfx = Make(name + " GFX");
+		PickupGFX look = gfx.AddComponent<PickupGFX>();
+		look.baseName = gfx.name;
+		look.type = type;
+		pickup.gfxPrefab = Engine.Prefab(gfx);
 		Engine.Prefab(go);
 		return pickup;
 	}
@@ -519,6 +527,8 @@ public class LevelScene
 		stats.maxHealth = 500f;
 		stats.damageWarningKlaxon = Make("Klaxon", go.transform).AddComponent<AudioSource>();
 		Shuttle s = go.AddComponent<Shuttle>();
+		s.fruitCollectionPoint = Make("Collection Point", go.transform).AddComponent<PickupCollectionPoint>();
+		s.fruitCollectionPoint.beamOrigin = s.fruitCollectionPoint.transform;
 		return s;
 	}
 
@@ -534,7 +544,7 @@ public class LevelScene
 		go.AddComponent<SoundController>();
 		go.AddComponent<AnimationQueue>();
 		PickupCollector fruit = go.AddComponent<PickupCollector>();
-		fruit.fruitSockets = new Transform[] { Make("Socket", go.transform).transform };
+		fruit.fruitSockets = new Transform[] { Make("Socket 1", go.transform).transform, Make("Socket 2", go.transform).transform };
 		Player p = go.AddComponent<Player>();
 		p.isEnemy = false;
 		p.revivable = true;
@@ -545,9 +555,16 @@ public class LevelScene
 		p.armPosition = Make("Arm Position", go.transform).transform;
 		p.repairArmPrefab = Arm("Repair Arm");
 		p.upgradeArmPrefab = Arm("Upgrade Arm");
-		GameObject scoop = Make("Scoop", go.transform);
-		Box(scoop, new Vector3(1.5f, 1f, 1.5f), true);
-		scoop.AddComponent<PickupScoop>();
+		SeedCollector seeds = go.AddComponent<SeedCollector>();
+		seeds.maxSeedStored = 2;
+		seeds.seedSockets = new Transform[] { Make("Seed Socket 1", go.transform).transform, Make("Seed Socket 2", go.transform).transform };
+		foreach (string kind in new string[] { "Pickup Scoop", "Seed Scoop" })
+		{
+			GameObject scoop = Make(kind, go.transform);
+			Box(scoop, new Vector3(1.5f, 1f, 1.5f), true);
+			if (kind == "Pickup Scoop") scoop.AddComponent<PickupScoop>();
+			else scoop.AddComponent<SeedScoop>();
+		}
 		p.deployables = Make("Deployables", go.transform).AddComponent<DeployableCollector>();
 		p.deployables.maxDeployables = 0;
 		ThirdPersonControllerStrafe control = go.AddComponent<ThirdPersonControllerStrafe>();

@@ -1,0 +1,78 @@
+// Job 10, pickups, resources and farming: the player's scoops take strawberries into the bag (one too many for it
+// is left on the ground) and a seed; the seed is planted in a field, the plant grows and drops fruit; the bag's
+// fruit is sold at the shuttle for gold.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class PickupTests : EngineTest
+{
+	static Field Field(Vector3 at, GameObject plant)
+	{
+		GameObject go = Make("Field", null);
+		go.transform.position = at;
+		Field field = go.AddComponent<Field>();
+		field.plantable = new GameObject[] { plant };
+		field.goodBlissGeom = Make("Good", go.transform);
+		field.badBlissGeom = Make("Bad", go.transform);
+		return field;
+	}
+
+	static PlantSeedMaker Bush()
+	{
+		GameObject go = Make("Berry Bush", null);
+		go.AddComponent<AudioSource>();
+		go.AddComponent<SoundController>();
+		PlantSeedMaker bush = go.AddComponent<PlantSeedMaker>();
+		bush.growthDuration = 2f;
+		bush.seedGrowTime = 2f;
+		foreach (string part in new string[] { "growing", "grown", "matureGeometry", "badBlissGeometry", "frozenGeom" })
+			typeof(PlantSeedMaker).GetField(part).SetValue(bush, Make(part, go.transform));
+		bush.grownColliders = LevelScene.Box(Make("Stem", go.transform), Vector3.one);
+		Engine.Prefab(go);
+		return bush;
+	}
+
+	[Fact]
+	public void ThePlayerBagsFruitAndASeedPlantsItWatchesItGrowAndSellsTheFruit()
+	{
+		Pickup berry = LevelScene.Pickup("Strawberry", Pickup.PickupType.STRAWBERRY), seed = LevelScene.Pickup("Seed", Pickup.PickupType.SEED);
+		berry.goldValue = 20;
+		seed.gameObject.layer = LevelScene.Layer("SEED");
+		Pickup[] berries = new Pickup[3];
+		Field field = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			s.Shop();
+			ObjectManager.instance.fruitPrefab = berry;
+			for (int i = 0; i < 3; i++) berries[i] = (Pickup)Object.Instantiate(berry, new Vector3(0.3f * i, 0.3f, 10f), Quaternion.identity);
+			Object.Instantiate(seed, new Vector3(-0.3f, 0.3f, 10f), Quaternion.identity);
+			field = Field(new Vector3(2.5f, 0f, 10f), Bush().gameObject);
+		});
+		Player player = scene.player;
+		player.transform.position = new Vector3(0f, 1f, 10f);
+
+		// The bag holds two: the third strawberry is left where it lies.
+		Assert.True(Engine.RunUntil(() => player.fruit.fruitStored == 2 && player.seeds.seedStored == 1, 200));
+		Engine.RunFor(1f);
+		Assert.Equal(2, player.fruit.fruitStored);
+		Assert.Single(berries, b => b.gameObject.activeInHierarchy);
+
+		LevelScene.Press("Plant");
+		Assert.True(Engine.RunUntil(() => field.plant != null, 200));
+		Assert.Equal(0, player.seeds.seedStored);
+		PlantSeedMaker bush = (PlantSeedMaker)field.plant;
+		Assert.False(bush.mature);
+		float small = bush.transform.localScale.x;
+		Assert.True(Engine.RunUntil(() => bush.mature, 200));
+		Assert.True(bush.transform.localScale.x > small);
+		Assert.True(Engine.RunUntil(() => bush.totalFruitProduced == 1, 200));
+
+		// Back at the shuttle the bag's fruit is beamed up and paid for.
+		int gold = scene.level.gold;
+		player.transform.position = new Vector3(0f, 1f, -4f);
+		Assert.True(Engine.RunUntil(() => scene.level.gold == gold + 40, 300));
+		Assert.Equal(0, player.fruit.fruitStored);
+		Assert.Empty(Engine.exceptions);
+	}
+}
