@@ -42,16 +42,22 @@ public class LevelScene
 		});
 		Application.LoadLevel(levelName);
 		Engine.RunUntil(() => Application.loadedLevelName == levelName, 10);
+		FinishIntro();
+		return scene;
+	}
+
+	/// <summary>What the level's start script does at its end: the players wake, and it tells the listeners.</summary>
+	public static void FinishIntro()
+	{
 		Engine.Step();
-		// The end of the level's start script: the players wake and it tells the listeners it has finished.
 		foreach (Player p in Player.players) p.thirdPerson.Wakeup();
 		GameEventManager.instance.OnLevelStartScriptFinished();
-		return scene;
 	}
 
 	void Build()
 	{
-		UnityEngine.Object.Instantiate(UI());
+		// The UI root outlives a level load (NNManager keeps it); a reload finds it there.
+		if (!NNManager.instance) UnityEngine.Object.Instantiate(UI());
 		ObjectManager objects = Make("ObjectManager").AddComponent<ObjectManager>();
 		objects.prefabSkin = new GUISkin();
 		objects.prefabSkin.font = new Font("Body 16");
@@ -84,7 +90,10 @@ public class LevelScene
 			new Research { name = "laser", treeName = "laser", freeResearchGivenAtStart = true, additionalRequirements = new string[0] },
 			new Research { name = "laser mk2", parent = "laser", cost = 10, freeResearchGivenAtStart = true, additionalRequirements = new string[0] } };
 		// The campaign map turned itself off when it loaded the level.
-		Make("CampaignMap").AddComponent<CampaignMap>().enabled = false;
+		CampaignMap map = Make("CampaignMap").AddComponent<CampaignMap>();
+		map.enabled = false;
+		map.levels = new CampaignMap.LevelPin[] { new CampaignMap.LevelPin { name = "Test Level", levelName = levelName,
+			researchToFind = new string[0], nodulesToHeal = new string[0], speciesInLevel = new string[0], speciesInChallenge = new string[0], speciesInNightmare = new string[0] } };
 		Make("BlissManager").AddComponent<BlissManager>();
 		SoundManager sounds = Make("SoundManager").AddComponent<SoundManager>();
 		sounds.waveWarningSound = Effect("Wave Warning");
@@ -199,6 +208,12 @@ public class LevelScene
 		snapshot.showModes = new List<NNMODE>();
 		snapshot.root = Make("Snapshot", snapshot.transform);
 
+		NNDialogue dialogue = Make("NNDialogue", root.transform).AddComponent<NNDialogue>();
+		dialogue.blurer = Make("Blur", dialogue.transform);
+
+		NNFadeToColor fade = Make("NNFadeToColor", root.transform).AddComponent<NNFadeToColor>();
+		fade.tweener = Make("Fade", fade.transform).AddComponent<UIButtonColor>();
+
 		NNAfterGame after = Make("NNAfterGame", root.transform).AddComponent<NNAfterGame>();
 		after.showModes = new List<NNMODE> { NNMODE.INGAME_AFTERGAME };
 		after.childToHide = Make("After Game Panel", after.transform);
@@ -222,6 +237,7 @@ public class LevelScene
 		for (int i = 0; i < 3; i++)
 		{
 			after.stars[i] = Banner("Star " + i, panel).animation;
+			after.stars[i].playAutomatically = false;
 			after.starScoreThresholdsLabel[i] = Make("Star Threshold " + i, panel).AddComponent<UILabel>();
 		}
 		after.scoreSound = Effect("Score Sound");
@@ -525,6 +541,8 @@ public class LevelScene
 		ShuttleStats stats = go.AddComponent<ShuttleStats>();
 		stats.isEnemy = false;
 		stats.maxHealth = 500f;
+		// A shot-down shuttle stays where it is: its scripts keep running to end the level.
+		stats.noDestroy = true;
 		stats.damageWarningKlaxon = Make("Klaxon", go.transform).AddComponent<AudioSource>();
 		Shuttle s = go.AddComponent<Shuttle>();
 		s.fruitCollectionPoint = Make("Collection Point", go.transform).AddComponent<PickupCollectionPoint>();

@@ -1,0 +1,111 @@
+// Jobs 12 and 13, win, lose, after-game and missions: the shuttle shot down ends the level in defeat, and so does
+// the player's death after a retry; the level's required missions completing bring the victory, the after-game
+// score and stars, and the score and completion saved.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class LevelEndTests : EngineTest
+{
+	static void AssertDefeat(LevelScene scene)
+	{
+		Assert.True(Engine.RunUntil(() => NNManager.instance.mode == NNMODE.INGAME_AFTERGAME, 300));
+		Assert.True(scene.level.failed);
+		Assert.False(NNAfterGame.instance.win);
+		Assert.True(NNAfterGame.instance.LosePanel.activeSelf && !NNAfterGame.instance.WinPanel.activeSelf);
+		Assert.False(LevelManager.instance.lastLevelWin);
+	}
+
+	[Fact]
+	public void TheShuttleShotDownEndsTheLevelAndAfterARetryThePlayersDeathDoesToo()
+	{
+		AISoldier brute = LevelScene.Monster("Brute", 500f, 100);
+		int loads = 0;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			// The first time one comes at the shuttle, after the retry one at the player.
+			Vector3 at = loads++ == 0 ? new Vector3(5f, 0f, -12f) : new Vector3(2f, 0f, -4f);
+			Object.Instantiate(brute, at, Quaternion.Euler(0f, -90f, 0f));
+		});
+
+		Assert.True(Engine.RunUntil(() => scene.shuttle.stats.dead, 1000));
+		Assert.False(scene.player.dead);
+		AssertDefeat(scene);
+
+		NNAfterGame.instance.SendMessage("OnClickRetry");
+		Assert.True(Engine.RunUntil(() => loads == 2 && NNManager.instance.mode == NNMODE.INGAME_INTRO, 500));
+		LevelScene.FinishIntro();
+		Assert.False(scene.level.failed);
+
+		Assert.True(Engine.RunUntil(() => scene.player.dead, 1000));
+		Assert.False(scene.shuttle.stats.dead);
+		AssertDefeat(scene);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static T Mission<T>(string name, bool mustComplete) where T : Mission
+	{
+		T mission = Make(name, null).AddComponent<T>();
+		mission.friendlyName = mission.internalName = name;
+		mission.mustComplete = mustComplete;
+		mission.hideOnStart = false;
+		return mission;
+	}
+
+	[Fact]
+	public void TheRequiredMissionsDoneWinTheLevelWithItsScoreAndStarsSaved()
+	{
+		TurretAI laser = LevelScene.Turret("Laser", 200, 25);
+		AISoldier soldier = LevelScene.Monster("Soldier", 50f, 5);
+		MissionDestroy destroy = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			CampaignMap.instance.levels[0].starScoreThresholds = new int[] { 1, 3, 5 };
+			s.shuttle.GetComponent<ShuttleStats>().startingHealthPercentage = 96;
+			TurretBase stand = LevelScene.Base(new Vector3(2f, 0f, -4f));
+			TurretAI turret = (TurretAI)Object.Instantiate(laser, stand.transform.position, Quaternion.identity);
+			turret.turretBase = stand;
+			destroy = Mission<MissionDestroy>("destroy the soldiers", true);
+			for (int i = 0; i < 2; i++)
+				destroy.toDestroy.Add((AISoldier)Object.Instantiate(soldier, new Vector3(2f * i, 0f, 12f + 3f * i), Quaternion.Euler(0f, 180f, 0f)));
+			MissionRepaired repaired = Mission<MissionRepaired>("repair the shuttle", true);
+			repaired.stats = s.shuttle.GetComponent<ShuttleStats>();
+			// An optional mission nobody does does not hold the win back.
+			MissionEnterRegion beacon = Mission<MissionEnterRegion>("reach the beacon", false);
+			LevelScene.Box(beacon.gameObject, Vector3.one, true).transform.position = new Vector3(40f, 0f, 40f);
+		});
+		Level level = scene.level;
+
+		// Each kill drops a score pickup, which the player goes over to collect.
+		Assert.True(Engine.RunUntil(() => level.GetWaveEnemiesKilled() == 2, 2000));
+		foreach (Pickup p in Object.FindObjectsOfType(typeof(Pickup)).Cast<Pickup>().Where(p => p.isScore).ToArray())
+		{
+			scene.player.transform.position = p.transform.position;
+			Engine.RunFor(0.2f);
+		}
+		Assert.Equal(2, level.score);
+		// Then up to the shuttle, which the player's arm mends.
+		scene.player.transform.position = new Vector3(0f, 1f, -6.5f);
+
+		Assert.True(Engine.RunUntil(() => level.victoryAchieved, 1000));
+		Assert.True(destroy.completed);
+		Assert.True(Engine.RunUntil(() => NNManager.instance.mode == NNMODE.INGAME_AFTERGAME, 1500));
+		Assert.True(NNAfterGame.instance.win && NNAfterGame.instance.WinPanel.activeSelf);
+		Assert.True(LevelManager.instance.lastLevelWin && LevelManager.instance.lastLevelFirstTimeCompleted);
+
+		// The score counts up on the after-game screen and lights one star of the three (2 passes 1, not 3).
+		Animation[] stars = NNAfterGame.instance.stars;
+		bool[] lit = new bool[3];
+		Assert.True(Engine.RunUntil(() =>
+		{
+			for (int i = 0; i < 3; i++) lit[i] |= stars[i].isPlaying;
+			return NNAfterGame.instance.levelScoreLabel.text == "2";
+		}, 800));
+		Engine.Step();
+		Assert.Equal(new[] { true, false, false }, lit.Select((l, i) => l || stars[i].isPlaying));
+		Assert.True(LevelManager.IsLevelCompleted(LevelScene.levelName));
+		Assert.Equal(2, LevelManager.GetLevelScore(LevelScene.levelName));
+		Assert.Equal(1, CampaignMap.instance.GetLevelStars(CampaignMap.instance.levels[0], LevelSpecifics.LevelType.NORMAL));
+		Assert.Empty(Engine.exceptions);
+	}
+}
