@@ -16,14 +16,6 @@ namespace UnityEngine
 			set { if (go != null) go.name = value; else base.name = value; }
 		}
 
-		public string tag
-		{
-			get { return go.tag; }
-			set { go.tag = value; }
-		}
-
-		public bool CompareTag(string t) { return go.CompareTag(t); }
-
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
 		public T GetComponent<T>() { return go.GetComponent<T>(); }
 		public T[] GetComponents<T>()
@@ -45,7 +37,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, object parameter) { go.BroadcastMessage(methodName, parameter); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { go.BroadcastMessage(methodName, parameter, options); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { go.BroadcastMessage(methodName, options); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { go.SendMessageUpwards(methodName, value, options); }
 
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }

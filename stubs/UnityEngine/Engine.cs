@@ -227,20 +227,6 @@ namespace UnityEngine
 			return typed;
 		}
 
-		internal static GameObject FindGameObject(string path)
-		{
-			string[] parts = path.TrimStart('/').Split(new char[] { '/' }, 2);
-			foreach (GameObject go in liveObjects)
-			{
-				if (go.destroyed || !go.activeInHierarchy || go.name != parts[0] || IsAsset(go)) continue;
-				if (parts.Length == 1) return go;
-				if (go.transform.parentTransform != null) continue;
-				Transform t = go.transform.Find(parts[1]);
-				if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-			}
-			return null;
-		}
-
 		// ---------------------------------------------------------------- messages
 
 		static Dictionary<string, MethodInfo[]> methodCache = new Dictionary<string, MethodInfo[]>();
@@ -335,7 +321,7 @@ namespace UnityEngine
 			foreach (Component c in go.components.ToArray())
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
-				if (mb == null || mb.destroyed) continue;
+				if (mb == null || mb.destroyed || !go.activeInHierarchy || IsAsset(go)) continue;
 				MethodInfo m = Pick(Methods(mb.GetType(), methodName), args);
 				if (m == null) continue;
 				any = true;

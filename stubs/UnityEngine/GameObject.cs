@@ -101,41 +101,17 @@ namespace UnityEngine
 				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+		public static GameObject FindWithTag(string tag)
 		{
-			bool any = false;
-			for (Transform t = transform; t != null; t = t.parentTransform)
-				any |= Engine.Send(t.gameObject, methodName, value, true, SendMessageOptions.DontRequireReceiver);
-			if (!any && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public static GameObject Find(string name) { return Engine.FindGameObject(name); }
-
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
 			foreach (GameObject g in Engine.liveObjects)
-				if (g.ownTag == tag && g.activeInHierarchy && Engine.InScene(g)) found.Add(g);
-			return found.ToArray();
+				if (g.ownTag == tag && g.activeInHierarchy && Engine.InScene(g)) return g;
+			return null;
 		}
 
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 	}
 }

@@ -41,8 +41,5 @@ namespace UnityEngine
 
 		public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.method == methodName); }
 
-		public bool IsInvoking(string methodName) { return invokes.Exists(i => i.method == methodName); }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

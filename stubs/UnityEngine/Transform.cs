@@ -76,7 +76,7 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform newParent, bool worldPositionStays)
+		void SetParent(Transform newParent, bool worldPositionStays)
 		{
 			if (newParent == this) return;
 			Vector3 pos = position;
@@ -159,11 +159,8 @@ namespace UnityEngine
 
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-		public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS(position, rotation, lossyScale); } }
-
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
+		public Matrix4x4 worldToLocalMatrix { get { return Matrix4x4.TRS(position, rotation, lossyScale).inverse; } }
 
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 
@@ -197,12 +194,6 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
 
 		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 
@@ -218,10 +209,6 @@ namespace UnityEngine
 			position += relativeTo == null ? translation : relativeTo.TransformDirection(translation);
 		}
 
-		public void DetachChildren()
-		{
-			foreach (Transform c in children.ToArray()) c.parent = null;
-		}
 
 		internal T GetComponentInChildren<T>()
 		{
