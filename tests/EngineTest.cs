@@ -1,5 +1,6 @@
 // The tests' shared start: each test begins on a fresh engine stand-in, with PlayerPrefs in a folder of its own,
-// Photon disconnected and the language reset; the tests run one at a time because the engine is static.
+// XPlayerPrefs emptied (its Steam provider keeps them in memory), Photon disconnected and the language reset; the
+// tests run one at a time because the engine is static.
 using System;
 using System.IO;
 using UnityEngine;
@@ -18,6 +19,7 @@ public abstract class EngineTest : IDisposable
 		Engine.Reset();
 		PlayerPrefs.UseFolder(folder);
 		PlayerPrefs.DeleteAll();
+		XPlayerPrefs.DeleteAll();
 	}
 
 	public virtual void Dispose()
