@@ -101,6 +101,7 @@ namespace UnityEngine
 			loadedLevelName = "";
 			Time.Reset();
 			Physics.Reset();
+			Screen.SetResolution(1280, 720, false);
 			Input.Reset();
 			GUI.EndFrame();
 		}
