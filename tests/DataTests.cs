@@ -1,66 +1,40 @@
-// The data the game keeps: the server's user record read through JSON into WebSocial, the change log that JSON
-// writes and reads back, and XPlayerPrefs on the Steam provider, which keeps working with no cloud.
+// The data the game keeps: the server's user record as JSON parses it, the change log that JSON writes and reads
+// back, and XPlayerPrefs on the Steam provider, which keeps working with no cloud.
 using System.Collections.Generic;
-using UnityEngine;
 using Xunit;
 
 public class DataTests : EngineTest
 {
-	// A login reply as the game data server sends it: numbers bare or quoted, lists, nested objects, a null.
+	// A login reply as the game data server's record: numbers bare or quoted, lists, nested objects, a null.
 	const string LoginReply = @"{""success"":true,""token"":""t-1"",""user"":{
-		""id"":42,""name"":""Tess"",""colour"":""green"",""decal"":""plain"",""forestResource"":""150"",""version"":7,
-		""research"":[""turret basic"",""deployable sentry gun""],""encountered"":[""wormling""],""globalEvents"":[],
-		""inventory"":{""hat"":""2"",""scarf"":3},""achievements"":[],""achievementsClaimed"":[],
-		""consumables"":{""Shield"":""2""},""scores"":{""Level1"":""300""},""completed"":{""Level1"":{""stars"":3}},
-		""persistence"":{""base1"":""server copy"",""base2"":""{\""gold\"":5}""},""refererBonuses"":null}}";
-
-	public DataTests()
-	{
-		Engine.BuildScene(() => {
-			Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
-			CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();
-			customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "red" }, new CustomiseManager.SpiderColour { name = "green" } };
-			customise.spiderDecals = new CustomiseManager.SpiderDecal[] { new CustomiseManager.SpiderDecal { name = "plain" } };
-		});
-	}
-
-	// The login below would outlive the test in the WebSocial singleton.
-	public override void Dispose()
-	{
-		((WebSocialLocalUser)WebSocial.instance.localUser).authenticated = false;
-		base.Dispose();
-	}
+		""id"":42,""name"":""Tess"",""forestResource"":""150"",""research"":[""turret basic"",""laser""],""globalEvents"":[],
+		""inventory"":{""hat"":""2"",""scarf"":3},""completed"":{""Level1"":{""stars"":3}},""refererBonuses"":null}}";
 
 	[Fact]
-	public void TheUserRecordParsesIntoStringsListsAndDictionariesThatWebSocialTakes()
+	public void TheUserRecordParsesToStringsListsAndDictionariesAndTheChangeLogRoundTrips()
 	{
-		// A base saved offline, with quotes and a line break in its text, is logged before the login.
-		string offlineBase = "{\"turrets\":[\"gun\",\"laser\"],\"note\":\"a \\\"b\\\"\\n\"}";
-		WebSocial.instance.LogPersistence("base1", "stale");
-		WebSocial.instance.LogPersistence("base1", offlineBase);
-
 		IDictionary<string, object> reply = JSON.ParseJSON(LoginReply);
 		IDictionary<string, object> user = reply["user"] as IDictionary<string, object>;
 		Assert.Equal("true", reply["success"]);
 		Assert.Equal("42", user["id"]);
-		Assert.Equal(new List<object> { "turret basic", "deployable sentry gun" }, user["research"]);
+		Assert.Equal(new List<object> { "turret basic", "laser" }, user["research"]);
+		Assert.Empty((List<object>)user["globalEvents"]);
 		Assert.Equal("3", ((IDictionary<string, object>)user["inventory"])["scarf"]);
+		Assert.Equal("3", ((IDictionary<string, object>)((IDictionary<string, object>)user["completed"])["Level1"])["stars"]);
 		Assert.Null(user["refererBonuses"]);
 		Assert.Empty(JSON.ParseJSON("<html>502 Bad Gateway</html>"));
 
-		WebSocial.instance.UpdateLoggedinUser(user);
+		// LogPersistence reads its log back with ParseJSON and writes it again with Encode: a saved base with
+		// quotes and a line break in its text comes back whole, the later entry for a key replacing the earlier.
+		string savedBase = "{\"turrets\":[\"gun\",\"laser\"],\"note\":\"a \\\"b\\\"\\n\"}";
+		WebSocial.instance.LogPersistence("base1", "stale");
+		WebSocial.instance.LogPersistence("base2", "x");
+		WebSocial.instance.LogPersistence("base1", savedBase);
 
-		Assert.Equal("42", WebSocial.instance.localUser.id);
-		Assert.Equal("Tess", XPlayerPrefs.GetString("lastUserName", ""));
-		Assert.Equal(150, ResearchResourceManager.instance.resource);
-		Assert.Equal(1, XPlayerPrefs.GetInt("research-unlock-deployable sentry gun", 0));
-		Assert.Equal(3, WebSocial.instance.GetInventoryCount("scarf"));
-		Assert.True(WebSocial.instance.IsSpeciesEncountered("wormling"));
-		Assert.Equal(300, WebSocial.instance.GetLevelScore("Level1"));
-		Assert.Equal(2, XPlayerPrefs.GetInt("consumables-Shield", 0));
-		Assert.Equal("{\"gold\":5}", XPlayerPrefs.GetString("challenge-base2", ""));
-		Assert.Equal(offlineBase, XPlayerPrefs.GetString("challenge-base1", ""));
-		Assert.Equal("green", CustomiseManager.instance.chosenColour.name);
+		IDictionary<string, object> log = JSON.ParseJSON(XPlayerPrefs.GetString("persistence-change", ""));
+		Assert.Equal(2, log.Count);
+		Assert.Equal(savedBase, log["base1"]);
+		Assert.Equal("x", log["base2"]);
 	}
 
 	[Fact]

@@ -1,0 +1,42 @@
+// The title menu: NNTitle's buttons, wired by UIButtonMessage as the title prefab wires them, reach IntroScene.OnClick.
+using UnityEngine;
+using Xunit;
+
+public class TitleTests : EngineTest
+{
+	static GameObject Button(string name, string functionName)
+	{
+		GameObject go = Make(name, NNTitle.instance.root.transform);
+		UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+		message.target = NNTitle.instance.gameObject;
+		message.functionName = functionName;
+		return go;
+	}
+
+	[Fact]
+	public void TitleButtonsReachIntroSceneAndTheSteamErrorStillEndsTheGame()
+	{
+		XPlayerPrefs.SetString("lastUserName", "Tess");
+		SetCameraFX.SetBlur(false); // a static that outlives the scenes
+		Engine.BuildScene(() => {
+			CoopTests.ChatUI();
+			Host.Boot.TitleScene();
+		});
+		Engine.Step();
+		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
+		// The refusal keeps the title hidden, and hidden buttons take no clicks; the panel is shown as it
+		// would be past the check. The check itself is left as it is and still ends the game below.
+		NNTitle.instance.Show();
+
+		Click(Button("Log out", "OnClickLogout"));
+		Click(Button("Log in", "OnClickLogin"));
+		Engine.RunFor(1f);
+
+		Assert.False(XPlayerPrefs.HasKey("lastUserName"));
+		Assert.True(SetCameraFX.blurEffect);
+		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
+		Assert.Empty(Engine.exceptions);
+		Engine.RunFor(10f);
+		Assert.True(Engine.quitRequested);
+	}
+}
