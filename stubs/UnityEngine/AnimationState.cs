@@ -46,8 +46,6 @@ namespace UnityEngine
 			set { stateName = value; }
 		}
 
-		public AnimationClip clip { get { return stateClip; } }
-
 		public float length { get { return stateClip != null ? stateClip.length : 0f; } }
 
 		public float time
@@ -72,18 +70,6 @@ namespace UnityEngine
 		{
 			get { Sync(); return length > 0f ? stateSpeed / length : 0f; }
 			set { Sync(); stateSpeed = value * length; }
-		}
-
-		public bool enabled
-		{
-			get { Sync(); return playing; }
-			set { Sync(); playing = value; }
-		}
-
-		public float weight
-		{
-			get { Sync(); return stateWeight; }
-			set { Sync(); stateWeight = value; }
 		}
 
 		public int layer

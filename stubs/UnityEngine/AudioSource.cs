@@ -63,7 +63,7 @@ namespace UnityEngine
 			}
 		}
 
-		public float time
+		internal float time
 		{
 			get
 			{

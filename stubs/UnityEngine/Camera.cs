@@ -32,7 +32,7 @@ namespace UnityEngine
 					if (c != null && c.enabled) return c;
 				}
 				foreach (Camera c in allCameras)
-					if (c.gameObject.CompareTag("MainCamera")) return c;
+					if (c.gameObject.tag == "MainCamera") return c;
 				return null;
 			}
 		}
@@ -104,7 +104,7 @@ namespace UnityEngine
 			return transform.position + transform.rotation * local;
 		}
 
-		public Vector3 WorldToViewportPoint(Vector3 position)
+		internal Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			Vector3 l = ToCameraSpace(position);
 			float halfH, halfW;
@@ -122,7 +122,7 @@ namespace UnityEngine
 			return new Vector3(0.5f + 0.5f * l.x / halfW, 0.5f + 0.5f * l.y / halfH, l.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
+		internal Vector3 ViewportToWorldPoint(Vector3 position)
 		{
 			float halfH = orthographic ? orthographicSize : position.z * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			float halfW = halfH * aspect;
@@ -147,13 +147,8 @@ namespace UnityEngine
 			return ViewportToScreenPoint(WorldToViewportPoint(position));
 		}
 
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
-		}
-
 		// A ray from the near plane through the point (perspective: away from the camera; orthographic: along forward).
-		public Ray ViewportPointToRay(Vector3 position)
+		internal Ray ViewportPointToRay(Vector3 position)
 		{
 			Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
 			Vector3 direction = orthographic ? transform.forward : (origin - transform.position).normalized;

@@ -39,8 +39,6 @@ namespace UnityEngine
 			set { ownTag = value ?? "Untagged"; }
 		}
 
-		public bool CompareTag(string t) { return ownTag == t; }
-
 		public bool activeSelf { get { return activeSelfFlag; } }
 
 		public bool activeInHierarchy

@@ -25,7 +25,6 @@ namespace UnityEngine
 		public float startLifetime = 5f;
 		public float startSize = 1f;
 		public float startSpeed = 5f;
-		public Color startColor = Color.white;
 		internal bool loop = true;
 		internal bool playOnAwake = true;
 
@@ -41,8 +40,6 @@ namespace UnityEngine
 				if (particleEnds[i] <= now) { particles.RemoveAt(i); particleEnds.RemoveAt(i); }
 			if (playing && !loop && now - playStart >= startDelay + duration + startLifetime) playing = false;
 		}
-
-		public bool isPlaying { get { Settle(); return playing; } }
 
 		internal int particleCount { get { Settle(); return particles.Count; } }
 
@@ -74,11 +71,6 @@ namespace UnityEngine
 			if (playOnAwake) Play(false);
 		}
 
-		public void Stop()
-		{
-			foreach (ParticleSystem ps in Systems(true)) ps.playing = false;
-		}
-
 		public void Clear()
 		{
 			foreach (ParticleSystem ps in Systems(true))
@@ -99,7 +91,7 @@ namespace UnityEngine
 				p.size = startSize;
 				p.lifetime = startLifetime;
 				p.startLifetime = startLifetime;
-				p.color = startColor;
+				p.color = Color.white;
 				particles.Add(p);
 				particleEnds.Add(Time.time + startLifetime);
 			}
