@@ -100,7 +100,6 @@ namespace UnityEngine
 			loadedLevel = 0;
 			loadedLevelName = "";
 			Time.Reset();
-			Screen.Reset();
 			Physics.Reset();
 			Screen.SetResolution(1280, 720, false);
 			Input.Reset();

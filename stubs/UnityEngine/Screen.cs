@@ -27,9 +27,6 @@ namespace UnityEngine
 
 		public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
 
-		/// <summary>Back to the default window, for a fresh engine.</summary>
-		internal static void Reset() { SetResolution(1280, 720, false, 60); }
-
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
 		{
 			Screen.width = width;
