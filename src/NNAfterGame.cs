@@ -297,7 +297,7 @@ public class NNAfterGame : NNPanel
             // thresholds; SetStarsScoreThresholds must run first.
             if (stars.Length > starShown + 1 && starScoreThresholds.Length > starShown + 1)
             {
-                if (s > starScoreThresholds[starShown + 1])
+                if (s >= starScoreThresholds[starShown + 1])
                 {
                     ++starShown;
                     // clang!
