@@ -60,7 +60,7 @@ public class LevelEndTests : EngineTest
 		MissionDestroy destroy = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
-			CampaignMap.instance.levels[0].starScoreThresholds = new int[] { 1, 3, 5 };
+			CampaignMap.instance.levels[0].starScoreThresholds = new int[] { 1, 2, 5 };
 			s.shuttle.GetComponent<ShuttleStats>().startingHealthPercentage = 96;
 			TurretBase stand = LevelScene.Base(new Vector3(2f, 0f, -4f));
 			TurretAI turret = (TurretAI)Object.Instantiate(laser, stand.transform.position, Quaternion.identity);
@@ -93,7 +93,8 @@ public class LevelEndTests : EngineTest
 		Assert.True(NNAfterGame.instance.win && NNAfterGame.instance.WinPanel.activeSelf);
 		Assert.True(LevelManager.instance.lastLevelWin && LevelManager.instance.lastLevelFirstTimeCompleted);
 
-		// The score counts up on the after-game screen and lights one star of the three (2 passes 1, not 3).
+		// The score counts up on the after-game screen and lights two stars of the three (2 reaches 1 and 2), as
+		// many as the campaign map gives for the saved score.
 		Animation[] stars = NNAfterGame.instance.stars;
 		bool[] lit = new bool[3];
 		Assert.True(Engine.RunUntil(() =>
@@ -102,10 +103,10 @@ public class LevelEndTests : EngineTest
 			return NNAfterGame.instance.levelScoreLabel.text == "2";
 		}, 800));
 		Engine.Step();
-		Assert.Equal(new[] { true, false, false }, lit.Select((l, i) => l || stars[i].isPlaying));
+		Assert.Equal(new[] { true, true, false }, lit.Select((l, i) => l || stars[i].isPlaying));
 		Assert.True(LevelManager.IsLevelCompleted(LevelScene.levelName));
 		Assert.Equal(2, LevelManager.GetLevelScore(LevelScene.levelName));
-		Assert.Equal(1, CampaignMap.instance.GetLevelStars(CampaignMap.instance.levels[0], LevelSpecifics.LevelType.NORMAL));
+		Assert.Equal(2, CampaignMap.instance.GetLevelStars(CampaignMap.instance.levels[0], LevelSpecifics.LevelType.NORMAL));
 		Assert.Empty(Engine.exceptions);
 	}
 }
