@@ -118,12 +118,11 @@ public class LevelScene
 		camera.AddComponent<ExplosionShake>();
 		Make("CameraShakeManager").AddComponent<CameraShakeManager>();
 		camera.AddComponent<MouseOrbitAndZoomCamera>();
-		LevelManager levels = Make("LevelManager").AddComponent<LevelManager>();
+		Make("LevelManager").AddComponent<LevelManager>();
 		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
 		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
 		gui.incomingWaveBG = gui.goldIcon = gui.resourceBGIcon = new Texture2D(48, 48);
 		gui.incomingWaveTicks = new Texture[] { new Texture2D(48, 48) };
-
 
 		shuttle = BuildShuttle();
 		player = BuildPlayer();
@@ -291,7 +290,7 @@ public class LevelScene
 		return Engine.Prefab(Make(name));
 	}
 
-	/// <summary>An animation holding blank clips of these names (and lengths, one second when not given).</summary>
+	/// <summary>An animation holding blank one-second clips of these names.</summary>
 	public static Animation Anim(GameObject go, params string[] clips)
 	{
 		Animation anim = go.AddComponent<Animation>();
@@ -333,7 +332,7 @@ public class LevelScene
 		return ai;
 	}
 
-	/// <summary>The level's wave generator: one spawn point 20 units ahead of the shuttle; each wave is the list of
+	/// <summary>The level's wave generator: one spawn point 14 units ahead of the player; each wave is the list of
 	/// monster prefabs it spawns, in order, half a second apart, with delay seconds before the next wave.</summary>
 	public WaveGenerator Waves(float delay, params GameObject[][] waves)
 	{
@@ -353,7 +352,7 @@ public class LevelScene
 		return generator;
 	}
 
-	/// <summary>An endless generator with one spawn point 10 units ahead: it buys each wave from the troops by
+	/// <summary>An endless generator with one spawn point 14 units ahead of the player: it buys each wave from the troops by
 	/// points (a cost and the monsters of each troop); the static waves are fixed waves at those numbers.</summary>
 	public EndlessWaveGenerator EndlessWaves(float delay, EndlessWaveGenerator.Troop[] troops, params EndlessWaveGenerator.WaveEvent[] staticWaves)
 	{
