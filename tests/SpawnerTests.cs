@@ -1,0 +1,96 @@
+// Job 5, the other spawners: a nest breeds its monsters in order through spawn bubbles up to its limit and
+// breeds again when one dies; the arena's stage breaks a monster tube open, which lets its creatures out;
+// a cocoon in a wave drops to the ground and hatches its monster.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SpawnerTests : EngineTest
+{
+	static MonsterTube Tube(string name, Vector3 at, AISoldier creature)
+	{
+		GameObject go = Make(name, null);
+		go.transform.position = at;
+		go.layer = LevelScene.EnemyLayer;
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		LevelScene.Box(go, new Vector3(1f, 2f, 1f));
+		MonsterTube tube = go.AddComponent<MonsterTube>();
+		tube.baseName = name;
+		tube.damageStages = new GameObject[] { Make("Whole", go.transform), Make("Cracked", go.transform), Make("Broken", go.transform) };
+		tube.hideOnBreak = new GameObject[] { Make("Glass", go.transform) };
+		tube.spawnMe = creature;
+		tube.spawnPoint = Make("Spawn Point", go.transform).transform;
+		tube.spawnPoint.position = at + new Vector3(0f, 2f, 1f);
+		tube.numberOfSpawns = 2;
+		return tube;
+	}
+
+	static Cocoon CocoonOf(AISoldier monster)
+	{
+		GameObject go = Make("Cocoon", null);
+		go.layer = LevelScene.EnemyLayer;
+		go.AddComponent<Rigidbody>();
+		LevelScene.Box(go, new Vector3(0.5f, 0.5f, 0.5f));
+		DestructibleProp shell = go.AddComponent<DestructibleProp>();
+		shell.baseName = "Cocoon";
+		Cocoon cocoon = go.AddComponent<Cocoon>();
+		cocoon.baseName = "Cocoon";
+		cocoon.monster = monster.gameObject;
+		cocoon.hatchTime = 1f;
+		Engine.Prefab(go);
+		return cocoon;
+	}
+
+	static string[] Alive(string prefix)
+	{
+		return AI.allAI.Where(ai => ai && ai.baseName.StartsWith(prefix)).OrderBy(ai => ai.creationTime).Select(ai => ai.baseName).ToArray();
+	}
+
+	[Fact]
+	public void ANestBreedsInOrderToItsLimitATubeBreaksOpenAndACocoonHatches()
+	{
+		AISoldier a = LevelScene.Monster("Nest Grub A", 50f, 0), b = LevelScene.Monster("Nest Grub B", 50f, 0);
+		AISoldier soldier = LevelScene.Monster("Tube Soldier", 50f, 0), hatchling = LevelScene.Monster("Hatchling", 50f, 0);
+		MonsterGenerator nest = null;
+		MonsterTube soldiers = null, spare = null;
+		LevelScene.Load(s =>
+		{
+			nest = Make("Nest", null).AddComponent<MonsterGenerator>();
+			nest.transform.position = new Vector3(20f, 0f, 20f);
+			nest.monsters = new GameObject[] { a.gameObject, b.gameObject };
+			nest.timeBetweenBirth = 2.5f;
+			nest.waitForAnimationTilSpawn = 0.5f;
+			nest.spawnLimit = 3;
+			nest.spawnBubblePrefab = LevelScene.Bubble();
+			soldiers = Tube("Monster Tube With Soldier", new Vector3(-20f, 0f, 20f), soldier);
+			spare = Tube("Monster Tube With Grub", new Vector3(-24f, 0f, 20f), a);
+			Stage4Challenge stage = Make("Stage", null).AddComponent<Stage4Challenge>();
+			stage.shockWaveEffect = LevelScene.Effect("Shock Wave");
+			stage.shockwaveTransform = soldiers.transform;
+			s.Waves(2f, new[] { CocoonOf(hatchling).gameObject });
+		});
+
+		// The nest fills to its limit, its monsters bred in the order listed.
+		Assert.True(Engine.RunUntil(() => Alive("Nest").Length == 3, 1000));
+		Engine.RunFor(3f);
+		Assert.Equal(new[] { "Nest Grub A", "Nest Grub B", "Nest Grub A" }, Alive("Nest"));
+
+		// The wave's cocoon fell and hatched.
+		Assert.Single(Alive("Hatchling"));
+
+		// One dies: the nest breeds the next in its list.
+		AI first = AI.allAI.Where(ai => ai && ai.baseName.StartsWith("Nest")).OrderBy(ai => ai.creationTime).First();
+		first.Damage(null, 100f, Damageable.DamageType.PHYSICAL);
+		Assert.True(Engine.RunUntil(() => Alive("Nest").Length == 3 && Alive("Nest").Last() == "Nest Grub B", 1000));
+
+		// Twenty seconds in, the stage breaks the soldier tube open; the other stays whole.
+		Assert.True(Engine.RunUntil(() => soldiers.dead, 1500));
+		Assert.True(Engine.RunUntil(() => Alive("Tube Soldier").Length == 2, 500));
+		// They drop out of the tube and wake once on the ground.
+		Assert.True(Engine.RunUntil(() => AI.allAI.Count(ai => ai && ai.baseName == "Tube Soldier" && ai.enabled && !ai.GetComponent<Birth>()) == 2, 500));
+		Assert.True(soldiers.damageStages[2].activeSelf && !soldiers.damageStages[0].activeSelf && !soldiers.hideOnBreak[0].activeSelf);
+		Assert.False(spare.dead);
+		Assert.True(spare.damageStages[0].activeSelf && spare.hideOnBreak[0].activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+}
