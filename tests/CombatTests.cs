@@ -1,5 +1,8 @@
 // Job 6, monster AI and attacks: a monster placed in the level picks the nearest target in front of it, walks up
-// to it and hits it with its melee swing.
+// to it and hits it with its melee swing; a thief eats a seed and becomes the monster it feeds, a corruptor turns
+// a field's bush into its corrupted kind.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -27,6 +30,60 @@ public class CombatTests : EngineTest
 		Engine.RunFor(3f);
 		Assert.True(scene.player.health <= 70f);
 		Assert.Equal(0f, scene.player.health % 10f);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AThiefEatsASeedAndMutatesAndACorruptorCorruptsABush()
+	{
+		AISoldier mutant = LevelScene.Monster("Mutant", 80f, 0);
+		Pickup seed = LevelScene.Pickup("Seed", Pickup.PickupType.SEED);
+		seed.gameObject.layer = LevelScene.Layer("SEED");
+		PlantSeedMaker bush = LevelScene.Bush("Berry Bush"), rotten = LevelScene.Bush("Corrupted Bush");
+		rotten.corrupted = true;
+		bush.grownColliders.gameObject.layer = rotten.grownColliders.gameObject.layer = LevelScene.FriendLayer;
+
+		GameObject thiefBody = LevelScene.Body("Thief", "eat", "bloat");
+		SeedCollector crop = thiefBody.AddComponent<SeedCollector>();
+		crop.maxSeedStored = 1;
+		crop.seedSockets = new Transform[] { Make("Crop", thiefBody.transform).transform };
+		AIThief thief = thiefBody.AddComponent<AIThief>();
+		thief.walkSpeed = thief.runSpeed = 3f;
+		thief.seed = 1 << LevelScene.Layer("SEED");
+		thief.evolutions = new List<AIThief.Evolved> { new AIThief.Evolved { type = Pickup.PickupType.SEED, evolvedPrefab = mutant.gameObject } };
+		Engine.Prefab(thiefBody);
+
+		GameObject corruptorBody = LevelScene.Body("Corruptor", "corrupt");
+		AICorruptor corruptor = corruptorBody.AddComponent<AICorruptor>();
+		corruptor.walkSpeed = corruptor.runSpeed = 3f;
+		// It stops beside the bush: one that walks onto the bush's own spot has nothing left to face and never starts.
+		corruptorBody.GetComponent<NavMeshAgent>().stoppingDistance = 1f;
+		corruptor.corruptable = 1 << LevelScene.FriendLayer;
+		corruptor.corruptionEffect = LevelScene.Effect("Corrupting");
+		corruptor.corruptions = new List<AICorruptor.Corrupted> { new AICorruptor.Corrupted { corruptedPrefab = rotten.gameObject, effects = LevelScene.Effect("Corrupted") } };
+		Engine.Prefab(corruptorBody);
+
+		Field field = null;
+		Pickup dropped = null;
+		LevelScene.Load(s =>
+		{
+			ObjectManager.instance.fruitPrefab = LevelScene.Pickup("Strawberry", Pickup.PickupType.STRAWBERRY);
+			dropped = (Pickup)Object.Instantiate(seed, new Vector3(6f, 0.3f, 10f), Quaternion.identity);
+			Object.Instantiate(thief, new Vector3(6f, 0f, 5f), Quaternion.identity);
+			field = LevelScene.Field(new Vector3(-8f, 0f, 10f), bush.gameObject);
+			field.Plant();
+			Object.Instantiate(corruptor, new Vector3(-8f, 0f, 4f), Quaternion.identity);
+		});
+		Plant planted = field.plant;
+
+		Assert.True(Engine.RunUntil(() => AI.allAI.Any(ai => ai && ai.baseName == "Mutant"), 1000));
+		Assert.DoesNotContain(AI.allAI, ai => ai && ai.baseName == "Thief");
+		Assert.False(dropped.gameObject.activeInHierarchy);
+
+		Assert.True(Engine.RunUntil(() => field.plant != planted, 1000));
+		Assert.True(field.plant.corrupted);
+		Assert.Equal("Corrupted Bush", field.plant.name);
+		Assert.False(planted.gameObject.activeInHierarchy);
 		Assert.Empty(Engine.exceptions);
 	}
 }

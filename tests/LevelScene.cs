@@ -298,9 +298,9 @@ public class LevelScene
 		return anim;
 	}
 
-	/// <summary>A melee monster prefab: an AISoldier on the enemy layer that goes for the player and friendly
-	/// units, with a trigger in front that hits during the swing.</summary>
-	public static AISoldier Monster(string name, float health, int damage)
+	/// <summary>A monster's body on the enemy layer: a kinematic rigidbody with a box, a nav mesh agent, its
+	/// sounds, and an animation queue with a queue of one blank clip for each name given.</summary>
+	public static GameObject Body(string name, params string[] clips)
 	{
 		GameObject go = Make(name);
 		go.layer = EnemyLayer;
@@ -310,8 +310,16 @@ public class LevelScene
 		go.AddComponent<AudioSource>();
 		go.AddComponent<SoundController>();
 		AnimationQueue queue = go.AddComponent<AnimationQueue>();
-		queue.anim = Anim(go, "attack");
-		queue.animationQueues = new AnimationQueue.Queue[] { new AnimationQueue.Queue { name = "attack", animations = new string[] { "attack" }, mixingTransforms = new Transform[0] } };
+		queue.anim = Anim(go, clips);
+		queue.animationQueues = Array.ConvertAll(clips, c => new AnimationQueue.Queue { name = c, animations = new string[] { c }, mixingTransforms = new Transform[0] });
+		return go;
+	}
+
+	/// <summary>A melee monster prefab: an AISoldier on the enemy layer that goes for the player and friendly
+	/// units, with a trigger in front that hits during the swing.</summary>
+	public static AISoldier Monster(string name, float health, int damage)
+	{
+		GameObject go = Body(name, "attack");
 		MeleeAttack melee = go.AddComponent<MeleeAttack>();
 		melee.affect = (1 << Layer("PLAYER")) | (1 << FriendLayer);
 		melee.hitDamage = damage;
@@ -451,6 +459,34 @@ public class LevelScene
 		pickup.gfxPrefab = Engine.Prefab(gfx);
 		Engine.Prefab(go);
 		return pickup;
+	}
+
+	/// <summary>A field at the position in which the given plant grows once a seed is planted.</summary>
+	public static Field Field(Vector3 at, GameObject plant)
+	{
+		GameObject go = Make("Field");
+		go.transform.position = at;
+		Field field = go.AddComponent<Field>();
+		field.plantable = new GameObject[] { plant };
+		field.goodBlissGeom = Make("Good", go.transform);
+		field.badBlissGeom = Make("Bad", go.transform);
+		return field;
+	}
+
+	/// <summary>A bush prefab that grows in two seconds and then makes fruit every two seconds.</summary>
+	public static PlantSeedMaker Bush(string name)
+	{
+		GameObject go = Make(name);
+		go.AddComponent<AudioSource>();
+		go.AddComponent<SoundController>();
+		PlantSeedMaker bush = go.AddComponent<PlantSeedMaker>();
+		bush.growthDuration = 2f;
+		bush.seedGrowTime = 2f;
+		foreach (string part in new string[] { "growing", "grown", "matureGeometry", "badBlissGeometry", "frozenGeom" })
+			typeof(PlantSeedMaker).GetField(part).SetValue(bush, Make(part, go.transform));
+		bush.grownColliders = Box(Make("Stem", go.transform), Vector3.one);
+		Engine.Prefab(go);
+		return bush;
 	}
 
 	/// <summary>A turret base at the position: the place a turret may be set down.</summary>

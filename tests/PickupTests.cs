@@ -7,32 +7,6 @@ using Xunit;
 
 public class PickupTests : EngineTest
 {
-	static Field Field(Vector3 at, GameObject plant)
-	{
-		GameObject go = Make("Field", null);
-		go.transform.position = at;
-		Field field = go.AddComponent<Field>();
-		field.plantable = new GameObject[] { plant };
-		field.goodBlissGeom = Make("Good", go.transform);
-		field.badBlissGeom = Make("Bad", go.transform);
-		return field;
-	}
-
-	static PlantSeedMaker Bush()
-	{
-		GameObject go = Make("Berry Bush", null);
-		go.AddComponent<AudioSource>();
-		go.AddComponent<SoundController>();
-		PlantSeedMaker bush = go.AddComponent<PlantSeedMaker>();
-		bush.growthDuration = 2f;
-		bush.seedGrowTime = 2f;
-		foreach (string part in new string[] { "growing", "grown", "matureGeometry", "badBlissGeometry", "frozenGeom" })
-			typeof(PlantSeedMaker).GetField(part).SetValue(bush, Make(part, go.transform));
-		bush.grownColliders = LevelScene.Box(Make("Stem", go.transform), Vector3.one);
-		Engine.Prefab(go);
-		return bush;
-	}
-
 	[Fact]
 	public void ThePlayerBagsFruitAndASeedPlantsItWatchesItGrowAndSellsTheFruit()
 	{
@@ -47,7 +21,7 @@ public class PickupTests : EngineTest
 			ObjectManager.instance.fruitPrefab = berry;
 			for (int i = 0; i < 3; i++) berries[i] = (Pickup)Object.Instantiate(berry, new Vector3(0.3f * i, 0.3f, 10f), Quaternion.identity);
 			Object.Instantiate(seed, new Vector3(-0.3f, 0.3f, 10f), Quaternion.identity);
-			field = Field(new Vector3(2.5f, 0f, 10f), Bush().gameObject);
+			field = LevelScene.Field(new Vector3(2.5f, 0f, 10f), LevelScene.Bush("Berry Bush").gameObject);
 		});
 		Player player = scene.player;
 		player.transform.position = new Vector3(0f, 1f, 10f);
