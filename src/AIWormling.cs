@@ -115,6 +115,7 @@ public class AIWormling : AI
 
     public override void Startup()
     {
+        base.Startup();
         baseScale = transform.localScale;
         aliveTime = 0;
     }
