@@ -280,7 +280,7 @@ public class AIWormling : AI
             if (b)
             {
                 AIWormling AIwormling = b.GetComponent<AIWormling>();
-                if (AIwormling && !AIwormling.evolving)
+                if (AIwormling && !AIwormling.evolving && AIwormling.evolveCount <= evolveCount)
                 {
                     AIwormling.CombineWormling();
                     EvolvingAction();
