@@ -51,7 +51,6 @@ public class CombatTests : EngineTest
 		thief.walkSpeed = thief.runSpeed = 3f;
 		thief.seed = 1 << LevelScene.Layer("SEED");
 		thief.evolutions = new List<AIThief.Evolved> { new AIThief.Evolved { type = Pickup.PickupType.SEED, evolvedPrefab = mutant.gameObject } };
-		Engine.Prefab(thiefBody);
 
 		GameObject corruptorBody = LevelScene.Body("Corruptor", "corrupt");
 		AICorruptor corruptor = corruptorBody.AddComponent<AICorruptor>();
@@ -61,7 +60,6 @@ public class CombatTests : EngineTest
 		corruptor.corruptable = 1 << LevelScene.FriendLayer;
 		corruptor.corruptionEffect = LevelScene.Effect("Corrupting");
 		corruptor.corruptions = new List<AICorruptor.Corrupted> { new AICorruptor.Corrupted { corruptedPrefab = rotten.gameObject, effects = LevelScene.Effect("Corrupted") } };
-		Engine.Prefab(corruptorBody);
 
 		Field field = null;
 		Pickup dropped = null;
@@ -84,6 +82,56 @@ public class CombatTests : EngineTest
 		Assert.True(field.plant.corrupted);
 		Assert.Equal("Corrupted Bush", field.plant.name);
 		Assert.False(planted.gameObject.activeInHierarchy);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void WormlingsMergeIntoTheirGrownFormAndAToxifierRootsNearItsLureAndBreeds()
+	{
+		AISoldier grown = LevelScene.Monster("Grown Worm", 80f, 0), grub = LevelScene.Monster("Grub", 30f, 0);
+		GameObject wormBody = LevelScene.Body("Wormling", "bloat");
+		AIWormling worm = wormBody.AddComponent<AIWormling>();
+		worm.walkSpeed = worm.runSpeed = 2f;
+		worm.wormlings = 1 << LevelScene.EnemyLayer;
+		worm.evolveInto = grown.gameObject;
+		worm.seekDistance = 40f;
+
+		GameObject toxBody = LevelScene.Body("Toxifier", "activate", "toxifying");
+		Booster booster = toxBody.AddComponent<Booster>();
+		booster.range = 3;
+		booster.boostAmount = -1;
+		Spawner spawner = toxBody.AddComponent<Spawner>();
+		spawner.spawns = new GameObject[] { grub.gameObject };
+		spawner.spawnDelay = 1f;
+		spawner.spawnLimit = 2;
+		AIToxifier toxifier = toxBody.AddComponent<AIToxifier>();
+		toxifier.walkSpeed = toxifier.runSpeed = 3f;
+		toxifier.booster = booster;
+		toxifier.getWithinRange = 3f;
+		toxifier.autoToxifyTime = 8f;
+		toxifier.attractor = 1 << LevelScene.FriendLayer;
+
+		AIToxifier tox = null;
+		LevelScene.Load(s =>
+		{
+			for (int i = 0; i < 3; i++) Object.Instantiate(worm, new Vector3(10f + 2f * i, 0f, 10f), Quaternion.identity);
+			tox = (AIToxifier)Object.Instantiate(toxifier, new Vector3(-12f, 0f, 12f), Quaternion.identity);
+		});
+		Engine.Step();
+		// The three worms and the toxifier count as the wave's monsters.
+		Assert.Equal(4, Level.instance.GetWaveEnemyCount());
+
+		// They find each other and merge, the bigger taking in the smaller, until the third makes the grown form.
+		Assert.True(Engine.RunUntil(() => AI.allAI.Any(ai => ai && ai.baseName == "Grown Worm"), 2000));
+		Assert.Empty(Object.FindObjectsOfType(typeof(AIWormling)));
+
+		// The toxifier walked to the shuttle, its lure, rooted itself there and breeds to its limit.
+		Assert.True(Engine.RunUntil(() => AI.allAI.Count(ai => ai && ai.baseName == "Grub") == 2, 2000));
+		Assert.True((tox.transform.position - Shuttle.instance.transform.position).magnitude < 6f);
+		Assert.False(tox.agent.enabled);
+		Assert.Equal(6, tox.booster.range);
+		Engine.RunFor(3f);
+		Assert.Equal(2, AI.allAI.Count(ai => ai && ai.baseName == "Grub"));
 		Assert.Empty(Engine.exceptions);
 	}
 }

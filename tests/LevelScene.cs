@@ -298,11 +298,12 @@ public class LevelScene
 		return anim;
 	}
 
-	/// <summary>A monster's body on the enemy layer: a kinematic rigidbody with a box, a nav mesh agent, its
-	/// sounds, and an animation queue with a queue of one blank clip for each name given.</summary>
+	/// <summary>A monster prefab's body on the enemy layer: a kinematic rigidbody with a box, a nav mesh agent, its
+	/// sounds, and an animation queue with a queue of one blank clip for each name given. It is a prefab from the
+	/// start, so the scripts added to it wake only in the copies, once their inspector fields are set.</summary>
 	public static GameObject Body(string name, params string[] clips)
 	{
-		GameObject go = Make(name);
+		GameObject go = Engine.Prefab(Make(name));
 		go.layer = EnemyLayer;
 		go.AddComponent<Rigidbody>().isKinematic = true;
 		Box(go, new Vector3(1f, 1f, 1f));
@@ -336,7 +337,6 @@ public class LevelScene
 		ai.walkSpeed = 3f;
 		ai.runSpeed = 4f;
 		ai.attackMe = melee.affect;
-		Engine.Prefab(go);
 		return ai;
 	}
 
