@@ -108,7 +108,7 @@ public class CombatTests : EngineTest
 		toxifier.walkSpeed = toxifier.runSpeed = 3f;
 		toxifier.booster = booster;
 		toxifier.getWithinRange = 3f;
-		toxifier.autoToxifyTime = 8f;
+		toxifier.autoToxifyTime = 20f;
 		toxifier.attractor = 1 << LevelScene.FriendLayer;
 
 		AIToxifier tox = null;
