@@ -134,4 +134,88 @@ public class CombatTests : EngineTest
 		Assert.Equal(2, AI.allAI.Count(ai => ai && ai.baseName == "Grub"));
 		Assert.Empty(Engine.exceptions);
 	}
+
+	/// <summary>A claw for the boss: a melee weapon on it whose trigger sits in front.</summary>
+	static MeleeAttack Claw(GameObject boss, string name, int damage)
+	{
+		MeleeAttack claw = boss.AddComponent<MeleeAttack>();
+		claw.affect = (1 << LevelScene.Layer("PLAYER")) | (1 << LevelScene.FriendLayer);
+		claw.hitDamage = damage;
+		claw.attackRange = 1.5f;
+		claw.attackDelay = 1f;
+		GameObject trigger = Make(name, boss.transform);
+		trigger.transform.localPosition = new Vector3(0f, 0f, 1f);
+		claw.weaponTriggers = new Collider[] { LevelScene.Box(trigger, new Vector3(1.5f, 1f, 1.5f), true) };
+		trigger.AddComponent<WeaponTrigger>();
+		return claw;
+	}
+
+	[Fact]
+	public void ABossTakesAThirdOnItsArmourTurnsToItsSecondClawBelowHalfHealthAndTakesItsPodsWithIt()
+	{
+		GameObject pod = Make("Pod", null);
+		pod.layer = LevelScene.EnemyLayer;
+		pod.AddComponent<Rigidbody>().isKinematic = true;
+		LevelScene.Box(pod, new Vector3(0.5f, 0.5f, 0.5f));
+		DestructibleProp podStats = pod.AddComponent<DestructibleProp>();
+		podStats.baseName = "Pod";
+		Engine.Prefab(pod);
+
+		GameObject body = LevelScene.Body("Boss", "attack", "transform");
+		MeleeAttack small = Claw(body, "Small Claw", 5), big = Claw(body, "Big Claw", 20);
+		GameObject rig = Make("Second Rig", body.transform);
+		AnimationQueue second = rig.AddComponent<AnimationQueue>();
+		second.anim = LevelScene.Anim(rig, "attack");
+		second.animationQueues = new AnimationQueue.Queue[] { new AnimationQueue.Queue { name = "attack", animations = new string[] { "attack" }, mixingTransforms = new Transform[0] } };
+		GameObject armour = Make("Armour", body.transform);
+		AIBoss boss = body.AddComponent<AIBoss>();
+		boss.baseName = boss.friendlyName = "Boss";
+		boss.maxHealth = 600f;
+		boss.walkSpeed = boss.runSpeed = 3f;
+		boss.attackMe = small.affect;
+		boss.weapon1 = small;
+		boss.weapon2 = big;
+		boss.controller1 = body.GetComponent<AnimationQueue>();
+		boss.controller2 = second;
+		boss.weapon1Colliders = new Collider[] { LevelScene.Box(armour, new Vector3(1.2f, 0.5f, 1.2f)) };
+		boss.weapon2Colliders = new Collider[] { LevelScene.Box(Make("Spikes", body.transform), Vector3.one) };
+		boss.autoAttackTriggers1 = boss.autoAttackTriggers2 = new Collider[0];
+		boss.weapon1Renderers = boss.weapon2Renderers = new Renderer[0];
+		boss.invulnerableDialogue = new Dialogue[0];
+		boss.weaponSound = body.GetComponent<SoundController>();
+		boss.transformEffect = LevelScene.Effect("Transform Burst");
+		boss.transformEffectLocation = body.transform;
+		boss.turretPrefab = pod;
+		boss.turretAttachments = new Transform[] { Make("Left Mount", body.transform).transform, Make("Right Mount", body.transform).transform };
+
+		AIBoss b = null;
+		LevelScene scene = LevelScene.Load(s => b = (AIBoss)Object.Instantiate(boss, new Vector3(0f, 0f, 6f), Quaternion.Euler(0f, 180f, 0f)));
+		Player player = scene.player;
+		DestructibleProp[] pods = b.turretAttachments.Select(m => m.GetComponentInChildren<DestructibleProp>()).ToArray();
+		Assert.All(pods, p => Assert.NotNull(p));
+
+		// First it fights with the small claw.
+		Assert.True(Engine.RunUntil(() => player.health < player.maxHealth, 1000));
+		Assert.Equal(player.maxHealth - 5f, player.health);
+
+		// A hit on its armour does a third; a hit that leaves it below half turns it.
+		b.Damage(player.transform, 30f, b.transform.position, Damageable.DamageType.PHYSICAL, b.weapon1Colliders[0], player.transform.position);
+		Assert.Equal(590f, b.health);
+		b.Damage(player.transform, 300f, b.transform.position, Damageable.DamageType.PHYSICAL, null, player.transform.position);
+		Assert.False(b.weapon1Colliders[0].enabled);
+		Assert.True(Engine.RunUntil(() => b.animQueue == b.controller2, 200));
+		Assert.Same(b.weapon2, b.weapon);
+		Assert.False(b.weapon1.enabled);
+		Assert.True(b.weapon2Colliders[0].enabled);
+
+		// Now the big claw hits.
+		float before = player.health;
+		Assert.True(Engine.RunUntil(() => player.health < before, 1000));
+		Assert.Equal(before - 20f, player.health);
+
+		// Killing it blows up the pods it carries.
+		b.Damage(player.transform, 1000f, Damageable.DamageType.PHYSICAL);
+		Assert.All(pods, p => Assert.True(p.dead));
+		Assert.Empty(Engine.exceptions);
+	}
 }
