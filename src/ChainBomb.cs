@@ -275,7 +275,8 @@ public class ChainBomb : Projectile
 			// EndChain stops further leaps; ones already drawn stay.
 			while (leaps < maxLeaps && !breakChain)
 			{
-				Collider c = sparkColliders[leaps++];
+				// Slot 0 holds the target the bolt struck; its leaps follow.
+				Collider c = sparkColliders[++leaps];
 				
 				if (!c)
 					continue;
