@@ -352,8 +352,8 @@ public class ChainBomb : Projectile
 	}
 	
 	/// <summary>
-	/// Greedy hop to the nearest unaffected body inside the radius. Targets are filled from the end
-	/// of the array to the front, and empty entries are null.
+	/// Greedy hop to the nearest unaffected body inside the radius. The hops are listed in the order
+	/// they are made, and empty entries are null.
 	/// </summary>
 	public Collider[] GetSparkTargets(Vector3 source, HashSet<Rigidbody> affectedBodies, LayerMask affect)
 	{		
@@ -401,7 +401,7 @@ public class ChainBomb : Projectile
 			affectedBodies.Add(target);
 			
 			start = targetCollider.transform.position;
-			r[leap] = targetCollider;
+			r[maxLeaps - 1 - leap] = targetCollider;
 		}
 		
 		return r;
