@@ -79,6 +79,10 @@ namespace UnityEngine
 		/// <summary>Clears every object, scene, timer and input: a fresh engine for the next test.</summary>
 		public static void Reset()
 		{
+			// The old scene goes as an unload takes it (OnDisable, OnDestroy), so what its scripts listed on
+			// enabling is taken off their lists.
+			foreach (GameObject go in liveObjects.ToArray())
+				if (!go.destroyed && go.transform.parentTransform == null && !IsAsset(go)) DestroyNow(go);
 			List<GameObject> all = new List<GameObject>(liveObjects);
 			foreach (GameObject asset in assets)
 				foreach (Transform t in asset.transform.SelfAndDescendants()) all.Add(t.gameObject);
