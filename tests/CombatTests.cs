@@ -164,9 +164,7 @@ public class CombatTests : EngineTest
 		GameObject body = LevelScene.Body("Boss", "attack", "transform");
 		MeleeAttack small = Claw(body, "Small Claw", 5), big = Claw(body, "Big Claw", 20);
 		GameObject rig = Make("Second Rig", body.transform);
-		AnimationQueue second = rig.AddComponent<AnimationQueue>();
-		second.anim = LevelScene.Anim(rig, "attack");
-		second.animationQueues = new AnimationQueue.Queue[] { new AnimationQueue.Queue { name = "attack", animations = new string[] { "attack" }, mixingTransforms = new Transform[0] } };
+		AnimationQueue second = LevelScene.Queue(rig, "attack");
 		GameObject armour = Make("Armour", body.transform);
 		AIBoss boss = body.AddComponent<AIBoss>();
 		boss.baseName = boss.friendlyName = "Boss";

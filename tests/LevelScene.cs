@@ -299,7 +299,7 @@ public class LevelScene
 	}
 
 	/// <summary>A monster prefab's body on the enemy layer: a kinematic rigidbody with a box, a nav mesh agent, its
-	/// sounds, and an animation queue with a queue of one blank clip for each name given. It is a prefab from the
+	/// sounds, and an animation queue of the named clips. It is a prefab from the
 	/// start, so the scripts added to it wake only in the copies, once their inspector fields are set.</summary>
 	public static GameObject Body(string name, params string[] clips)
 	{
@@ -310,10 +310,17 @@ public class LevelScene
 		go.AddComponent<NavMeshAgent>();
 		go.AddComponent<AudioSource>();
 		go.AddComponent<SoundController>();
+		Queue(go, clips);
+		return go;
+	}
+
+	/// <summary>An animation queue with a queue of one blank clip for each name given.</summary>
+	public static AnimationQueue Queue(GameObject go, params string[] clips)
+	{
 		AnimationQueue queue = go.AddComponent<AnimationQueue>();
 		queue.anim = Anim(go, clips);
 		queue.animationQueues = Array.ConvertAll(clips, c => new AnimationQueue.Queue { name = c, animations = new string[] { c }, mixingTransforms = new Transform[0] });
-		return go;
+		return queue;
 	}
 
 	/// <summary>A melee monster prefab: an AISoldier on the enemy layer that goes for the player and friendly
@@ -408,36 +415,43 @@ public class LevelScene
 		return bubble;
 	}
 
-	/// <summary>A turret prefab of the player's side: it shoots the nearest monster in range with an instant
-	/// ray, once a second; upgrade is the turret it becomes when upgraded.</summary>
-	public static TurretAI Turret(string name, int cost, int damage, TurretAI upgrade = null)
+	/// <summary>A turret prefab of the player's side armed with a weapon of the given kind, its barrel in front at
+	/// half height: it attacks the nearest monster in range, once a second.</summary>
+	public static T Gun<T>(string name, int damage, float range) where T : Weapon
 	{
-		GameObject go = Make(name);
+		GameObject go = Engine.Prefab(Make(name));
 		go.layer = FriendLayer;
 		go.AddComponent<Rigidbody>().isKinematic = true;
 		Box(go, new Vector3(1f, 1f, 1f)).center = new Vector3(0f, 0.5f, 0f);
 		go.AddComponent<AudioSource>();
 		go.AddComponent<SoundController>();
 		go.AddComponent<AnimationQueue>().anim = Anim(go, "fire");
-		RaycastAttack gun = go.AddComponent<RaycastAttack>();
+		T gun = go.AddComponent<T>();
 		gun.endOfBarrel = Make("Barrel", go.transform).transform;
-		gun.endOfBarrel.localPosition = new Vector3(0f, 0.5f, 0f);
+		gun.endOfBarrel.localPosition = new Vector3(0f, 0.5f, 0.6f);
 		gun.affect = 1 << EnemyLayer;
 		gun.hitDamage = damage;
-		gun.attackRange = 10f;
+		gun.attackRange = range;
 		gun.attackDelay = 1f;
 		gun.attackAngle = 180f;
 		TurretAI turret = go.AddComponent<TurretAI>();
 		turret.baseName = turret.friendlyName = name;
 		turret.isEnemy = false;
+		turret.enemy = gun.affect;
+		turret.eyeTransform = gun.endOfBarrel;
+		return gun;
+	}
+
+	/// <summary>A turret prefab of the player's side: it shoots the nearest monster in range with an instant
+	/// ray, once a second; upgrade is the turret it becomes when upgraded.</summary>
+	public static TurretAI Turret(string name, int cost, int damage, TurretAI upgrade = null)
+	{
+		TurretAI turret = Gun<RaycastAttack>(name, damage, 10f).GetComponent<TurretAI>();
 		turret.researchName = "laser";
 		turret.cost = cost;
 		turret.upgrade = upgrade;
 		turret.timeToUpgrade = 2f;
-		turret.enemy = gun.affect;
-		turret.eyeTransform = gun.endOfBarrel;
-		turret.voiceAudio = Make("Voice", go.transform).AddComponent<AudioSource>();
-		Engine.Prefab(go);
+		turret.voiceAudio = Make("Voice", turret.transform).AddComponent<AudioSource>();
 		return turret;
 	}
 
