@@ -7,7 +7,7 @@ public class SeedStorage : UnityEngine.MonoBehaviour
 
     private void Start()
     {
-        this.seed = ObjectManager.instance.seedObject;
+        this.seed = ObjectManager.instance.seedObject.gameObject;
         // One seed for every 100 health at start, e.g. 950 health gives 9.
         this.seeds = base.GetComponent<Health>().health / 100;
     }
