@@ -1,5 +1,7 @@
 // Job 9, damage, health, death and revive: a lava pool burns what stands in it by damage type, once a tick per
-// body; a wreck that may be revived is mended back to life by the player's repair arm.
+// body; a wreck that may be revived is mended back to life by the player's repair arm; a hit barrel catches fire
+// and its blast sets off the next; a pit swallows what falls in, and a seed store it swallows lets its seeds out.
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -59,6 +61,57 @@ public class DamageTests : EngineTest
 		Assert.True(Engine.RunUntil(() => !crate.dead, 1000));
 		Assert.True(crate.health >= crate.maxHealth / 4f);
 		Assert.True(Engine.RunUntil(() => crate.health == crate.maxHealth, 2000));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AHitBarrelBlowsUpAndSetsOffTheNextAndAPitSwallowsASeedStoreThatLetsItsSeedsOut()
+	{
+		GameObject blast = LevelScene.Effect("Barrel Blast");
+		ExplosionDamaging burst = blast.AddComponent<ExplosionDamaging>();
+		burst.affect = 1 << LevelScene.FriendLayer;
+		burst.radius = 4f;
+		burst.damage = 20f;
+		Pickup seed = LevelScene.Pickup("Seed", Pickup.PickupType.SEED);
+		DestructibleProp first = null, second = null, crate = null;
+		GameObject store = null;
+		LevelScene.Load(s =>
+		{
+			ObjectManager.instance.seedObject = seed;
+			first = Prop("Barrel", new Vector3(8f, 0.5f, 0f));
+			second = Prop("Barrel", new Vector3(10f, 0.5f, 0f));
+			foreach (DestructibleProp barrel in new[] { first, second })
+			{
+				barrel.maxHealth = 20f;
+				barrel.explosion = blast;
+				barrel.gameObject.AddComponent<Barrel>();
+			}
+			crate = Prop("Crate", new Vector3(6f, 0.5f, 0f));
+			GameObject pit = Make("Pit", null);
+			pit.transform.position = new Vector3(-10f, 0.5f, 0f);
+			LevelScene.Box(pit, new Vector3(3f, 1f, 3f), true);
+			pit.AddComponent<Destructation>();
+			store = Make("Seed Store", null);
+			store.transform.position = new Vector3(-10f, 4f, 0f);
+			store.AddComponent<Rigidbody>();
+			LevelScene.Box(store, Vector3.one);
+			store.AddComponent<Health>()._health = 300;
+			store.AddComponent<SeedStorage>();
+		});
+
+		// The store drops into the pit and is gone; its 300 health held three seeds, which come out and fall in too.
+		Assert.True(Engine.RunUntil(() => !store, 200));
+		Assert.Equal(3, Object.FindObjectsOfType(typeof(Pickup)).Count(p => ((Pickup)p).isSeed));
+		Assert.True(Engine.RunUntil(() => !Object.FindObjectsOfType(typeof(Pickup)).Any(), 50));
+
+		// A stray shot grazes the first barrel: it catches fire and goes off a few seconds later.
+		first.Damage(null, 1f, Damageable.DamageType.PHYSICAL);
+		Assert.True(Engine.RunUntil(() => first.dead, 200));
+		Assert.True(Engine.RunUntil(() => second.health < second.maxHealth, 50));
+		Assert.True(crate.health < crate.maxHealth);
+		float afterFirst = crate.health;
+		Assert.True(Engine.RunUntil(() => crate.health < afterFirst, 200));
+		Assert.True(second.dead && !crate.dead);
 		Assert.Empty(Engine.exceptions);
 	}
 }
