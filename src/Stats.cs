@@ -286,11 +286,11 @@ public class Stats : Damageable
 			}
 		}
 		
-		// Health below zero is clamped. A unit with cannotDie true is held at 1. Otherwise health
+		// Health at or below zero is clamped. A unit with cannotDie true is held at 1. Otherwise health
 		// is set to 0. A unit with lastChanceRepair true then survives at 0 for lastChanceDuration
 		// seconds, and the first hit after that window explodes it. Update handles the case where
 		// no further hit arrives.
-		if (health < 0) 
+		if (health <= 0) 
 		{
 			if (cannotDie)
 				_health = 1;
