@@ -1,6 +1,7 @@
 // Job 9, damage, health, death and revive: a lava pool burns what stands in it by damage type, once a tick per
 // body; a wreck that may be revived is mended back to life by the player's repair arm; a hit barrel catches fire
-// and its blast sets off the next; a pit swallows what falls in, and a seed store it swallows lets its seeds out.
+// and its blast sets off the next; a pit swallows what falls in, and a seed store it swallows lets its seeds out;
+// a hit that leaves nothing kills, unless a last chance holds the unit at nothing for five seconds or it cannot die.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -112,6 +113,38 @@ public class DamageTests : EngineTest
 		float afterFirst = crate.health;
 		Assert.True(Engine.RunUntil(() => crate.health < afterFirst, 200));
 		Assert.True(second.dead && !crate.dead);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AHitLeavingNothingKillsUnlessALastChanceOrCannotDieHoldsTheUnit()
+	{
+		DestructibleProp plain = null, wreck = null, saved = null, tough = null;
+		LevelScene.Load(s =>
+		{
+			plain = Prop("Plain", new Vector3(-6f, 0.5f, 0f));
+			wreck = Prop("Wreck", new Vector3(-3f, 0.5f, 0f));
+			saved = Prop("Saved", new Vector3(3f, 0.5f, 0f));
+			wreck.lastChanceRepair = saved.lastChanceRepair = true;
+			tough = Prop("Tough", new Vector3(6f, 0.5f, 0f));
+			tough.cannotDie = true;
+		});
+
+		// Each is hit for exactly its 50 health.
+		foreach (DestructibleProp p in new[] { plain, wreck, saved, tough }) p.Damage(null, 50f, Damageable.DamageType.PHYSICAL);
+		Assert.True(plain.dead);
+		Assert.Equal(new[] { 0f, 0f, 1f }, new[] { wreck.health, saved.health, tough.health });
+		Assert.False(wreck.dead || saved.dead || tough.dead);
+
+		// One is mended above half in its five seconds, which gives its last chance back; the other is left.
+		saved.Heal(30f);
+		Engine.RunFor(4f);
+		Assert.False(wreck.dead);
+		Engine.RunFor(2f);
+		Assert.True(wreck.dead);
+		saved.Damage(null, 40f, Damageable.DamageType.PHYSICAL);
+		Assert.Equal(0f, saved.health);
+		Assert.False(saved.dead || tough.dead);
 		Assert.Empty(Engine.exceptions);
 	}
 }
