@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.GUI (Unity 4, immediate-mode GUI): nothing is drawn. Controls return what they were
 // given, except that Button answers true, and Toggle flips its value, for a label text that was pressed in this
-// frame: the start or a test calls GUI.Press(text) and the frame loop calls GUI.EndFrame() after OnGUI.
+// frame: the start or a test calls GUI.Press(text) and the frame loop calls GUI.EndFrame() after OnGUI. A button
+// that shows only an image is pressed by the image's name.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -44,7 +45,11 @@ namespace UnityEngine
 
 		internal static bool IsPressed(string text) { return text != null && pressed.Contains(text); }
 
-		internal static bool IsPressed(GUIContent content) { return content != null && IsPressed(content.text); }
+		internal static bool IsPressed(GUIContent content)
+		{
+			if (content == null) return false;
+			return string.IsNullOrEmpty(content.text) && content.image != null ? IsPressed(content.image.name) : IsPressed(content.text);
+		}
 
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
@@ -55,8 +60,8 @@ namespace UnityEngine
 		public static bool Button(Rect position, string text) { return IsPressed(text); }
 		public static bool Button(Rect position, string text, GUIStyle style) { return IsPressed(text); }
 		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return IsPressed(content); }
-		public static bool Button(Rect position, Texture image) { return false; }
-		public static bool Button(Rect position, Texture image, GUIStyle style) { return false; }
+		public static bool Button(Rect position, Texture image) { return image != null && IsPressed(image.name); }
+		public static bool Button(Rect position, Texture image, GUIStyle style) { return image != null && IsPressed(image.name); }
 
 		public static bool Toggle(Rect position, bool value, string text) { return IsPressed(text) ? !value : value; }
 
