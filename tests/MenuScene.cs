@@ -1,0 +1,144 @@
+// The scene objects that the menu, sound, dialogue and input tests build: the UI root and the managers that the
+// pause menu (GameGUIManager), Muzak and the dialogue call, as the title scene holds them without its IntroScene
+// (the Steam ownership check stays in force; the tests begin behind it).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class MenuScene
+{
+	public const string title = "_intro";
+
+	/// <summary>Statics the game keeps across levels, cleared as a fresh start of the game has them.</summary>
+	public static void ResetStatics()
+	{
+		XPlayerPrefs.DeleteAll();
+		XInput.disableGamepad = false;
+		XInput.currentInputType = XInput.InputType.MOUSE;
+		XGUI.selectIndex = 0;
+		XGUI.menuSelect = false;
+		GameGUIManager.currentResolution = new Resolution();
+	}
+
+	static GameObject Make(string name, Transform parent = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null) go.transform.parent = parent;
+		return go;
+	}
+
+	/// <summary>The dialogue panel of the UI root: a bubble, a typed label and a voice for each speaker.</summary>
+	public static NNDialogue Dialogue(Transform root)
+	{
+		NNDialogue panel = Make("NNDialogue", root).AddComponent<NNDialogue>();
+		panel.blurer = Make("Blur", panel.transform);
+		panel.personages = new List<NNDialogue.Personage>();
+		foreach (DialoguePersonage who in Enum.GetValues(typeof(DialoguePersonage)))
+		{
+			GameObject bubble = Make(who + " bubble", panel.transform);
+			NNDialogue.Personage p = new NNDialogue.Personage { defaultName = who.ToString(), personage = who };
+			p.tween = bubble.AddComponent<TweenScale>();
+			p.tween.duration = 0.2f;
+			p.audio = bubble.AddComponent<AudioSource>();
+			GameObject text = Make("Text", bubble.transform);
+			p.dialogueLabel = text.AddComponent<UILabel>();
+			text.AddComponent<NNTypewriterRegen>();
+			panel.personages.Add(p);
+		}
+		return panel;
+	}
+
+	/// <summary>A language the game offers: its flag (named "<name> flag"), its `key = value` text file stored in
+	/// Resources under its name and its dialogue file (no file where the text is null).</summary>
+	public static Localization.LanguageFile Language(string name, string text, string dialogue = null)
+	{
+		Texture2D flag = new Texture2D(4, 4);
+		flag.name = name + " flag";
+		if (text != null) Resources.Add(name, new TextAsset(text));
+		return new Localization.LanguageFile { name = name, flag = flag, dialogueFile = dialogue == null ? null : new TextAsset(dialogue) };
+	}
+
+	/// <summary>The scene's Localization offering these languages.</summary>
+	public static Localization Languages(params Localization.LanguageFile[] languages)
+	{
+		Localization loc = Make("Localization").AddComponent<Localization>();
+		loc.languages = languages;
+		return loc;
+	}
+
+	/// <summary>A campaign level as the scene file holds it (its unset names empty, its lists empty).</summary>
+	public static CampaignMap.LevelPin Pin(string levelName, string requirementName)
+	{
+		string[] none = new string[0];
+		return new CampaignMap.LevelPin
+		{
+			name = levelName, levelName = levelName, requirementName = requirementName,
+			challengeLevelName = levelName + " challenge", nightmareLevelName = levelName + " nightmare", secretLevelName = "",
+			researchToFind = none, nodulesToHeal = none, speciesInLevel = none, speciesInChallenge = none, speciesInNightmare = none
+		};
+	}
+
+	/// <summary>The managers of a scene with the pause menu; the level is scene 1, the title, unless a name is given.</summary>
+	public static GameGUIManager Build(string levelName = title)
+	{
+		GameObject ui = (GameObject)Object.Instantiate(Host.Boot.UIContainer());
+		Dialogue(ui.transform);
+		Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
+		Make("PerformanceManager").AddComponent<PerformanceManager>();
+		Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
+		LevelManager levels = Make("LevelManager").AddComponent<LevelManager>();
+		levels.introLevelName = title;
+		CampaignMap map = Make("CampaignMap").AddComponent<CampaignMap>();
+		map.levels = new CampaignMap.LevelPin[] { Pin("level one", ""), Pin("level two", "level one") };
+		Make("Level").AddComponent<Level>();
+		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
+		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
+		gui.clickSound = gui.clickSoundHeavy = gui.failClickSound = new AudioClip("click", 0.1f);
+		Muzak muzak = Make("Muzak").AddComponent<Muzak>();
+		muzak.sourceSoft = Make("Soft").AddComponent<AudioSource>();
+		muzak.sourceNormal = Make("Normal").AddComponent<AudioSource>();
+		muzak.sourceHard = Make("Hard").AddComponent<AudioSource>();
+		muzak.creditSource = Make("Credits").AddComponent<AudioSource>();
+		muzak.zikCombo = new Muzak.ZikCombo[] { new Muzak.ZikCombo { soft = new AudioClip("soft", 60f), normal = new AudioClip("normal", 60f), hard = new AudioClip("hard", 60f) } };
+		muzak.crossFade = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		Make("Ambient").AddComponent<AudioSource>().gameObject.AddComponent<AmbientSoundManager>();
+		Make("DialogueManager").AddComponent<DialogueManager>();
+		Make("GameEventManager").AddComponent<GameEventManager>();
+		GameObject camera = Make("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.AddComponent<SetCameraFX>();
+		camera.AddComponent<MouseOrbitAndZoomCamera>();
+		Make("CustomCursor").AddComponent<CustomCursor>();
+		return gui;
+	}
+
+	/// <summary>Registers the scene (the managers and what `more` builds) under the level name and loads it, as the
+	/// game loads a level.</summary>
+	public static GameGUIManager Load(Action more = null, int index = 1, string levelName = title)
+	{
+		GameGUIManager gui = null;
+		Engine.AddScene(index, levelName, () => { gui = Build(levelName); if (more != null) more(); });
+		Application.LoadLevel(index);
+		Engine.Step();
+		Engine.Step();
+		return gui;
+	}
+
+	/// <summary>One frame with a key held down (the key is let go on the next frame).</summary>
+	public static void Tap(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Engine.Step();
+		Input.SetKey(key, false);
+		Engine.Step();
+	}
+
+	/// <summary>Presses the GUI control with this text in the next frame's OnGUI.</summary>
+	public static void Press(string text)
+	{
+		GUI.Press(text);
+		Engine.Step();
+	}
+}

@@ -1,0 +1,59 @@
+// Job 21, pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons.
+using UnityEngine;
+using Xunit;
+
+public class SettingsTests : EngineTest
+{
+	public SettingsTests() { MenuScene.ResetStatics(); }
+
+	[Fact]
+	public void PauseMenuChangesDisplayControlsAndLanguageAndClearsProgressOnlyOnYes()
+	{
+		XPlayerPrefs.SetInt("level-completed-levelone", 1);
+		XPlayerPrefs.SetInt("level-score-levelone", 40);
+		Screen.SetResolution(1280, 720, false);
+		GameGUIManager gui = MenuScene.Load(() => MenuScene.Languages(MenuScene.Language("English", "BACK = Back"), MenuScene.Language("Deutsch", "BACK = Zurück")));
+		MenuScene.Tap(KeyCode.Escape);
+		Assert.True(gui.paused);
+
+		MenuScene.Press("DISPLAY OPTIONS");
+		MenuScene.Press("1280x720@60Hz");
+		MenuScene.Press("1600x900@60Hz");
+		MenuScene.Press("APPLY");
+		Assert.Equal(1600, Screen.width);
+		MenuScene.Press("CONFIRM");
+		Assert.Equal("1600x900@60", PlayerPrefs.GetString("resolution"));
+		MenuScene.Press("Back");
+
+		// The controls' toggles have no text: pressing "" flips each of them.
+		MenuScene.Press("CONTROL OPTIONS");
+		MenuScene.Press("");
+		Assert.Equal(1, PlayerPrefs.GetInt("invertMouseLook"));
+		Assert.Equal(1, PlayerPrefs.GetInt("DisableScreenshake"));
+		Assert.Equal(0, PlayerPrefs.GetInt("PauseInBG"));
+		MenuScene.Press("Back");
+
+		MenuScene.Press("Deutsch flag");
+		Assert.Equal("Deutsch", PlayerPrefs.GetString("Language"));
+		MenuScene.Press("Zurück");
+		Assert.False(gui.paused);
+		PlayerPrefs.UseFolder(folder);
+		Assert.Equal(1, PlayerPrefs.GetInt("invertMouseLook"));
+		Assert.Empty(Engine.exceptions);
+
+		MenuScene.Tap(KeyCode.Escape);
+		MenuScene.Press("CLEAR PROGRESS");
+		MenuScene.Press("NO");
+		Assert.True(XPlayerPrefs.HasKey("level-completed-levelone"));
+		MenuScene.Press("CLEAR PROGRESS");
+		MenuScene.Press("YES");
+		Assert.False(XPlayerPrefs.HasKey("level-completed-levelone"));
+		Assert.False(XPlayerPrefs.HasKey("level-score-levelone"));
+		// The campaign then reports its stats to SteamManager, which is gone with no Steam client: clearing the
+		// research and closing the menu never run (behind the ownership check).
+		System.Exception e = Assert.Single(Engine.exceptions);
+		Assert.IsType<System.NullReferenceException>(e);
+		Assert.Equal("Initialise", e.TargetSite.Name);
+		Assert.True(gui.paused);
+	}
+}
