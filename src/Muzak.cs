@@ -144,6 +144,7 @@ public class Muzak : MonoBehaviour {
 
 	public void OnUnPause() {
 		AudioListener.pause = false;
+		paused = false;
 		AmbientSoundManager.instance.OnUnPause();
 	}
 
