@@ -1,6 +1,6 @@
 // The scene objects that the menu, sound, dialogue and input tests build: the UI root and the managers that the
-// pause menu (GameGUIManager), Muzak and the dialogue call, as the title scene holds them without its IntroScene
-// (the Steam ownership check stays in force; the tests begin behind it).
+// pause menu (GameGUIManager), Muzak and the dialogue call, as the level select scene or a level holds them (the
+// tests begin behind the Steam ownership check, which stays in force; no SteamManager or IntroScene is built).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -8,7 +8,9 @@ using Object = UnityEngine.Object;
 
 public static class MenuScene
 {
-	public const string title = "_intro";
+	/// <summary>The level select scene (a non-game level: its pause menu offers CLEAR PROGRESS); any other name
+	/// is a game level.</summary>
+	public const string levelSelect = "_LEVEL SELECTOR";
 
 	/// <summary>Statics the game keeps across levels, cleared as a fresh start of the game has them.</summary>
 	public static void ResetStatics()
@@ -79,16 +81,17 @@ public static class MenuScene
 		};
 	}
 
-	/// <summary>The managers of a scene with the pause menu; the level is scene 1, the title, unless a name is given.</summary>
-	public static GameGUIManager Build(string levelName = title)
+	/// <summary>The managers of a scene with the pause menu; scene 1 is the level select unless another level name is given.</summary>
+	public static GameGUIManager Build()
 	{
 		GameObject ui = (GameObject)Object.Instantiate(Host.Boot.UIContainer());
 		Dialogue(ui.transform);
 		Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
 		Make("PerformanceManager").AddComponent<PerformanceManager>();
 		Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
-		LevelManager levels = Make("LevelManager").AddComponent<LevelManager>();
-		levels.introLevelName = title;
+		Make("LevelManager").AddComponent<LevelManager>();
+		Make("Analytics").AddComponent<Analytics>();
+		Make("Countly").AddComponent<Countly>();
 		CampaignMap map = Make("CampaignMap").AddComponent<CampaignMap>();
 		map.levels = new CampaignMap.LevelPin[] { Pin("level one", ""), Pin("level two", "level one") };
 		Make("Level").AddComponent<Level>();
@@ -116,10 +119,10 @@ public static class MenuScene
 
 	/// <summary>Registers the scene (the managers and what `more` builds) under the level name and loads it, as the
 	/// game loads a level.</summary>
-	public static GameGUIManager Load(Action more = null, int index = 1, string levelName = title)
+	public static GameGUIManager Load(Action more = null, int index = 1, string levelName = levelSelect)
 	{
 		GameGUIManager gui = null;
-		Engine.AddScene(index, levelName, () => { gui = Build(levelName); if (more != null) more(); });
+		Engine.AddScene(index, levelName, () => { gui = Build(); if (more != null) more(); });
 		Application.LoadLevel(index);
 		Engine.Step();
 		Engine.Step();
