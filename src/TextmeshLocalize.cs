@@ -8,6 +8,7 @@ using UnityEngine;
 public class TextmeshLocalize : MonoBehaviour
 {
 	string mLanguage;
+	string mKey;
 	bool mStarted = false;
 
 	/// <summary>
@@ -29,9 +30,9 @@ public class TextmeshLocalize : MonoBehaviour
 		Localization localization = Localization.instance;
 
 		TextMesh lbl = GetComponent<TextMesh>();
-		// The current text is used as the key and replaced, so a second call looks up the
-		// translated text as a key.
-		lbl.text = localization.Get(lbl.text);
+		// The text the label starts with is the key; later calls look up the same key.
+		if (mKey == null) mKey = lbl.text;
+		lbl.text = localization.Get(mKey);
 		mLanguage = localization.currentLanguage;
 	}
 }
