@@ -7,12 +7,12 @@ public class SettingsTests : EngineTest
 	public SettingsTests() { MenuScene.ResetStatics(); }
 
 	[Fact]
-	public void PauseMenuChangesDisplayControlsAndLanguageAndClearsProgressOnlyOnYes()
+	public void PauseMenuChangesDisplayAndControlPrefsAndClearsProgressOnlyOnYes()
 	{
 		XPlayerPrefs.SetInt("level-completed-levelone", 1);
 		XPlayerPrefs.SetInt("level-score-levelone", 40);
 		Screen.SetResolution(1280, 720, false);
-		GameGUIManager gui = MenuScene.Load(() => MenuScene.Languages(MenuScene.Language("English", "BACK = Back"), MenuScene.Language("Deutsch", "BACK = Zurück")));
+		GameGUIManager gui = MenuScene.Load();
 		MenuScene.Tap(KeyCode.Escape);
 		Assert.True(gui.paused);
 
@@ -23,7 +23,7 @@ public class SettingsTests : EngineTest
 		Assert.Equal(1600, Screen.width);
 		MenuScene.Press("CONFIRM");
 		Assert.Equal("1600x900@60", PlayerPrefs.GetString("resolution"));
-		MenuScene.Press("Back");
+		MenuScene.Press("BACK");
 
 		// The controls' toggles have no text: pressing "" flips each of them.
 		MenuScene.Press("CONTROL OPTIONS");
@@ -31,11 +31,9 @@ public class SettingsTests : EngineTest
 		Assert.Equal(1, PlayerPrefs.GetInt("invertMouseLook"));
 		Assert.Equal(1, PlayerPrefs.GetInt("DisableScreenshake"));
 		Assert.Equal(0, PlayerPrefs.GetInt("PauseInBG"));
-		MenuScene.Press("Back");
+		MenuScene.Press("BACK");
 
-		MenuScene.Press("Deutsch flag");
-		Assert.Equal("Deutsch", PlayerPrefs.GetString("Language"));
-		MenuScene.Press("Zurück");
+		MenuScene.Press("BACK");
 		Assert.False(gui.paused);
 		PlayerPrefs.UseFolder(folder);
 		Assert.Equal(1, PlayerPrefs.GetInt("invertMouseLook"));

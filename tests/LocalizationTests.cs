@@ -1,0 +1,48 @@
+// Job 29, localization: texts in the loaded language, a missing key kept as it is, the language switched from
+// the pause menu's flags.
+using UnityEngine;
+using Xunit;
+
+public class LocalizationTests : EngineTest
+{
+	public LocalizationTests() { MenuScene.ResetStatics(); }
+
+	static TextMesh Text(string key)
+	{
+		TextMesh text = new GameObject(key).AddComponent<TextmeshLocalize>().GetComponent<TextMesh>();
+		text.text = key;
+		return text;
+	}
+
+	[Fact]
+	public void TextsFollowTheLanguageChosenInTheMenuAndAMissingKeyStaysAsItIs()
+	{
+		TextMesh play = null, scores = null;
+		Localization.LanguageFile french = MenuScene.Language("Francais", "PLAY = Jouer");
+		french.activated = false;
+		GameGUIManager gui = MenuScene.Load(() =>
+		{
+			MenuScene.Languages(MenuScene.Language("English", "PLAY = Play"), MenuScene.Language("Deutsch", "// menu\nPLAY = Spielen"), french);
+			play = Text("PLAY");
+			scores = Text("HIGH SCORES");
+		});
+		Assert.Equal("Play", play.text);
+		Assert.Equal("HIGH SCORES", scores.text);
+
+		MenuScene.Tap(KeyCode.Escape);
+		MenuScene.Press("Deutsch flag");
+		Assert.Equal("Spielen", play.text);
+		Assert.Equal("HIGH SCORES", scores.text);
+		Assert.Equal("Deutsch", PlayerPrefs.GetString("Language"));
+
+		// A language that is not offered has no flag in the menu.
+		MenuScene.Press("Francais flag");
+		Assert.Equal("Spielen", play.text);
+
+		MenuScene.Press("English flag");
+		Assert.Equal("Play", play.text);
+		MenuScene.Press("BACK");
+		Assert.False(gui.paused);
+		Assert.Empty(Engine.exceptions);
+	}
+}
