@@ -114,6 +114,10 @@ public static class MenuScene
 		camera.AddComponent<SetCameraFX>();
 		camera.AddComponent<MouseOrbitAndZoomCamera>();
 		Make("CustomCursor").AddComponent<CustomCursor>();
+		Make("SoundManager").AddComponent<SoundManager>();
+		// A robot of the scene: GameGUIManager sorts Stats.allStats every second, and that list is made by the
+		// first Stats that wakes.
+		Make("Robot").AddComponent<Stats>().isEnemy = false;
 		return gui;
 	}
 

@@ -1,0 +1,74 @@
+// Job 26, dialogue, tutorials, hints and level intros: the dialogue file parsed and said line by line, a
+// one-time hint dialogue played once.
+using UnityEngine;
+using Xunit;
+
+public class DialogueTests : EngineTest
+{
+	public DialogueTests() { MenuScene.ResetStatics(); }
+
+	const string dialogueFile =
+		"// the forest level\n" +
+		"DIALOGUE: Welcome\n" +
+		"MCDROID: Hello there.\n" +
+		"ALIEN: Nobody knows me.\n" +
+		"// SHUTTLE: a line left out\n" +
+		"SHUTTLE: Systems online.\\nReady.\r\n" +
+		"DIALOGUE: Upgrade laser mk1 first time\n" +
+		"MCDROID: Twice the laser!\n";
+
+	static UpgradeItem LaserMk1()
+	{
+		GameObject mk2 = new GameObject("Laser Mk2");
+		mk2.AddComponent<Item>().baseName = "Laser Turret Mk2";
+		UpgradeItem mk1 = new GameObject("Laser Mk1").AddComponent<UpgradeItem>();
+		mk1.baseName = "Laser Turret Mk1";
+		mk1.upgrade = Engine.Prefab(mk2);
+		return mk1;
+	}
+
+	[Fact]
+	public void DialogueFileLinesAreSaidOnceAndTheFirstUpgradeHintPlaysOnlyOnce()
+	{
+		AudioClip voice = new AudioClip("welcome-3-shuttle", 0.5f);
+		Resources.Add("welcome-3-shuttle", voice);
+		Dialogue welcome = null;
+		UpgradeItem first = null, second = null;
+		MenuScene.Load(() =>
+		{
+			MenuScene.Languages(MenuScene.Language("English", null, dialogueFile));
+			ResearchResourceManager research = (ResearchResourceManager)Object.FindObjectOfType(typeof(ResearchResourceManager));
+			research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { category = Research.Category.TURRET } };
+			research.researchable = new Research[] { new Research { name = "laser mk2", parent = "", cost = 10, additionalRequirements = new string[0] } };
+			new GameObject("RecycleManager").AddComponent<RecycleManager>();
+			new GameObject("Tutorials").AddComponent<GlobalGameEventListener>();
+			welcome = new GameObject("Welcome").AddComponent<Dialogue>();
+			welcome.dialogueID = "WELCOME";
+			first = LaserMk1();
+			second = LaserMk1();
+		}, 2, "forest");
+		NNDialogue panel = NNDialogue.instance;
+		UILabel droid = panel.personages[(int)DialoguePersonage.McDROID].dialogueLabel;
+		UILabel shuttle = panel.personages[(int)DialoguePersonage.SHUTTLE].dialogueLabel;
+
+		welcome.gameObject.SetActive(true);
+		Assert.True(Engine.RunUntil(() => shuttle.text == "Systems online.\nReady.", 1000));
+		Assert.Equal("Hello there.", droid.text);
+		// Voices are found by dialogue, line number (each speaker line counts, an unknown speaker's too; comments do not) and speaker.
+		Assert.Same(voice, panel.personages[(int)DialoguePersonage.SHUTTLE].audio.clip);
+		Assert.True(Engine.RunUntil(() => !DialogueManager.instance.playing, 1000));
+
+		// Enabled again, a dialogue already played is not said again.
+		welcome.gameObject.SetActive(false);
+		welcome.gameObject.SetActive(true);
+		Assert.False(DialogueManager.instance.playing);
+
+		first.ContinueUpgrade(10f, false);
+		Assert.True(Engine.RunUntil(() => droid.text == "Twice the laser!", 1000));
+		Assert.True(Engine.RunUntil(() => !DialogueManager.instance.playing, 1000));
+		second.ContinueUpgrade(10f, false);
+		Engine.Step();
+		Assert.Single(System.Array.FindAll(Object.FindObjectsOfType(typeof(Dialogue)), d => d.name == "Laser react Dialogue"));
+		Assert.Empty(Engine.exceptions);
+	}
+}
