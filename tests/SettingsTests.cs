@@ -11,7 +11,6 @@ public class SettingsTests : EngineTest
 	{
 		XPlayerPrefs.SetInt("level-completed-levelone", 1);
 		XPlayerPrefs.SetInt("level-score-levelone", 40);
-		Screen.SetResolution(1280, 720, false);
 		GameGUIManager gui = MenuScene.Load();
 		MenuScene.Tap(KeyCode.Escape);
 		Assert.True(gui.paused);
