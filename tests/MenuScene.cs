@@ -32,6 +32,15 @@ public static class MenuScene
 		return go;
 	}
 
+	/// <summary>A panel root shown and hidden by playing its animation.</summary>
+	static GameObject Shown(GameObject root)
+	{
+		Animation anim = root.AddComponent<Animation>();
+		anim.clip = new AnimationClip(root.name + " show", 0.25f);
+		anim.AddClip(anim.clip, anim.clip.name);
+		return root;
+	}
+
 	/// <summary>The dialogue panel of the UI root: a bubble, a typed label and a voice for each speaker.</summary>
 	public static NNDialogue Dialogue(Transform root)
 	{
@@ -83,11 +92,23 @@ public static class MenuScene
 		};
 	}
 
-	/// <summary>The managers of a scene with the pause menu; scene 1 is the level select unless another level name is given.</summary>
-	public static GameGUIManager Build()
+	/// <summary>The UI root, as the boot scene's Loader makes it once for the whole game, with the panels the
+	/// pause menu, the dialogue and the level loading use.</summary>
+	public static void UI()
 	{
 		GameObject ui = (GameObject)Object.Instantiate(Host.Boot.UIContainer());
 		Dialogue(ui.transform);
+		NNDefeat defeat = Make("NNDefeat", ui.transform).AddComponent<NNDefeat>();
+		defeat.root = Shown(Make("Defeat Panel", defeat.transform));
+		NNBack back = Make("NNBack", ui.transform).AddComponent<NNBack>();
+		back.root = Shown(Make("Back Button", back.transform));
+		NNFadeToColor fade = Make("NNFadeToColor", ui.transform).AddComponent<NNFadeToColor>();
+		fade.tweener = Make("Fade", fade.transform).AddComponent<UIButtonColor>();
+	}
+
+	/// <summary>The managers of a scene with the pause menu.</summary>
+	public static GameGUIManager Build()
+	{
 		Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
 		Make("PerformanceManager").AddComponent<PerformanceManager>();
 		Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
@@ -105,6 +126,7 @@ public static class MenuScene
 		muzak.sourceNormal = Make("Normal").AddComponent<AudioSource>();
 		muzak.sourceHard = Make("Hard").AddComponent<AudioSource>();
 		muzak.creditSource = Make("Credits").AddComponent<AudioSource>();
+		muzak.creditSource.clip = new AudioClip("credits", 120f);
 		muzak.zikCombo = new Muzak.ZikCombo[] { new Muzak.ZikCombo { soft = new AudioClip("soft", 60f), normal = new AudioClip("normal", 60f), hard = new AudioClip("hard", 60f) } };
 		muzak.crossFade = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		Make("Ambient").AddComponent<AudioSource>().gameObject.AddComponent<AmbientSoundManager>();
@@ -123,10 +145,12 @@ public static class MenuScene
 		return gui;
 	}
 
-	/// <summary>Registers the scene (the managers and what `more` builds) under the level name and loads it, as the
-	/// game loads a level.</summary>
+	/// <summary>Makes the UI root where there is none yet, registers the scene (the managers and what `more`
+	/// builds) under the level name (the level select unless another is given) and loads it, as the game loads a
+	/// level.</summary>
 	public static GameGUIManager Load(Action more = null, int index = 1, string levelName = levelSelect)
 	{
+		if (NNManager.instance == null) Engine.BuildScene(UI);
 		GameGUIManager gui = null;
 		Engine.AddScene(index, levelName, () => { gui = Build(); if (more != null) more(); });
 		Application.LoadLevel(index);

@@ -1,0 +1,47 @@
+// Job 30, credits: the pause menu's credits with their music, and the credits scene's Play Again going back to
+// the level select.
+using UnityEngine;
+using Xunit;
+
+public class CreditsTests : EngineTest
+{
+	public CreditsTests() { MenuScene.ResetStatics(); }
+
+	[Fact]
+	public void MenuCreditsPlayTheirMusicAndTheCreditSceneRestartsTheGame()
+	{
+		GameGUIManager gui = MenuScene.Load();
+		Muzak muzak = Muzak.instance;
+		MenuScene.Tap(KeyCode.Escape);
+		MenuScene.Press("CREDITS");
+		Assert.True(gui.showCredits);
+		// The game is paused: its clock stands still, the music fades on real time.
+		Engine.Run(150);
+		Assert.True(muzak.creditSource.isPlaying);
+		// Escape closes the credits, not the menu.
+		MenuScene.Tap(KeyCode.Escape);
+		Assert.False(gui.showCredits);
+		Assert.True(gui.paused);
+		Engine.Run(150);
+		Assert.False(muzak.creditSource.isPlaying);
+		MenuScene.Press("BACK");
+
+		CreditScene credits = null;
+		Engine.AddScene(3, "outro", () =>
+		{
+			MenuScene.Build();
+			credits = new GameObject("Credits").AddComponent<CreditScene>();
+			credits.title = new Texture2D(256, 64);
+			new GameObject("LevelSpecifics").AddComponent<LevelSpecifics>();
+		});
+		LevelManager.instance.LoadLevel("outro", true);
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "outro", 500));
+		// Play Again shows three seconds after the level loads.
+		MenuScene.Press("Play Again");
+		Assert.Equal("outro", Application.loadedLevelName);
+		Engine.RunFor(3f);
+		MenuScene.Press("Play Again");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == MenuScene.levelSelect, 500));
+		Assert.Empty(Engine.exceptions);
+	}
+}
