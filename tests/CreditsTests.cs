@@ -26,14 +26,13 @@ public class CreditsTests : EngineTest
 		Assert.False(muzak.creditSource.isPlaying);
 		MenuScene.Press("BACK");
 
-		CreditScene credits = null;
 		Engine.AddScene(3, "outro", () =>
 		{
 			MenuScene.Build();
-			credits = new GameObject("Credits").AddComponent<CreditScene>();
-			credits.title = new Texture2D(256, 64);
+			new GameObject("Credits").AddComponent<CreditScene>().title = new Texture2D(256, 64);
 			new GameObject("LevelSpecifics").AddComponent<LevelSpecifics>();
 		});
+		// The last level's continue loads its outro scene, the credits.
 		LevelManager.instance.LoadLevel("outro", true);
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "outro", 500));
 		// Play Again shows three seconds after the level loads.
