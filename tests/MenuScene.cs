@@ -81,12 +81,12 @@ public static class MenuScene
 	}
 
 	/// <summary>A campaign level as the scene file holds it (its unset names empty, its lists empty).</summary>
-	public static CampaignMap.LevelPin Pin(string levelName, string requirementName)
+	public static CampaignMap.LevelPin Pin(string name, string levelName, string requirementName)
 	{
 		string[] none = new string[0];
 		return new CampaignMap.LevelPin
 		{
-			name = levelName, levelName = levelName, requirementName = requirementName,
+			name = name, levelName = levelName, requirementName = requirementName,
 			challengeLevelName = levelName + " challenge", nightmareLevelName = levelName + " nightmare", secretLevelName = "",
 			researchToFind = none, nodulesToHeal = none, speciesInLevel = none, speciesInChallenge = none, speciesInNightmare = none
 		};
@@ -116,7 +116,7 @@ public static class MenuScene
 		Make("Analytics").AddComponent<Analytics>();
 		Make("Countly").AddComponent<Countly>();
 		CampaignMap map = Make("CampaignMap").AddComponent<CampaignMap>();
-		map.levels = new CampaignMap.LevelPin[] { Pin("level one", ""), Pin("level two", "level one") };
+		map.levels = new CampaignMap.LevelPin[] { Pin("first level", "level one", ""), Pin("second level", "level two", "level one") };
 		Make("Level").AddComponent<Level>();
 		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
 		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);

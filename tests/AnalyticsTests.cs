@@ -1,0 +1,64 @@
+// Job 25, analytics: the game's own events reaching Countly with their segmentation (the Countly stand-in logs
+// each event it is posted; the test reads that log).
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class AnalyticsTests : EngineTest
+{
+	readonly TextWriter console = Console.Out;
+	readonly StringWriter log = new StringWriter();
+
+	public AnalyticsTests()
+	{
+		MenuScene.ResetStatics();
+		Console.SetOut(log);
+	}
+
+	public override void Dispose()
+	{
+		Console.SetOut(console);
+		base.Dispose();
+	}
+
+	string[] Events(string key)
+	{
+		return Array.FindAll(log.ToString().Split('\n'), l => l.StartsWith("Countly event '" + key + "'"));
+	}
+
+	[Fact]
+	public void LevelStartResearchAndQuitReachCountlyWithTheLevelTheyHappenIn()
+	{
+		XPlayerPrefs.SetInt("resources-forest", 30);
+		MenuScene.Load(() =>
+		{
+			HintManager hints = new GameObject("HintManager").AddComponent<HintManager>();
+			hints.hints = new string[] { "HINT BUILD" };
+			hints.introProfiles = new HintManager.IntroProfile[] { new HintManager.IntroProfile { name = "WORM", description = "WORM INFO" } };
+			ResearchResourceManager research = (ResearchResourceManager)UnityEngine.Object.FindObjectOfType(typeof(ResearchResourceManager));
+			research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { category = Research.Category.TURRET } };
+			research.researchable = new Research[]
+			{
+				new Research { name = "laser", parent = "", freeResearchGivenAtStart = true, additionalRequirements = new string[0] },
+				new Research { name = "laser mk1", parent = "laser", cost = 20, additionalRequirements = new string[0] }
+			};
+		});
+		Engine.AddScene(2, "level one", () => MenuScene.Build());
+
+		CampaignMap.instance.LoadLevel(CampaignMap.instance.levels[0], false);
+		Assert.True(Engine.RunUntil(() => Events("Start Level").Length > 0, 500));
+		Assert.Contains("segmentation {level=first level, user=", Assert.Single(Events("Start Level")));
+
+		ResearchResourceManager research = ResearchResourceManager.instance;
+		Research laser = research.GetResearch("laser mk1");
+		Assert.True(research.DoResearch(laser));
+		// Researched already: refused, and not reported again.
+		Assert.False(research.DoResearch(laser));
+		Assert.Single(Events("researched"), e => e.Contains("segmentation {value=laser mk1, level=first level}"));
+
+		Application.Quit();
+		Assert.Single(Events("quit"));
+		Assert.Empty(Engine.exceptions);
+	}
+}
