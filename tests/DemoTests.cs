@@ -1,0 +1,46 @@
+// Job 31, demo gating: a demo build (WebSocialConfig.isDemo) starts on its own first level and leaves out the
+// research that is not in the demo, even research the full game saved as done.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class DemoTests : EngineTest
+{
+	public DemoTests() { MenuScene.ResetStatics(); }
+
+	static Research Item(string name, string parent, bool inDemo, bool free = false)
+	{
+		return new Research { name = name, parent = parent, notInDemo = !inDemo, freeResearchGivenAtStart = free, cost = 10, additionalRequirements = new string[0] };
+	}
+
+	[Fact]
+	public void DemoStartsOnItsOwnLevelAndOffersOnlyDemoResearch()
+	{
+		XPlayerPrefs.SetInt("research-unlock-flamer", 1);
+		XPlayerPrefs.SetInt("level-completed-tutorial", 1);
+		MenuScene.Load(() =>
+		{
+			new GameObject("WebSocialConfig").AddComponent<WebSocialConfig>().isDemo = true;
+			CampaignMap map = (CampaignMap)Object.FindObjectOfType(typeof(CampaignMap));
+			CampaignMap.LevelPin full = MenuScene.Pin("tutorial", "tutorial", "");
+			full.hideInDemo = true;
+			CampaignMap.LevelPin demo = MenuScene.Pin("demo tutorial", "demo tutorial", "");
+			demo.demoOnly = true;
+			map.levels = new CampaignMap.LevelPin[] { full, demo, MenuScene.Pin("hills", "hills", "tutorial") };
+			ResearchResourceManager research = (ResearchResourceManager)Object.FindObjectOfType(typeof(ResearchResourceManager));
+			research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { category = Research.Category.TURRET } };
+			research.researchable = new Research[] { Item("laser", "", true, true), Item("laser mk1", "laser", true), Item("flamer", "", false, true), Item("flamer mk1", "flamer", false) };
+		});
+
+		Assert.Equal("demo tutorial", CampaignMap.instance.GetFirstLevel().levelName);
+		// The full game's tutorial, completed, does not count in the demo.
+		Assert.False(LevelManager.instance.CompletedTutorial());
+
+		ResearchResourceManager research = ResearchResourceManager.instance;
+		Assert.True(research.IsResearched("laser"));
+		Assert.False(research.IsResearched("flamer"));
+		List<string> offered = research.ResearchesAvailable(Research.Category.TURRET).ConvertAll(r => r.name);
+		Assert.Equal(new List<string> { "laser mk1" }, offered);
+		Assert.Empty(Engine.exceptions);
+	}
+}
