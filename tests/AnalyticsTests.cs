@@ -1,5 +1,5 @@
 // Job 25, analytics: the game's own events reaching Countly with their segmentation (the Countly stand-in logs
-// each event it is posted; the test reads that log).
+// each event it is posted; the test reads that log). A plain Analytics.Event (quit) is SteamTests'.
 using System;
 using System.IO;
 using UnityEngine;
@@ -28,7 +28,7 @@ public class AnalyticsTests : EngineTest
 	}
 
 	[Fact]
-	public void LevelStartResearchAndQuitReachCountlyWithTheLevelTheyHappenIn()
+	public void LevelStartAndResearchReachCountlyWithTheLevelTheyHappenIn()
 	{
 		XPlayerPrefs.SetInt("resources-forest", 30);
 		MenuScene.Load(() =>
@@ -57,8 +57,6 @@ public class AnalyticsTests : EngineTest
 		Assert.False(research.DoResearch(laser));
 		Assert.Single(Events("researched"), e => e.Contains("segmentation {value=laser mk1, level=first level}"));
 
-		Application.Quit();
-		Assert.Single(Events("quit"));
 		Assert.Empty(Engine.exceptions);
 	}
 }

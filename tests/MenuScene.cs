@@ -12,12 +12,11 @@ public static class MenuScene
 	/// is a game level.</summary>
 	public const string levelSelect = "_LEVEL SELECTOR";
 
-	/// <summary>Statics the game keeps across levels, cleared as a fresh start of the game has them, and the
-	/// window as the start opens it (other tests change the screen).</summary>
+	/// <summary>Statics the game keeps across levels (and other tests leave set), cleared as a fresh start of the
+	/// game has them.</summary>
 	public static void ResetStatics()
 	{
-		Screen.SetResolution(1280, 720, false);
-		XPlayerPrefs.DeleteAll();
+		NetworkManager.waitingForPlayerLoad = false;
 		XInput.disableGamepad = false;
 		XInput.currentInputType = XInput.InputType.MOUSE;
 		XGUI.selectIndex = 0;
