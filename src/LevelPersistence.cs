@@ -432,7 +432,7 @@ public class LevelPersistence : MonoBehaviour
 			//save to mcdroid only (no need to take front camera shot for level)
 			byte[] bytes = screenShot.EncodeToPNG();
 			string path = string.Empty;
-			path = Environment.SpecialFolder.LocalApplicationData +"/McDROID"; 
+			path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) +"/McDROID"; 
 
 			if (!Directory.Exists(path))
 			{
@@ -450,7 +450,7 @@ public class LevelPersistence : MonoBehaviour
 	public static Texture2D GetScreenshot(string key, LevelType levelType)
 	{
 		string path = string.Empty;
-		path = Environment.SpecialFolder.LocalApplicationData+"/McDROID"; 
+		path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)+"/McDROID"; 
 		if (levelType == LevelType.NIGHTMARE)
 		{
 			key += " CHALLENGE";
