@@ -3,6 +3,7 @@
 // tests begin behind the Steam ownership check, which stays in force; no SteamManager or IntroScene is built).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -59,6 +60,25 @@ public static class MenuScene
 			panel.personages.Add(p);
 		}
 		return panel;
+	}
+
+	/// <summary>The player's home folder (pictures, application data) moved to a folder of the test's, with these
+	/// subfolders, until Dispose.</summary>
+	public sealed class Home : IDisposable
+	{
+		static readonly string[] names = { "HOME", "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
+		readonly string[] saved = Array.ConvertAll(names, Environment.GetEnvironmentVariable);
+
+		public Home(string folder, params string[] subfolders)
+		{
+			foreach (string sub in subfolders) Directory.CreateDirectory(Path.Combine(folder, sub));
+			foreach (string name in names) Environment.SetEnvironmentVariable(name, name == "HOME" ? folder : null);
+		}
+
+		public void Dispose()
+		{
+			for (int i = 0; i < names.Length; i++) Environment.SetEnvironmentVariable(names[i], saved[i]);
+		}
 	}
 
 	/// <summary>A language the game offers: its flag (named "<name> flag"), its `key = value` text file stored in

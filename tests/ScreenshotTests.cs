@@ -1,5 +1,5 @@
 // Job 23, screenshots: ScreenShots capturing PNG files into the player's pictures folder (here a folder of the
-// test's own: HOME points at it, and it has a Pictures folder), at the window's size or supersized, with the GUI hidden for one frame.
+// test's own, with a Pictures folder), at the window's size or supersized, with the GUI hidden for one frame.
 using System;
 using System.IO;
 using UnityEngine;
@@ -7,18 +7,17 @@ using Xunit;
 
 public class ScreenshotTests : EngineTest
 {
-	readonly string home = Environment.GetEnvironmentVariable("HOME");
+	readonly MenuScene.Home home;
 
 	public ScreenshotTests()
 	{
 		MenuScene.ResetStatics();
-		Directory.CreateDirectory(Path.Combine(folder, "Pictures"));
-		Environment.SetEnvironmentVariable("HOME", folder);
+		home = new MenuScene.Home(folder, "Pictures");
 	}
 
 	public override void Dispose()
 	{
-		Environment.SetEnvironmentVariable("HOME", home);
+		home.Dispose();
 		base.Dispose();
 	}
 
