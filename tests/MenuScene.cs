@@ -140,15 +140,7 @@ public static class MenuScene
 		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
 		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
 		gui.clickSound = gui.clickSoundHeavy = gui.failClickSound = new AudioClip("click", 0.1f);
-		Muzak muzak = Make("Muzak").AddComponent<Muzak>();
-		muzak.sourceSoft = Make("Soft").AddComponent<AudioSource>();
-		muzak.sourceNormal = Make("Normal").AddComponent<AudioSource>();
-		muzak.sourceHard = Make("Hard").AddComponent<AudioSource>();
-		muzak.creditSource = Make("Credits").AddComponent<AudioSource>();
-		muzak.creditSource.clip = new AudioClip("credits", 120f);
-		muzak.zikCombo = new Muzak.ZikCombo[] { new Muzak.ZikCombo { soft = new AudioClip("soft", 60f), normal = new AudioClip("normal", 60f), hard = new AudioClip("hard", 60f) } };
-		muzak.crossFade = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-		Make("Ambient").AddComponent<AudioSource>().gameObject.AddComponent<AmbientSoundManager>();
+		Music();
 		Make("DialogueManager").AddComponent<DialogueManager>();
 		Make("GameEventManager").AddComponent<GameEventManager>();
 		GameObject camera = Make("Main Camera");
@@ -162,6 +154,21 @@ public static class MenuScene
 		// first Stats that wakes.
 		Make("Robot").AddComponent<Stats>().isEnemy = false;
 		return gui;
+	}
+
+	/// <summary>The level's music: Muzak's three layers, the credits' music and the ambient sound.</summary>
+	public static Muzak Music()
+	{
+		Muzak muzak = Make("Muzak").AddComponent<Muzak>();
+		muzak.sourceSoft = Make("Soft").AddComponent<AudioSource>();
+		muzak.sourceNormal = Make("Normal").AddComponent<AudioSource>();
+		muzak.sourceHard = Make("Hard").AddComponent<AudioSource>();
+		muzak.creditSource = Make("Credits").AddComponent<AudioSource>();
+		muzak.creditSource.clip = new AudioClip("credits", 120f);
+		muzak.zikCombo = new Muzak.ZikCombo[] { new Muzak.ZikCombo { soft = new AudioClip("soft", 60f), normal = new AudioClip("normal", 60f), hard = new AudioClip("hard", 60f) } };
+		muzak.crossFade = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		Make("Ambient").AddComponent<AudioSource>().gameObject.AddComponent<AmbientSoundManager>();
+		return muzak;
 	}
 
 	/// <summary>Makes the UI root where there is none yet, registers the scene (the managers and what `more`
