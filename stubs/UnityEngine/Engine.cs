@@ -312,7 +312,10 @@ namespace UnityEngine
 		internal static void Report(Exception e)
 		{
 			exceptions.Add(e);
-			Console.Error.WriteLine("Exception: " + e);
+			string trace = "";
+			foreach (string line in (e.StackTrace ?? "").Split('\n'))
+				if (!line.Contains(" System.Reflection.")) trace += "\n" + line.TrimEnd();
+			Console.Error.WriteLine("Exception: " + e.GetType().FullName + ": " + e.Message.Split('\n')[0].Trim() + trace);
 		}
 
 		internal static bool Send(GameObject go, string methodName, object value, bool hasArg, SendMessageOptions options)
