@@ -18,6 +18,9 @@ public static class MenuScene
 	public static void ResetStatics()
 	{
 		NetworkManager.waitingForPlayerLoad = false;
+		// A level's players stay listed after it is gone; the level select's Level would count them as all dead.
+		Player.players.Clear();
+		Player.me = null;
 		XInput.disableGamepad = false;
 		XInput.currentInputType = XInput.InputType.MOUSE;
 		XGUI.selectIndex = 0;
