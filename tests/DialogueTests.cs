@@ -1,5 +1,5 @@
 // Job 26, dialogue, tutorials, hints and level intros: the dialogue file parsed and said line by line, a
-// one-time hint dialogue played once.
+// one-time hint dialogue played once; a level intro marked as seen.
 using UnityEngine;
 using Xunit;
 
@@ -69,6 +69,43 @@ public class DialogueTests : EngineTest
 		second.ContinueUpgrade(10f, false);
 		Engine.Step();
 		Assert.Single(System.Array.FindAll(Object.FindObjectsOfType(typeof(Dialogue)), d => d.name == "Laser react Dialogue"));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static Camera Camera(string name, float flight = 0f)
+	{
+		GameObject go = new GameObject(name);
+		if (flight > 0f) go.AddComponent<Animation>().clip = new AnimationClip("fly in", flight);
+		return go.AddComponent<Camera>();
+	}
+
+	[Fact]
+	public void ALevelIntroWatchedToItsEndIsMarkedSeenAndJumpWhilePausedDoesNotSkipIt()
+	{
+		LevelStartScriptChallengeNightmare intro = null;
+		LevelScene.Load(s =>
+		{
+			intro = s.specifics.gameObject.AddComponent<LevelStartScriptChallengeNightmare>();
+			intro.cameraIntro = Camera("Intro Camera", 2f);
+			intro.cameraMAIN = Camera("Game Camera");
+			intro.cameraVictory = Camera("Victory Camera");
+			MenuScene.Music();
+			s.shuttle.GetComponent<ShuttleStats>().voiceAudio = s.shuttle.gameObject.AddComponent<AudioSource>();
+			s.shuttle.gameObject.AddComponent<Booster>();
+			s.shuttle.anim = LevelScene.Anim(s.shuttle.gameObject, "close");
+			s.shuttle.dummySpider = new GameObject("Dummy Spider");
+			s.shuttle.staticShuttle = new GameObject("Static Shuttle");
+			s.shuttle.animatedPlacidDrive = new GameObject("Placid Drive");
+		});
+		Assert.True(intro.cameraIntro.gameObject.activeSelf);
+
+		LevelScene.Press(KeyCode.Escape);
+		LevelScene.Press("Jump");
+		LevelScene.Press(KeyCode.Escape);
+		Engine.RunFor(3f);
+		Assert.True(intro.cameraMAIN.gameObject.activeSelf);
+		Assert.False(intro.cameraIntro.gameObject.activeSelf);
+		Assert.Equal(1, XPlayerPrefs.GetInt("levelintro-" + LevelScene.levelName, 0));
 		Assert.Empty(Engine.exceptions);
 	}
 }
