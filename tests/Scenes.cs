@@ -1,0 +1,128 @@
+// The scene objects that the progress jobs' tests build: the UI container and title scene of the start, the panels and
+// managers that loading a level and the campaign map reach, with only the inspector fields the code dereferences.
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The progress jobs' tests: besides the fresh engine, the game's prefs (held in memory by SteamPlayerPrefs for
+/// the whole run) and the guest login start empty.</summary>
+public abstract class ProgressTest : EngineTest
+{
+	protected ProgressTest()
+	{
+		XPlayerPrefs.DeleteAll();
+		WebSocial.guestLogin = false;
+	}
+}
+
+public static class Scenes
+{
+	static GameObject Make(string name, Transform parent = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null) go.transform.parent = parent;
+		return go;
+	}
+
+	/// <summary>A button under a panel that sends functionName to the panel when clicked, as NGUI's UIButtonMessage does.</summary>
+	public static GameObject Button(string name, Component panel, string functionName)
+	{
+		GameObject go = Make(name, panel.transform);
+		UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+		message.target = panel.gameObject;
+		message.functionName = functionName;
+		return go;
+	}
+
+	/// <summary>The title scene as the start loads it, with the UI container, after its first frame.</summary>
+	public static void Title(Action extra = null)
+	{
+		Engine.Reset();
+		Engine.AddScene(1, Host.Boot.introLevelName, Host.Boot.TitleScene);
+		Engine.AddScene(2, "__bestiary", () =>
+		{
+			Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
+			Make("CampaignMap").AddComponent<CampaignMap>();
+		});
+		Engine.BuildScene(() =>
+		{
+			GameObject ui = (GameObject)UnityEngine.Object.Instantiate(Host.Boot.UIContainer());
+			Host.Boot.TitleScene();
+			Panels(ui.transform);
+			CampaignMap.instance.levels = new CampaignMap.LevelPin[] { Pin("Tutorial", null) };
+			CustomiseManager customise = CustomiseManager.instance;
+			customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green }, new CustomiseManager.SpiderColour { name = "red", color = Color.red } };
+			customise.wornClothing = new System.Collections.Generic.List<Clothing>();
+			if (extra != null) extra();
+		});
+		Engine.Step();
+
+		// The title's Steam check has refused at its first frame and holds STEAM_ERROR. Behind it, the test takes the
+		// title up as a passed check leaves it; the check stays in force (its coroutine refuses again 0.5 s in).
+		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
+		NNManager.instance.fixedMode = false;
+		NNManager.instance.SetMode(NNMODE.TITLE);
+		NNTitle.instance.Show();
+	}
+
+	public static CampaignMap.LevelPin Pin(string name, string requirement)
+	{
+		return new CampaignMap.LevelPin { name = name, levelName = name, requirementName = requirement, challengeLevelName = "", nightmareLevelName = "", nodulesToHeal = new string[0], speciesInLevel = new string[0], speciesInChallenge = new string[0], speciesInNightmare = new string[0] };
+	}
+
+	static GameObject Panel(string name, Transform parent)
+	{
+		GameObject root = Make(name + " Panel", parent);
+		Animation anim = root.AddComponent<Animation>();
+		anim.AddClip(new AnimationClip(name, 0.25f), name);
+		anim.clip = anim.GetClip(name);
+		return root;
+	}
+
+	/// <summary>The chat panel, closed: the parts its Awake, Start, Show and Hide reach.</summary>
+	static void Chat(Transform ui)
+	{
+		NNChat chat = Make("NNChat", ui).AddComponent<NNChat>();
+		chat.root = Make("Chat", chat.transform);
+		chat.show = new AnimationClip("chat show", 0.25f);
+		chat.coopSlide = new AnimationClip("chat slide", 0.25f);
+		chat.anim = chat.root.AddComponent<Animation>();
+		chat.anim.AddClip(chat.show, chat.show.name);
+		chat.anim.AddClip(chat.coopSlide, chat.coopSlide.name);
+		GameObject input = Make("Input", chat.root.transform);
+		input.AddComponent<UIInput>();
+		chat.chatInput = input.AddComponent<ChatInput>();
+		chat.chatTextList = Make("Text", chat.root.transform).AddComponent<UITextList>();
+		chat.chatTextList.textLabel = chat.chatTextList.gameObject.AddComponent<UILabel>();
+		chat.ingameHoverChat = Make("Hover Chat", chat.transform).AddComponent<NNCopyMessage>();
+		chat.ingameHoverChat.transparencyTween = chat.ingameHoverChat.gameObject.AddComponent<TweenAlpha>();
+		chat.OPENButton = Make("Open", chat.root.transform);
+		chat.CLOSEButton = Make("Close", chat.root.transform);
+		chat.OPENCHATButton = Make("Open Chat", chat.root.transform);
+		chat.COOPButton = Make("Coop", chat.root.transform);
+		chat.playersList = Make("Players", chat.root.transform);
+		chat.localPlayer = Make("Local Player", chat.playersList.transform).AddComponent<NNPlayer>();
+		chat.localPlayer.crown = Make("Crown", chat.localPlayer.transform);
+		chat.localPlayer.root = Panel("player", chat.localPlayer.transform);
+		chat.localPlayer.activatedClip = chat.localPlayer.root.animation.clip;
+		chat.players = new System.Collections.Generic.List<NNPlayer>();
+	}
+
+	/// <summary>The panels and managers that loading a level reaches.</summary>
+	public static void Panels(Transform ui)
+	{
+		NNBack back = Make("NNBack", ui).AddComponent<NNBack>();
+		back.root = Panel("back", back.transform);
+		NNDefeat defeat = Make("NNDefeat", ui).AddComponent<NNDefeat>();
+		defeat.root = Panel("defeat", defeat.transform);
+		NNDialogue dialogue = Make("NNDialogue", ui).AddComponent<NNDialogue>();
+		dialogue.blurer = Make("Blur", dialogue.transform);
+		dialogue.personages = new System.Collections.Generic.List<NNDialogue.Personage>();
+		NNFadeToColor fade = Make("NNFadeToColor", ui).AddComponent<NNFadeToColor>();
+		fade.tweener = Make("Fade", fade.transform).AddComponent<UIButtonColor>();
+		Chat(ui);
+		Make("ChatManager").AddComponent<ChatManager>();
+		AchievementManager achievements = Make("AchievementManager").AddComponent<AchievementManager>();
+		achievements.achievementScrollIn = achievements.achievementScrollOut = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
+	}
+}
