@@ -108,6 +108,81 @@ public static class Scenes
 		chat.players = new System.Collections.Generic.List<NNPlayer>();
 	}
 
+	/// <summary>The objects that stay loaded from the start on (the UI container with its panels, LevelManager,
+	/// ChatManager), built as the start leaves them; the test then registers and loads its scenes.</summary>
+	public static Transform Boot(Action<Transform> panels = null)
+	{
+		Engine.Reset();
+		Transform root = null;
+		Engine.BuildScene(() =>
+		{
+			root = ((GameObject)UnityEngine.Object.Instantiate(Host.Boot.UIContainer())).transform;
+			Panels(root);
+			if (panels != null) panels(root);
+			Make("LevelManager").AddComponent<LevelManager>();
+		});
+		return root;
+	}
+
+	/// <summary>Registers a scene that holds the managers every game scene holds, then what build adds.</summary>
+	public static void Scene(int index, string name, Action build)
+	{
+		Engine.AddScene(index, name, () =>
+		{
+			Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
+			Make("PerformanceManager").AddComponent<PerformanceManager>();
+			GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
+			gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
+			GameObject camera = Make("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+			camera.AddComponent<SetCameraFX>();
+			camera.AddComponent<MouseOrbitAndZoomCamera>();
+			Make("Analytics").AddComponent<Analytics>();
+			Make("CustomCursor").AddComponent<CustomCursor>();
+			Make("CampaignMap").AddComponent<CampaignMap>();
+			ResearchResourceManager research = Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
+			research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { name = "turrets", category = global::Research.Category.TURRET } };
+			research.researchable = new Research[] { Research("laser mk1", null, 0), Research("laser mk2", "laser mk1", 10), Research("laser mk3", "laser mk2", 30) };
+			research.researchable[0].freeResearchGivenAtStart = true;
+			Make("GameEventManager").AddComponent<GameEventManager>();
+			Make("TutorialArrow").AddComponent<TutorialArrow>();
+			build();
+			Make("Level").AddComponent<Level>();
+		});
+	}
+
+	public static Research Research(string name, string parent, int cost)
+	{
+		return new Research { name = name, parent = parent, cost = cost, category = global::Research.Category.TURRET, additionalRequirements = new string[0] };
+	}
+
+	/// <summary>Loads a registered scene as the game does and runs its first frame.</summary>
+	public static void Load(string name)
+	{
+		Application.LoadLevel(name);
+		Engine.RunUntil(() => Application.loadedLevelName == name, 10);
+		Engine.Step();
+	}
+
+	/// <summary>The new-species banner and the bestiary's panel, for the UI container.</summary>
+	public static void SpeciesPanels(Transform ui)
+	{
+		GameObject banner = Make("NNNewSpecies", ui);
+		NNNewSpecies species = banner.AddComponent<NNNewSpecies>();
+		species.audio = banner.GetComponent<AudioSource>();
+		species.root = Panel("new species", banner.transform);
+		species.label = Make("Name", species.root.transform).AddComponent<UILabel>();
+		species.creatureImage = Make("Picture", species.root.transform).AddComponent<UITexture>();
+		NNZoo zoo = Make("NNZoo", ui).AddComponent<NNZoo>();
+		zoo.childToHide = Panel("zoo", zoo.transform);
+		zoo.anim = zoo.childToHide.animation;
+		zoo.nameOfThing = Make("Name", zoo.childToHide.transform).AddComponent<UILabel>();
+		zoo.nameOfThing.gameObject.AddComponent<NNTypewriterRegen>();
+		zoo.description = Make("Description", zoo.childToHide.transform).AddComponent<UILabel>();
+		zoo.description.gameObject.AddComponent<NNTypewriterRegen>();
+	}
+
 	/// <summary>The panels and managers that loading a level reaches.</summary>
 	public static void Panels(Transform ui)
 	{
