@@ -34,8 +34,9 @@ public static class Scenes
 		return go;
 	}
 
-	/// <summary>The title scene as the start loads it, with the UI container, after its first frame.</summary>
-	public static void Title(Action extra = null)
+	/// <summary>The title scene as the start loads it, with the UI container, after its first frame: the Steam check
+	/// has refused and holds STEAM_ERROR; the title panel is shown as it would be past the check.</summary>
+	public static void Title()
 	{
 		Engine.Reset();
 		Engine.AddScene(1, Host.Boot.introLevelName, Host.Boot.TitleScene);
@@ -44,24 +45,15 @@ public static class Scenes
 			Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
 			Make("CampaignMap").AddComponent<CampaignMap>();
 		});
+		SetCameraFX.SetBlur(false);
 		Engine.BuildScene(() =>
 		{
-			GameObject ui = (GameObject)UnityEngine.Object.Instantiate(Host.Boot.UIContainer());
+			Panels(CoopTests.ChatUI().transform);
 			Host.Boot.TitleScene();
-			Panels(ui.transform);
 			CampaignMap.instance.levels = new CampaignMap.LevelPin[] { Pin("Tutorial", null) };
-			CustomiseManager customise = CustomiseManager.instance;
-			customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green }, new CustomiseManager.SpiderColour { name = "red", color = Color.red } };
-			customise.wornClothing = new System.Collections.Generic.List<Clothing>();
-			if (extra != null) extra();
 		});
 		Engine.Step();
-
-		// The title's Steam check has refused at its first frame and holds STEAM_ERROR. Behind it, the test takes the
-		// title up as a passed check leaves it; the check stays in force (its coroutine refuses again 0.5 s in).
 		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
-		NNManager.instance.fixedMode = false;
-		NNManager.instance.SetMode(NNMODE.TITLE);
 		NNTitle.instance.Show();
 	}
 
@@ -79,35 +71,6 @@ public static class Scenes
 		return root;
 	}
 
-	/// <summary>The chat panel, closed: the parts its Awake, Start, Show and Hide reach.</summary>
-	static void Chat(Transform ui)
-	{
-		NNChat chat = Make("NNChat", ui).AddComponent<NNChat>();
-		chat.root = Make("Chat", chat.transform);
-		chat.show = new AnimationClip("chat show", 0.25f);
-		chat.coopSlide = new AnimationClip("chat slide", 0.25f);
-		chat.anim = chat.root.AddComponent<Animation>();
-		chat.anim.AddClip(chat.show, chat.show.name);
-		chat.anim.AddClip(chat.coopSlide, chat.coopSlide.name);
-		GameObject input = Make("Input", chat.root.transform);
-		input.AddComponent<UIInput>();
-		chat.chatInput = input.AddComponent<ChatInput>();
-		chat.chatTextList = Make("Text", chat.root.transform).AddComponent<UITextList>();
-		chat.chatTextList.textLabel = chat.chatTextList.gameObject.AddComponent<UILabel>();
-		chat.ingameHoverChat = Make("Hover Chat", chat.transform).AddComponent<NNCopyMessage>();
-		chat.ingameHoverChat.transparencyTween = chat.ingameHoverChat.gameObject.AddComponent<TweenAlpha>();
-		chat.OPENButton = Make("Open", chat.root.transform);
-		chat.CLOSEButton = Make("Close", chat.root.transform);
-		chat.OPENCHATButton = Make("Open Chat", chat.root.transform);
-		chat.COOPButton = Make("Coop", chat.root.transform);
-		chat.playersList = Make("Players", chat.root.transform);
-		chat.localPlayer = Make("Local Player", chat.playersList.transform).AddComponent<NNPlayer>();
-		chat.localPlayer.crown = Make("Crown", chat.localPlayer.transform);
-		chat.localPlayer.root = Panel("player", chat.localPlayer.transform);
-		chat.localPlayer.activatedClip = chat.localPlayer.root.animation.clip;
-		chat.players = new System.Collections.Generic.List<NNPlayer>();
-	}
-
 	/// <summary>The objects that stay loaded from the start on (the UI container with its panels, LevelManager,
 	/// ChatManager), built as the start leaves them; the test then registers and loads its scenes.</summary>
 	public static Transform Boot(Action<Transform> panels = null)
@@ -116,7 +79,7 @@ public static class Scenes
 		Transform root = null;
 		Engine.BuildScene(() =>
 		{
-			root = ((GameObject)UnityEngine.Object.Instantiate(Host.Boot.UIContainer())).transform;
+			root = CoopTests.ChatUI().transform;
 			Panels(root);
 			if (panels != null) panels(root);
 			Make("LevelManager").AddComponent<LevelManager>();
@@ -195,8 +158,6 @@ public static class Scenes
 		dialogue.personages = new System.Collections.Generic.List<NNDialogue.Personage>();
 		NNFadeToColor fade = Make("NNFadeToColor", ui).AddComponent<NNFadeToColor>();
 		fade.tweener = Make("Fade", fade.transform).AddComponent<UIButtonColor>();
-		Chat(ui);
-		Make("ChatManager").AddComponent<ChatManager>();
 		AchievementManager achievements = Make("AchievementManager").AddComponent<AchievementManager>();
 		achievements.achievementScrollIn = achievements.achievementScrollOut = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
 	}

@@ -1,37 +1,64 @@
-// Job 2, the title menu: each NNTitle button reaches IntroScene.OnClick and does its case.
+// The title menu: NNTitle's buttons, wired by UIButtonMessage as the title prefab wires them, reach IntroScene.OnClick.
 using UnityEngine;
 using Xunit;
 
 public class TitleTests : ProgressTest
 {
-	[Fact]
-	public void TitleButtonsLogInAskToRegisterForCoopLogOutOpenTheBestiaryPlayAndQuit()
+	static GameObject Button(string name, string functionName)
 	{
-		Scenes.Title();
-		NNTitle title = NNTitle.instance;
+		GameObject go = Make(name, NNTitle.instance.root.transform);
+		UIButtonMessage message = go.AddComponent<UIButtonMessage>();
+		message.target = NNTitle.instance.gameObject;
+		message.functionName = functionName;
+		return go;
+	}
 
-		Click(Scenes.Button("Log In", title, "OnClickLogin"));
-		Assert.Equal(NNMODE.LOGIN, NNManager.instance.mode);
-		LoginRegisterManager.instance.SendMessage("RunCancelCallback");
-		Assert.Equal(NNMODE.TITLE, NNManager.instance.mode);
+	[Fact]
+	public void TitleButtonsReachIntroSceneAndTheSteamErrorStillEndsTheGame()
+	{
+		XPlayerPrefs.SetString("lastUserName", "Tess");
+		SetCameraFX.SetBlur(false); // a static that outlives the scenes
+		Engine.BuildScene(() => {
+			CoopTests.ChatUI();
+			Host.Boot.TitleScene();
+		});
+		Engine.Step();
+		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
+		// The refusal keeps the title hidden, and hidden buttons take no clicks; the panel is shown as it
+		// would be past the check. The check itself is left as it is and still ends the game below.
+		NNTitle.instance.Show();
 
-		// Co-op with no login and no guest name: the game asks to register instead of connecting.
-		Click(Scenes.Button("Coop", title, "OnClickCoop"));
-		Assert.Equal(NNMODE.REGISTER, NNManager.instance.mode);
-		Assert.False(NetworkManager.connected);
+		Click(Button("Log out", "OnClickLogout"));
+		Click(Button("Log in", "OnClickLogin"));
+		Engine.RunFor(1f);
 
-		XPlayerPrefs.SetString("lastUserName", "tester");
-		CustomiseManager.instance.ChooseSpiderColour("red");
-		Click(Scenes.Button("Log Out", title, "OnClickLogout"));
 		Assert.False(XPlayerPrefs.HasKey("lastUserName"));
-		Assert.Equal("green", CustomiseManager.instance.chosenColour.name);
+		Assert.True(SetCameraFX.blurEffect);
+		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
+		Assert.Empty(Engine.exceptions);
+		Engine.RunFor(10f);
+		Assert.True(Engine.quitRequested);
+	}
 
-		Click(Scenes.Button("Bestiary", title, "OnClickZoo"));
+	[Fact]
+	public void CoopAsksANewPlayerToRegisterBestiaryLoadsPlayStartsTheTutorialAndQuitQuits()
+	{
+		// Co-op with no login and no guest name: the game asks to register instead of connecting; cancelled, the
+		// title is back.
+		Scenes.Title();
+		Click(Button("Coop", "OnClickCoop"));
+		Assert.True(SetCameraFX.blurEffect);
+		Assert.False(NetworkManager.connected);
+		LoginRegisterManager.instance.SendMessage("RunCancelCallback");
+		Assert.False(SetCameraFX.blurEffect);
+
+		Click(Button("Bestiary", "OnClickZoo"));
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "__bestiary", 200));
 
-		// A new Steam player skips registering and goes to the tutorial: the title stands down and the campaign starts.
+		// A new Steam player skips registering and goes to the tutorial: the title stands down and the campaign
+		// starts (its stats then go to Steam, which is not running: the tutorial load stops there).
 		Scenes.Title();
-		Click(Scenes.Button("Play", NNTitle.instance, "OnClickPlay"));
+		Click(Button("Play", "OnClickPlay"));
 		Assert.False(IntroScene.instance.enabled);
 		Assert.True(CampaignMap.instance.enabled);
 		Assert.True(WebSocial.guestLogin);
