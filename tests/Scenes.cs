@@ -146,6 +146,20 @@ public static class Scenes
 		zoo.description.gameObject.AddComponent<NNTypewriterRegen>();
 	}
 
+	/// <summary>The dialogue panel, with no speakers: the zoom on a world sign pauses it.</summary>
+	public static void Dialogue(Transform ui)
+	{
+		NNDialogue dialogue = Make("NNDialogue", ui).AddComponent<NNDialogue>();
+		dialogue.blurer = Make("Blur", dialogue.transform);
+		dialogue.personages = new System.Collections.Generic.List<NNDialogue.Personage>();
+	}
+
+	/// <summary>The UI root of a scene being built (before NNManager wakes).</summary>
+	public static Transform UI()
+	{
+		return ((NNManager)UnityEngine.Object.FindObjectOfType(typeof(NNManager))).transform;
+	}
+
 	/// <summary>The panels and managers that loading a level reaches.</summary>
 	public static void Panels(Transform ui)
 	{
@@ -153,9 +167,7 @@ public static class Scenes
 		back.root = Panel("back", back.transform);
 		NNDefeat defeat = Make("NNDefeat", ui).AddComponent<NNDefeat>();
 		defeat.root = Panel("defeat", defeat.transform);
-		NNDialogue dialogue = Make("NNDialogue", ui).AddComponent<NNDialogue>();
-		dialogue.blurer = Make("Blur", dialogue.transform);
-		dialogue.personages = new System.Collections.Generic.List<NNDialogue.Personage>();
+		Dialogue(ui);
 		NNFadeToColor fade = Make("NNFadeToColor", ui).AddComponent<NNFadeToColor>();
 		fade.tweener = Make("Fade", fade.transform).AddComponent<UIButtonColor>();
 		AchievementManager achievements = Make("AchievementManager").AddComponent<AchievementManager>();

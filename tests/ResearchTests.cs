@@ -1,0 +1,103 @@
+// Job 14, research: the research pods of a level spend diamonds on an upgrade whose parent is researched, refuse one
+// the diamonds do not cover, and clearing progress takes the research back.
+using UnityEngine;
+using Xunit;
+
+public class ResearchTests : ProgressTest
+{
+	static GameObject Part(string name, Transform parent)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.parent = parent;
+		go.transform.localPosition = Vector3.zero;
+		return go;
+	}
+
+	/// <summary>A research pod with its buy button (a world button sending OnClickButton), padlock, signs, turntable and
+	/// the power cable that leads to it.</summary>
+	static ResearchPod Pod(string research, Vector3 at)
+	{
+		GameObject go = new GameObject("pod " + research);
+		go.transform.position = at;
+		GameObject cable = Part("cable " + research, go.transform);
+		cable.AddComponent<MeshRenderer>().sharedMaterials = new Material[] { new Material((Shader)null), new Material((Shader)null) };
+		cable.AddComponent<ResearchPowerCable>().poweredMaterial = new Material((Shader)null);
+		ResearchPod pod = go.AddComponent<ResearchPod>();
+		pod.researchName = research;
+		pod.prefab = LevelScene.Effect(research + " turret");
+		pod.interactionTransform = pod.closeTransform = pod.interactCenter = go.transform;
+		GameObject button = Part("Buy", go.transform);
+		LevelScene.Box(button, Vector3.one);
+		pod.button = button.AddComponent<Animator>();
+		OnInteractSendMessage press = button.AddComponent<OnInteractSendMessage>();
+		press.target = go;
+		press.message = "OnClickButton";
+		pod.padLock = Part("Padlock", go.transform).AddComponent<Animator>();
+		pod.availableUpgrade = Part("Available", go.transform);
+		pod.notEnoughDiamond = Part("Not Enough", go.transform);
+		pod.notEnoughDiamondsFoReal = Part("Not Enough Sign", go.transform);
+		pod.upgradeCost = Part("Cost", go.transform);
+		pod.noBlueprint = Part("No Blueprint", go.transform);
+		pod.researchedGUI = Part("Researched", go.transform);
+		pod.pod = LevelScene.Anim(go, "blueprinting", "research", "unlock", "lock", "no blueprint");
+		pod.description = Part("Description", go.transform).AddComponent<MultilineToTextMesh>();
+		pod.description.textMesh = pod.description.gameObject.AddComponent<TextMesh>();
+		pod.armor = Part("Armour", go.transform);
+		pod.range = Part("Range", go.transform);
+		pod.power = Part("Power", go.transform);
+		pod.armorText = pod.armor.AddComponent<TextMesh>();
+		pod.rangeText = pod.range.AddComponent<TextMesh>();
+		pod.powerText = pod.power.AddComponent<TextMesh>();
+		pod.instanceTurnTable = Part("Turntable", go.transform).transform;
+		pod.instanceTurnTable.gameObject.AddComponent<ParticleSystem>();
+		pod.audio = go.AddComponent<AudioSource>();
+		return pod;
+	}
+
+	[Fact]
+	public void APodSpendsDiamondsOnAnUpgradeRefusesOneTooDearAndClearingTakesTheResearchBack()
+	{
+		XPlayerPrefs.SetInt("resources-forest", 15);
+		ResearchPod mk2 = null, mk3 = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			// Set on the scene's manager before it wakes (its instance getter would make it think it is a second copy).
+			ResearchResourceManager research = (ResearchResourceManager)Object.FindObjectOfType(typeof(ResearchResourceManager));
+			research.researchable = new Research[] { Scenes.Research("laser", null, 0), Scenes.Research("laser mk2", "laser", 10), Scenes.Research("laser mk3", "laser mk2", 30) };
+			research.researchable[0].freeResearchGivenAtStart = true;
+			Scenes.Dialogue(Scenes.UI());
+			GameGUIManager gui = (GameGUIManager)Object.FindObjectOfType(typeof(GameGUIManager));
+			gui.clickSound = gui.clickSoundHeavy = new AudioClip("click", 0.1f);
+			((Camera)Object.FindObjectOfType(typeof(Camera))).gameObject.AddComponent<DepthOfFieldScatter>();
+			mk2 = Pod("laser mk2", new Vector3(0f, 0f, -2f));
+			mk3 = Pod("laser mk3", new Vector3(8f, 0f, -2f));
+		});
+		Engine.RunFor(0.5f);
+		Assert.True(mk2.availableUpgrade.activeSelf);
+		Assert.True(ResearchPowerCable.Find("laser mk2").powered);
+		Assert.True(mk3.padLock.gameObject.activeSelf);
+
+		// The player at the mk2 pod opens it and presses its buy button.
+		LevelScene.Press("Interact");
+		Assert.True(GameGUIManager.instance.infoZoomActive);
+		mk2.button.SendMessage("XOnMouseUp");
+		Assert.Equal(5, ResearchResourceManager.instance.resource);
+		Assert.Equal(5, XPlayerPrefs.GetInt("resources-forest", 0));
+		Assert.True(ResearchResourceManager.instance.IsResearchedCampaign("laser mk2"));
+		Assert.True(mk2.researchedGUI.activeSelf);
+		Assert.Equal(1, mk2.instanceTurnTable.childCount);
+
+		// mk3's parent is now researched, but 5 diamonds do not cover 30: its button stays off and a press does nothing.
+		Assert.True(mk3.notEnoughDiamond.activeSelf);
+		Assert.False(mk3.button.gameObject.activeSelf);
+		mk3.button.SendMessage("XOnMouseUp");
+		Assert.False(ResearchResourceManager.instance.IsResearchedCampaign("laser mk3"));
+		Assert.Equal(5, ResearchResourceManager.instance.resource);
+
+		// Clear progress, past the campaign's part (which reports to Steam, not running here), clears the research.
+		ResearchResourceManager.instance.ClearResearch();
+		Assert.False(ResearchResourceManager.instance.IsResearchedCampaign("laser mk2"));
+		Assert.Equal(0, XPlayerPrefs.GetInt("resources-forest", -1));
+		Assert.Empty(Engine.exceptions);
+	}
+}
