@@ -86,6 +86,7 @@ public class ResearchTests : ProgressTest
 		Assert.True(ResearchResourceManager.instance.IsResearchedCampaign("laser mk2"));
 		Assert.True(mk2.researchedGUI.activeSelf);
 		Assert.Equal(1, mk2.instanceTurnTable.childCount);
+		Assert.False(ResearchPowerCable.Find("laser mk2").powered);
 
 		// mk3's parent is now researched, but 5 diamonds do not cover 30: its button stays off and a press does nothing.
 		Assert.True(mk3.notEnoughDiamond.activeSelf);
