@@ -40,11 +40,7 @@ public static class Scenes
 	{
 		Engine.Reset();
 		Engine.AddScene(1, Host.Boot.introLevelName, Host.Boot.TitleScene);
-		Engine.AddScene(2, "__bestiary", () =>
-		{
-			Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
-			Make("CampaignMap").AddComponent<CampaignMap>();
-		});
+		Engine.AddScene(2, "__bestiary", Loaded);
 		SetCameraFX.SetBlur(false);
 		Engine.BuildScene(() =>
 		{
@@ -154,6 +150,20 @@ public static class Scenes
 		dialogue.personages = new System.Collections.Generic.List<NNDialogue.Personage>();
 	}
 
+	/// <summary>A scene that a level load reaches: of the managers every game scene holds, those the load still uses.</summary>
+	public static void Loaded()
+	{
+		Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
+		Make("CampaignMap").AddComponent<CampaignMap>();
+	}
+
+	/// <summary>The screen fade that a level load plays.</summary>
+	public static void Fade(Transform ui)
+	{
+		NNFadeToColor fade = Make("NNFadeToColor", ui).AddComponent<NNFadeToColor>();
+		fade.tweener = Make("Fade", fade.transform).AddComponent<UIButtonColor>();
+	}
+
 	/// <summary>The UI root of a scene being built (before NNManager wakes).</summary>
 	public static Transform UI()
 	{
@@ -168,8 +178,7 @@ public static class Scenes
 		NNDefeat defeat = Make("NNDefeat", ui).AddComponent<NNDefeat>();
 		defeat.root = Panel("defeat", defeat.transform);
 		Dialogue(ui);
-		NNFadeToColor fade = Make("NNFadeToColor", ui).AddComponent<NNFadeToColor>();
-		fade.tweener = Make("Fade", fade.transform).AddComponent<UIButtonColor>();
+		Fade(ui);
 		AchievementManager achievements = Make("AchievementManager").AddComponent<AchievementManager>();
 		achievements.achievementScrollIn = achievements.achievementScrollOut = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
 	}
