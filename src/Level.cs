@@ -373,7 +373,7 @@ public class Level : MonoBehaviour
 		{
 			// dc starts true only when at least one player exists, so an empty player list never
 			// ends the game.
-			bool dc = Player.players.Count > 0;
+			bool dc = Player.players.Exists(p => p);
 
 			for (int n = 0; n < Player.players.Count; n++)
 			{
