@@ -4,61 +4,101 @@ using Xunit;
 
 public class BestiaryTests : ProgressTest
 {
+	static GameObject Make(string name, Transform parent = null)
+	{
+		GameObject go = new GameObject(name);
+		if (parent != null) go.transform.parent = parent;
+		return go;
+	}
+
 	static GameObject Monster(string friendlyName)
 	{
-		GameObject go = new GameObject(friendlyName);
+		GameObject go = Make(friendlyName);
+		go.AddComponent<Rigidbody>().isKinematic = true;
 		go.AddComponent<Stats>().friendlyName = friendlyName;
 		return Engine.Prefab(go);
 	}
 
-	static BestiaryCage Cage(string creature, GameObject monster)
+	/// <summary>The bestiary's panel in the UI: the cage's name and description, typed out again on each change.</summary>
+	static void ZooPanel(Transform ui)
 	{
-		BestiaryCage cage = new GameObject("cage " + creature).AddComponent<BestiaryCage>();
-		cage.creatureName = creature;
-		cage.monster = monster.GetComponent<Item>();
-		cage.activated = new GameObject("model");
-		cage.activated.transform.parent = cage.transform;
-		return cage;
+		NNZoo zoo = Make("NNZoo", ui).AddComponent<NNZoo>();
+		zoo.childToHide = Make("Zoo Panel", zoo.transform);
+		zoo.anim = LevelScene.Anim(zoo.childToHide, "zoo show");
+		zoo.anim.clip = zoo.anim.GetClip("zoo show");
+		zoo.nameOfThing = Make("Name", zoo.childToHide.transform).AddComponent<UILabel>();
+		zoo.nameOfThing.gameObject.AddComponent<NNTypewriterRegen>();
+		zoo.description = Make("Description", zoo.childToHide.transform).AddComponent<UILabel>();
+		zoo.description.gameObject.AddComponent<NNTypewriterRegen>();
+	}
+
+	/// <summary>The bestiary scene: its managers, a camera orbiting the cages (no player about) and a cage per species.</summary>
+	static void BestiaryScene(params GameObject[] monsters)
+	{
+		Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
+		Make("PerformanceManager").AddComponent<PerformanceManager>();
+		Make("CustomCursor").AddComponent<CustomCursor>();
+		Make("CampaignMap").AddComponent<CampaignMap>();
+		Make("TutorialArrow").AddComponent<TutorialArrow>();
+		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
+		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
+		GameObject camera = Make("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.AddComponent<SetCameraFX>();
+		camera.AddComponent<MouseOrbitAndZoomCamera>().workWhenPaused = true;
+		Bestiary bestiary = Make("Bestiary").AddComponent<Bestiary>();
+		bestiary.cages = System.Array.ConvertAll(monsters, m =>
+		{
+			BestiaryCage cage = Make("cage " + m.name).AddComponent<BestiaryCage>();
+			cage.creatureName = m.name;
+			cage.monster = m.GetComponent<Item>();
+			cage.activated = Make("Model", cage.transform);
+			return cage;
+		});
+		Make("Level").AddComponent<Level>();
 	}
 
 	[Fact]
 	public void SpeciesMetAreAnnouncedOnceAndOnlyTheyAreShownInTheBestiary()
 	{
-		Scenes.Boot(Scenes.SpeciesPanels);
-		GameObject woof = Monster("woof"), zapper = Monster("zapper"), creeper = Monster("creeper"), nameless = Monster("");
-		Scenes.Scene(3, "_stage1", () => new GameObject("Global Events").AddComponent<GlobalGameEventListener>());
-		Scenes.Scene(2, "__bestiary", () =>
+		GameObject woof = null, zapper = null, creeper = null, nameless = null;
+		LevelScene.Load(s =>
 		{
-			// The bestiary's camera orbits the cages with no player about.
-			MouseOrbitAndZoomCamera.instance.workWhenPaused = true;
-			Bestiary bestiary = new GameObject("Bestiary").AddComponent<Bestiary>();
-			bestiary.cages = new BestiaryCage[] { Cage("woof", woof), Cage("zapper", zapper), Cage("creeper", creeper) };
+			woof = Monster("woof");
+			zapper = Monster("zapper");
+			creeper = Monster("creeper");
+			nameless = Monster("");
+			ZooPanel(Scenes.UI());
+			Scenes.Fade(Scenes.UI());
+			Scenes.Dialogue(Scenes.UI());
 		});
-		Scenes.Load("_stage1");
+		Engine.AddScene(3, "__bestiary", () => BestiaryScene(woof, zapper, creeper));
 
 		// Monsters come into the level as the spawners bring them, each recorded as it arrives.
 		foreach (GameObject monster in new GameObject[] { woof, zapper, nameless })
 			LevelManager.instance.RecordSpeciesEncountered((GameObject)Object.Instantiate(monster));
-		Assert.True(NNNewSpecies.instance.root.activeSelf);
-		Assert.Equal("woof", NNNewSpecies.instance.label.text);
+		NNNewSpecies banner = NNNewSpecies.instance;
+		Assert.True(banner.root.activeSelf);
+		Assert.Equal("woof", banner.label.text);
 		// The next species waits its turn; a nameless one is never recorded.
 		Engine.RunFor(11f);
-		Assert.Equal("zapper", NNNewSpecies.instance.label.text);
+		Assert.Equal("zapper", banner.label.text);
 		Assert.False(XPlayerPrefs.HasKey("encountered-"));
 		// Meeting woof again announces nothing.
 		Engine.RunFor(11f);
-		Assert.False(NNNewSpecies.instance.root.activeSelf);
+		Assert.False(banner.root.activeSelf);
 		LevelManager.instance.RecordSpeciesEncountered((GameObject)Object.Instantiate(woof));
 		Engine.Step();
-		Assert.False(NNNewSpecies.instance.root.activeSelf);
+		Assert.False(banner.root.activeSelf);
 
 		LevelManager.instance.LoadBestiary();
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "__bestiary", 200));
 		Engine.RunFor(1f);
-		Bestiary zoo = Bestiary.instance;
-		Assert.True(zoo.cages[0].discovered && zoo.cages[1].discovered);
-		Assert.False(zoo.cages[2].discovered);
-		Assert.False(zoo.cages[2].activated.activeSelf);
+		BestiaryCage[] cages = Bestiary.instance.cages;
+		Assert.True(cages[0].discovered && cages[1].discovered);
+		Assert.False(cages[2].discovered);
+		Assert.False(cages[2].activated.activeSelf);
 		Assert.Equal("cage 1 - woof", NNZoo.instance.nameOfThing.text);
 		GameObject next = Scenes.Button("Next", NNZoo.instance, "OnClickNext");
 		Click(next);
@@ -67,5 +107,8 @@ public class BestiaryTests : ProgressTest
 		Click(next);
 		Engine.RunFor(2f);
 		Assert.Equal("UNKNOWN SPECIES", NNZoo.instance.nameOfThing.text);
+		// No player here: the player left behind in the level does not end the bestiary in a defeat.
+		Assert.False(Level.instance.Ended());
+		Assert.Empty(Engine.exceptions);
 	}
 }

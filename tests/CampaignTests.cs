@@ -6,16 +6,11 @@ using LevelType = LevelSpecifics.LevelType;
 
 public class CampaignTests : ProgressTest
 {
-	static CampaignMap.LevelPin Pin(string name, string requirement, string challenge = "", string nightmare = "")
-	{
-		return new CampaignMap.LevelPin { name = name, levelName = name, requirementName = requirement, challengeLevelName = challenge, nightmareLevelName = nightmare, nodulesToHeal = new string[0], speciesInLevel = new string[0], speciesInChallenge = new string[0], speciesInNightmare = new string[0] };
-	}
-
 	static readonly CampaignMap.LevelPin[] pins =
 	{
-		Pin("_stage1", null, "_stage1 challenge", "_stage1 nightmare"),
-		Pin("_stage2", "_stage1", "_stage2 challenge"),
-		Pin("_stage3", "_stage2"),
+		Scenes.Pin("_stage1", null, "_stage1 challenge", "_stage1 nightmare"),
+		Scenes.Pin("_stage2", "_stage1", "_stage2 challenge"),
+		Scenes.Pin("_stage3", "_stage2"),
 	};
 
 	/// <summary>One difficulty of a stage: its LaunchLevel (with the booster that glows once it is won) beside its

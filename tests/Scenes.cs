@@ -1,6 +1,6 @@
-// The scene objects that the progress jobs' tests build: the UI container and title scene of the start, the panels and
-// managers that loading a level and the campaign map reach, with only the inspector fields the code dereferences.
-using System;
+// The scene objects that the progress jobs' tests (title, campaign, research, customise, bestiary) add to the start's
+// title scene and to tests/LevelScene's level: the panels a level load reaches, the campaign's pins and research, with
+// only the inspector fields the code dereferences.
 using UnityEngine;
 using Xunit;
 
@@ -53,9 +53,15 @@ public static class Scenes
 		NNTitle.instance.Show();
 	}
 
-	public static CampaignMap.LevelPin Pin(string name, string requirement)
+	/// <summary>A campaign level: its name (also its scene's), the level it needs, its challenge and nightmare scenes.</summary>
+	public static CampaignMap.LevelPin Pin(string name, string requirement, string challenge = "", string nightmare = "")
 	{
-		return new CampaignMap.LevelPin { name = name, levelName = name, requirementName = requirement, challengeLevelName = "", nightmareLevelName = "", nodulesToHeal = new string[0], speciesInLevel = new string[0], speciesInChallenge = new string[0], speciesInNightmare = new string[0] };
+		return new CampaignMap.LevelPin { name = name, levelName = name, requirementName = requirement, challengeLevelName = challenge, nightmareLevelName = nightmare, nodulesToHeal = new string[0], speciesInLevel = new string[0], speciesInChallenge = new string[0], speciesInNightmare = new string[0] };
+	}
+
+	public static Research Research(string name, string parent, int cost)
+	{
+		return new Research { name = name, parent = parent, cost = cost, category = global::Research.Category.TURRET, additionalRequirements = new string[0] };
 	}
 
 	static GameObject Panel(string name, Transform parent)
@@ -65,81 +71,6 @@ public static class Scenes
 		anim.AddClip(new AnimationClip(name, 0.25f), name);
 		anim.clip = anim.GetClip(name);
 		return root;
-	}
-
-	/// <summary>The objects that stay loaded from the start on (the UI container with its panels, LevelManager,
-	/// ChatManager), built as the start leaves them; the test then registers and loads its scenes.</summary>
-	public static Transform Boot(Action<Transform> panels = null)
-	{
-		Engine.Reset();
-		Transform root = null;
-		Engine.BuildScene(() =>
-		{
-			root = CoopTests.ChatUI().transform;
-			Panels(root);
-			if (panels != null) panels(root);
-			Make("LevelManager").AddComponent<LevelManager>();
-		});
-		return root;
-	}
-
-	/// <summary>Registers a scene that holds the managers every game scene holds, then what build adds.</summary>
-	public static void Scene(int index, string name, Action build)
-	{
-		Engine.AddScene(index, name, () =>
-		{
-			Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
-			Make("PerformanceManager").AddComponent<PerformanceManager>();
-			GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
-			gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
-			GameObject camera = Make("Main Camera");
-			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			camera.AddComponent<SetCameraFX>();
-			camera.AddComponent<MouseOrbitAndZoomCamera>();
-			Make("Analytics").AddComponent<Analytics>();
-			Make("CustomCursor").AddComponent<CustomCursor>();
-			Make("CampaignMap").AddComponent<CampaignMap>();
-			ResearchResourceManager research = Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
-			research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { name = "turrets", category = global::Research.Category.TURRET } };
-			research.researchable = new Research[] { Research("laser mk1", null, 0), Research("laser mk2", "laser mk1", 10), Research("laser mk3", "laser mk2", 30) };
-			research.researchable[0].freeResearchGivenAtStart = true;
-			Make("GameEventManager").AddComponent<GameEventManager>();
-			Make("TutorialArrow").AddComponent<TutorialArrow>();
-			build();
-			Make("Level").AddComponent<Level>();
-		});
-	}
-
-	public static Research Research(string name, string parent, int cost)
-	{
-		return new Research { name = name, parent = parent, cost = cost, category = global::Research.Category.TURRET, additionalRequirements = new string[0] };
-	}
-
-	/// <summary>Loads a registered scene as the game does and runs its first frame.</summary>
-	public static void Load(string name)
-	{
-		Application.LoadLevel(name);
-		Engine.RunUntil(() => Application.loadedLevelName == name, 10);
-		Engine.Step();
-	}
-
-	/// <summary>The new-species banner and the bestiary's panel, for the UI container.</summary>
-	public static void SpeciesPanels(Transform ui)
-	{
-		GameObject banner = Make("NNNewSpecies", ui);
-		NNNewSpecies species = banner.AddComponent<NNNewSpecies>();
-		species.audio = banner.GetComponent<AudioSource>();
-		species.root = Panel("new species", banner.transform);
-		species.label = Make("Name", species.root.transform).AddComponent<UILabel>();
-		species.creatureImage = Make("Picture", species.root.transform).AddComponent<UITexture>();
-		NNZoo zoo = Make("NNZoo", ui).AddComponent<NNZoo>();
-		zoo.childToHide = Panel("zoo", zoo.transform);
-		zoo.anim = zoo.childToHide.animation;
-		zoo.nameOfThing = Make("Name", zoo.childToHide.transform).AddComponent<UILabel>();
-		zoo.nameOfThing.gameObject.AddComponent<NNTypewriterRegen>();
-		zoo.description = Make("Description", zoo.childToHide.transform).AddComponent<UILabel>();
-		zoo.description.gameObject.AddComponent<NNTypewriterRegen>();
 	}
 
 	/// <summary>The dialogue panel, with no speakers: the zoom on a world sign pauses it.</summary>
@@ -170,7 +101,7 @@ public static class Scenes
 		return ((NNManager)UnityEngine.Object.FindObjectOfType(typeof(NNManager))).transform;
 	}
 
-	/// <summary>The panels and managers that loading a level reaches.</summary>
+	/// <summary>The panels and managers of the title's UI that a level load and the campaign reach.</summary>
 	public static void Panels(Transform ui)
 	{
 		NNBack back = Make("NNBack", ui).AddComponent<NNBack>();
