@@ -43,8 +43,8 @@ public class TitleTests : ProgressTest
 	[Fact]
 	public void CoopAsksANewPlayerToRegisterBestiaryLoadsPlayStartsTheTutorialAndQuitQuits()
 	{
-		// Co-op with no login and no guest name: the game asks to register instead of connecting; cancelled, the
-		// title is back.
+		// Co-op with no login and no guest name: the game asks to register (blurring the title) instead of
+		// connecting; the register form's cancel lifts the blur.
 		Scenes.Title();
 		Click(Button("Coop", "OnClickCoop"));
 		Assert.True(SetCameraFX.blurEffect);
