@@ -2,7 +2,7 @@
 using UnityEngine;
 using Xunit;
 
-public class TitleTests : EngineTest
+public class TitleTests : ProgressTest
 {
 	static GameObject Button(string name, string functionName)
 	{
@@ -37,6 +37,34 @@ public class TitleTests : EngineTest
 		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
 		Assert.Empty(Engine.exceptions);
 		Engine.RunFor(10f);
+		Assert.True(Engine.quitRequested);
+	}
+
+	[Fact]
+	public void CoopAsksANewPlayerToRegisterBestiaryLoadsPlayStartsTheTutorialAndQuitQuits()
+	{
+		// Co-op with no login and no guest name: the game asks to register (blurring the title) instead of
+		// connecting; the register form's cancel lifts the blur.
+		Scenes.Title();
+		Click(Button("Coop", "OnClickCoop"));
+		Assert.True(SetCameraFX.blurEffect);
+		Assert.False(NetworkManager.connected);
+		LoginRegisterManager.instance.SendMessage("RunCancelCallback");
+		Assert.False(SetCameraFX.blurEffect);
+
+		Click(Button("Bestiary", "OnClickZoo"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "__bestiary", 200));
+
+		// A new Steam player skips registering and goes to the tutorial: the title stands down and the campaign
+		// starts (its stats then go to Steam, which is not running: the tutorial load stops there).
+		Scenes.Title();
+		Click(Button("Play", "OnClickPlay"));
+		Assert.False(IntroScene.instance.enabled);
+		Assert.True(CampaignMap.instance.enabled);
+		Assert.True(WebSocial.guestLogin);
+
+		Scenes.Title();
+		IntroScene.instance.SendMessage("OnClick", "quit");
 		Assert.True(Engine.quitRequested);
 	}
 }
