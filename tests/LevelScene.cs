@@ -415,8 +415,8 @@ public class LevelScene
 		return bubble;
 	}
 
-	/// <summary>A turret prefab of the player's side armed with a weapon of the given kind, its barrel in front at
-	/// half height: it attacks the nearest monster in range, once a second.</summary>
+	/// <summary>A turret prefab of the player's side armed with a weapon of the given kind, its barrel at half
+	/// height: it attacks the nearest monster in range, once a second.</summary>
 	public static T Gun<T>(string name, int damage, float range) where T : Weapon
 	{
 		GameObject go = Engine.Prefab(Make(name));
@@ -428,7 +428,7 @@ public class LevelScene
 		go.AddComponent<AnimationQueue>().anim = Anim(go, "fire");
 		T gun = go.AddComponent<T>();
 		gun.endOfBarrel = Make("Barrel", go.transform).transform;
-		gun.endOfBarrel.localPosition = new Vector3(0f, 0.5f, 0.6f);
+		gun.endOfBarrel.localPosition = new Vector3(0f, 0.5f, 0f);
 		gun.affect = 1 << EnemyLayer;
 		gun.hitDamage = damage;
 		gun.attackRange = range;
