@@ -46,10 +46,12 @@ public class LevelScene
 		return scene;
 	}
 
-	/// <summary>What the level's start script does at its end: the players wake, and it tells the listeners.</summary>
+	/// <summary>What the level's start script does at its end: the camera snaps behind the player, the players wake,
+	/// and it tells the listeners.</summary>
 	public static void FinishIntro()
 	{
 		Engine.Step();
+		MouseOrbitAndZoomCamera.instance.Snap();
 		foreach (Player p in Player.players) p.thirdPerson.Wakeup();
 		GameEventManager.instance.OnLevelStartScriptFinished();
 	}
@@ -74,6 +76,11 @@ public class LevelScene
 		objects.pickup3dSound.AddComponent<AudioSource>();
 		objects.turretConnectEffect = Effect("Connect");
 		objects.turretDisconnectEffect = Effect("Disconnect");
+		// The marker on a turret the player's click takes control of.
+		GameObject control = Make("Control Highlight");
+		MeshRenderer ring = control.AddComponent<MeshRenderer>();
+		objects.turretControlHighlight = Engine.Prefab(control).AddComponent<TurretControlHighlight>();
+		objects.turretControlHighlight.targetRenderer = ring;
 		objects.turretUpgradeAvailableAlphaCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
 		GameObject range = Make("Range Indicator");
 		range.AddComponent<Projector>();
@@ -101,7 +108,8 @@ public class LevelScene
 		objects.klaxon = Effect("Klaxon");
 		objects.klaxon.AddComponent<AudioSource>();
 		Make("PerformanceManager").AddComponent<PerformanceManager>();
-		Make("CustomCursor").AddComponent<CustomCursor>();
+		// The cursor over a monster is the attack cursor, clicking at its centre.
+		Make("CustomCursor").AddComponent<CustomCursor>().attack = new Texture2D(32, 32);
 		CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();
 		customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green } };
 		customise.spiderDecals = new CustomiseManager.SpiderDecal[] { new CustomiseManager.SpiderDecal { name = "plain" } };
@@ -567,6 +575,8 @@ public class LevelScene
 		p.revivable = true;
 		p.reviveIcon = new Texture2D(32, 32);
 		p.damageWarningKlaxon = Make("Klaxon", go.transform).AddComponent<AudioSource>();
+		p.cameraTarget = Make("Camera Target", go.transform).transform;
+		p.cameraTarget.localPosition = new Vector3(0f, 1f, 0f);
 		p.turretLocation = Make("Turret Location", go.transform).transform;
 		p.turretLocation.localPosition = new Vector3(0f, 1f, 0f);
 		p.armPosition = Make("Arm Position", go.transform).transform;
