@@ -108,6 +108,7 @@ public class LevelScene
 		objects.klaxon = Effect("Klaxon");
 		objects.klaxon.AddComponent<AudioSource>();
 		Make("PerformanceManager").AddComponent<PerformanceManager>();
+		Make("TimeManager").AddComponent<TimeManager>();
 		// The cursor over a monster is the attack cursor, clicking at its centre.
 		Make("CustomCursor").AddComponent<CustomCursor>().attack = new Texture2D(32, 32);
 		CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();

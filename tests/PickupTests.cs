@@ -1,6 +1,7 @@
 // Job 10, pickups, resources and farming: the player's scoops take strawberries into the bag (one too many for it
 // is left on the ground) and a seed; the seed is planted in a field, the plant grows and drops fruit; the bag's
-// fruit is sold at the shuttle for gold.
+// fruit is sold at the shuttle for gold; a slain monster's remains spew fruit and a diamond, and its score pickup
+// scores once.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -73,6 +74,61 @@ public class PickupTests : EngineTest
 		player.transform.position = new Vector3(0f, 1f, -4f);
 		Assert.True(Engine.RunUntil(() => scene.level.gold == gold + 40, 300));
 		Assert.Equal(0, player.fruit.fruitStored);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void ASlainMonstersRemainsSpewFruitAndADiamondAndItsScorePickupScoresOnce()
+	{
+		Pickup berry = LevelScene.Pickup("Strawberry", Pickup.PickupType.STRAWBERRY), diamond = LevelScene.Pickup("Diamond", Pickup.PickupType.RESOURCE);
+		berry.goldValue = 20;
+		AISoldier monster = LevelScene.Monster("Soldier", 30f, 0);
+		monster.walkSpeed = monster.runSpeed = 0f;
+		GameObject remains = LevelScene.Effect("Remains");
+		SpewResources spew = remains.AddComponent<SpewResources>();
+		spew.strawberries = spew.diamonds = 1;
+		monster.explosion = remains;
+		AISoldier slain = null;
+		// The player has had the first-diamond hint before (it would stop the game until dismissed).
+		XPlayerPrefs.SetInt("globalEvent-resourceReacted", 1);
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			s.Shop();
+			ObjectManager.instance.fruitPrefab = berry;
+			ObjectManager.instance.resourcePickup = diamond;
+			TurretBase stand = LevelScene.Base(new Vector3(2f, 0f, -4f));
+			TurretAI turret = (TurretAI)Object.Instantiate(LevelScene.Turret("Laser", 200, 50), stand.transform.position, Quaternion.identity);
+			turret.turretBase = stand;
+			slain = (AISoldier)Object.Instantiate(monster, new Vector3(2f, 0f, 3f), Quaternion.Euler(0f, 180f, 0f));
+		});
+		Level level = scene.level;
+		Player player = scene.player;
+
+		Pickup[] dropped = null;
+		Assert.True(Engine.RunUntil(() =>
+		{
+			dropped = Object.FindObjectsOfType(typeof(Pickup)).Cast<Pickup>().ToArray();
+			return slain.dead && dropped.Length == 3;
+		}, 500));
+		Assert.Equal(new[] { Pickup.PickupType.SCORE, Pickup.PickupType.STRAWBERRY, Pickup.PickupType.RESOURCE }.OrderBy(t => t), dropped.Select(p => p.pickupType).OrderBy(t => t));
+		Engine.RunFor(1f);
+		foreach (Pickup p in dropped)
+		{
+			player.transform.position = p.transform.position;
+			Engine.RunFor(0.5f);
+		}
+		// The score pickup counted once, however long the player stood over it.
+		Assert.Equal(1, level.score);
+		Assert.Equal(2, player.fruit.fruitStored);
+
+		// At the shuttle the strawberry is paid in gold and the diamond in research resource.
+		int gold = level.gold, resource = ResearchResourceManager.instance.resource;
+		player.transform.position = new Vector3(0f, 1f, -4f);
+		Assert.True(Engine.RunUntil(() => player.fruit.fruitStored == 0, 300));
+		Engine.RunFor(1f);
+		Assert.Equal(gold + 20, level.gold);
+		Assert.Equal(resource + 1, ResearchResourceManager.instance.resource);
+		Assert.Equal(1, level.score);
 		Assert.Empty(Engine.exceptions);
 	}
 }
