@@ -1,5 +1,6 @@
 // Job 11, level mechanics: a pressure plate opens a gate, whose door slides open and whose nav mesh layer the
-// monsters may then walk; a monster that walks into a portal comes out of the exit portal and drops to the ground.
+// monsters may then walk; a monster that walks into a portal comes out of the exit portal and drops to the ground;
+// the shuttle's upgrades bought at its shop armour it and make the ground round it blissful.
 using UnityEngine;
 using Xunit;
 
@@ -78,6 +79,76 @@ public class MechanicsTests : EngineTest
 		Assert.True(Engine.RunUntil(() => !monster.GetComponent<Birth>(), 500));
 		Assert.True(monster.enabled && monster.agent.enabled);
 		Assert.InRange(monster.transform.position.y, -0.1f, 1f);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static Shop.Purchaseable Upgrade(string name, int cost, params string[] requires)
+	{
+		return new Shop.Purchaseable { name = name, cost = cost, purchaseType = Shop.PurchaseType.OTHER, researchName = "laser", purchaseRequirements = requires };
+	}
+
+	/// <summary>The times the target is hit in the given seconds.</summary>
+	static int Hits(Stats target, float seconds)
+	{
+		int hits = 0;
+		float health = target.health;
+		for (float end = Time.time + seconds; Time.time < end; Engine.Step())
+			if (target.health < health) { hits++; health = target.health; }
+		return hits;
+	}
+
+	[Fact]
+	public void ShuttleArmourAndBlissBoughtAtTheShopAddHealthAndSpeedUpATurretNearIt()
+	{
+		AISoldier prefab = LevelScene.Monster("Soldier", 1000f, 0);
+		prefab.walkSpeed = prefab.runSpeed = 0f;
+		AISoldier target = null;
+		GameObject armour = null, booster = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			s.level._gold = 1000;
+			// The shop's second category: armour mk2 is listed once mk1 is bought.
+			s.Shop().categories.Add(new Shop.ProductCategory { name = "shuttle", categoryType = Shop.PurchaseType.OTHER, products = new[] {
+				Upgrade("Shuttle Armour Mk1", 100), Upgrade("Shuttle Armour Mk2", 300, "shuttle armour mk1"), Upgrade("Shuttle Bliss Mk1", 200) } });
+			s.shuttle.anim = LevelScene.Anim(s.shuttle.gameObject, "armour 1");
+			s.shuttle.armourModels = new[] { armour = Make("Armour 1", s.shuttle.transform) };
+			s.shuttle.boosterModels = new[] { booster = Make("Booster 1", s.shuttle.transform) };
+			// The shuttle's booster is off until it is bought.
+			Booster bliss = s.shuttle.gameObject.AddComponent<Booster>();
+			bliss.boostEnabled = false;
+			bliss.boostAmount = 0;
+			TurretBase stand = LevelScene.Base(new Vector3(2f, 0f, -6f));
+			TurretAI turret = (TurretAI)Object.Instantiate(LevelScene.Turret("Laser", 200, 10), stand.transform.position, Quaternion.identity);
+			turret.turretBase = stand;
+			target = (AISoldier)Object.Instantiate(prefab, new Vector3(2f, 0f, 2f), Quaternion.Euler(0f, 180f, 0f));
+		});
+		ShuttleStats stats = scene.shuttle.GetComponent<ShuttleStats>();
+		Assert.False(armour.activeSelf || booster.activeSelf);
+
+		LevelScene.Press(KeyCode.Alpha2);
+		LevelScene.Press(KeyCode.Alpha1);
+		Assert.Equal(900, scene.level.gold);
+		Assert.Equal(700f, stats.maxHealth);
+		Assert.Equal(700f, stats.health);
+		Assert.True(armour.activeSelf);
+		// Mk1 bought, its key now buys mk2.
+		LevelScene.Press(KeyCode.Alpha2);
+		LevelScene.Press(KeyCode.Alpha1);
+		Assert.Equal(600, scene.level.gold);
+		Assert.Equal(900f, stats.maxHealth);
+
+		// The turret by the shuttle shoots once a second; once the bliss booster is bought, twice as often.
+		Assert.InRange(Hits(target, 4f), 3, 5);
+		Assert.Equal(0, BlissManager.instance.GetBoost(scene.shuttle.transform.position));
+		LevelScene.Press(KeyCode.Alpha2);
+		LevelScene.Press(KeyCode.Alpha1);
+		Assert.Equal(400, scene.level.gold);
+		Assert.True(booster.activeSelf);
+		Engine.RunFor(1f);
+		Assert.Equal(1, BlissManager.instance.GetBoost(scene.shuttle.transform.position));
+		Assert.Equal(1, BlissManager.instance.GetBoost(new Vector3(2f, 0f, -6f)));
+		Assert.Equal(0, BlissManager.instance.GetBoost(target.transform.position));
+		Assert.InRange(Hits(target, 4f), 7, 9);
 		Assert.Empty(Engine.exceptions);
 	}
 }
