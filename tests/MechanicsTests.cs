@@ -1,6 +1,8 @@
 // Job 11, level mechanics: a pressure plate opens a gate, whose door slides open and whose nav mesh layer the
 // monsters may then walk; a monster that walks into a portal comes out of the exit portal and drops to the ground;
-// the shuttle's upgrades bought at its shop armour it and make the ground round it blissful.
+// the shuttle's upgrades bought at its shop armour it and make the ground round it blissful; in a challenge level
+// meteor showers strike round the player and corrupt the ground, and a magnet draws pickups but not turrets.
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -149,6 +151,82 @@ public class MechanicsTests : EngineTest
 		Assert.Equal(1, BlissManager.instance.GetBoost(new Vector3(2f, 0f, -6f)));
 		Assert.Equal(0, BlissManager.instance.GetBoost(target.transform.position));
 		Assert.InRange(Hits(target, 4f), 7, 9);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static Meteor MeteorPrefab()
+	{
+		GameObject go = Make("Meteor", null);
+		Meteor meteor = go.AddComponent<Meteor>();
+		meteor.scaleMe = Make("Rock", go.transform).transform;
+		meteor.solidRenderers = new Renderer[] { meteor.scaleMe.gameObject.AddComponent<MeshRenderer>() };
+		meteor.projector = Make("Shadow", go.transform).AddComponent<Projector>();
+		meteor.affect = (1 << LevelScene.Layer("PLAYER")) | (1 << LevelScene.FriendLayer);
+		// Where it lands the ground is corrupted a little way round.
+		GameObject crater = LevelScene.Effect("Crater");
+		Booster corrupt = crater.AddComponent<Booster>();
+		corrupt.boostAmount = -1;
+		corrupt.range = 2;
+		meteor.explosionEffects = crater;
+		Engine.Prefab(go);
+		return meteor;
+	}
+
+	[Fact]
+	public void AChallengeLevelsMeteorShowerStrikesRoundThePlayerAndAMagnetDrawsAPickupButNotATurret()
+	{
+		MeteorShowers showers = null;
+		NNMeteor banner = null;
+		Pickup berry = null;
+		TurretAI turret = null;
+		Magnet magnet = null;
+		// The player has had the challenge hint before (it would stop the game until dismissed).
+		XPlayerPrefs.SetInt("globalEvent-challengeReacted", 1);
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			s.specifics.levelType = LevelSpecifics.LevelType.CHALLENGE;
+			// Tough enough to outlast the strikes near it.
+			s.player.maxHealth = 5000f;
+			Make("LevelPersistence", null).AddComponent<LevelPersistence>();
+			banner = Make("NNMeteor", null).AddComponent<NNMeteor>();
+			banner.audio = banner.gameObject.AddComponent<AudioSource>();
+			banner.root = Make("Meteor Warning", banner.transform);
+			LevelScene.Anim(banner.root, "meteor warning").clip = banner.root.animation.GetClip("meteor warning");
+			showers = Make("MeteorShowers", null).AddComponent<MeteorShowers>();
+			showers.layerGround = 1 << LevelScene.Layer("GROUND");
+			showers.meteorPrefab = MeteorPrefab();
+			showers.baseBuildupSpeed = 5f;
+			magnet = Make("Magnet", null).AddComponent<Magnet>();
+			magnet.transform.position = new Vector3(10f, 0f, 0f);
+			magnet.radius = 4f;
+			magnet.affect = (1 << LevelScene.Layer("PICKUP")) | (1 << LevelScene.FriendLayer);
+			berry = (Pickup)Object.Instantiate(LevelScene.Pickup("Strawberry", Pickup.PickupType.STRAWBERRY), new Vector3(13f, 0.15f, 0f), Quaternion.identity);
+			turret = (TurretAI)Object.Instantiate(LevelScene.Turret("Laser", 200, 10), new Vector3(7f, 0f, 0f), Quaternion.identity);
+		});
+		Vector3 player = scene.player.transform.position;
+
+		Engine.RunFor(2f);
+		Assert.InRange(berry.transform.position.x, 10f, 12.5f);
+		Assert.Equal(7f, turret.transform.position.x);
+		// Switched off again: it logs each pull, every frame.
+		magnet.activated = false;
+
+		// Enough points build up over the first half minute; then a shower is announced and falls.
+		Assert.True(Engine.RunUntil(() => banner.root.activeSelf, 10000));
+		Assert.True(Time.time > 30f);
+		Engine.RunFor(30f);
+		Booster[] craters = Object.FindObjectsOfType(typeof(Booster)).Cast<Booster>().Where(b => b.name == "Crater").ToArray();
+		Assert.InRange(craters.Length, 5, 19);
+		Assert.Empty(Meteor.meteors);
+		foreach (Booster crater in craters)
+		{
+			Vector3 at = crater.transform.position;
+			Assert.True((at - player).magnitude >= 3f);
+			// On the ground, less one frame's fall.
+			Assert.InRange(at.y, 0.05f, 0.35f);
+			Assert.Equal(-1, BlissManager.instance.GetBoost(at));
+		}
+		Assert.False(scene.level.Ended());
 		Assert.Empty(Engine.exceptions);
 	}
 }
