@@ -1,6 +1,8 @@
 // Jobs 12 and 13, win, lose, after-game and missions: the shuttle shot down ends the level in defeat, and so does
 // the player's death after a retry; the level's required missions completing bring the victory, the after-game
-// score and stars, and the score and completion saved.
+// score and stars, and the score and completion saved; the shuttle's parts carried home upgrade it and, all
+// delivered, win the level (DestroySomethingWinCondition); a golem slain loses it and the golem brought to the
+// shuttle wins it (GolemWinCondition).
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -107,6 +109,87 @@ public class LevelEndTests : EngineTest
 		Assert.True(LevelManager.IsLevelCompleted(LevelScene.levelName));
 		Assert.Equal(2, LevelManager.GetLevelScore(LevelScene.levelName));
 		Assert.Equal(2, CampaignMap.instance.GetLevelStars(CampaignMap.instance.levels[0], LevelSpecifics.LevelType.NORMAL));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void TheShuttlesPartsCarriedHomeUpgradeItAndAllDeliveredWinTheLevel()
+	{
+		ShuttleComponentTurret armour = null, bliss = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			s.Shop();
+			// The shuttle's booster, off until a part upgrades it.
+			Booster booster = s.shuttle.gameObject.AddComponent<Booster>();
+			booster.boostEnabled = false;
+			booster.boostAmount = 0;
+			ShuttleComponentTurret[] parts = new ShuttleComponentTurret[2];
+			for (int i = 0; i < 2; i++)
+			{
+				TurretBase stand = LevelScene.Base(new Vector3(-4f + 8f * i, 0f, 6f));
+				TurretAI part = (TurretAI)Object.Instantiate(LevelScene.Turret("Shuttle Part " + i, 0, 0), stand.transform.position, Quaternion.identity);
+				part.turretBase = stand;
+				parts[i] = part.gameObject.AddComponent<ShuttleComponentTurret>();
+			}
+			(armour = parts[0]).armour = 1;
+			(bliss = parts[1]).booster = 1;
+			Make("Win Condition", null).AddComponent<DestroySomethingWinCondition>().destroyMeToWin = new[] { armour.gameObject, bliss.gameObject };
+		});
+		Player player = scene.player;
+
+		foreach (ShuttleComponentTurret part in new[] { armour, bliss })
+		{
+			player.transform.position = part.transform.position + new Vector3(0f, 1f, -1f);
+			Engine.Step();
+			LevelScene.Press("Interact");
+			Assert.True(Engine.RunUntil(() => player.currentTurret == part.GetComponent<TurretAI>() && !player.currentTurret.pickingUp, 100));
+			Assert.False(scene.level.victoryAchieved);
+			// Back by the shuttle, the part leaves the player's back and flies in.
+			player.transform.position = new Vector3(0f, 1f, -4f);
+			Assert.True(Engine.RunUntil(() => !part, 100));
+			Assert.Null(player.currentTurret);
+		}
+		Assert.Equal(1, scene.shuttle.armourLevel);
+		Assert.Equal(700f, scene.shuttle.stats.maxHealth);
+		Assert.Equal(1, scene.shuttle.boosterLevel);
+		Assert.True(Engine.RunUntil(() => scene.level.victoryAchieved, 5));
+		Assert.True(Engine.RunUntil(() => NNVictory.instance.visible, 300));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AGolemSlainLosesTheLevelAndAfterARetryTheGolemBroughtToTheShuttleWinsIt()
+	{
+		AISoldier brute = LevelScene.Monster("Brute", 500f, 100);
+		Stats golem = null;
+		int loads = 0;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			GameObject go = Make("Golem", null);
+			go.layer = LevelScene.FriendLayer;
+			go.transform.position = new Vector3(20f, 0f, 20f);
+			go.AddComponent<Rigidbody>().isKinematic = true;
+			LevelScene.Box(go, Vector3.one);
+			golem = go.AddComponent<Stats>();
+			golem.isEnemy = false;
+			golem.maxHealth = 300f;
+			go.AddComponent<Golem>();
+			Make("Win Condition", null).AddComponent<GolemWinCondition>();
+			// The first time a brute comes for the golem.
+			if (loads++ == 0) Object.Instantiate(brute, new Vector3(22f, 0f, 20f), Quaternion.Euler(0f, -90f, 0f));
+		});
+
+		Assert.True(Engine.RunUntil(() => golem.dead, 1000));
+		AssertDefeat(scene);
+		Assert.False(scene.player.dead || scene.shuttle.stats.dead);
+
+		NNAfterGame.instance.SendMessage("OnClickRetry");
+		Assert.True(Engine.RunUntil(() => loads == 2 && NNManager.instance.mode == NNMODE.INGAME_INTRO, 500));
+		LevelScene.FinishIntro();
+		Engine.RunFor(1f);
+		Assert.False(scene.level.victoryAchieved || scene.level.Ended());
+		golem.transform.position = scene.shuttle.transform.position + new Vector3(6f, 0f, 0f);
+		Assert.True(Engine.RunUntil(() => scene.level.victoryAchieved, 5));
 		Assert.Empty(Engine.exceptions);
 	}
 }
