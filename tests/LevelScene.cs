@@ -56,7 +56,8 @@ public class LevelScene
 		GameEventManager.instance.OnLevelStartScriptFinished();
 	}
 
-	void Build()
+	/// <summary>Builds a level scene's objects; Load uses it, and a test may register another level built so.</summary>
+	internal void Build()
 	{
 		// The UI root outlives a level load (NNManager keeps it); a reload finds it there.
 		if (!NNManager.instance) UnityEngine.Object.Instantiate(UI());

@@ -1,7 +1,8 @@
 // Job 11, level mechanics: a pressure plate opens a gate, whose door slides open and whose nav mesh layer the
 // monsters may then walk; a monster that walks into a portal comes out of the exit portal and drops to the ground;
 // the shuttle's upgrades bought at its shop armour it and make the ground round it blissful; in a challenge level
-// meteor showers strike round the player and corrupt the ground, and a magnet draws pickups but not turrets.
+// meteor showers strike round the player and corrupt the ground, and a magnet draws pickups but not turrets; a
+// secret gate pulls the player in and loads its secret level (one to a missing level takes itself away).
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -227,6 +228,50 @@ public class MechanicsTests : EngineTest
 			Assert.Equal(-1, BlissManager.instance.GetBoost(at));
 		}
 		Assert.False(scene.level.Ended());
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static SecretGate Gate(Vector3 at, string level)
+	{
+		GameObject go = Make("Secret Gate", null);
+		go.transform.position = at;
+		LevelScene.Box(go, new Vector3(2f, 2f, 2f), true);
+		SecretGate gate = go.AddComponent<SecretGate>();
+		gate.levelName = level;
+		gate.triggerMe = 1 << LevelScene.Layer("PLAYER");
+		gate.expandTransform = Make("Portal", go.transform).transform;
+		gate.expandTransform.localPosition = Vector3.zero;
+		gate.teleportingSound = new AudioClip("teleport", 1f);
+		return gate;
+	}
+
+	[Fact]
+	public void ASecretGatePullsThePlayerInSavesAndLoadsItsSecretLevel()
+	{
+		const string secret = "test level secret";
+		Engine.AddScene(3, secret, () => new LevelScene().Build());
+		SecretGate gate = null, broken = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			CampaignMap.instance.secretLevels = new[] { new CampaignMap.LevelPin { name = "Secret", levelName = secret, speciesInLevel = new string[0] } };
+			HintManager hints = Make("HintManager", null).AddComponent<HintManager>();
+			hints.hints = new[] { "hint" };
+			hints.introProfiles = new[] { new HintManager.IntroProfile { name = "Worm", description = "It digs." } };
+			Make("LevelPersistence", null).AddComponent<LevelPersistence>();
+			Make("GateManager", null).AddComponent<GateManager>();
+			gate = Gate(new Vector3(8f, 1f, 0f), secret);
+			// A gate whose level is not in the build.
+			broken = Gate(new Vector3(-8f, 1f, 0f), "no such level");
+		});
+		Assert.True(!broken);
+		Player player = scene.player;
+
+		player.transform.position = new Vector3(7f, 1f, 0f);
+		Assert.True(Engine.RunUntil(() => !player.gameObject.activeSelf, 100));
+		Assert.True((player.transform.position - gate.transform.position).magnitude < 1f);
+		Assert.NotEqual(string.Empty, XPlayerPrefs.GetString("challenge-" + secret + " SECRET", string.Empty));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == secret, 500));
+		Engine.RunFor(1f);
 		Assert.Empty(Engine.exceptions);
 	}
 }
