@@ -1,6 +1,7 @@
 // Job 6, monster AI and attacks: a monster placed in the level picks the nearest target in front of it, walks up
 // to it and hits it with its melee swing; a thief eats a seed and becomes the monster it feeds, a corruptor turns
-// a field's bush into its corrupted kind.
+// a field's bush into its corrupted kind; wormlings merge into their grown form, a toxifier roots at its lure and
+// breeds; a boss changes claws below half health and takes the pods it carries with it when it dies.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
