@@ -12,7 +12,6 @@ public class AnalyticsTests : EngineTest
 
 	public AnalyticsTests()
 	{
-		MenuScene.ResetStatics();
 		Console.SetOut(log);
 	}
 

@@ -2,7 +2,7 @@
 using UnityEngine;
 using Xunit;
 
-public class BestiaryTests : ProgressTest
+public class BestiaryTests : EngineTest
 {
 	static GameObject Make(string name, Transform parent = null)
 	{

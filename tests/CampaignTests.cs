@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using LevelType = LevelSpecifics.LevelType;
 
-public class CampaignTests : ProgressTest
+public class CampaignTests : EngineTest
 {
 	static readonly CampaignMap.LevelPin[] pins =
 	{

@@ -13,11 +13,6 @@ public class CoopTests : EngineTest
 
 	public CoopTests()
 	{
-		// The session's network flags are statics the game keeps between scenes.
-		NetworkManager.connecting = NetworkManager.joining = false;
-		XPlayerPrefs.DeleteAll();
-		Screen.fullScreen = false;	// windowed: CustomCursor clips a full-screen cursor through user32 (Engine.Reset keeps Screen)
-		Social.Active = WebSocial.instance;
 		WebSocial.instance.SetGuestLogin("Ana");
 		Engine.AddScene(2, "forest1", () => { });
 		Engine.BuildScene(() =>

@@ -5,8 +5,6 @@ using Xunit;
 
 public class CreditsTests : EngineTest
 {
-	public CreditsTests() { MenuScene.ResetStatics(); }
-
 	[Fact]
 	public void MenuCreditsPlayTheirMusicAndTheCreditSceneRestartsTheGame()
 	{

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-public class CustomiseTests : ProgressTest
+public class CustomiseTests : EngineTest
 {
 	static Clothing Piece(string name, ClothingAttachment.Type type, int cost)
 	{

@@ -6,8 +6,6 @@ using Xunit;
 
 public class DemoTests : EngineTest
 {
-	public DemoTests() { MenuScene.ResetStatics(); }
-
 	static Research Item(string name, string parent, bool inDemo, bool free = false)
 	{
 		return new Research { name = name, parent = parent, notInDemo = !inDemo, freeResearchGivenAtStart = free, cost = 10, additionalRequirements = new string[0] };

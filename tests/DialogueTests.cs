@@ -5,8 +5,6 @@ using Xunit;
 
 public class DialogueTests : EngineTest
 {
-	public DialogueTests() { MenuScene.ResetStatics(); }
-
 	const string dialogueFile =
 		"// the forest level\n" +
 		"DIALOGUE: Welcome\n" +

@@ -1,8 +1,9 @@
-// The tests' shared start: each test begins on a fresh engine stand-in, with PlayerPrefs in a folder of its own,
-// XPlayerPrefs emptied (its Steam provider keeps them in memory), Photon disconnected and the language reset; the
-// tests run one at a time because the engine is static.
+// The tests' shared start: each test begins on a fresh engine stand-in, with PlayerPrefs in a folder of its own and
+// the statics the game keeps across scenes (and earlier tests leave set) as a fresh start of the game has them; the
+// tests run one at a time because the engine is static. Also the input helpers (Click, Tap, Press) and Make.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,6 +12,9 @@ using Xunit;
 public abstract class EngineTest : IDisposable
 {
 	protected readonly string folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+	readonly TextWriter console = Console.Out;
+	static readonly string[] homeNames = { "HOME", "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
+	string[] savedHome;
 
 	protected EngineTest()
 	{
@@ -19,14 +23,46 @@ public abstract class EngineTest : IDisposable
 		Engine.Reset();
 		PlayerPrefs.UseFolder(folder);
 		PlayerPrefs.DeleteAll();
-		XPlayerPrefs.DeleteAll();
+		Restart();
+		NetworkManager.connecting = NetworkManager.joining = NetworkManager.waitingForPlayerLoad = false;
+		// A level's players stay listed after it is gone; the level select's Level would count them as all dead.
+		Player.players.Clear();
+		Player.me = null;
+		XInput.disableGamepad = false;
+		XInput.currentInputType = XInput.InputType.MOUSE;
+		XGUI.selectIndex = 0;
+		XGUI.menuSelect = false;
+		GameGUIManager.currentResolution = new Resolution();
+		SetCameraFX.SetBlur(false);
 	}
 
 	public virtual void Dispose()
 	{
 		PhotonNetwork.Disconnect();
 		Engine.Reset();
+		Console.SetOut(console);
+		if (savedHome != null)
+			for (int i = 0; i < homeNames.Length; i++) Environment.SetEnvironmentVariable(homeNames[i], savedHome[i]);
 		try { Directory.Delete(folder, true); } catch (IOException) { }
+	}
+
+	/// <summary>A fresh platform, as after the game starts again: WebSocial (the active platform, its guest login
+	/// off) and the game's prefs, which its Steam provider keeps in memory, start empty.</summary>
+	protected static void Restart()
+	{
+		typeof(WebSocial).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Social.Active = WebSocial.instance;
+		WebSocial.guestLogin = false;
+		XPlayerPrefs.DeleteAll();
+	}
+
+	/// <summary>Moves the player's home folder (pictures, application data) to the test's folder, with these
+	/// subfolders, until the test ends.</summary>
+	protected void Home(params string[] subfolders)
+	{
+		savedHome = Array.ConvertAll(homeNames, Environment.GetEnvironmentVariable);
+		foreach (string sub in subfolders) Directory.CreateDirectory(Path.Combine(folder, sub));
+		foreach (string name in homeNames) Environment.SetEnvironmentVariable(name, name == "HOME" ? folder : null);
 	}
 
 	/// <summary>A GameObject of the scene being built, under a parent when one is given.</summary>
@@ -41,5 +77,30 @@ public abstract class EngineTest : IDisposable
 	protected static void Click(GameObject button)
 	{
 		button.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+	}
+
+	/// <summary>A key held down for one frame (and let go in the next).</summary>
+	protected static void Tap(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Engine.Step();
+		Input.SetKey(key, false);
+		Engine.Step();
+	}
+
+	/// <summary>An input button held down for one frame (and let go in the next).</summary>
+	protected static void Tap(string button)
+	{
+		Input.SetButton(button, true);
+		Engine.Step();
+		Input.SetButton(button, false);
+		Engine.Step();
+	}
+
+	/// <summary>Presses the GUI control with this text in the next frame's OnGUI.</summary>
+	protected static void Press(string text)
+	{
+		GUI.Press(text);
+		Engine.Step();
 	}
 }

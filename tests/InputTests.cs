@@ -5,8 +5,6 @@ using Xunit;
 
 public class InputTests : EngineTest
 {
-	public InputTests() { MenuScene.ResetStatics(); }
-
 	static void Push(string axis, float value)
 	{
 		Input.SetAxis(axis, value);

@@ -5,8 +5,6 @@ using Xunit;
 
 public class LocalizationTests : EngineTest
 {
-	public LocalizationTests() { MenuScene.ResetStatics(); }
-
 	static TextMesh Text(string key)
 	{
 		TextMesh text = new GameObject(key).AddComponent<TextmeshLocalize>().GetComponent<TextMesh>();

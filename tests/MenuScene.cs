@@ -13,21 +13,6 @@ public static class MenuScene
 	/// is a game level.</summary>
 	public const string levelSelect = "_LEVEL SELECTOR";
 
-	/// <summary>Statics the game keeps across levels (and other tests leave set), cleared as a fresh start of the
-	/// game has them.</summary>
-	public static void ResetStatics()
-	{
-		NetworkManager.waitingForPlayerLoad = false;
-		// A level's players stay listed after it is gone; the level select's Level would count them as all dead.
-		Player.players.Clear();
-		Player.me = null;
-		XInput.disableGamepad = false;
-		XInput.currentInputType = XInput.InputType.MOUSE;
-		XGUI.selectIndex = 0;
-		XGUI.menuSelect = false;
-		GameGUIManager.currentResolution = new Resolution();
-	}
-
 	static GameObject Make(string name, Transform parent = null)
 	{
 		GameObject go = new GameObject(name);

@@ -3,7 +3,7 @@
 using UnityEngine;
 using Xunit;
 
-public class ResearchTests : ProgressTest
+public class ResearchTests : EngineTest
 {
 	static GameObject Part(string name, Transform parent)
 	{

@@ -4,17 +4,6 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>The progress jobs' tests: besides the fresh engine, the game's prefs (held in memory by SteamPlayerPrefs for
-/// the whole run) and the guest login start empty.</summary>
-public abstract class ProgressTest : EngineTest
-{
-	protected ProgressTest()
-	{
-		XPlayerPrefs.DeleteAll();
-		WebSocial.guestLogin = false;
-	}
-}
-
 public static class Scenes
 {
 	static GameObject Make(string name, Transform parent = null)
@@ -41,7 +30,6 @@ public static class Scenes
 		Engine.Reset();
 		Engine.AddScene(1, Host.Boot.introLevelName, Host.Boot.TitleScene);
 		Engine.AddScene(2, "__bestiary", Loaded);
-		SetCameraFX.SetBlur(false);
 		Engine.BuildScene(() =>
 		{
 			Panels(CoopTests.ChatUI().transform);

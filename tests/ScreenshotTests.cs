@@ -11,7 +11,6 @@ public class ScreenshotTests : EngineTest
 
 	public ScreenshotTests()
 	{
-		MenuScene.ResetStatics();
 		home = new MenuScene.Home(folder, "Pictures");
 	}
 

@@ -4,8 +4,6 @@ using Xunit;
 
 public class SettingsTests : EngineTest
 {
-	public SettingsTests() { MenuScene.ResetStatics(); }
-
 	[Fact]
 	public void PauseMenuChangesDisplayAndControlPrefsAndClearsProgressOnlyOnYes()
 	{

@@ -4,8 +4,6 @@ using Xunit;
 
 public class SoundTests : EngineTest
 {
-	public SoundTests() { MenuScene.ResetStatics(); }
-
 	static GameObject Monster(float size)
 	{
 		GameObject go = new GameObject("Soldier");

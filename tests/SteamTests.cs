@@ -39,7 +39,6 @@ public class SteamTests : EngineTest
 			Make("Analytics").AddComponent<Analytics>();
 			Make("Countly").AddComponent<Countly>();
 		});
-		Social.Active = WebSocial.instance;
 		((WebSocialLocalUser)WebSocial.instance.localUser).id = "u42";
 
 		string log = Logged(() => {

@@ -2,7 +2,7 @@
 using UnityEngine;
 using Xunit;
 
-public class TitleTests : ProgressTest
+public class TitleTests : EngineTest
 {
 	static GameObject Button(string name, string functionName)
 	{
@@ -17,7 +17,6 @@ public class TitleTests : ProgressTest
 	public void TitleButtonsReachIntroSceneAndTheSteamErrorStillEndsTheGame()
 	{
 		XPlayerPrefs.SetString("lastUserName", "Tess");
-		SetCameraFX.SetBlur(false); // a static that outlives the scenes
 		Engine.BuildScene(() => {
 			CoopTests.ChatUI();
 			Host.Boot.TitleScene();

@@ -3,7 +3,6 @@
 // SteamManager.STEAM_ENABLED stays true and no Steam client runs, so the calls that take a Steam path meet a
 // SteamManager that found no client.
 using System;
-using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -11,12 +10,11 @@ using Xunit;
 public class WebSocialTests : EngineTest
 {
 	readonly GameDataServer server = new GameDataServer();
-	WebSocial social;
+	static WebSocial social { get { return WebSocial.instance; } }
 
 	public WebSocialTests()
 	{
 		int port = server.Start(0);
-		Restart();
 		Engine.BuildScene(() =>
 		{
 			CoopTests.ChatUI();
@@ -36,15 +34,6 @@ public class WebSocialTests : EngineTest
 	{
 		server.Stop();
 		base.Dispose();
-	}
-
-	/// <summary>A fresh platform, as after the game starts again (WebSocial and the Steam prefs are kept in memory).</summary>
-	void Restart()
-	{
-		typeof(WebSocial).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		social = WebSocial.instance;
-		Social.Active = social;
-		XPlayerPrefs.DeleteAll();
 	}
 
 	WebSocialLocalUser User { get { return (WebSocialLocalUser)social.localUser; } }
