@@ -7,19 +7,9 @@ using Xunit;
 
 public class AnalyticsTests : EngineTest
 {
-	readonly TextWriter console = Console.Out;
 	readonly StringWriter log = new StringWriter();
 
-	public AnalyticsTests()
-	{
-		Console.SetOut(log);
-	}
-
-	public override void Dispose()
-	{
-		Console.SetOut(console);
-		base.Dispose();
-	}
+	public AnalyticsTests() { Console.SetOut(log); }
 
 	string[] Events(string key)
 	{

@@ -185,18 +185,9 @@ public class CoopTests : EngineTest
 	/// <summary>Enter opens the chat, the line is typed, Enter sends it.</summary>
 	void Say(string line)
 	{
-		if (!UICamera.inputHasFocus)
-		{
-			Input.SetKey(KeyCode.Return, true);
-			Engine.Step();
-			Input.SetKey(KeyCode.Return, false);
-			Engine.Step();
-		}
+		if (!UICamera.inputHasFocus) Tap(KeyCode.Return);
 		chat.chatInput.GetComponent<UIInput>().text = line;
-		Input.SetKey(KeyCode.Return, true);
-		Engine.Step();
-		Input.SetKey(KeyCode.Return, false);
-		Engine.Step();
+		Tap(KeyCode.Return);
 	}
 
 	[Fact]

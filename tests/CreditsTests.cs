@@ -10,19 +10,19 @@ public class CreditsTests : EngineTest
 	{
 		GameGUIManager gui = MenuScene.Load();
 		Muzak muzak = Muzak.instance;
-		MenuScene.Tap(KeyCode.Escape);
-		MenuScene.Press("CREDITS");
+		Tap(KeyCode.Escape);
+		Press("CREDITS");
 		Assert.True(gui.showCredits);
 		// The game is paused: its clock stands still, the music fades on real time.
 		Engine.Run(150);
 		Assert.True(muzak.creditSource.isPlaying);
 		// Escape closes the credits, not the menu.
-		MenuScene.Tap(KeyCode.Escape);
+		Tap(KeyCode.Escape);
 		Assert.False(gui.showCredits);
 		Assert.True(gui.paused);
 		Engine.Run(150);
 		Assert.False(muzak.creditSource.isPlaying);
-		MenuScene.Press("BACK");
+		Press("BACK");
 
 		Engine.AddScene(3, "outro", () =>
 		{
@@ -34,10 +34,10 @@ public class CreditsTests : EngineTest
 		LevelManager.instance.LoadLevel("outro", true);
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "outro", 500));
 		// Play Again shows three seconds after the level loads.
-		MenuScene.Press("Play Again");
+		Press("Play Again");
 		Assert.Equal("outro", Application.loadedLevelName);
 		Engine.RunFor(3f);
-		MenuScene.Press("Play Again");
+		Press("Play Again");
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == MenuScene.levelSelect, 500));
 		Assert.Empty(Engine.exceptions);
 	}

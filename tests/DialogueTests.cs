@@ -97,9 +97,9 @@ public class DialogueTests : EngineTest
 		});
 		Assert.True(intro.cameraIntro.gameObject.activeSelf);
 
-		LevelScene.Press(KeyCode.Escape);
-		LevelScene.Press("Jump");
-		LevelScene.Press(KeyCode.Escape);
+		Tap(KeyCode.Escape);
+		Tap("Jump");
+		Tap(KeyCode.Escape);
 		Engine.RunFor(3f);
 		Assert.True(intro.cameraMAIN.gameObject.activeSelf);
 		Assert.False(intro.cameraIntro.gameObject.activeSelf);

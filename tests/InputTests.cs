@@ -13,14 +13,6 @@ public class InputTests : EngineTest
 		Engine.Step();
 	}
 
-	static void Button(string name)
-	{
-		Input.SetButton(name, true);
-		Engine.Step();
-		Input.SetButton(name, false);
-		Engine.Step();
-	}
-
 	[Fact]
 	public void GamepadTakesOverTheMenuUntilTheMouseMoves()
 	{
@@ -32,11 +24,11 @@ public class InputTests : EngineTest
 			hint = gamepad.contents = new GameObject("Press A");
 			hint.transform.parent = gamepad.transform;
 		});
-		MenuScene.Tap(KeyCode.Escape);
+		Tap(KeyCode.Escape);
 		Assert.Equal(XInput.InputType.MOUSE, XInput.inputType);
 		Assert.False(hint.activeSelf);
 
-		Button("Gamepad Wake Up");
+		Tap("Gamepad Wake Up");
 		Assert.Equal(XInput.InputType.GAMEPAD, XInput.inputType);
 		Engine.Step();
 		Assert.True(hint.activeSelf);
@@ -44,7 +36,7 @@ public class InputTests : EngineTest
 		// BACK, DISPLAY OPTIONS, AUDIO OPTIONS: two pushes down, then select.
 		Push("Menu Vertical", -1f);
 		Push("Menu Vertical", -1f);
-		Button("Menu Select");
+		Tap("Menu Select");
 		// In the audio options, pushing down past the last slider stays on it (effects volume); left lowers it a tenth.
 		for (int i = 0; i < 8; i++) Push("Menu Vertical", -1f);
 		Push("Menu Horizontal", -1f);

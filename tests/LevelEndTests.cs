@@ -141,7 +141,7 @@ public class LevelEndTests : EngineTest
 		{
 			player.transform.position = part.transform.position + new Vector3(0f, 1f, -1f);
 			Engine.Step();
-			LevelScene.Press("Interact");
+			Tap("Interact");
 			Assert.True(Engine.RunUntil(() => player.currentTurret == part.GetComponent<TurretAI>() && !player.currentTurret.pickingUp, 100));
 			Assert.False(scene.level.victoryAchieved);
 			// Back by the shuttle, the part leaves the player's back and flies in.

@@ -539,23 +539,6 @@ public class LevelScene
 		return shop;
 	}
 
-	/// <summary>Presses a key or button for one frame, as the player does.</summary>
-	public static void Press(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
-	}
-
-	public static void Press(string button)
-	{
-		Input.SetButton(button, true);
-		Engine.Step();
-		Input.SetButton(button, false);
-		Engine.Step();
-	}
-
 	/// <summary>The beam arm a player or turret repairs, upgrades and researches with.</summary>
 	public static GameObject Arm(string name)
 	{

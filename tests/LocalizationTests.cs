@@ -27,19 +27,19 @@ public class LocalizationTests : EngineTest
 		Assert.Equal("Play", play.text);
 		Assert.Equal("HIGH SCORES", scores.text);
 
-		MenuScene.Tap(KeyCode.Escape);
-		MenuScene.Press("Deutsch flag");
+		Tap(KeyCode.Escape);
+		Press("Deutsch flag");
 		Assert.Equal("Spielen", play.text);
 		Assert.Equal("HIGH SCORES", scores.text);
 		Assert.Equal("Deutsch", PlayerPrefs.GetString("Language"));
 
 		// A language that is not offered has no flag in the menu.
-		MenuScene.Press("Francais flag");
+		Press("Francais flag");
 		Assert.Equal("Spielen", play.text);
 
-		MenuScene.Press("English flag");
+		Press("English flag");
 		Assert.Equal("Play", play.text);
-		MenuScene.Press("BACK");
+		Press("BACK");
 		Assert.False(gui.paused);
 		Assert.Empty(Engine.exceptions);
 	}

@@ -128,23 +128,23 @@ public class MechanicsTests : EngineTest
 		ShuttleStats stats = scene.shuttle.GetComponent<ShuttleStats>();
 		Assert.False(armour.activeSelf || booster.activeSelf);
 
-		LevelScene.Press(KeyCode.Alpha2);
-		LevelScene.Press(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha2);
+		Tap(KeyCode.Alpha1);
 		Assert.Equal(900, scene.level.gold);
 		Assert.Equal(700f, stats.maxHealth);
 		Assert.Equal(700f, stats.health);
 		Assert.True(armour.activeSelf);
 		// Mk1 bought, its key now buys mk2.
-		LevelScene.Press(KeyCode.Alpha2);
-		LevelScene.Press(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha2);
+		Tap(KeyCode.Alpha1);
 		Assert.Equal(600, scene.level.gold);
 		Assert.Equal(900f, stats.maxHealth);
 
 		// The turret by the shuttle shoots once a second; once the bliss booster is bought, twice as often.
 		Assert.InRange(Hits(target, 4f), 3, 5);
 		Assert.Equal(0, BlissManager.instance.GetBoost(scene.shuttle.transform.position));
-		LevelScene.Press(KeyCode.Alpha2);
-		LevelScene.Press(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha2);
+		Tap(KeyCode.Alpha1);
 		Assert.Equal(400, scene.level.gold);
 		Assert.True(booster.activeSelf);
 		Engine.RunFor(1f);

@@ -50,25 +50,6 @@ public static class MenuScene
 		return panel;
 	}
 
-	/// <summary>The player's home folder (pictures, application data) moved to a folder of the test's, with these
-	/// subfolders, until Dispose.</summary>
-	public sealed class Home : IDisposable
-	{
-		static readonly string[] names = { "HOME", "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
-		readonly string[] saved = Array.ConvertAll(names, Environment.GetEnvironmentVariable);
-
-		public Home(string folder, params string[] subfolders)
-		{
-			foreach (string sub in subfolders) Directory.CreateDirectory(Path.Combine(folder, sub));
-			foreach (string name in names) Environment.SetEnvironmentVariable(name, name == "HOME" ? folder : null);
-		}
-
-		public void Dispose()
-		{
-			for (int i = 0; i < names.Length; i++) Environment.SetEnvironmentVariable(names[i], saved[i]);
-		}
-	}
-
 	/// <summary>A language the game offers: its flag (named "<name> flag"), its `key = value` text file stored in
 	/// Resources under its name and its dialogue file (no file where the text is null).</summary>
 	public static Localization.LanguageFile Language(string name, string text, string dialogue = null)
@@ -171,21 +152,5 @@ public static class MenuScene
 		Engine.Step();
 		Engine.Step();
 		return gui;
-	}
-
-	/// <summary>One frame with a key held down (the key is let go on the next frame).</summary>
-	public static void Tap(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Engine.Step();
-		Input.SetKey(key, false);
-		Engine.Step();
-	}
-
-	/// <summary>Presses the GUI control with this text in the next frame's OnGUI.</summary>
-	public static void Press(string text)
-	{
-		GUI.Press(text);
-		Engine.Step();
 	}
 }

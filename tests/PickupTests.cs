@@ -33,7 +33,7 @@ public class PickupTests : EngineTest
 		Assert.Equal(2, player.fruit.fruitStored);
 		Assert.Single(berries, b => b.gameObject.activeInHierarchy);
 
-		LevelScene.Press("Plant");
+		Tap("Plant");
 		Assert.True(Engine.RunUntil(() => field.plant != null, 200));
 		Assert.Equal(0, player.seeds.seedStored);
 		PlantSeedMaker bush = (PlantSeedMaker)field.plant;

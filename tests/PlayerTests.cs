@@ -34,19 +34,19 @@ public class PlayerTests : EngineTest
 		// Forward (the camera looks along +z) up to the turret, and pick it up.
 		Walk("Vertical", 1f, () => player.transform.position.z >= 0f);
 		Assert.InRange(player.transform.position.x, -0.1f, 0.1f);
-		LevelScene.Press("Interact");
+		Tap("Interact");
 		Assert.True(Engine.RunUntil(() => !turret.pickingUp, 100));
 		Assert.Equal(turret, player.currentTurret);
 		Assert.Null(first.turret);
 
 		// Off to the left, where there is no base: interacting sets nothing down.
 		Walk("Horizontal", -1f, () => player.transform.position.x <= -6f);
-		LevelScene.Press("Interact");
+		Tap("Interact");
 		Assert.Equal(turret, player.currentTurret);
 
 		// Right, past the first base to the second, which is nearer: the turret goes onto it.
 		Walk("Horizontal", 1f, () => player.transform.position.x >= 4f);
-		LevelScene.Press("Interact");
+		Tap("Interact");
 		Assert.True(Engine.RunUntil(() => !turret.pickingUp, 100));
 		Assert.Null(player.currentTurret);
 		Assert.Equal(turret, second.turret);
@@ -120,12 +120,12 @@ public class PlayerTests : EngineTest
 		Vector3 behind = player.cameraTarget.position - cam.transform.position;
 		Assert.InRange(behind.magnitude, cam.distance - 0.1f, cam.distance + 0.1f);
 		Assert.InRange(behind.z, 3f, 4.5f);
-		for (int i = 0; i < 2; i++) LevelScene.Press("Zoom In");
+		for (int i = 0; i < 2; i++) Tap("Zoom In");
 		Assert.True(Engine.RunUntil(() => cam.distance <= cam.minDistance + 0.01f, 200));
 		Engine.RunFor(0.5f);
 		Assert.Equal(cam.minDistance, cam.distance, 2);
 		Assert.True(player.lockedView);
-		LevelScene.Press("Zoom Out");
+		Tap("Zoom Out");
 		Assert.True(Engine.RunUntil(() => cam.distance >= 7.49f, 200));
 		Assert.False(player.lockedView);
 		Assert.Empty(Engine.exceptions);

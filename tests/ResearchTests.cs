@@ -78,7 +78,7 @@ public class ResearchTests : EngineTest
 		Assert.True(mk3.padLock.gameObject.activeSelf);
 
 		// The player at the mk2 pod opens it and presses its buy button.
-		LevelScene.Press("Interact");
+		Tap("Interact");
 		Assert.True(GameGUIManager.instance.infoZoomActive);
 		mk2.button.SendMessage("XOnMouseUp");
 		Assert.Equal(5, ResearchResourceManager.instance.resource);

@@ -6,15 +6,7 @@ using Xunit;
 
 public class SaveTests : EngineTest
 {
-	readonly MenuScene.Home home;
-
-	public SaveTests() { home = new MenuScene.Home(folder, ".local/share"); }
-
-	public override void Dispose()
-	{
-		home.Dispose();
-		base.Dispose();
-	}
+	public SaveTests() { Home(".local/share"); }
 
 	static TurretBase Base(Vector3 at)
 	{

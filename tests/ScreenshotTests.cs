@@ -7,18 +7,7 @@ using Xunit;
 
 public class ScreenshotTests : EngineTest
 {
-	readonly MenuScene.Home home;
-
-	public ScreenshotTests()
-	{
-		home = new MenuScene.Home(folder, "Pictures");
-	}
-
-	public override void Dispose()
-	{
-		home.Dispose();
-		base.Dispose();
-	}
+	public ScreenshotTests() { Home("Pictures"); }
 
 	// The Screenshot button pressed (with these keys held) for one frame, then let go.
 	static void Capture(params KeyCode[] held)

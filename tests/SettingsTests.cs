@@ -10,38 +10,38 @@ public class SettingsTests : EngineTest
 		XPlayerPrefs.SetInt("level-completed-levelone", 1);
 		XPlayerPrefs.SetInt("level-score-levelone", 40);
 		GameGUIManager gui = MenuScene.Load();
-		MenuScene.Tap(KeyCode.Escape);
+		Tap(KeyCode.Escape);
 		Assert.True(gui.paused);
 
-		MenuScene.Press("DISPLAY OPTIONS");
-		MenuScene.Press("1280x720@60Hz");
-		MenuScene.Press("1600x900@60Hz");
-		MenuScene.Press("APPLY");
+		Press("DISPLAY OPTIONS");
+		Press("1280x720@60Hz");
+		Press("1600x900@60Hz");
+		Press("APPLY");
 		Assert.Equal(1600, Screen.width);
-		MenuScene.Press("CONFIRM");
+		Press("CONFIRM");
 		Assert.Equal("1600x900@60", PlayerPrefs.GetString("resolution"));
-		MenuScene.Press("BACK");
+		Press("BACK");
 
 		// The controls' toggles have no text: pressing "" flips each of them.
-		MenuScene.Press("CONTROL OPTIONS");
-		MenuScene.Press("");
+		Press("CONTROL OPTIONS");
+		Press("");
 		Assert.Equal(1, PlayerPrefs.GetInt("invertMouseLook"));
 		Assert.Equal(1, PlayerPrefs.GetInt("DisableScreenshake"));
 		Assert.Equal(0, PlayerPrefs.GetInt("PauseInBG"));
-		MenuScene.Press("BACK");
+		Press("BACK");
 
-		MenuScene.Press("BACK");
+		Press("BACK");
 		Assert.False(gui.paused);
 		PlayerPrefs.UseFolder(folder);
 		Assert.Equal(1, PlayerPrefs.GetInt("invertMouseLook"));
 		Assert.Empty(Engine.exceptions);
 
-		MenuScene.Tap(KeyCode.Escape);
-		MenuScene.Press("CLEAR PROGRESS");
-		MenuScene.Press("NO");
+		Tap(KeyCode.Escape);
+		Press("CLEAR PROGRESS");
+		Press("NO");
 		Assert.True(XPlayerPrefs.HasKey("level-completed-levelone"));
-		MenuScene.Press("CLEAR PROGRESS");
-		MenuScene.Press("YES");
+		Press("CLEAR PROGRESS");
+		Press("YES");
 		Assert.False(XPlayerPrefs.HasKey("level-completed-levelone"));
 		Assert.False(XPlayerPrefs.HasKey("level-score-levelone"));
 		// The campaign then reports its stats to SteamManager, which is gone with no Steam client: clearing the

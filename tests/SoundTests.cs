@@ -39,8 +39,8 @@ public class SoundTests : EngineTest
 		Assert.Equal(0.8f * 0.32f, muzak.sourceNormal.volume, 4);
 		Assert.False(muzak.sourceSoft.isPlaying);
 
-		MenuScene.Tap(KeyCode.Escape);
-		MenuScene.Tap(KeyCode.Escape);
+		Tap(KeyCode.Escape);
+		Tap(KeyCode.Escape);
 		mid.SetActive(false);
 		big.SetActive(false);
 		Engine.RunFor(3f);

@@ -41,22 +41,12 @@ public class SteamTests : EngineTest
 		});
 		((WebSocialLocalUser)WebSocial.instance.localUser).id = "u42";
 
-		string log = Logged(() => {
-			Application.Quit();
-			Engine.Step();
-		});
-
-		Assert.True(Engine.quitRequested);
-		Assert.Contains("Countly event 'quit' count 1 sum 0 segmentation {level=Spiral, user=u42}", log);
-	}
-
-	static string Logged(Action run)
-	{
-		TextWriter console = Console.Out;
 		StringWriter log = new StringWriter();
 		Console.SetOut(log);
-		try { run(); }
-		finally { Console.SetOut(console); }
-		return log.ToString();
+		Application.Quit();
+		Engine.Step();
+
+		Assert.True(Engine.quitRequested);
+		Assert.Contains("Countly event 'quit' count 1 sum 0 segmentation {level=Spiral, user=u42}", log.ToString());
 	}
 }

@@ -23,25 +23,25 @@ public class TurretTests : EngineTest
 		Player player = scene.player;
 
 		// The cannon costs more than the gold there is: the shop refuses it.
-		LevelScene.Press(KeyCode.Alpha1);
-		LevelScene.Press(KeyCode.Alpha2);
+		Tap(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha2);
 		Assert.Equal(450, scene.level.gold);
 		Assert.Null(player.currentTurret);
 
-		LevelScene.Press(KeyCode.Alpha1);
-		LevelScene.Press(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha1);
 		Assert.Equal(250, scene.level.gold);
 		Assert.True(Engine.RunUntil(() => player.currentTurret && !player.currentTurret.pickingUp, 200));
 		Assert.Equal("Laser", player.currentTurret.baseName);
 
 		// Upgrading the carried turret: the arm welds for its time to upgrade, and the player holds the new one.
-		LevelScene.Press(KeyCode.Alpha1);
-		LevelScene.Press(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha1);
 		Assert.Equal(150, scene.level.gold);
 		Assert.True(Engine.RunUntil(() => player.currentTurret && player.currentTurret.baseName == "Laser Mk2", 500));
 		TurretAI turret = player.currentTurret;
 
-		LevelScene.Press("Interact");
+		Tap("Interact");
 		Assert.True(Engine.RunUntil(() => !turret.pickingUp, 100));
 		Assert.Equal(turret, stand.turret);
 
@@ -59,10 +59,10 @@ public class TurretTests : EngineTest
 		Assert.True(Engine.RunUntil(() => turret.health == turret.maxHealth, 2000));
 
 		// Picked up again and sold back: 90% of what it cost, in whole gold.
-		LevelScene.Press("Interact");
+		Tap("Interact");
 		Assert.Equal(turret, player.currentTurret);
-		LevelScene.Press(KeyCode.Alpha1);
-		LevelScene.Press(KeyCode.Alpha2);
+		Tap(KeyCode.Alpha1);
+		Tap(KeyCode.Alpha2);
 		Assert.Equal(150 + 260, scene.level.gold);
 		Assert.Null(player.currentTurret);
 		Assert.True(Engine.RunUntil(() => !turret.gameObject.activeSelf, 200));
