@@ -20,20 +20,14 @@ public class AnalyticsTests : EngineTest
 	public void LevelStartAndResearchReachCountlyWithTheLevelTheyHappenIn()
 	{
 		XPlayerPrefs.SetInt("resources-forest", 30);
-		MenuScene.Load(() =>
+		Scenes.Load(() =>
 		{
 			HintManager hints = new GameObject("HintManager").AddComponent<HintManager>();
 			hints.hints = new string[] { "HINT BUILD" };
 			hints.introProfiles = new HintManager.IntroProfile[] { new HintManager.IntroProfile { name = "WORM", description = "WORM INFO" } };
-			ResearchResourceManager research = (ResearchResourceManager)UnityEngine.Object.FindObjectOfType(typeof(ResearchResourceManager));
-			research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { category = Research.Category.TURRET } };
-			research.researchable = new Research[]
-			{
-				new Research { name = "laser", parent = "", freeResearchGivenAtStart = true, additionalRequirements = new string[0] },
-				new Research { name = "laser mk1", parent = "laser", cost = 20, additionalRequirements = new string[0] }
-			};
+			Scenes.Researchable(Scenes.Research("laser", "", 0, true), Scenes.Research("laser mk1", "laser", 20));
 		});
-		Engine.AddScene(2, "level one", () => MenuScene.Build());
+		Engine.AddScene(2, "level one", () => Scenes.Build());
 
 		CampaignMap.instance.LoadLevel(CampaignMap.instance.levels[0], false);
 		Assert.True(Engine.RunUntil(() => Events("Start Level").Length > 0, 500));

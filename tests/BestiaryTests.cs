@@ -4,13 +4,6 @@ using Xunit;
 
 public class BestiaryTests : EngineTest
 {
-	static GameObject Make(string name, Transform parent = null)
-	{
-		GameObject go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent;
-		return go;
-	}
-
 	static GameObject Monster(string friendlyName)
 	{
 		GameObject go = Make(friendlyName);
@@ -23,9 +16,8 @@ public class BestiaryTests : EngineTest
 	static void ZooPanel(Transform ui)
 	{
 		NNZoo zoo = Make("NNZoo", ui).AddComponent<NNZoo>();
-		zoo.childToHide = Make("Zoo Panel", zoo.transform);
-		zoo.anim = LevelScene.Anim(zoo.childToHide, "zoo show");
-		zoo.anim.clip = zoo.anim.GetClip("zoo show");
+		zoo.childToHide = Scenes.Panel("Zoo Panel", zoo.transform);
+		zoo.anim = zoo.childToHide.animation;
 		zoo.nameOfThing = Make("Name", zoo.childToHide.transform).AddComponent<UILabel>();
 		zoo.nameOfThing.gameObject.AddComponent<NNTypewriterRegen>();
 		zoo.description = Make("Description", zoo.childToHide.transform).AddComponent<UILabel>();
@@ -35,18 +27,10 @@ public class BestiaryTests : EngineTest
 	/// <summary>The bestiary scene: its managers, a camera orbiting the cages (no player about) and a cage per species.</summary>
 	static void BestiaryScene(params GameObject[] monsters)
 	{
-		Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
-		Make("PerformanceManager").AddComponent<PerformanceManager>();
-		Make("CustomCursor").AddComponent<CustomCursor>();
+		Scenes.Managers();
+		Find<MouseOrbitAndZoomCamera>().workWhenPaused = true;
 		Make("CampaignMap").AddComponent<CampaignMap>();
 		Make("TutorialArrow").AddComponent<TutorialArrow>();
-		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
-		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
-		GameObject camera = Make("Main Camera");
-		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>();
-		camera.AddComponent<SetCameraFX>();
-		camera.AddComponent<MouseOrbitAndZoomCamera>().workWhenPaused = true;
 		Bestiary bestiary = Make("Bestiary").AddComponent<Bestiary>();
 		bestiary.cages = System.Array.ConvertAll(monsters, m =>
 		{
@@ -69,9 +53,7 @@ public class BestiaryTests : EngineTest
 			zapper = Monster("zapper");
 			creeper = Monster("creeper");
 			nameless = Monster("");
-			ZooPanel(Scenes.UI());
-			Scenes.Fade(Scenes.UI());
-			Scenes.Dialogue(Scenes.UI());
+			ZooPanel(s.ui);
 		});
 		Engine.AddScene(3, "__bestiary", () => BestiaryScene(woof, zapper, creeper));
 

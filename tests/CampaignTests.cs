@@ -8,9 +8,9 @@ public class CampaignTests : EngineTest
 {
 	static readonly CampaignMap.LevelPin[] pins =
 	{
-		Scenes.Pin("_stage1", null, "_stage1 challenge", "_stage1 nightmare"),
-		Scenes.Pin("_stage2", "_stage1", "_stage2 challenge"),
-		Scenes.Pin("_stage3", "_stage2"),
+		Scenes.Pin("_stage1", "_stage1", null),
+		Scenes.Pin("_stage2", "_stage2", "_stage1", nightmare: false),
+		Scenes.Pin("_stage3", "_stage3", "_stage2", false, false),
 	};
 
 	/// <summary>One difficulty of a stage: its LaunchLevel (with the booster that glows once it is won) beside its
@@ -45,14 +45,12 @@ public class CampaignTests : EngineTest
 				if (level != "") Engine.AddScene(index++, level, Scenes.Loaded);
 		LevelScene.Load(s =>
 		{
-			((CampaignMap)Object.FindObjectOfType(typeof(CampaignMap))).levels = pins;
+			Find<CampaignMap>().levels = pins;
 			HintManager hints = new GameObject("HintManager").AddComponent<HintManager>();
 			hints.hints = new string[] { "HINT 1" };
 			hints.introProfiles = new HintManager.IntroProfile[] { new HintManager.IntroProfile { name = "PROFILE 1" } };
 			new GameObject("TimeManager").AddComponent<TimeManager>();
 			new GameObject("TutorialArrow").AddComponent<TutorialArrow>();
-			Scenes.Dialogue(Scenes.UI());
-			Scenes.Fade(Scenes.UI());
 			foreach (CampaignMap.LevelPin pin in pins)
 			{
 				GameObject stage = new GameObject(pin.name);

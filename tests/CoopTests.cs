@@ -17,16 +17,9 @@ public class CoopTests : EngineTest
 		Engine.AddScene(2, "forest1", () => { });
 		Engine.BuildScene(() =>
 		{
-			GameObject ui = ChatUI();
-			NNListCreateCoop lobby = Make("NNListCreateCoop", ui.transform).AddComponent<NNListCreateCoop>();
+			Transform ui = Scenes.UI(true);
+			NNListCreateCoop lobby = Make("NNListCreateCoop", ui).AddComponent<NNListCreateCoop>();
 			lobby.childToHide = Make("Lobby Panel", lobby.transform);
-			NNDefeat defeat = Make("NNDefeat", ui.transform).AddComponent<NNDefeat>();
-			defeat.root = Make("Defeat Panel", defeat.transform);
-			defeat.root.AddComponent<Animation>().clip = new AnimationClip("defeat show", 0.25f);
-			Make("NNDialogue", ui.transform).AddComponent<NNDialogue>().blurer = Make("Blur", ui.transform);
-			Make("NNBack", ui.transform).AddComponent<NNBack>().root = Make("Back Button", ui.transform);
-			Make("NNSnapshot", ui.transform).AddComponent<NNSnapshot>().root = Make("Snapshot", ui.transform);
-
 			GameObject manager = Make("NetworkManager");
 			manager.AddComponent<PhotonView>().viewID = 1;
 			network = manager.AddComponent<NetworkManager>();
@@ -34,58 +27,12 @@ public class CoopTests : EngineTest
 			Make("Analytics").AddComponent<Analytics>();
 			Make("LevelManager").AddComponent<LevelManager>();
 			// LevelManager.LoadLevel reads GameGUIManager, whose Awake, Start and frames need these title-scene managers.
-			Make("ObjectManager").AddComponent<ObjectManager>().prefabSkin = new GUISkin();
-			Make("PerformanceManager").AddComponent<PerformanceManager>();
+			Scenes.Managers();
 			Make("Level").AddComponent<Level>();
 			Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
-			GameObject camera = Make("Main Camera");
-			camera.AddComponent<Camera>();
-			camera.AddComponent<SetCameraFX>();
-			camera.AddComponent<MouseOrbitAndZoomCamera>();
-			Make("CustomCursor").AddComponent<CustomCursor>();
-			GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
-			gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
 		});
 		chat = NNChat.instance;
 		Engine.Step();
-	}
-
-	/// <summary>The UI root with the chat panel as NNChat and ChatManager use it, and the ChatManager.</summary>
-	internal static GameObject ChatUI()
-	{
-		GameObject ui = (GameObject)UnityEngine.Object.Instantiate(Host.Boot.UIContainer());
-		NNChat chat = Make("NNChat", ui.transform).AddComponent<NNChat>();
-		chat.root = Make("Chat Panel", chat.transform);
-		chat.show = new AnimationClip("chat show", 0.25f);
-		chat.coopSlide = new AnimationClip("chat slide", 0.25f);
-		chat.anim = chat.root.AddComponent<Animation>();
-		chat.anim.AddClip(chat.show, chat.show.name);
-		chat.anim.AddClip(chat.coopSlide, chat.coopSlide.name);
-		chat.OPENButton = Make("Open", chat.root.transform);
-		chat.CLOSEButton = Make("Close", chat.root.transform);
-		chat.OPENCHATButton = Make("Open Chat", chat.root.transform);
-		chat.COOPButton = Make("Co-op", chat.root.transform);
-		chat.playersList = Make("Players", chat.root.transform);
-		chat.checkBoxLock = Make("Lock", chat.playersList.transform).AddComponent<UICheckbox>();
-		chat.localPlayer = Make("Local Player", chat.playersList.transform).AddComponent<NNPlayer>();
-		chat.localPlayer.root = Make("Slot", chat.localPlayer.transform);
-		chat.localPlayer.activatedClip = new AnimationClip("slot on", 0.25f);
-		chat.localPlayer.root.AddComponent<Animation>().AddClip(chat.localPlayer.activatedClip, "slot on");
-		chat.localPlayer.crown = Make("Crown", chat.localPlayer.root.transform);
-		chat.tabListParent = Make("Tabs", chat.root.transform).AddComponent<UIGrid>();
-		chat.ingameTab = Make("In-game Tab", chat.tabListParent.transform).AddComponent<NNIRCTab>();
-		chat.ingameTab.bm = chat.ingameTab.gameObject.AddComponent<UIButtonMessage>();
-		chat.chatTextList = Make("Chat Text", chat.root.transform).AddComponent<UITextList>();
-		chat.chatTextList.textLabel = chat.chatTextList.gameObject.AddComponent<UILabel>();
-		GameObject input = Make("Chat Input", chat.root.transform);
-		input.AddComponent<UIInput>().eventReceiver = chat.gameObject;
-		chat.chatInput = input.AddComponent<ChatInput>();
-		GameObject hover = Make("Hover Chat", ui.transform);
-		hover.AddComponent<UILabel>();
-		chat.ingameHoverChat = hover.AddComponent<NNCopyMessage>();
-		chat.ingameHoverChat.transparencyTween = hover.AddComponent<TweenAlpha>();
-		Make("ChatManager").AddComponent<ChatManager>();
-		return ui;
 	}
 
 	static void Frames(Func<bool> done)

@@ -8,7 +8,7 @@ public class CreditsTests : EngineTest
 	[Fact]
 	public void MenuCreditsPlayTheirMusicAndTheCreditSceneRestartsTheGame()
 	{
-		GameGUIManager gui = MenuScene.Load();
+		GameGUIManager gui = Scenes.Load();
 		Muzak muzak = Muzak.instance;
 		Tap(KeyCode.Escape);
 		Press("CREDITS");
@@ -26,7 +26,7 @@ public class CreditsTests : EngineTest
 
 		Engine.AddScene(3, "outro", () =>
 		{
-			MenuScene.Build();
+			Scenes.Build();
 			new GameObject("Credits").AddComponent<CreditScene>().title = new Texture2D(256, 64);
 			new GameObject("LevelSpecifics").AddComponent<LevelSpecifics>();
 		});
@@ -38,7 +38,7 @@ public class CreditsTests : EngineTest
 		Assert.Equal("outro", Application.loadedLevelName);
 		Engine.RunFor(3f);
 		Press("Play Again");
-		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == MenuScene.levelSelect, 500));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == Scenes.levelSelect, 500));
 		Assert.Empty(Engine.exceptions);
 	}
 }

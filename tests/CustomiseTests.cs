@@ -29,7 +29,7 @@ public class CustomiseTests : EngineTest
 	{
 		return LevelScene.Load(s =>
 		{
-			CustomiseManager customise = (CustomiseManager)Object.FindObjectOfType(typeof(CustomiseManager));
+			CustomiseManager customise = Find<CustomiseManager>();
 			customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green }, new CustomiseManager.SpiderColour { name = "red", color = Color.red } };
 			customise.spiderDecals = new CustomiseManager.SpiderDecal[] { new CustomiseManager.SpiderDecal { name = "plain" }, new CustomiseManager.SpiderDecal { name = "stripes", tex = new Texture2D(8, 8) } };
 			customise.allClothing = new List<Clothing> { Piece("hat", ClothingAttachment.Type.HAT, 20), Piece("scarf", ClothingAttachment.Type.MOUTH, 20), Piece("grin", ClothingAttachment.Type.MOUTH, 50) };
@@ -41,9 +41,9 @@ public class CustomiseTests : EngineTest
 			}
 			s.player.gameObject.AddComponent<Outfit>();
 			GameObject inventory = new GameObject("NNInventory");
-			inventory.transform.parent = Scenes.UI();
+			inventory.transform.parent = s.ui;
 			inventory.AddComponent<NNInventory>();
-			ObjectManager objects = (ObjectManager)Object.FindObjectOfType(typeof(ObjectManager));
+			ObjectManager objects = Find<ObjectManager>();
 			objects.paintSound = objects.decalStampSound = objects.clothingStandSound = LevelScene.Effect("Station Sound");
 			if (stations != null) stations(s);
 		});

@@ -8,7 +8,9 @@ public class DemoTests : EngineTest
 {
 	static Research Item(string name, string parent, bool inDemo, bool free = false)
 	{
-		return new Research { name = name, parent = parent, notInDemo = !inDemo, freeResearchGivenAtStart = free, cost = 10, additionalRequirements = new string[0] };
+		Research r = Scenes.Research(name, parent, 10, free);
+		r.notInDemo = !inDemo;
+		return r;
 	}
 
 	[Fact]
@@ -16,18 +18,16 @@ public class DemoTests : EngineTest
 	{
 		XPlayerPrefs.SetInt("research-unlock-flamer", 1);
 		XPlayerPrefs.SetInt("level-completed-tutorial", 1);
-		MenuScene.Load(() =>
+		Scenes.Load(() =>
 		{
 			new GameObject("WebSocialConfig").AddComponent<WebSocialConfig>().isDemo = true;
-			CampaignMap map = (CampaignMap)Object.FindObjectOfType(typeof(CampaignMap));
-			CampaignMap.LevelPin full = MenuScene.Pin("tutorial", "tutorial", "");
+			CampaignMap map = Find<CampaignMap>();
+			CampaignMap.LevelPin full = Scenes.Pin("tutorial", "tutorial", "");
 			full.hideInDemo = true;
-			CampaignMap.LevelPin demo = MenuScene.Pin("demo tutorial", "demo tutorial", "");
+			CampaignMap.LevelPin demo = Scenes.Pin("demo tutorial", "demo tutorial", "");
 			demo.demoOnly = true;
-			map.levels = new CampaignMap.LevelPin[] { full, demo, MenuScene.Pin("hills", "hills", "tutorial") };
-			ResearchResourceManager research = (ResearchResourceManager)Object.FindObjectOfType(typeof(ResearchResourceManager));
-			research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { category = Research.Category.TURRET } };
-			research.researchable = new Research[] { Item("laser", "", true, true), Item("laser mk1", "laser", true), Item("flamer", "", false, true), Item("flamer mk1", "flamer", false) };
+			map.levels = new CampaignMap.LevelPin[] { full, demo, Scenes.Pin("hills", "hills", "tutorial") };
+			Scenes.Researchable(Item("laser", "", true, true), Item("laser mk1", "laser", true), Item("flamer", "", false, true), Item("flamer mk1", "flamer", false));
 		});
 
 		Assert.Equal("demo tutorial", CampaignMap.instance.GetFirstLevel().levelName);

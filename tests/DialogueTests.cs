@@ -32,12 +32,10 @@ public class DialogueTests : EngineTest
 		Resources.Add("welcome-3-shuttle", voice);
 		Dialogue welcome = null;
 		UpgradeItem first = null, second = null;
-		MenuScene.Load(() =>
+		Scenes.Load(() =>
 		{
-			MenuScene.Languages(MenuScene.Language("English", null, dialogueFile));
-			ResearchResourceManager research = (ResearchResourceManager)Object.FindObjectOfType(typeof(ResearchResourceManager));
-			research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { category = Research.Category.TURRET } };
-			research.researchable = new Research[] { new Research { name = "laser mk2", parent = "", cost = 10, additionalRequirements = new string[0] } };
+			Scenes.Languages(Scenes.Language("English", null, dialogueFile));
+			Scenes.Researchable(Scenes.Research("laser mk2", "", 10));
 			new GameObject("RecycleManager").AddComponent<RecycleManager>();
 			new GameObject("Tutorials").AddComponent<GlobalGameEventListener>();
 			welcome = new GameObject("Welcome").AddComponent<Dialogue>();
@@ -87,7 +85,7 @@ public class DialogueTests : EngineTest
 			intro.cameraIntro = Camera("Intro Camera", 2f);
 			intro.cameraMAIN = Camera("Game Camera");
 			intro.cameraVictory = Camera("Victory Camera");
-			MenuScene.Music();
+			Scenes.Music();
 			s.shuttle.GetComponent<ShuttleStats>().voiceAudio = s.shuttle.gameObject.AddComponent<AudioSource>();
 			s.shuttle.gameObject.AddComponent<Booster>();
 			s.shuttle.anim = LevelScene.Anim(s.shuttle.gameObject, "close");

@@ -1,6 +1,6 @@
 // The tests' shared start: each test begins on a fresh engine stand-in, with PlayerPrefs in a folder of its own and
 // the statics the game keeps across scenes (and earlier tests leave set) as a fresh start of the game has them; the
-// tests run one at a time because the engine is static. Also the input helpers (Click, Tap, Press) and Make.
+// tests run one at a time because the engine is static. Also the helpers every test uses: Make, Find, Click, Tap, Press.
 using System;
 using System.IO;
 using System.Reflection;
@@ -65,12 +65,22 @@ public abstract class EngineTest : IDisposable
 		foreach (string name in homeNames) Environment.SetEnvironmentVariable(name, name == "HOME" ? folder : null);
 	}
 
-	/// <summary>A GameObject of the scene being built, under a parent when one is given.</summary>
-	protected static GameObject Make(string name, Transform parent = null)
+	/// <summary>A GameObject of the scene being built, placed at its parent's origin when it has one, as a scene
+	/// file places a child.</summary>
+	public static GameObject Make(string name, Transform parent = null)
 	{
 		GameObject go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent;
+		if (parent == null) return go;
+		go.transform.parent = parent;
+		go.transform.localPosition = Vector3.zero;
+		go.transform.localRotation = Quaternion.identity;
 		return go;
+	}
+
+	/// <summary>The scene's object of this type (one of a scene being built, before it wakes, too).</summary>
+	public static T Find<T>() where T : UnityEngine.Object
+	{
+		return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
 	}
 
 	/// <summary>A click as the UI camera sends it.</summary>

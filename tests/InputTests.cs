@@ -17,7 +17,7 @@ public class InputTests : EngineTest
 	public void GamepadTakesOverTheMenuUntilTheMouseMoves()
 	{
 		GameObject hint = null;
-		GameGUIManager gui = MenuScene.Load(() =>
+		GameGUIManager gui = Scenes.Load(() =>
 		{
 			new GameObject("Interaction").AddComponent<Interaction>();
 			NNGamepad gamepad = new GameObject("Gamepad Hint").AddComponent<NNGamepad>();

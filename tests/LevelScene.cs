@@ -1,10 +1,11 @@
 // The objects a level scene holds, built as the scene file would hold them and loaded through
-// Application.LoadLevel: the managers, the UI panels the level shows, the Level with its LevelSpecifics,
-// the shuttle and the player; the art is blank. Tests add what their job needs (waves, turrets, pickups ...)
-// in the extra build step and ready-made prefabs come from the helpers below.
+// Application.LoadLevel: the managers (tests/Scenes' with the level's own), the UI root with the panels the level
+// shows, the Level with its LevelSpecifics, the shuttle and the player; the art is blank. Tests add what their job
+// needs (waves, turrets, pickups ...) in the extra build step and ready-made prefabs come from the helpers below.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using static EngineTest;
 
 public class LevelScene
 {
@@ -17,19 +18,9 @@ public class LevelScene
 	public LevelSpecifics specifics;
 	public Shuttle shuttle;
 	public Player player;
+	public Transform ui;
 
 	public static int Layer(string name) { return LayerMask.NameToLayer(name); }
-
-	/// <summary>A GameObject, placed at its parent's origin when it has one, as a scene file places a child.</summary>
-	static GameObject Make(string name, Transform parent = null)
-	{
-		GameObject go = new GameObject(name);
-		if (parent == null) return go;
-		go.transform.parent = parent;
-		go.transform.localPosition = Vector3.zero;
-		go.transform.localRotation = Quaternion.identity;
-		return go;
-	}
 
 	/// <summary>Registers the level as scene 2 and loads it as the game does; the level runs once its intro is over.</summary>
 	public static LevelScene Load(Action<LevelScene> extra = null)
@@ -60,9 +51,11 @@ public class LevelScene
 	internal void Build()
 	{
 		// The UI root outlives a level load (NNManager keeps it); a reload finds it there.
-		if (!NNManager.instance) UnityEngine.Object.Instantiate(UI());
-		ObjectManager objects = Make("ObjectManager").AddComponent<ObjectManager>();
-		objects.prefabSkin = new GUISkin();
+		ui = NNManager.instance ? NNManager.instance.transform : UI();
+		GameGUIManager gui = Scenes.Managers();
+		gui.incomingWaveBG = gui.goldIcon = gui.resourceBGIcon = new Texture2D(48, 48);
+		gui.incomingWaveTicks = new Texture[] { new Texture2D(48, 48) };
+		ObjectManager objects = Find<ObjectManager>();
 		objects.prefabSkin.font = new Font("Body 16");
 		objects.damageFloatText = FloatText();
 		objects.kickbackMultiplier = 0.2f;
@@ -92,26 +85,23 @@ public class LevelScene
 		Make("GameEventManager").AddComponent<GameEventManager>();
 		Make("NetworkManager").AddComponent<NetworkManager>();
 		Make("Analytics").AddComponent<Analytics>();
-		ResearchResourceManager research = Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
-		research.categories = new ResearchResourceManager.ResearchCategory[] { new ResearchResourceManager.ResearchCategory { name = "turrets", category = Research.Category.TURRET } };
-		research.researchable = new Research[] {
-			new Research { name = "laser", treeName = "laser", freeResearchGivenAtStart = true, additionalRequirements = new string[0] },
-			new Research { name = "laser mk2", parent = "laser", cost = 10, freeResearchGivenAtStart = true, additionalRequirements = new string[0] } };
+		Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
+		Research laser = Scenes.Research("laser", null, 0, true);
+		laser.treeName = "laser";
+		Scenes.Researchable(laser, Scenes.Research("laser mk2", "laser", 10, true));
 		// The campaign map turned itself off when it loaded the level.
 		CampaignMap map = Make("CampaignMap").AddComponent<CampaignMap>();
 		map.enabled = false;
-		map.levels = new CampaignMap.LevelPin[] { new CampaignMap.LevelPin { name = "Test Level", levelName = levelName,
-			researchToFind = new string[0], nodulesToHeal = new string[0], speciesInLevel = new string[0], speciesInChallenge = new string[0], speciesInNightmare = new string[0] } };
+		map.levels = new CampaignMap.LevelPin[] { Scenes.Pin("Test Level", levelName, null, false, false) };
 		Make("BlissManager").AddComponent<BlissManager>();
 		SoundManager sounds = Make("SoundManager").AddComponent<SoundManager>();
 		sounds.waveWarningSound = Effect("Wave Warning");
 		sounds.pickupFruitSound = sounds.plantSeedSound = sounds.dropSeed = sounds.grabSeed = sounds.sellFruitSound = new AudioClip("pickup sound", 0.2f);
 		objects.klaxon = Effect("Klaxon");
 		objects.klaxon.AddComponent<AudioSource>();
-		Make("PerformanceManager").AddComponent<PerformanceManager>();
 		Make("TimeManager").AddComponent<TimeManager>();
 		// The cursor over a monster is the attack cursor, clicking at its centre.
-		Make("CustomCursor").AddComponent<CustomCursor>().attack = new Texture2D(32, 32);
+		Find<CustomCursor>().attack = new Texture2D(32, 32);
 		CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();
 		customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green } };
 		customise.spiderDecals = new CustomiseManager.SpiderDecal[] { new CustomiseManager.SpiderDecal { name = "plain" } };
@@ -120,19 +110,11 @@ public class LevelScene
 		ground.transform.position = new Vector3(0f, -0.5f, 0f);
 		Box(ground, new Vector3(200f, 1f, 200f));
 
-		GameObject camera = Make("Main Camera");
-		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>();
-		camera.AddComponent<SetCameraFX>();
+		GameObject camera = Find<Camera>().gameObject;
 		camera.AddComponent<Radar>().enabled = false;
 		camera.AddComponent<ExplosionShake>();
 		Make("CameraShakeManager").AddComponent<CameraShakeManager>();
-		camera.AddComponent<MouseOrbitAndZoomCamera>();
 		Make("LevelManager").AddComponent<LevelManager>();
-		GameGUIManager gui = Make("GameGUIManager").AddComponent<GameGUIManager>();
-		gui.infoButtonShrinkCurve = gui.bar2IconBarScale = gui.bar2IconIconScale = gui.icon2BarBarScale = gui.icon2BarIconScale = AnimationCurve.Linear(0f, 1f, 0.25f, 0f);
-		gui.incomingWaveBG = gui.goldIcon = gui.resourceBGIcon = new Texture2D(48, 48);
-		gui.incomingWaveTicks = new Texture[] { new Texture2D(48, 48) };
 
 		shuttle = BuildShuttle();
 		player = BuildPlayer();
@@ -145,15 +127,13 @@ public class LevelScene
 		level = Make("Level").AddComponent<Level>();
 	}
 
-	/// <summary>The UI root with the in-level panels the level shows.</summary>
-	static GameObject UI()
+	/// <summary>The UI root (tests/Scenes') with the in-level panels the level shows.</summary>
+	static Transform UI()
 	{
-		GameObject root = Host.Boot.UIContainer();
+		Transform root = Scenes.UI();
 
-		NNMissionListing missions = Make("NNMissionListing", root.transform).AddComponent<NNMissionListing>();
-		missions.showModes = new List<NNMODE>();
-		missions.anim = Make("Missions Panel", missions.transform).AddComponent<Animation>();
-		missions.anim.AddClip(missions.anim.clip = new AnimationClip("missions show", 0.5f), "missions show");
+		NNMissionListing missions = Make("NNMissionListing", root).AddComponent<NNMissionListing>();
+		missions.anim = Scenes.Panel("Missions Panel", missions.transform).animation;
 		missions.grid = Make("Grid", missions.anim.transform).AddComponent<UIGrid>();
 		missions.source = missions.gameObject.AddComponent<AudioSource>();
 		GameObject row = Make("Mission");
@@ -168,10 +148,7 @@ public class LevelScene
 		mission.tween = row.AddComponent<TweenPosition>();
 		missions.missionItemPrefab = Engine.Prefab(row);
 
-		NNWaveCounter waves = Make("NNWaveCounter", root.transform).AddComponent<NNWaveCounter>();
-		waves.showModes = new List<NNMODE>();
-		Animation anim = waves.gameObject.AddComponent<Animation>();
-		anim.AddClip(anim.clip = new AnimationClip("wave counter show", 0.5f), "wave counter show");
+		NNWaveCounter waves = Scenes.Panel("NNWaveCounter", root).AddComponent<NNWaveCounter>();
 		waves.childToHide = Make("Counter", waves.transform);
 		waves.progressBarWaves = Make("Waves Bar", waves.childToHide.transform).AddComponent<UISlider>();
 		waves.progressBarMonsters = Make("Monsters Bar", waves.childToHide.transform);
@@ -181,14 +158,13 @@ public class LevelScene
 		waves.lastWave = Banner("Last Wave", waves.childToHide.transform);
 		waves.levelClear = Banner("Level Clear", waves.childToHide.transform);
 
-		NNNewSpecies species = Make("NNNewSpecies", root.transform).AddComponent<NNNewSpecies>();
+		NNNewSpecies species = Make("NNNewSpecies", root).AddComponent<NNNewSpecies>();
 		species.root = Banner("Species Panel", species.transform);
 		species.label = Make("Name", species.root.transform).AddComponent<UILabel>();
 		species.creatureImage = Make("Picture", species.root.transform).AddComponent<UITexture>();
 		species.audio = species.gameObject.AddComponent<AudioSource>();
 
-		NNHealthDashboard health = Make("NNHealthDashboard", root.transform).AddComponent<NNHealthDashboard>();
-		health.showModes = new List<NNMODE>();
+		NNHealthDashboard health = Make("NNHealthDashboard", root).AddComponent<NNHealthDashboard>();
 		health.root = Banner("Dashboard", health.transform).animation;
 		health.grid = Make("Grid", health.root.transform).AddComponent<UIGrid>();
 		health.scoreBounce = Banner("Score", health.root.transform).animation;
@@ -197,33 +173,12 @@ public class LevelScene
 		health.shuttleGauge = Gauge("Shuttle Gauge", health.grid.transform);
 		for (int i = 0; i < 4; i++) health.spiderGauges.Add(Gauge("Spider Gauge " + i, health.grid.transform));
 
-		NNVictory victory = Make("NNVictory", root.transform).AddComponent<NNVictory>();
-		victory.showModes = new List<NNMODE>();
-		victory.gameObject.AddComponent<AudioSource>();
-		Animation victoryAnim = victory.gameObject.AddComponent<Animation>();
-		victoryAnim.AddClip(victoryAnim.clip = new AnimationClip("victory show", 0.5f), "victory show");
+		NNVictory victory = Banner("NNVictory", root).AddComponent<NNVictory>();
 		victory.childToHide = Make("Victory Panel", victory.transform);
 		victory.countDownLabel = Make("Count Down", victory.childToHide.transform).AddComponent<UILabel>();
 		victory.countDownTweener = victory.countDownLabel.gameObject.AddComponent<TweenScale>();
 
-		NNDefeat defeat = Make("NNDefeat", root.transform).AddComponent<NNDefeat>();
-		defeat.root = Banner("Defeat Panel", defeat.transform);
-
-		NNBack back = Make("NNBack", root.transform).AddComponent<NNBack>();
-		back.showModes = new List<NNMODE>();
-		back.root = Banner("Back Button", back.transform);
-
-		NNSnapshot snapshot = Make("NNSnapshot", root.transform).AddComponent<NNSnapshot>();
-		snapshot.showModes = new List<NNMODE>();
-		snapshot.root = Make("Snapshot", snapshot.transform);
-
-		NNDialogue dialogue = Make("NNDialogue", root.transform).AddComponent<NNDialogue>();
-		dialogue.blurer = Make("Blur", dialogue.transform);
-
-		NNFadeToColor fade = Make("NNFadeToColor", root.transform).AddComponent<NNFadeToColor>();
-		fade.tweener = Make("Fade", fade.transform).AddComponent<UIButtonColor>();
-
-		NNAfterGame after = Make("NNAfterGame", root.transform).AddComponent<NNAfterGame>();
+		NNAfterGame after = Make("NNAfterGame", root).AddComponent<NNAfterGame>();
 		after.showModes = new List<NNMODE> { NNMODE.INGAME_AFTERGAME };
 		after.childToHide = Make("After Game Panel", after.transform);
 		Animation afterAnim = after.childToHide.AddComponent<Animation>();
@@ -253,7 +208,6 @@ public class LevelScene
 		after.scoreSound.AddComponent<AudioSource>();
 		return root;
 	}
-
 	static NNHealthDashboard.Gauge Gauge(string name, Transform parent)
 	{
 		GameObject go = Make(name, parent);
@@ -285,12 +239,11 @@ public class LevelScene
 		return text;
 	}
 
+	/// <summary>A panel (tests/Scenes') with the sound it plays on showing.</summary>
 	static GameObject Banner(string name, Transform parent)
 	{
-		GameObject go = Make(name, parent);
+		GameObject go = Scenes.Panel(name, parent);
 		go.AddComponent<AudioSource>();
-		Animation anim = go.AddComponent<Animation>();
-		anim.AddClip(anim.clip = new AnimationClip(name, 0.5f), name);
 		return go;
 	}
 

@@ -16,11 +16,11 @@ public class LocalizationTests : EngineTest
 	public void TextsFollowTheLanguageChosenInTheMenuAndAMissingKeyStaysAsItIs()
 	{
 		TextMesh play = null, scores = null;
-		Localization.LanguageFile french = MenuScene.Language("Francais", "PLAY = Jouer");
+		Localization.LanguageFile french = Scenes.Language("Francais", "PLAY = Jouer");
 		french.activated = false;
-		GameGUIManager gui = MenuScene.Load(() =>
+		GameGUIManager gui = Scenes.Load(() =>
 		{
-			MenuScene.Languages(MenuScene.Language("English", "PLAY = Play"), MenuScene.Language("Deutsch", "// menu\nPLAY = Spielen"), french);
+			Scenes.Languages(Scenes.Language("English", "PLAY = Play"), Scenes.Language("Deutsch", "// menu\nPLAY = Spielen"), french);
 			play = Text("PLAY");
 			scores = Text("HIGH SCORES");
 		});

@@ -17,7 +17,7 @@ public class PanelTests : EngineTest
 		manager.SetMode("steam_error");
 		Engine.RunFor(1f);
 		Assert.False(NNTitle.instance.root.activeSelf);
-		Assert.True(Object.FindObjectOfType(typeof(NNSteamError)) != null);
+		Assert.True(Find<NNSteamError>() != null);
 
 		manager.SetMode("NO SUCH MODE");
 		Assert.Equal(NNMODE.STEAM_ERROR, manager.mode);

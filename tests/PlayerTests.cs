@@ -90,7 +90,7 @@ public class PlayerTests : EngineTest
 				Animation anim = LevelScene.Anim(go, kind);
 				anim.clip = anim.GetClip(kind);
 			}
-			Interaction interaction = Object.FindObjectOfType(typeof(Interaction)) as Interaction;
+			Interaction interaction = Find<Interaction>();
 			interaction.touchInteractionMask = (1 << LevelScene.EnemyLayer) | (1 << LevelScene.FriendLayer) | (1 << LevelScene.Layer("GROUND"));
 			interaction.touchMoveMask = 1 << LevelScene.Layer("GROUND");
 			s.player.turretMask = 1 << LevelScene.FriendLayer;

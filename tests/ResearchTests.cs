@@ -62,13 +62,10 @@ public class ResearchTests : EngineTest
 		LevelScene scene = LevelScene.Load(s =>
 		{
 			// Set on the scene's manager before it wakes (its instance getter would make it think it is a second copy).
-			ResearchResourceManager research = (ResearchResourceManager)Object.FindObjectOfType(typeof(ResearchResourceManager));
-			research.researchable = new Research[] { Scenes.Research("laser", null, 0), Scenes.Research("laser mk2", "laser", 10), Scenes.Research("laser mk3", "laser mk2", 30) };
-			research.researchable[0].freeResearchGivenAtStart = true;
-			Scenes.Dialogue(Scenes.UI());
-			GameGUIManager gui = (GameGUIManager)Object.FindObjectOfType(typeof(GameGUIManager));
+			Scenes.Researchable(Scenes.Research("laser", null, 0, true), Scenes.Research("laser mk2", "laser", 10), Scenes.Research("laser mk3", "laser mk2", 30));
+			GameGUIManager gui = Find<GameGUIManager>();
 			gui.clickSound = gui.clickSoundHeavy = new AudioClip("click", 0.1f);
-			((Camera)Object.FindObjectOfType(typeof(Camera))).gameObject.AddComponent<DepthOfFieldScatter>();
+			Find<Camera>().gameObject.AddComponent<DepthOfFieldScatter>();
 			mk2 = Pod("laser mk2", new Vector3(0f, 0f, -2f));
 			mk3 = Pod("laser mk3", new Vector3(8f, 0f, -2f));
 		});

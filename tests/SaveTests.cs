@@ -42,8 +42,8 @@ public class SaveTests : EngineTest
 			GameObject networkPlayer = new GameObject("Network Player");
 			networkPlayer.AddComponent<Player>().maxHealth = 100f;
 			NetworkManager.instance.networkPlayerPrefab = Engine.Prefab(networkPlayer).GetComponent<Player>();
-			CampaignMap map = (CampaignMap)UnityEngine.Object.FindObjectOfType(typeof(CampaignMap));
-			map.levels = new CampaignMap.LevelPin[] { MenuScene.Pin("test", LevelScene.levelName, "") };
+			CampaignMap map = Find<CampaignMap>();
+			map.levels = new CampaignMap.LevelPin[] { Scenes.Pin("test", LevelScene.levelName, "") };
 			s.Shop();
 			s.specifics.levelType = type;
 			s.specifics.challengeName = LevelScene.levelName;
@@ -53,7 +53,7 @@ public class SaveTests : EngineTest
 		{
 			persistent(s, LevelSpecifics.LevelType.NORMAL);
 			// The after-game snapshot panel of the UI root, which the level's snapshot flashes up in.
-			NNSnapshot snapshot = (NNSnapshot)UnityEngine.Object.FindObjectOfType(typeof(NNSnapshot));
+			NNSnapshot snapshot = Find<NNSnapshot>();
 			snapshot.photo = Make("Photo", snapshot.transform).AddComponent<UITexture>();
 			snapshot.overlay = Make("Flash", snapshot.transform).AddComponent<UISprite>();
 			snapshot.gameObject.AddComponent<AudioSource>();
@@ -81,7 +81,7 @@ public class SaveTests : EngineTest
 		Assert.Equal("laser", restored.turret.researchName);
 		// The cannon's base is not in the challenge: the cannon is not made.
 		Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(TurretAI)));
-		RobotUpgradePickup pickup = (RobotUpgradePickup)UnityEngine.Object.FindObjectOfType(typeof(RobotUpgradePickup));
+		RobotUpgradePickup pickup = Find<RobotUpgradePickup>();
 		Assert.EndsWith("(persisted)", pickup.name);
 		Assert.Equal(3f, pickup.transform.position.z, 3);
 		Assert.Empty(Engine.exceptions);

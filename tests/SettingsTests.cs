@@ -9,7 +9,7 @@ public class SettingsTests : EngineTest
 	{
 		XPlayerPrefs.SetInt("level-completed-levelone", 1);
 		XPlayerPrefs.SetInt("level-score-levelone", 40);
-		GameGUIManager gui = MenuScene.Load();
+		GameGUIManager gui = Scenes.Load();
 		Tap(KeyCode.Escape);
 		Assert.True(gui.paused);
 

@@ -17,9 +17,9 @@ public class SoundTests : EngineTest
 		PlayerPrefs.SetFloat("musicVolume", 0.5f);
 		PlayerPrefs.SetFloat("masterVolume", 0.8f);
 		Muzak muzak = null;
-		MenuScene.Load(() =>
+		Scenes.Load(() =>
 		{
-			muzak = (Muzak)Object.FindObjectOfType(typeof(Muzak));
+			muzak = Find<Muzak>();
 			muzak.zikCombo = new Muzak.ZikCombo[0];
 			muzak.sourceSoft.clip = new AudioClip("soft", 60f);
 			muzak.sourceNormal.clip = new AudioClip("normal", 60f);

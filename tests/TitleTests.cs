@@ -18,7 +18,7 @@ public class TitleTests : EngineTest
 	{
 		XPlayerPrefs.SetString("lastUserName", "Tess");
 		Engine.BuildScene(() => {
-			CoopTests.ChatUI();
+			Scenes.UI(true);
 			Host.Boot.TitleScene();
 		});
 		Engine.Step();

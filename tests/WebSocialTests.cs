@@ -17,7 +17,7 @@ public class WebSocialTests : EngineTest
 		int port = server.Start(0);
 		Engine.BuildScene(() =>
 		{
-			CoopTests.ChatUI();
+			Scenes.UI(true);
 			Make("WebSocialConfig").AddComponent<WebSocialConfig>().server = "http://127.0.0.1:" + port + "/";
 			Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
 			CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();
