@@ -6,26 +6,16 @@ public class TitleTests : EngineTest
 {
 	static GameObject Button(string name, string functionName)
 	{
-		GameObject go = Make(name, NNTitle.instance.root.transform);
-		UIButtonMessage message = go.AddComponent<UIButtonMessage>();
-		message.target = NNTitle.instance.gameObject;
-		message.functionName = functionName;
-		return go;
+		return Scenes.Button(name, NNTitle.instance, functionName, NNTitle.instance.root.transform);
 	}
 
 	[Fact]
 	public void TitleButtonsReachIntroSceneAndTheSteamErrorStillEndsTheGame()
 	{
 		XPlayerPrefs.SetString("lastUserName", "Tess");
-		Engine.BuildScene(() => {
-			Scenes.UI(true);
-			Host.Boot.TitleScene();
-		});
-		Engine.Step();
-		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
 		// The refusal keeps the title hidden, and hidden buttons take no clicks; the panel is shown as it
 		// would be past the check. The check itself is left as it is and still ends the game below.
-		NNTitle.instance.Show();
+		Scenes.Title();
 
 		Click(Button("Log out", "OnClickLogout"));
 		Click(Button("Log in", "OnClickLogin"));
