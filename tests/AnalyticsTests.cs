@@ -22,7 +22,7 @@ public class AnalyticsTests : EngineTest
 		XPlayerPrefs.SetInt("resources-forest", 30);
 		Scenes.Load(() =>
 		{
-			HintManager hints = new GameObject("HintManager").AddComponent<HintManager>();
+			HintManager hints = Make("HintManager").AddComponent<HintManager>();
 			hints.hints = new string[] { "HINT BUILD" };
 			hints.introProfiles = new HintManager.IntroProfile[] { new HintManager.IntroProfile { name = "WORM", description = "WORM INFO" } };
 			Scenes.Researchable(Scenes.Research("laser", "", 0, true), Scenes.Research("laser mk1", "laser", 20));

@@ -17,20 +17,16 @@ public class CampaignTests : EngineTest
 	/// padlock, exit and, for challenge and nightmare, the screenshot sign.</summary>
 	static void Launcher(GameObject stage, LevelType type)
 	{
-		Transform group = new GameObject(type.ToString()).transform;
-		group.parent = stage.transform;
-		GameObject launch = new GameObject("Launch");
-		launch.transform.parent = group;
+		Transform group = Make(type.ToString(), stage.transform).transform;
+		GameObject launch = Make("Launch", group);
 		launch.AddComponent<LaunchLevel>().type = type;
-		new GameObject("Booster").AddComponent<Booster>().transform.parent = launch.transform;
-		GameObject padlock = new GameObject("Padlock");
-		padlock.transform.parent = group;
-		padlock.AddComponent<LevelPadlock>().fx = new GameObject("Unlock FX");
+		Make("Booster", launch.transform).AddComponent<Booster>();
+		GameObject padlock = Make("Padlock", group);
+		padlock.AddComponent<LevelPadlock>().fx = Make("Unlock FX");
 		padlock.GetComponent<LevelPadlock>().animator = padlock.AddComponent<Animator>();
-		new GameObject("Exit").AddComponent<LevelExit>().transform.parent = group;
+		Make("Exit", group).AddComponent<LevelExit>();
 		if (type == LevelType.NORMAL) return;
-		GameObject sign = new GameObject("Screenshot");
-		sign.transform.parent = group;
+		GameObject sign = Make("Screenshot", group);
 		sign.AddComponent<ScreenShotSign>().textureRenderer = sign.AddComponent<MeshRenderer>();
 	}
 
@@ -46,20 +42,20 @@ public class CampaignTests : EngineTest
 		LevelScene.Load(s =>
 		{
 			Find<CampaignMap>().levels = pins;
-			HintManager hints = new GameObject("HintManager").AddComponent<HintManager>();
+			HintManager hints = Make("HintManager").AddComponent<HintManager>();
 			hints.hints = new string[] { "HINT 1" };
 			hints.introProfiles = new HintManager.IntroProfile[] { new HintManager.IntroProfile { name = "PROFILE 1" } };
-			new GameObject("TimeManager").AddComponent<TimeManager>();
-			new GameObject("TutorialArrow").AddComponent<TutorialArrow>();
+			Make("TimeManager").AddComponent<TimeManager>();
+			Make("TutorialArrow").AddComponent<TutorialArrow>();
 			foreach (CampaignMap.LevelPin pin in pins)
 			{
-				GameObject stage = new GameObject(pin.name);
+				GameObject stage = Make(pin.name);
 				Launcher(stage, LevelType.NORMAL);
 				if (pin.challengeLevelName != "") Launcher(stage, LevelType.CHALLENGE);
 				if (pin.nightmareLevelName != "") Launcher(stage, LevelType.NIGHTMARE);
 				stage.AddComponent<LevelSelector>().stageName = pin.levelName;
 			}
-			new GameObject("LevelSelectorManager").AddComponent<LevelSelectorManager>();
+			Make("LevelSelectorManager").AddComponent<LevelSelectorManager>();
 		});
 	}
 

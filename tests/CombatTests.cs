@@ -154,7 +154,7 @@ public class CombatTests : EngineTest
 	[Fact]
 	public void ABossTakesAThirdOnItsArmourTurnsToItsSecondClawBelowHalfHealthAndTakesItsPodsWithIt()
 	{
-		GameObject pod = Make("Pod", null);
+		GameObject pod = Make("Pod");
 		pod.layer = LevelScene.EnemyLayer;
 		pod.AddComponent<Rigidbody>().isKinematic = true;
 		LevelScene.Box(pod, new Vector3(0.5f, 0.5f, 0.5f));

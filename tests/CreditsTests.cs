@@ -27,8 +27,8 @@ public class CreditsTests : EngineTest
 		Engine.AddScene(3, "outro", () =>
 		{
 			Scenes.Build();
-			new GameObject("Credits").AddComponent<CreditScene>().title = new Texture2D(256, 64);
-			new GameObject("LevelSpecifics").AddComponent<LevelSpecifics>();
+			Make("Credits").AddComponent<CreditScene>().title = new Texture2D(256, 64);
+			Make("LevelSpecifics").AddComponent<LevelSpecifics>();
 		});
 		// The last level's continue loads its outro scene, the credits.
 		LevelManager.instance.LoadLevel("outro", true);

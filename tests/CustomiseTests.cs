@@ -8,7 +8,7 @@ public class CustomiseTests : EngineTest
 {
 	static Clothing Piece(string name, ClothingAttachment.Type type, int cost)
 	{
-		Clothing c = new GameObject(name).AddComponent<Clothing>();
+		Clothing c = Make(name).AddComponent<Clothing>();
 		c.baseName = name;
 		c.clothingType = type;
 		c.diamondCost = cost;
@@ -17,7 +17,7 @@ public class CustomiseTests : EngineTest
 
 	static T Station<T>(string name, Vector3 at) where T : Component
 	{
-		GameObject go = new GameObject(name);
+		GameObject go = Make(name);
 		go.transform.position = at;
 		go.AddComponent<MeshRenderer>();
 		return go.AddComponent<T>();
@@ -35,12 +35,12 @@ public class CustomiseTests : EngineTest
 			customise.allClothing = new List<Clothing> { Piece("hat", ClothingAttachment.Type.HAT, 20), Piece("scarf", ClothingAttachment.Type.MOUTH, 20), Piece("grin", ClothingAttachment.Type.MOUTH, 50) };
 			foreach (ClothingAttachment.Type slot in new[] { ClothingAttachment.Type.HAT, ClothingAttachment.Type.MOUTH })
 			{
-				GameObject socket = new GameObject(slot + " slot");
+				GameObject socket = Make(slot + " slot");
 				socket.transform.parent = s.player.transform;
 				socket.AddComponent<ClothingAttachment>().type = slot;
 			}
 			s.player.gameObject.AddComponent<Outfit>();
-			GameObject inventory = new GameObject("NNInventory");
+			GameObject inventory = Make("NNInventory");
 			inventory.transform.parent = s.ui;
 			inventory.AddComponent<NNInventory>();
 			ObjectManager objects = Find<ObjectManager>();
@@ -67,7 +67,7 @@ public class CustomiseTests : EngineTest
 			stand = Station<ClothingStandCustomise>("Hat Stand", new Vector3(0f, 0f, -6f));
 			stand.clothingName = "hat";
 			stand.type = ClothingAttachment.Type.HAT;
-			stand.customizeObject = new GameObject("Hat On Stand");
+			stand.customizeObject = Make("Hat On Stand");
 		});
 		CustomiseManager customise = CustomiseManager.instance;
 

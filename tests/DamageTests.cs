@@ -10,7 +10,7 @@ public class DamageTests : EngineTest
 {
 	static DestructibleProp Prop(string name, Vector3 at)
 	{
-		GameObject go = Make(name, null);
+		GameObject go = Make(name);
 		go.transform.position = at;
 		go.layer = LevelScene.FriendLayer;
 		go.AddComponent<Rigidbody>().isKinematic = true;
@@ -28,7 +28,7 @@ public class DamageTests : EngineTest
 		GameObject lava = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
-			lava = Make("Lava", null);
+			lava = Make("Lava");
 			lava.transform.position = new Vector3(10f, 0f, 0f);
 			LevelScene.Box(lava, new Vector3(8f, 1f, 2f), true);
 			DeadlyGroundTrigger burn = lava.AddComponent<DeadlyGroundTrigger>();
@@ -88,11 +88,11 @@ public class DamageTests : EngineTest
 				barrel.gameObject.AddComponent<Barrel>();
 			}
 			crate = Prop("Crate", new Vector3(6f, 0.5f, 0f));
-			GameObject pit = Make("Pit", null);
+			GameObject pit = Make("Pit");
 			pit.transform.position = new Vector3(-10f, 0.5f, 0f);
 			LevelScene.Box(pit, new Vector3(3f, 1f, 3f), true);
 			pit.AddComponent<Destructation>();
-			store = Make("Seed Store", null);
+			store = Make("Seed Store");
 			store.transform.position = new Vector3(-10f, 4f, 0f);
 			store.AddComponent<Rigidbody>();
 			LevelScene.Box(store, Vector3.one);

@@ -20,7 +20,7 @@ public class DemoTests : EngineTest
 		XPlayerPrefs.SetInt("level-completed-tutorial", 1);
 		Scenes.Load(() =>
 		{
-			new GameObject("WebSocialConfig").AddComponent<WebSocialConfig>().isDemo = true;
+			Make("WebSocialConfig").AddComponent<WebSocialConfig>().isDemo = true;
 			CampaignMap map = Find<CampaignMap>();
 			CampaignMap.LevelPin full = Scenes.Pin("tutorial", "tutorial", "");
 			full.hideInDemo = true;

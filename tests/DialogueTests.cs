@@ -17,9 +17,9 @@ public class DialogueTests : EngineTest
 
 	static UpgradeItem LaserMk1()
 	{
-		GameObject mk2 = new GameObject("Laser Mk2");
+		GameObject mk2 = Make("Laser Mk2");
 		mk2.AddComponent<Item>().baseName = "Laser Turret Mk2";
-		UpgradeItem mk1 = new GameObject("Laser Mk1").AddComponent<UpgradeItem>();
+		UpgradeItem mk1 = Make("Laser Mk1").AddComponent<UpgradeItem>();
 		mk1.baseName = "Laser Turret Mk1";
 		mk1.upgrade = Engine.Prefab(mk2);
 		return mk1;
@@ -36,9 +36,9 @@ public class DialogueTests : EngineTest
 		{
 			Scenes.Languages(Scenes.Language("English", null, dialogueFile));
 			Scenes.Researchable(Scenes.Research("laser mk2", "", 10));
-			new GameObject("RecycleManager").AddComponent<RecycleManager>();
-			new GameObject("Tutorials").AddComponent<GlobalGameEventListener>();
-			welcome = new GameObject("Welcome").AddComponent<Dialogue>();
+			Make("RecycleManager").AddComponent<RecycleManager>();
+			Make("Tutorials").AddComponent<GlobalGameEventListener>();
+			welcome = Make("Welcome").AddComponent<Dialogue>();
 			welcome.dialogueID = "WELCOME";
 			first = LaserMk1();
 			second = LaserMk1();
@@ -70,7 +70,7 @@ public class DialogueTests : EngineTest
 
 	static Camera Camera(string name, float flight = 0f)
 	{
-		GameObject go = new GameObject(name);
+		GameObject go = Make(name);
 		if (flight > 0f) go.AddComponent<Animation>().clip = new AnimationClip("fly in", flight);
 		return go.AddComponent<Camera>();
 	}
@@ -89,9 +89,9 @@ public class DialogueTests : EngineTest
 			s.shuttle.GetComponent<ShuttleStats>().voiceAudio = s.shuttle.gameObject.AddComponent<AudioSource>();
 			s.shuttle.gameObject.AddComponent<Booster>();
 			s.shuttle.anim = LevelScene.Anim(s.shuttle.gameObject, "close");
-			s.shuttle.dummySpider = new GameObject("Dummy Spider");
-			s.shuttle.staticShuttle = new GameObject("Static Shuttle");
-			s.shuttle.animatedPlacidDrive = new GameObject("Placid Drive");
+			s.shuttle.dummySpider = Make("Dummy Spider");
+			s.shuttle.staticShuttle = Make("Static Shuttle");
+			s.shuttle.animatedPlacidDrive = Make("Placid Drive");
 		});
 		Assert.True(intro.cameraIntro.gameObject.activeSelf);
 

@@ -19,9 +19,9 @@ public class InputTests : EngineTest
 		GameObject hint = null;
 		GameGUIManager gui = Scenes.Load(() =>
 		{
-			new GameObject("Interaction").AddComponent<Interaction>();
-			NNGamepad gamepad = new GameObject("Gamepad Hint").AddComponent<NNGamepad>();
-			hint = gamepad.contents = new GameObject("Press A");
+			Make("Interaction").AddComponent<Interaction>();
+			NNGamepad gamepad = Make("Gamepad Hint").AddComponent<NNGamepad>();
+			hint = gamepad.contents = Make("Press A");
 			hint.transform.parent = gamepad.transform;
 		});
 		Tap(KeyCode.Escape);

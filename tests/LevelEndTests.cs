@@ -47,7 +47,7 @@ public class LevelEndTests : EngineTest
 
 	static T Mission<T>(string name, bool mustComplete) where T : Mission
 	{
-		T mission = Make(name, null).AddComponent<T>();
+		T mission = Make(name).AddComponent<T>();
 		mission.friendlyName = mission.internalName = name;
 		mission.mustComplete = mustComplete;
 		mission.hideOnStart = false;
@@ -133,7 +133,7 @@ public class LevelEndTests : EngineTest
 			}
 			(armour = parts[0]).armour = 1;
 			(bliss = parts[1]).booster = 1;
-			Make("Win Condition", null).AddComponent<DestroySomethingWinCondition>().destroyMeToWin = new[] { armour.gameObject, bliss.gameObject };
+			Make("Win Condition").AddComponent<DestroySomethingWinCondition>().destroyMeToWin = new[] { armour.gameObject, bliss.gameObject };
 		});
 		Player player = scene.player;
 
@@ -165,7 +165,7 @@ public class LevelEndTests : EngineTest
 		int loads = 0;
 		LevelScene scene = LevelScene.Load(s =>
 		{
-			GameObject go = Make("Golem", null);
+			GameObject go = Make("Golem");
 			go.layer = LevelScene.FriendLayer;
 			go.transform.position = new Vector3(20f, 0f, 20f);
 			go.AddComponent<Rigidbody>().isKinematic = true;
@@ -174,7 +174,7 @@ public class LevelEndTests : EngineTest
 			golem.isEnemy = false;
 			golem.maxHealth = 300f;
 			go.AddComponent<Golem>();
-			Make("Win Condition", null).AddComponent<GolemWinCondition>();
+			Make("Win Condition").AddComponent<GolemWinCondition>();
 			// The first time a brute comes for the golem.
 			if (loads++ == 0) Object.Instantiate(brute, new Vector3(22f, 0f, 20f), Quaternion.Euler(0f, -90f, 0f));
 		});

@@ -7,7 +7,7 @@ public class LocalizationTests : EngineTest
 {
 	static TextMesh Text(string key)
 	{
-		TextMesh text = new GameObject(key).AddComponent<TextmeshLocalize>().GetComponent<TextMesh>();
+		TextMesh text = Make(key).AddComponent<TextmeshLocalize>().GetComponent<TextMesh>();
 		text.text = key;
 		return text;
 	}

@@ -11,7 +11,7 @@ public class MechanicsTests : EngineTest
 {
 	static TriggerEvent Plate(Vector3 at, Gate gate)
 	{
-		GameObject go = Make("Plate", null);
+		GameObject go = Make("Plate");
 		go.transform.position = at;
 		LevelScene.Box(go, new Vector3(1f, 0.2f, 1f), true);
 		TriggerEvent plate = go.AddComponent<TriggerEvent>();
@@ -48,8 +48,8 @@ public class MechanicsTests : EngineTest
 		Transform door = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
-			Make("GateManager", null).AddComponent<GateManager>();
-			gate = Make("Gate", null).AddComponent<Gate>();
+			Make("GateManager").AddComponent<GateManager>();
+			gate = Make("Gate").AddComponent<Gate>();
 			gate.layerName = "gate west";
 			door = Make("Door", gate.transform).transform;
 			door.position = new Vector3(-8f, 0f, 0f);
@@ -157,7 +157,7 @@ public class MechanicsTests : EngineTest
 
 	static Meteor MeteorPrefab()
 	{
-		GameObject go = Make("Meteor", null);
+		GameObject go = Make("Meteor");
 		Meteor meteor = go.AddComponent<Meteor>();
 		meteor.scaleMe = Make("Rock", go.transform).transform;
 		meteor.solidRenderers = new Renderer[] { meteor.scaleMe.gameObject.AddComponent<MeshRenderer>() };
@@ -188,16 +188,16 @@ public class MechanicsTests : EngineTest
 			s.specifics.levelType = LevelSpecifics.LevelType.CHALLENGE;
 			// Tough enough to outlast the strikes near it.
 			s.player.maxHealth = 5000f;
-			Make("LevelPersistence", null).AddComponent<LevelPersistence>();
-			banner = Make("NNMeteor", null).AddComponent<NNMeteor>();
+			Make("LevelPersistence").AddComponent<LevelPersistence>();
+			banner = Make("NNMeteor").AddComponent<NNMeteor>();
 			banner.audio = banner.gameObject.AddComponent<AudioSource>();
 			banner.root = Make("Meteor Warning", banner.transform);
 			LevelScene.Anim(banner.root, "meteor warning").clip = banner.root.animation.GetClip("meteor warning");
-			showers = Make("MeteorShowers", null).AddComponent<MeteorShowers>();
+			showers = Make("MeteorShowers").AddComponent<MeteorShowers>();
 			showers.layerGround = 1 << LevelScene.Layer("GROUND");
 			showers.meteorPrefab = MeteorPrefab();
 			showers.baseBuildupSpeed = 5f;
-			magnet = Make("Magnet", null).AddComponent<Magnet>();
+			magnet = Make("Magnet").AddComponent<Magnet>();
 			magnet.transform.position = new Vector3(10f, 0f, 0f);
 			magnet.radius = 4f;
 			magnet.affect = (1 << LevelScene.Layer("PICKUP")) | (1 << LevelScene.FriendLayer);
@@ -233,7 +233,7 @@ public class MechanicsTests : EngineTest
 
 	static SecretGate Gate(Vector3 at, string level)
 	{
-		GameObject go = Make("Secret Gate", null);
+		GameObject go = Make("Secret Gate");
 		go.transform.position = at;
 		LevelScene.Box(go, new Vector3(2f, 2f, 2f), true);
 		SecretGate gate = go.AddComponent<SecretGate>();
@@ -254,11 +254,11 @@ public class MechanicsTests : EngineTest
 		LevelScene scene = LevelScene.Load(s =>
 		{
 			CampaignMap.instance.secretLevels = new[] { new CampaignMap.LevelPin { name = "Secret", levelName = secret, speciesInLevel = new string[0] } };
-			HintManager hints = Make("HintManager", null).AddComponent<HintManager>();
+			HintManager hints = Make("HintManager").AddComponent<HintManager>();
 			hints.hints = new[] { "hint" };
 			hints.introProfiles = new[] { new HintManager.IntroProfile { name = "Worm", description = "It digs." } };
-			Make("LevelPersistence", null).AddComponent<LevelPersistence>();
-			Make("GateManager", null).AddComponent<GateManager>();
+			Make("LevelPersistence").AddComponent<LevelPersistence>();
+			Make("GateManager").AddComponent<GateManager>();
 			gate = Gate(new Vector3(8f, 1f, 0f), secret);
 			// A gate whose level is not in the build.
 			broken = Gate(new Vector3(-8f, 1f, 0f), "no such level");

@@ -5,50 +5,42 @@ using Xunit;
 
 public class ResearchTests : EngineTest
 {
-	static GameObject Part(string name, Transform parent)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent;
-		go.transform.localPosition = Vector3.zero;
-		return go;
-	}
-
 	/// <summary>A research pod with its buy button (a world button sending OnClickButton), padlock, signs, turntable and
 	/// the power cable that leads to it.</summary>
 	static ResearchPod Pod(string research, Vector3 at)
 	{
-		GameObject go = new GameObject("pod " + research);
+		GameObject go = Make("pod " + research);
 		go.transform.position = at;
-		GameObject cable = Part("cable " + research, go.transform);
+		GameObject cable = Make("cable " + research, go.transform);
 		cable.AddComponent<MeshRenderer>().sharedMaterials = new Material[] { new Material((Shader)null), new Material((Shader)null) };
 		cable.AddComponent<ResearchPowerCable>().poweredMaterial = new Material((Shader)null);
 		ResearchPod pod = go.AddComponent<ResearchPod>();
 		pod.researchName = research;
 		pod.prefab = LevelScene.Effect(research + " turret");
 		pod.interactionTransform = pod.closeTransform = pod.interactCenter = go.transform;
-		GameObject button = Part("Buy", go.transform);
+		GameObject button = Make("Buy", go.transform);
 		LevelScene.Box(button, Vector3.one);
 		pod.button = button.AddComponent<Animator>();
 		OnInteractSendMessage press = button.AddComponent<OnInteractSendMessage>();
 		press.target = go;
 		press.message = "OnClickButton";
-		pod.padLock = Part("Padlock", go.transform).AddComponent<Animator>();
-		pod.availableUpgrade = Part("Available", go.transform);
-		pod.notEnoughDiamond = Part("Not Enough", go.transform);
-		pod.notEnoughDiamondsFoReal = Part("Not Enough Sign", go.transform);
-		pod.upgradeCost = Part("Cost", go.transform);
-		pod.noBlueprint = Part("No Blueprint", go.transform);
-		pod.researchedGUI = Part("Researched", go.transform);
+		pod.padLock = Make("Padlock", go.transform).AddComponent<Animator>();
+		pod.availableUpgrade = Make("Available", go.transform);
+		pod.notEnoughDiamond = Make("Not Enough", go.transform);
+		pod.notEnoughDiamondsFoReal = Make("Not Enough Sign", go.transform);
+		pod.upgradeCost = Make("Cost", go.transform);
+		pod.noBlueprint = Make("No Blueprint", go.transform);
+		pod.researchedGUI = Make("Researched", go.transform);
 		pod.pod = LevelScene.Anim(go, "blueprinting", "research", "unlock", "lock", "no blueprint");
-		pod.description = Part("Description", go.transform).AddComponent<MultilineToTextMesh>();
+		pod.description = Make("Description", go.transform).AddComponent<MultilineToTextMesh>();
 		pod.description.textMesh = pod.description.gameObject.AddComponent<TextMesh>();
-		pod.armor = Part("Armour", go.transform);
-		pod.range = Part("Range", go.transform);
-		pod.power = Part("Power", go.transform);
+		pod.armor = Make("Armour", go.transform);
+		pod.range = Make("Range", go.transform);
+		pod.power = Make("Power", go.transform);
 		pod.armorText = pod.armor.AddComponent<TextMesh>();
 		pod.rangeText = pod.range.AddComponent<TextMesh>();
 		pod.powerText = pod.power.AddComponent<TextMesh>();
-		pod.instanceTurnTable = Part("Turntable", go.transform).transform;
+		pod.instanceTurnTable = Make("Turntable", go.transform).transform;
 		pod.instanceTurnTable.gameObject.AddComponent<ParticleSystem>();
 		pod.audio = go.AddComponent<AudioSource>();
 		return pod;

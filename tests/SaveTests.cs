@@ -17,7 +17,7 @@ public class SaveTests : EngineTest
 
 	static RobotUpgradePickup Upgrade(string name)
 	{
-		GameObject go = new GameObject(name);
+		GameObject go = Make(name);
 		go.AddComponent<Rigidbody>().isKinematic = true;
 		LevelScene.Box(go, new Vector3(0.5f, 0.5f, 0.5f), true);
 		RobotUpgradePickup pickup = go.AddComponent<RobotUpgradePickup>();
@@ -35,11 +35,11 @@ public class SaveTests : EngineTest
 		RobotUpgradePickup armour = Upgrade("Armour Upgrade");
 		Action<LevelScene, LevelSpecifics.LevelType> persistent = (s, type) =>
 		{
-			LevelPersistence persistence = new GameObject("LevelPersistence").AddComponent<LevelPersistence>();
+			LevelPersistence persistence = Make("LevelPersistence").AddComponent<LevelPersistence>();
 			persistence.turrets = new TurretAI[] { laser, cannon };
 			persistence.pickups = new RobotUpgradePickup[] { armour };
-			new GameObject("GateManager").AddComponent<GateManager>();
-			GameObject networkPlayer = new GameObject("Network Player");
+			Make("GateManager").AddComponent<GateManager>();
+			GameObject networkPlayer = Make("Network Player");
 			networkPlayer.AddComponent<Player>().maxHealth = 100f;
 			NetworkManager.instance.networkPlayerPrefab = Engine.Prefab(networkPlayer).GetComponent<Player>();
 			CampaignMap map = Find<CampaignMap>();

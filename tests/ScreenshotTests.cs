@@ -34,7 +34,7 @@ public class ScreenshotTests : EngineTest
 	[Fact]
 	public void ScreenshotsAreSavedAsPngsAtTheirSizeAndTheGuiComesBackUnlessThePlayerHidIt()
 	{
-		GameGUIManager gui = Scenes.Load(() => new GameObject("Screenshots").AddComponent<ScreenShots>());
+		GameGUIManager gui = Scenes.Load(() => Make("Screenshots").AddComponent<ScreenShots>());
 		gui.screenshotSound = new AudioClip("shutter", 0.3f);
 		string pictures = Path.Combine(folder, "Pictures", "McDROID Screenshots");
 

@@ -6,7 +6,7 @@ public class SoundTests : EngineTest
 {
 	static GameObject Monster(float size)
 	{
-		GameObject go = new GameObject("Soldier");
+		GameObject go = Make("Soldier");
 		go.AddComponent<AISoldier>().monsterSize = size;
 		return go;
 	}

@@ -9,7 +9,7 @@ public class SpawnerTests : EngineTest
 {
 	static MonsterTube Tube(string name, Vector3 at, AISoldier creature)
 	{
-		GameObject go = Make(name, null);
+		GameObject go = Make(name);
 		go.transform.position = at;
 		go.layer = LevelScene.EnemyLayer;
 		go.AddComponent<Rigidbody>().isKinematic = true;
@@ -27,7 +27,7 @@ public class SpawnerTests : EngineTest
 
 	static Cocoon CocoonOf(AISoldier monster)
 	{
-		GameObject go = Make("Cocoon", null);
+		GameObject go = Make("Cocoon");
 		go.layer = LevelScene.EnemyLayer;
 		go.AddComponent<Rigidbody>();
 		LevelScene.Box(go, new Vector3(0.5f, 0.5f, 0.5f));
@@ -55,7 +55,7 @@ public class SpawnerTests : EngineTest
 		MonsterTube soldiers = null, spare = null;
 		LevelScene.Load(s =>
 		{
-			nest = Make("Nest", null).AddComponent<MonsterGenerator>();
+			nest = Make("Nest").AddComponent<MonsterGenerator>();
 			nest.transform.position = new Vector3(20f, 0f, 20f);
 			nest.monsters = new GameObject[] { a.gameObject, b.gameObject };
 			nest.timeBetweenBirth = 2.5f;
@@ -64,7 +64,7 @@ public class SpawnerTests : EngineTest
 			nest.spawnBubblePrefab = LevelScene.Bubble();
 			soldiers = Tube("Monster Tube With Soldier", new Vector3(-20f, 0f, 20f), soldier);
 			spare = Tube("Monster Tube With Grub", new Vector3(-24f, 0f, 20f), a);
-			Stage4Challenge stage = Make("Stage", null).AddComponent<Stage4Challenge>();
+			Stage4Challenge stage = Make("Stage").AddComponent<Stage4Challenge>();
 			stage.shockWaveEffect = LevelScene.Effect("Shock Wave");
 			stage.shockwaveTransform = soldiers.transform;
 			s.Waves(2f, new[] { CocoonOf(hatchling).gameObject });

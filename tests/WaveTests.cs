@@ -44,7 +44,7 @@ public class WaveTests : EngineTest
 			EndlessWaveGenerator.WaveEvent first = new EndlessWaveGenerator.WaveEvent { wave = 1, spawns = new[] { new EndlessWaveGenerator.Troop { spawnMe = new[] { b, b } } } };
 			endless = s.EndlessWaves(2f, new[] { troop }, first);
 			// The arena's stage starts the generator once the level's start script has finished.
-			Make("Stage", null).AddComponent<StageChallenge>();
+			Make("Stage").AddComponent<StageChallenge>();
 		});
 
 		Assert.True(Engine.RunUntil(() => endless.wave == 4, 3000));

@@ -12,7 +12,7 @@ public class WeaponTests : EngineTest
 	/// <summary>A still target on the enemy layer that the turrets shoot at.</summary>
 	static DestructibleProp Dummy(float x, float z)
 	{
-		GameObject go = Make("Dummy", null);
+		GameObject go = Make("Dummy");
 		go.transform.position = new Vector3(x, 0.75f, z);
 		go.layer = LevelScene.EnemyLayer;
 		go.AddComponent<Rigidbody>().isKinematic = true;
@@ -25,7 +25,7 @@ public class WeaponTests : EngineTest
 	/// <summary>A projectile prefab: a small body that flies without falling, solid or a trigger.</summary>
 	static T Shot<T>(string name, bool trigger) where T : Projectile
 	{
-		GameObject go = Engine.Prefab(Make(name, null));
+		GameObject go = Engine.Prefab(Make(name));
 		go.AddComponent<Rigidbody>().useGravity = false;
 		LevelScene.Box(go, new Vector3(0.2f, 0.2f, 0.2f), trigger);
 		return go.AddComponent<T>();
@@ -65,7 +65,7 @@ public class WeaponTests : EngineTest
 		waver.GetComponent<SoundController>().source = waver.GetComponent<AudioSource>();
 		waver.bulletMount = waver.endOfBarrel;
 		waver.ampSpeed = 2f;
-		GameObject wave = Engine.Prefab(Make("Wave", null));
+		GameObject wave = Engine.Prefab(Make("Wave"));
 		wave.AddComponent<SphereCollider>().isTrigger = true;
 		WaveProjectile ripple = wave.AddComponent<WaveProjectile>();
 		ripple.particleScaler = Particles("Ripple", wave.transform);
@@ -95,7 +95,7 @@ public class WeaponTests : EngineTest
 		kamikaze.walkSpeed = kamikaze.runSpeed = 3f;
 		kamikaze.attackMe = blast.affect;
 
-		GameObject mineBody = Engine.Prefab(Make("Mine", null));
+		GameObject mineBody = Engine.Prefab(Make("Mine"));
 		LevelScene.Box(mineBody, new Vector3(1f, 0.3f, 1f), true);
 		LevelScene.Queue(mineBody, "arm", "detonate");
 		Mine mine = mineBody.AddComponent<Mine>();
