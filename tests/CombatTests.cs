@@ -154,10 +154,7 @@ public class CombatTests : EngineTest
 	[Fact]
 	public void ABossTakesAThirdOnItsArmourTurnsToItsSecondClawBelowHalfHealthAndTakesItsPodsWithIt()
 	{
-		GameObject pod = Make("Pod");
-		pod.layer = LevelScene.EnemyLayer;
-		pod.AddComponent<Rigidbody>().isKinematic = true;
-		LevelScene.Box(pod, new Vector3(0.5f, 0.5f, 0.5f));
+		GameObject pod = LevelScene.Solid("Pod", LevelScene.EnemyLayer, new Vector3(0.5f, 0.5f, 0.5f));
 		DestructibleProp podStats = pod.AddComponent<DestructibleProp>();
 		podStats.baseName = "Pod";
 		Engine.Prefab(pod);

@@ -10,12 +10,7 @@ public class DamageTests : EngineTest
 {
 	static DestructibleProp Prop(string name, Vector3 at)
 	{
-		GameObject go = Make(name);
-		go.transform.position = at;
-		go.layer = LevelScene.FriendLayer;
-		go.AddComponent<Rigidbody>().isKinematic = true;
-		LevelScene.Box(go, Vector3.one);
-		DestructibleProp prop = go.AddComponent<DestructibleProp>();
+		DestructibleProp prop = LevelScene.Solid(name, LevelScene.FriendLayer, Vector3.one, at).AddComponent<DestructibleProp>();
 		prop.isEnemy = false;
 		prop.maxHealth = 50f;
 		return prop;

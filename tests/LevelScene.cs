@@ -503,6 +503,17 @@ public class LevelScene
 		return Engine.Prefab(go);
 	}
 
+	/// <summary>A body on the layer at the position: a kinematic rigidbody with a box of the given size.</summary>
+	public static GameObject Solid(string name, int layer, Vector3 size, Vector3 at = default(Vector3))
+	{
+		GameObject go = Make(name);
+		go.transform.position = at;
+		go.layer = layer;
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		Box(go, size);
+		return go;
+	}
+
 	/// <summary>A box collider of the given size centred on the object.</summary>
 	public static BoxCollider Box(GameObject go, Vector3 size, bool trigger = false)
 	{
@@ -528,11 +539,7 @@ public class LevelScene
 
 	Shuttle BuildShuttle()
 	{
-		GameObject go = Make("Shuttle");
-		go.transform.position = new Vector3(0f, 0f, -10f);
-		go.layer = FriendLayer;
-		go.AddComponent<Rigidbody>().isKinematic = true;
-		Box(go, new Vector3(4f, 3f, 4f));
+		GameObject go = Solid("Shuttle", FriendLayer, new Vector3(4f, 3f, 4f), new Vector3(0f, 0f, -10f));
 		ShuttleStats stats = go.AddComponent<ShuttleStats>();
 		stats.isEnemy = false;
 		stats.maxHealth = 500f;

@@ -9,11 +9,7 @@ public class SpawnerTests : EngineTest
 {
 	static MonsterTube Tube(string name, Vector3 at, AISoldier creature)
 	{
-		GameObject go = Make(name);
-		go.transform.position = at;
-		go.layer = LevelScene.EnemyLayer;
-		go.AddComponent<Rigidbody>().isKinematic = true;
-		LevelScene.Box(go, new Vector3(1f, 2f, 1f));
+		GameObject go = LevelScene.Solid(name, LevelScene.EnemyLayer, new Vector3(1f, 2f, 1f), at);
 		MonsterTube tube = go.AddComponent<MonsterTube>();
 		tube.baseName = name;
 		tube.damageStages = new GameObject[] { Make("Whole", go.transform), Make("Cracked", go.transform), Make("Broken", go.transform) };

@@ -21,11 +21,7 @@ public class TargetingTests : EngineTest
 	// A unit as the searches see it: a rigidbody with a box collider on its layer.
 	static Collider Unit(string name, int layer, Vector3 position)
 	{
-		GameObject go = Make(name);
-		go.layer = layer;
-		go.transform.position = position;
-		go.AddComponent<Rigidbody>().isKinematic = true;
-		return go.AddComponent<BoxCollider>();
+		return LevelScene.Solid(name, layer, Vector3.one, position).GetComponent<BoxCollider>();
 	}
 
 	static Collider Wall(int layer, Vector3 position)

@@ -12,12 +12,7 @@ public class WeaponTests : EngineTest
 	/// <summary>A still target on the enemy layer that the turrets shoot at.</summary>
 	static DestructibleProp Dummy(float x, float z)
 	{
-		GameObject go = Make("Dummy");
-		go.transform.position = new Vector3(x, 0.75f, z);
-		go.layer = LevelScene.EnemyLayer;
-		go.AddComponent<Rigidbody>().isKinematic = true;
-		LevelScene.Box(go, new Vector3(1.5f, 1.5f, 1.5f));
-		DestructibleProp dummy = go.AddComponent<DestructibleProp>();
+		DestructibleProp dummy = LevelScene.Solid("Dummy", LevelScene.EnemyLayer, new Vector3(1.5f, 1.5f, 1.5f), new Vector3(x, 0.75f, z)).AddComponent<DestructibleProp>();
 		dummy.maxHealth = Full;
 		return dummy;
 	}
