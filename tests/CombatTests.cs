@@ -18,7 +18,7 @@ public class CombatTests : EngineTest
 		MeleeAttack melee = prefab.GetComponent<MeleeAttack>();
 		melee.weaponTriggers = new Collider[] { melee.weaponTriggers[0], LevelScene.Box(loose, Vector3.one, true) };
 		AISoldier monster = null;
-		LevelScene scene = LevelScene.Load(s => monster = (AISoldier)Object.Instantiate(prefab, new Vector3(0f, 0f, 8f), Quaternion.Euler(0f, 180f, 0f)));
+		LevelScene scene = LevelScene.Load(s => monster = LevelScene.Spawn(prefab, new Vector3(0f, 0f, 8f)));
 		float start = monster.transform.position.z;
 
 		// The player stands 12 units from it, the shuttle 16: it goes for the player.
@@ -185,7 +185,7 @@ public class CombatTests : EngineTest
 		boss.turretAttachments = new Transform[] { Make("Left Mount", body.transform).transform, Make("Right Mount", body.transform).transform };
 
 		AIBoss b = null;
-		LevelScene scene = LevelScene.Load(s => b = (AIBoss)Object.Instantiate(boss, new Vector3(0f, 0f, 6f), Quaternion.Euler(0f, 180f, 0f)));
+		LevelScene scene = LevelScene.Load(s => b = LevelScene.Spawn(boss, new Vector3(0f, 0f, 6f)));
 		Player player = scene.player;
 		DestructibleProp[] pods = b.turretAttachments.Select(m => m.GetComponentInChildren<DestructibleProp>()).ToArray();
 		Assert.All(pods, p => Assert.NotNull(p));

@@ -64,12 +64,10 @@ public class LevelEndTests : EngineTest
 		{
 			CampaignMap.instance.levels[0].starScoreThresholds = new int[] { 1, 2, 5 };
 			s.shuttle.GetComponent<ShuttleStats>().startingHealthPercentage = 96;
-			TurretBase stand = LevelScene.Base(new Vector3(2f, 0f, -4f));
-			TurretAI turret = (TurretAI)Object.Instantiate(laser, stand.transform.position, Quaternion.identity);
-			turret.turretBase = stand;
+			LevelScene.Placed(laser, new Vector3(2f, 0f, -4f));
 			destroy = Mission<MissionDestroy>("destroy the soldiers", true);
 			for (int i = 0; i < 2; i++)
-				destroy.toDestroy.Add((AISoldier)Object.Instantiate(soldier, new Vector3(2f * i, 0f, 12f + 3f * i), Quaternion.Euler(0f, 180f, 0f)));
+				destroy.toDestroy.Add(LevelScene.Spawn(soldier, new Vector3(2f * i, 0f, 12f + 3f * i)));
 			MissionRepaired repaired = Mission<MissionRepaired>("repair the shuttle", true);
 			repaired.stats = s.shuttle.GetComponent<ShuttleStats>();
 			// An optional mission nobody does does not hold the win back.
@@ -126,9 +124,7 @@ public class LevelEndTests : EngineTest
 			ShuttleComponentTurret[] parts = new ShuttleComponentTurret[2];
 			for (int i = 0; i < 2; i++)
 			{
-				TurretBase stand = LevelScene.Base(new Vector3(-4f + 8f * i, 0f, 6f));
-				TurretAI part = (TurretAI)Object.Instantiate(LevelScene.Turret("Shuttle Part " + i, 0, 0), stand.transform.position, Quaternion.identity);
-				part.turretBase = stand;
+				TurretAI part = LevelScene.Placed(LevelScene.Turret("Shuttle Part " + i, 0, 0), new Vector3(-4f + 8f * i, 0f, 6f));
 				parts[i] = part.gameObject.AddComponent<ShuttleComponentTurret>();
 			}
 			(armour = parts[0]).armour = 1;

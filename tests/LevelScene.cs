@@ -475,6 +475,21 @@ public class LevelScene
 		return go.AddComponent<TurretBase>();
 	}
 
+	/// <summary>A copy of the turret set down on a new turret base at the position.</summary>
+	public static TurretAI Placed(TurretAI prefab, Vector3 at)
+	{
+		TurretBase stand = Base(at);
+		TurretAI turret = (TurretAI)UnityEngine.Object.Instantiate(prefab, at, Quaternion.identity);
+		turret.turretBase = stand;
+		return turret;
+	}
+
+	/// <summary>A copy of the monster at the position, facing the player's side (down the z axis).</summary>
+	public static T Spawn<T>(T prefab, Vector3 at) where T : Component
+	{
+		return (T)UnityEngine.Object.Instantiate(prefab, at, Quaternion.Euler(0f, 180f, 0f));
+	}
+
 	/// <summary>The shuttle's shop, with one category of the given turrets for sale.</summary>
 	public Shop Shop(params TurretAI[] turrets)
 	{

@@ -120,10 +120,8 @@ public class MechanicsTests : EngineTest
 			Booster bliss = s.shuttle.gameObject.AddComponent<Booster>();
 			bliss.boostEnabled = false;
 			bliss.boostAmount = 0;
-			TurretBase stand = LevelScene.Base(new Vector3(2f, 0f, -6f));
-			TurretAI turret = (TurretAI)Object.Instantiate(LevelScene.Turret("Laser", 200, 10), stand.transform.position, Quaternion.identity);
-			turret.turretBase = stand;
-			target = (AISoldier)Object.Instantiate(prefab, new Vector3(2f, 0f, 2f), Quaternion.Euler(0f, 180f, 0f));
+			LevelScene.Placed(LevelScene.Turret("Laser", 200, 10), new Vector3(2f, 0f, -6f));
+			target = LevelScene.Spawn(prefab, new Vector3(2f, 0f, 2f));
 		});
 		ShuttleStats stats = scene.shuttle.GetComponent<ShuttleStats>();
 		Assert.False(armour.activeSelf || booster.activeSelf);

@@ -70,10 +70,8 @@ public class PickupTests : EngineTest
 			s.Shop();
 			ObjectManager.instance.fruitPrefab = berry;
 			ObjectManager.instance.resourcePickup = diamond;
-			TurretBase stand = LevelScene.Base(new Vector3(2f, 0f, -4f));
-			TurretAI turret = (TurretAI)Object.Instantiate(LevelScene.Turret("Laser", 200, 50), stand.transform.position, Quaternion.identity);
-			turret.turretBase = stand;
-			slain = (AISoldier)Object.Instantiate(monster, new Vector3(2f, 0f, 3f), Quaternion.Euler(0f, 180f, 0f));
+			LevelScene.Placed(LevelScene.Turret("Laser", 200, 50), new Vector3(2f, 0f, -4f));
+			slain = LevelScene.Spawn(monster, new Vector3(2f, 0f, 3f));
 		});
 		Level level = scene.level;
 		Player player = scene.player;

@@ -76,11 +76,9 @@ public class PlayerTests : EngineTest
 		Highlight marker = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
-			TurretBase stand = LevelScene.Base(new Vector3(2f, 0f, -4f));
-			turret = (TurretAI)Object.Instantiate(LevelScene.Turret("Laser", 200, 10), stand.transform.position, Quaternion.identity);
-			turret.turretBase = stand;
-			near = (AISoldier)Object.Instantiate(prefab, new Vector3(-1f, 0f, 2f), Quaternion.Euler(0f, 180f, 0f));
-			far = (AISoldier)Object.Instantiate(prefab, new Vector3(2f, 0f, 5f), Quaternion.Euler(0f, 180f, 0f));
+			turret = LevelScene.Placed(LevelScene.Turret("Laser", 200, 10), new Vector3(2f, 0f, -4f));
+			near = LevelScene.Spawn(prefab, new Vector3(-1f, 0f, 2f));
+			far = LevelScene.Spawn(prefab, new Vector3(2f, 0f, 5f));
 			// The click marker: a renderer for each kind of click, each with its clip.
 			marker = Make("Highlight").AddComponent<Highlight>();
 			foreach (string kind in new string[] { "move", "attack", "action" })

@@ -45,8 +45,8 @@ public class TurretTests : EngineTest
 		Assert.True(Engine.RunUntil(() => !turret.pickingUp, 100));
 		Assert.Equal(turret, stand.turret);
 
-		AISoldier near = (AISoldier)Object.Instantiate(monster, new Vector3(2f, 0f, 8f), Quaternion.Euler(0f, 180f, 0f));
-		AISoldier far = (AISoldier)Object.Instantiate(monster, new Vector3(3f, 0f, 12f), Quaternion.Euler(0f, 180f, 0f));
+		AISoldier near = LevelScene.Spawn(monster, new Vector3(2f, 0f, 8f));
+		AISoldier far = LevelScene.Spawn(monster, new Vector3(3f, 0f, 12f));
 		far.maxHealth = 150f;
 		float lowest = turret.maxHealth;
 		Assert.True(Engine.RunUntil(() => near.dead || far.dead, 1000));
