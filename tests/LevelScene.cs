@@ -102,9 +102,7 @@ public class LevelScene
 		Make("TimeManager").AddComponent<TimeManager>();
 		// The cursor over a monster is the attack cursor, clicking at its centre.
 		Find<CustomCursor>().attack = new Texture2D(32, 32);
-		CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();
-		customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green } };
-		customise.spiderDecals = new CustomiseManager.SpiderDecal[] { new CustomiseManager.SpiderDecal { name = "plain" } };
+		Scenes.Customise();
 		GameObject ground = Make("Ground");
 		ground.layer = Layer("GROUND");
 		ground.transform.position = new Vector3(0f, -0.5f, 0f);

@@ -146,6 +146,14 @@ public static class Scenes
 		return gui;
 	}
 
+	/// <summary>The spider's customising, with one colour and one decal.</summary>
+	public static void Customise()
+	{
+		CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();
+		customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green } };
+		customise.spiderDecals = new CustomiseManager.SpiderDecal[] { new CustomiseManager.SpiderDecal { name = "plain" } };
+	}
+
 	/// <summary>The managers of a scene with the pause menu.</summary>
 	public static GameGUIManager Build()
 	{

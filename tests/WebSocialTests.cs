@@ -20,9 +20,7 @@ public class WebSocialTests : EngineTest
 			Scenes.UI(true);
 			Make("WebSocialConfig").AddComponent<WebSocialConfig>().server = "http://127.0.0.1:" + port + "/";
 			Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
-			CustomiseManager customise = Make("CustomiseManager").AddComponent<CustomiseManager>();
-			customise.spiderColours = new CustomiseManager.SpiderColour[] { new CustomiseManager.SpiderColour { name = "green", color = Color.green } };
-			customise.spiderDecals = new CustomiseManager.SpiderDecal[] { new CustomiseManager.SpiderDecal { name = "plain" } };
+			Scenes.Customise();
 			Make("GameEventManager").AddComponent<GameEventManager>();
 			Make("LoginRegisterManager").AddComponent<LoginRegisterManager>();
 			Make("SteamManager").AddComponent<SteamManager>();
