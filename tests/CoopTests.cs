@@ -2,7 +2,6 @@
 // RPCs to Others reach nobody, callbacks come on the next frame): NetworkManager connecting, creating and joining
 // games, CanJoinRoom and KickPlayer, a remote level load reaching LevelManager, and chat from NNChat's input.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 

@@ -1,9 +1,9 @@
-// The scene objects that the title, menu and UI tests build, and that tests/LevelScene's level reuses: the UI root with
-// the panels every scene shows (and the chat), the managers of a game scene and of a scene with the pause menu, the
-// music, the campaign's pins, research and languages, with only the inspector fields the code dereferences. The tests
-// begin behind the Steam ownership check, which stays in force: no SteamManager or IntroScene is built here.
+// The scene objects that the title, menu and UI tests build, and that tests/LevelScene's level reuses: the UI root
+// with the panels every scene shows (and the chat), the managers of a game scene and of a scene with the pause menu,
+// the music, the spider's customising, the campaign's pins, research and languages, with only the inspector fields
+// the code dereferences. The tests begin behind the Steam ownership check, which stays in force: no SteamManager or
+// IntroScene is built here.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using static EngineTest;
