@@ -159,9 +159,9 @@ public class NNRedeem : MonoBehaviour
             Dialogue.Speech speech = conversation[0];
 
             // Insert any in-game variables
-            speech.text = speech.text.Replace("[PLAYERNAME]", WebSocial.instance.localUser.userName);
+            string text = speech.text.Replace("[PLAYERNAME]", WebSocial.instance.localUser.userName);
 
-            this.StartCoroutine(Say(speech.text));
+            this.StartCoroutine(Say(text));
         }
         else
         {
@@ -181,9 +181,9 @@ public class NNRedeem : MonoBehaviour
             Dialogue.Speech speech = conversation[0];
 
             // Insert any in-game variables
-            speech.text = speech.text.Replace("[PLAYERNAME]", WebSocial.instance.localUser.userName);
+            string text = speech.text.Replace("[PLAYERNAME]", WebSocial.instance.localUser.userName);
 
-            this.StartCoroutine(Say(speech.text));
+            this.StartCoroutine(Say(text));
         }
         else
         {
