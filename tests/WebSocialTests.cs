@@ -1,5 +1,6 @@
 // The game data server's jobs through WebSocial's own calls, against the server stand-in (GameDataServer) on
-// 127.0.0.1: login, register refused for its key, guest, offline authentication, save sync, logout and redeem.
+// 127.0.0.1: login, register refused for its key, guest, offline authentication, save sync, logout, and the redeem
+// panels' codes and referral bonus through LoginRegisterManager.
 // SteamManager.STEAM_ENABLED stays true and no Steam client runs, so the calls that take a Steam path meet a
 // SteamManager that found no client.
 using System;
@@ -17,7 +18,15 @@ public class WebSocialTests : EngineTest
 		int port = server.Start(0);
 		Engine.BuildScene(() =>
 		{
-			Scenes.UI(true);
+			Transform ui = Scenes.UI(true);
+			redeems = new NNRedeem[] { Redeem("Title Redeem", ui), Redeem("Store Redeem", ui) };
+			// Switched off, as the title's IntroScene has it: the title has its own pause menu.
+			GameGUIManager gui = Scenes.Managers();
+			gui.enabled = false;
+			gui.diamondCollectSound = new AudioClip("diamonds", 0.5f);
+			Make("Analytics").AddComponent<Analytics>();
+			Make("DialogueManager").AddComponent<DialogueManager>();
+			Scenes.Languages(Scenes.Language("English", null, "DIALOGUE: furry worm title default\nMCDROID: Hello [PLAYERNAME]!"));
 			Make("WebSocialConfig").AddComponent<WebSocialConfig>().server = "http://127.0.0.1:" + port + "/";
 			Make("ResearchResourceManager").AddComponent<ResearchResourceManager>();
 			Scenes.Customise();
@@ -26,6 +35,34 @@ public class WebSocialTests : EngineTest
 			Make("SteamManager").AddComponent<SteamManager>();
 		});
 		Engine.Step();
+	}
+
+	NNRedeem[] redeems;
+
+	/// <summary>A redeem panel under the UI root: its speech bubble with the typed label, the form with the code's
+	/// label (what its input shows) and the submit button, and the bonus's collect button.</summary>
+	static NNRedeem Redeem(string name, Transform ui)
+	{
+		NNRedeem redeem = Make(name, ui).AddComponent<NNRedeem>();
+		redeem.gameObject.AddComponent<TweenPosition>();
+		redeem.DialogueBubble = Make("Bubble", redeem.transform);
+		redeem.dialogueTween = redeem.DialogueBubble.AddComponent<TweenScale>();
+		redeem.dialogueTween.duration = 0.2f;
+		GameObject text = Make("Text", redeem.DialogueBubble.transform);
+		redeem.dialogueLabel = text.AddComponent<UILabel>();
+		text.AddComponent<NNTypewriterRegen>().charPerSeconds = 100;
+		redeem.redeemForm = Make("Form", redeem.transform);
+		redeem.redeemCodeText = Make("Code", redeem.redeemForm.transform).AddComponent<UILabel>();
+		Scenes.Button("Submit", redeem, "OnSubmitRedeem", redeem.redeemForm.transform);
+		redeem.collectButton = Scenes.Button("Collect", redeem, "OnClickCollect");
+		return redeem;
+	}
+
+	/// <summary>Ticks the engine until every redeem panel has finished typing a text that holds this.</summary>
+	void Says(string text)
+	{
+		Assert.True(Engine.RunUntil(() => Array.TrueForAll(redeems, r => r.dialogueLabel.text.Contains(text) && !r.dialogueLabel.GetComponent<NNTypewriterEffect>()) || !Nap(), 1000),
+			"the panel says: " + redeems[0].dialogueLabel.text);
 	}
 
 	public override void Dispose()
@@ -155,35 +192,42 @@ public class WebSocialTests : EngineTest
 	}
 
 	[Fact]
-	public void RedeemingAnotherUsersCodeAddsItsAmountAndItsOwnerCollectsTheBonus()
+	public void RedeemingAnotherUsersCodeOnThePanelAddsItsAmountAndItsOwnerCollectsTheBonusOnce()
 	{
 		GameDataServer.User ana = server.AddUser("ana@example.com", "secret", "Ana");
 		server.AddUser("bo@example.com", "pw", "Bo");
 		Login("bo@example.com", "pw");
+		// As a full login ends: the panels LoginRegisterManager collected get its callbacks.
+		LoginRegisterManager.instance.InitialiseDiamondRedeem();
+		Assert.All(redeems, r => Assert.False(r.collectButton.activeSelf));
 
-		bool? redeemed = null;
-		string name = null, amount = null;
-		social.RedeemDiamondCode("NOSUCHCODE", (ok, n, a, them) => redeemed = ok);
-		Until(() => redeemed != null);
-		Assert.False(redeemed);
-		redeemed = null;
-		social.RedeemDiamondCode(ana.diamondCode, (ok, n, a, them) => { redeemed = ok; name = n; amount = a; });
-		Until(() => redeemed != null);
-		Assert.True(redeemed);
-		Assert.Equal("Ana", name);
-		Assert.Equal("50", amount);
+		redeems[0].redeemCodeText.text = "NOSUCHCODE";
+		Click(redeems[0].redeemForm.transform.Find("Submit").gameObject);
+		Says("Wrong McDiamond Code!");
+		Assert.All(redeems, r => Assert.True(r.redeemForm.activeSelf));
+		Assert.Equal(0, ResearchResourceManager.instance.resource);
+
+		redeems[1].redeemCodeText.text = ana.diamondCode;
+		Click(redeems[1].redeemForm.transform.Find("Submit").gameObject);
+		Says("You won 50 McDiamonds and you gifted Ana 50 McDiamonds!");
+		Assert.All(redeems, r => Assert.False(r.redeemForm.activeSelf));
 		Assert.Equal(50, ResearchResourceManager.instance.resource);
+		// Ten seconds on, the panels greet the player again.
+		Says("Hello Bo!");
 
 		social.Logout();
 		Login("ana@example.com", "secret");
-		int? collected = null;
-		social.RedeemRefererBonuses((ok, diamonds, e) => collected = ok ? diamonds : -1);
-		Until(() => collected != null);
-		Assert.Equal(50, collected);
+		Says("1 new player redeemed your code: [aaaa00]Bo[-]");
+		Assert.All(redeems, r => Assert.True(r.collectButton.activeSelf));
+		Click(redeems[0].collectButton);
+		Says("Om nom nom, [00aaff]50[-] McDiamonds!");
 		Assert.Equal(50, ResearchResourceManager.instance.resource);
-		collected = null;
-		social.RedeemRefererBonuses((ok, diamonds, e) => collected = ok ? diamonds : -1);
-		Until(() => collected != null);
-		Assert.Equal(-1, collected);
+		Assert.Equal("50", NNDiamond.instance.diamonds.text);
+		Assert.All(redeems, r => Assert.False(r.collectButton.activeSelf));
+		Says("Hello Ana!");
+		// Collected once: the next login brings no bonus to collect.
+		Login("ana@example.com", "secret");
+		Assert.All(redeems, r => Assert.False(r.collectButton.activeSelf));
+		Assert.Empty(Engine.exceptions);
 	}
 }
