@@ -1,7 +1,7 @@
 // Job 6, the attacks other than melee and the instant ray: turrets with a bomb thrower, a missile launcher, a
 // laser, a flamethrower, a wave gun and a lightning gun each damage the monster dummy in front of them (the
-// lightning leaping on to the two next to it, nearest first); a kamikaze runs at the player and blows up, and a
-// mine the player laid goes off under a monster.
+// lightning leaping on to the two next to it, nearest first, and amplified by the tesla coils linked to it, job 11's
+// Amplifier); a kamikaze runs at the player and blows up, and a mine the player laid goes off under a monster.
 using UnityEngine;
 using Xunit;
 
@@ -78,6 +78,12 @@ public class WeaponTests : EngineTest
 		bolt.sparkEffects = LevelScene.Effect("Spark");
 		bolt.maxLeaps = 2;
 		zapper.projectilePrefab = bolt;
+		zapper.canBeAmplified = true;
+		zapper.amplifierMask = 1 << LevelScene.FriendLayer;
+		// A tesla coil: a lightning turret that lends the gun its amplifier and passes on to the coils in its reach.
+		LightningAttack tesla = LevelScene.Gun<LightningAttack>("Tesla Coil", 10, 6f);
+		tesla.canBeAmplified = true;
+		tesla.gameObject.AddComponent<Amplifier>().amplifyLine = tesla.gameObject.AddComponent<LineRenderer>();
 
 		GameObject kamikazeBody = LevelScene.Body("Kamikaze", "attack", "boom");
 		KamikazeAttack blast = kamikazeBody.AddComponent<KamikazeAttack>();
@@ -104,6 +110,7 @@ public class WeaponTests : EngineTest
 		Weapon[] guns = { thrower, launcher, laser, flamer, waver, zapper };
 		DestructibleProp[] dummies = new DestructibleProp[guns.Length];
 		DestructibleProp near = null, far = null;
+		Amplifier[] coils = null;
 		AISoldier stepper = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
@@ -115,18 +122,29 @@ public class WeaponTests : EngineTest
 			}
 			near = Dummy(21.5f, 14f);
 			far = Dummy(23f, 14f);
+			// The first coil in the gun's amplify range, the second beyond it but in the first's reach, the third too far.
+			coils = System.Array.ConvertAll(new[] { new Vector3(20f, 0f, 4f), new Vector3(25f, 0f, 1f), new Vector3(29f, 0f, 8f) },
+				at => ((GameObject)Object.Instantiate(tesla.gameObject, at, Quaternion.identity)).GetComponent<Amplifier>());
 			Object.Instantiate(kamikaze, new Vector3(-8f, 0f, -4f), Quaternion.Euler(0f, 90f, 0f));
 			stepper = (AISoldier)Object.Instantiate(walker, new Vector3(14f, 0f, -4f), Quaternion.Euler(0f, -90f, 0f));
 			((Mine)Object.Instantiate(mine, new Vector3(7f, 0.5f, -4f), Quaternion.identity)).SendMessage("OnDeployBy", s.player);
 		});
 		Player player = scene.player;
 
+		// The lightning gun winds up on the two coils linked to it: the first coil's line reaches the gun's barrel, the
+		// second's the first coil's; the third coil is out of the gun's amplify range.
+		Assert.True(Engine.RunUntil(() => coils[0].amplifyLine.enabled, 1000));
+		Assert.Equal(new[] { true, true, false }, System.Array.ConvertAll(coils, c => c.amplifyLine.enabled));
+		Assert.Equal(new Vector3(20f, 0.5f, 10f), coils[0].amplifyLine.positions[8]);
+		Assert.Equal(coils[0].transform.Find("Barrel").position, coils[1].amplifyLine.positions[8]);
 		Assert.True(Engine.RunUntil(() => System.Array.TrueForAll(dummies, d => d.health < Full), 1000));
-		// The bolt struck the lightning gun's dummy and leapt on to the nearer dummy, then the farther one.
+		// The bolt, 5 stronger for each linked coil, struck the lightning gun's dummy and leapt on to the nearer
+		// dummy, then the farther one; then the coils' lines went out.
 		Assert.True(Engine.RunUntil(() => far.health < Full, 50));
-		Assert.Equal(Full - 10f, dummies[5].health, 3);
-		Assert.Equal(Full - 7f, near.health, 3);
-		Assert.Equal(Full - 4.9f, far.health, 3);
+		Assert.Equal(Full - 20f, dummies[5].health, 3);
+		Assert.Equal(Full - 14f, near.health, 3);
+		Assert.Equal(Full - 9.8f, far.health, 3);
+		Assert.True(Engine.RunUntil(() => !coils[0].amplifyLine.enabled && !coils[1].amplifyLine.enabled, 50));
 
 		Assert.True(Engine.RunUntil(() => player.health < player.maxHealth && stepper.health < stepper.maxHealth, 1000));
 		Assert.Equal(player.maxHealth - 30f, player.health);
