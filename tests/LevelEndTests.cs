@@ -2,7 +2,8 @@
 // the player's death after a retry; the level's required missions completing bring the victory, the after-game
 // score and stars, and the score and completion saved; the shuttle's parts carried home upgrade it and, all
 // delivered, win the level (DestroySomethingWinCondition); a golem slain loses it and the golem brought to the
-// shuttle wins it (GolemWinCondition).
+// shuttle wins it (GolemWinCondition); the research chests, each opened by the player, win it once all are open
+// (ResearchWinCondition).
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -186,6 +187,53 @@ public class LevelEndTests : EngineTest
 		Assert.False(scene.level.victoryAchieved || scene.level.Ended());
 		golem.transform.position = scene.shuttle.transform.position + new Vector3(6f, 0f, 0f);
 		Assert.True(Engine.RunUntil(() => scene.level.victoryAchieved, 5));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	/// <summary>A research chest holding the blueprint of this research, opened from within the player's reach.</summary>
+	static ResearchItem Chest(string research, Vector3 at)
+	{
+		GameObject go = Make("Chest " + research);
+		go.transform.position = at;
+		go.AddComponent<Rigidbody>().isKinematic = true;
+		LevelScene.Box(go, Vector3.one);
+		LevelScene.Queue(go, "research", "research done");
+		ResearchItem chest = go.AddComponent<ResearchItem>();
+		chest.researchThing = research;
+		chest.createMission = false;
+		chest.interactionTransform = go.transform;
+		return chest;
+	}
+
+	[Fact]
+	public void TheResearchChestsAllOpenedWinTheLevel()
+	{
+		ResearchItem[] chests = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			ResearchResourceManager research = Find<ResearchResourceManager>();
+			research.researchable = research.researchable.Concat(new[] { Scenes.Research("tesla", "", 10), Scenes.Research("tesla mk2", "tesla", 20) }).ToArray();
+			GameObject print = Engine.Prefab(Make("Blueprint"));
+			print.AddComponent<PickupGFX>();
+			PickupResearchBlueprint blueprint = print.AddComponent<PickupResearchBlueprint>();
+			blueprint.iconRenderer = print.AddComponent<MeshRenderer>();
+			Find<ObjectManager>().researchBlueprintPickupPrefab = blueprint;
+			chests = new[] { Chest("tesla", new Vector3(-6f, 0f, 6f)), Chest("tesla mk2", new Vector3(6f, 0f, 6f)) };
+			// A slot left empty counts as done.
+			Make("Win Condition").AddComponent<ResearchWinCondition>().research = new[] { chests[0], null, chests[1] };
+		});
+
+		foreach (ResearchItem chest in chests)
+		{
+			Assert.False(scene.level.victoryAchieved);
+			scene.player.transform.position = chest.transform.position + new Vector3(0f, 1f, -2f);
+			Engine.Step();
+			Tap("Interact");
+			Assert.True(chest.researchDone);
+			Engine.RunFor(1.5f);
+		}
+		Assert.True(scene.level.victoryAchieved);
+		Assert.True(Engine.RunUntil(() => NNVictory.instance.visible, 300));
 		Assert.Empty(Engine.exceptions);
 	}
 }
