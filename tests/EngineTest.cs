@@ -28,6 +28,8 @@ public abstract class EngineTest : IDisposable
 		// A level's players stay listed after it is gone; the level select's Level would count them as all dead.
 		Player.players.Clear();
 		Player.me = null;
+		// Set by the manager's Awake and never cleared: a destroyed one would still take the awards.
+		AchievementManager.instance = null;
 		XInput.disableGamepad = false;
 		XInput.currentInputType = XInput.InputType.MOUSE;
 		XGUI.selectIndex = 0;
