@@ -356,7 +356,7 @@ namespace UnityEngine
 		{
 			Coroutine co = new Coroutine { owner = mb, methodName = methodName };
 			co.stack.Push(routine);
-			if (mb.destroyed || mb.go == null || !mb.go.activeInHierarchy)
+			if (mb.destroyed || mb.destroying || mb.go == null || !mb.go.activeInHierarchy)
 			{
 				co.done = true;
 				return co;
@@ -566,6 +566,7 @@ namespace UnityEngine
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null && mb.awoken)
 			{
+				mb.destroying = true;
 				if (active && mb.enabledFlag) Call(mb, "OnDisable", null);
 				Call(mb, "OnDestroy", null);
 				mb.StopAllCoroutines();

@@ -8,6 +8,8 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool awoken, started;
+		// Set while OnDisable and OnDestroy run on the way out: no coroutine starts then.
+		internal bool destroying;
 		internal List<Coroutine> coroutines = new List<Coroutine>();
 		internal List<Engine.Invocation> invokes = new List<Engine.Invocation>();
 		public bool useGUILayout = true;
