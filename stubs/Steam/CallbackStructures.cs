@@ -1,5 +1,5 @@
-// Stand-in for ManagedSteam.CallbackStructures: the data the Steam callbacks SteamManager listens to carry. With
-// no Steam client running, no callback ever fires here.
+// Stand-in for ManagedSteam.CallbackStructures: the data the Steam callbacks SteamManager listens to carry.
+// Steam.Update delivers them where a test started a client.
 using ManagedSteam.SteamTypes;
 
 namespace ManagedSteam.CallbackStructures

@@ -1,5 +1,5 @@
 // Stand-in for ManagedSteam's interfaces to the Steamworks parts (apps, cloud, friends, matchmaking, stats, user,
-// utils): only the members SteamManager calls. No Steam instance is ever made here, so nothing implements them.
+// utils): only the members SteamManager calls. Parts.cs implements them on the client a test started.
 using System;
 using ManagedSteam.SteamTypes;
 using ManagedSteam.CallbackStructures;

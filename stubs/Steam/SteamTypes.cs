@@ -1,5 +1,5 @@
 // Stand-in for ManagedSteam.SteamTypes: the ids, handles, enums and result structs SteamManager uses. Plain
-// values; with no Steam client running, none of them ever comes from Steam here.
+// values; the handles name what the client a test started keeps (SteamClient).
 namespace ManagedSteam.SteamTypes
 {
 	public struct SteamID : System.IEquatable<SteamID>
@@ -25,7 +25,7 @@ namespace ManagedSteam.SteamTypes
 
 	public struct AppID
 	{
-		private readonly uint id;
+		internal readonly uint id;
 
 		public AppID(uint id) {
 			this.id = id;
@@ -34,7 +34,11 @@ namespace ManagedSteam.SteamTypes
 
 	public struct ImageHandle
 	{
-		private readonly int handle;
+		internal readonly int handle;
+
+		internal ImageHandle(int handle) {
+			this.handle = handle;
+		}
 
 		// Steam hands out 0 for "no image".
 		public bool IsValid { get { return handle != 0; } }
@@ -42,12 +46,20 @@ namespace ManagedSteam.SteamTypes
 
 	public struct LeaderboardHandle
 	{
-		private readonly ulong handle;
+		internal readonly ulong handle;
+
+		internal LeaderboardHandle(ulong handle) {
+			this.handle = handle;
+		}
 	}
 
 	public struct LeaderboardEntriesHandle
 	{
-		private readonly ulong handle;
+		internal readonly ulong handle;
+
+		internal LeaderboardEntriesHandle(ulong handle) {
+			this.handle = handle;
+		}
 	}
 
 	public struct LeaderboardEntry
