@@ -4,6 +4,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using ManagedSteam;
+using ManagedSteam.SteamTypes;
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +38,12 @@ public abstract class EngineTest : IDisposable
 		XGUI.menuSelect = false;
 		GameGUIManager.currentResolution = new Resolution();
 		SetCameraFX.SetBlur(false);
+		// No Steam client runs until the test starts one, and SteamManager's statics are a fresh game's.
+		SteamClient.running = null;
+		typeof(SteamManager).GetProperty("SteamInterface").SetValue(null, null);
+		typeof(SteamManager).GetField("quitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(SteamManager).GetField("lobbyID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, SteamID.Invalid);
+		SteamManager.autoJoinLobby = null;
 	}
 
 	public virtual void Dispose()
@@ -49,13 +57,14 @@ public abstract class EngineTest : IDisposable
 	}
 
 	/// <summary>A fresh platform, as after the game starts again: WebSocial (the active platform, its guest login
-	/// off) and the game's prefs, which its Steam provider keeps in memory, start empty.</summary>
+	/// off) and the game's prefs, which its Steam provider keeps in memory, start from the Steam cloud's file, empty
+	/// where no client runs.</summary>
 	protected static void Restart()
 	{
 		typeof(WebSocial).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Social.Active = WebSocial.instance;
 		WebSocial.guestLogin = false;
-		XPlayerPrefs.DeleteAll();
+		typeof(XPlayerPrefs).GetField("_provider", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 
 	/// <summary>Moves the player's home folder (pictures, application data) to the test's folder, with these

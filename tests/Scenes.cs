@@ -2,7 +2,7 @@
 // with the panels every scene shows (and the chat), the managers of a game scene and of a scene with the pause menu,
 // the music, the spider's customising, the campaign's pins, research and languages, with only the inspector fields
 // the code dereferences. The tests begin behind the Steam ownership check, which stays in force: no SteamManager or
-// IntroScene is built here.
+// IntroScene is built here but the title's.
 using System;
 using UnityEngine;
 using Xunit;
@@ -103,7 +103,8 @@ public static class Scenes
 	}
 
 	/// <summary>The title scene as the start loads it, with the UI root and its chat, after its first frame: the Steam
-	/// check has refused and holds STEAM_ERROR; the title panel is shown as it would be past the check.</summary>
+	/// check has refused and holds STEAM_ERROR; the title panel is shown as it would be past the check. Where the
+	/// test's own Steam client owns the game, the check passes and the title is left to open by itself.</summary>
 	public static void Title()
 	{
 		Engine.Reset();
@@ -116,8 +117,12 @@ public static class Scenes
 			achievements.achievementScrollIn = achievements.achievementScrollOut = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
 			Host.Boot.TitleScene();
 			CampaignMap.instance.levels = new CampaignMap.LevelPin[] { Pin("Tutorial", "Tutorial", null, false, false) };
+			HintManager hints = Find<HintManager>();
+			hints.hints = new string[] { "HINT 1" };
+			hints.introProfiles = new HintManager.IntroProfile[] { new HintManager.IntroProfile { name = "PROFILE 1" } };
 		});
 		Engine.Step();
+		if (SteamManager.CheckForValidSteam()) return;
 		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
 		NNTitle.instance.Show();
 	}

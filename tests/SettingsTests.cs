@@ -1,4 +1,7 @@
-// Job 21, pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons.
+// Job 21, pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons; clear progress with the
+// test's own Steam client, for a guest and for the player signed in through Steam.
+using System;
+using ManagedSteam;
 using UnityEngine;
 using Xunit;
 
@@ -7,9 +10,12 @@ public class SettingsTests : EngineTest
 	[Fact]
 	public void PauseMenuChangesDisplayAndControlPrefsAndClearsProgressOnlyOnYes()
 	{
+		SteamClient client = SteamClient.Start(76561190000000003, "Tess");
 		XPlayerPrefs.SetInt("level-completed-levelone", 1);
 		XPlayerPrefs.SetInt("level-score-levelone", 40);
-		GameGUIManager gui = Scenes.Load();
+		// The chat's manager, which the campaign tells it is out of a game.
+		Engine.BuildScene(() => Scenes.UI(true));
+		GameGUIManager gui = Scenes.Load(() => { Make("SteamManager").AddComponent<SteamManager>(); Scenes.Customise(); });
 		Tap(KeyCode.Escape);
 		Assert.True(gui.paused);
 
@@ -44,11 +50,23 @@ public class SettingsTests : EngineTest
 		Press("YES");
 		Assert.False(XPlayerPrefs.HasKey("level-completed-levelone"));
 		Assert.False(XPlayerPrefs.HasKey("level-score-levelone"));
-		// The campaign then reports its stats to SteamManager, which is gone with no Steam client: clearing the
-		// research and closing the menu never run (behind the ownership check).
-		System.Exception e = Assert.Single(Engine.exceptions);
-		Assert.IsType<System.NullReferenceException>(e);
-		Assert.Equal("Initialise", e.TargetSite.Name);
-		Assert.True(gui.paused);
+		// The campaign reports what is left to Steam, the research is cleared and the menu closes.
+		Assert.Equal(0, client.stats["levels_completed"]);
+		Assert.Equal(0, client.stats["challenges_completed"]);
+		Assert.Equal(0, client.stats["nightmares_completed"]);
+		Assert.False(gui.paused);
+		Assert.Empty(Engine.exceptions);
+
+		// Signed in through Steam, clearing progress clears the user's data and goes back to the start.
+		client.bought[480] = DateTime.UtcNow;
+		Social.localUser.Authenticate(ok => { });
+		XPlayerPrefs.SetInt("level-completed-levelone", 1);
+		Engine.AddScene(0, "_loader", Scenes.Loaded);
+		Tap(KeyCode.Escape);
+		Press("CLEAR PROGRESS");
+		Press("YES");
+		Assert.False(XPlayerPrefs.HasKey("level-completed-levelone"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "_loader", 100));
+		Assert.Empty(Engine.exceptions);
 	}
 }

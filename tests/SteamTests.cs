@@ -1,6 +1,7 @@
 // With no Steam client the Steam checks refuse: no interface, no valid Steam, DLC and early-bird objects removed;
-// and the analytics events that reach Countly.
+// with the test's own client they keep only what it marks bought; and the analytics events that reach Countly.
 using System;
+using ManagedSteam;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -28,6 +29,46 @@ public class SteamTests : EngineTest
 		Assert.True(SteamManager.instance == null);
 		Assert.True(dlcProp == null);
 		Assert.True(earlyBirdHat == null);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	static GameObject DLC(SteamManager.DLCid id)
+	{
+		GameObject prop = Make("DLC " + id);
+		prop.AddComponent<DLCOnly>().DLCid = id;
+		return prop;
+	}
+
+	static GameObject EarlyBird(SteamManager.ReleaseDate date)
+	{
+		GameObject hat = Make("Early bird " + date);
+		hat.AddComponent<EarlyBirdOnly>().purchasedBefore = date;
+		return hat;
+	}
+
+	[Fact]
+	public void AStartedClientKeepsOnlyTheDlcAndEarlyBirdObjectsItMarksBought()
+	{
+		SteamClient client = SteamClient.Start(76561190000000004, "Tess");
+		GameObject dlc = null, earlyBird = null;
+		Engine.BuildScene(() => {
+			Make("SteamManager").AddComponent<SteamManager>();
+			dlc = DLC(SteamManager.DLCid.WGN);
+			earlyBird = EarlyBird(SteamManager.ReleaseDate.XMAS2014);
+		});
+		Engine.Step();
+		// Unpaid: the client runs, and nothing is bought.
+		Assert.NotNull(SteamManager.SteamInterface);
+		Assert.True(dlc == null && earlyBird == null);
+
+		// Bought on the launch day itself: before Christmas, not before the launch.
+		client.bought[480] = new DateTime(2014, 9, 13);
+		client.bought[(uint)SteamManager.DLCid.WGN] = new DateTime(2015, 1, 5);
+		GameObject[] kept = { DLC(SteamManager.DLCid.WGN), EarlyBird(SteamManager.ReleaseDate.XMAS2014) };
+		GameObject[] removed = { DLC(SteamManager.DLCid.BetaBacker), EarlyBird(SteamManager.ReleaseDate.Launch2014) };
+		Engine.Step();
+		Assert.All(kept, go => Assert.True(go != null));
+		Assert.All(removed, go => Assert.True(go == null));
 		Assert.Empty(Engine.exceptions);
 	}
 

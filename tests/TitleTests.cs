@@ -1,4 +1,7 @@
-// The title menu: NNTitle's buttons, wired by UIButtonMessage as the title prefab wires them, reach IntroScene.OnClick.
+// The title menu: NNTitle's buttons, wired by UIButtonMessage as the title prefab wires them, reach IntroScene.OnClick;
+// with the test's own Steam client the title opens only once the client owns the game.
+using System;
+using ManagedSteam;
 using UnityEngine;
 using Xunit;
 
@@ -55,5 +58,35 @@ public class TitleTests : EngineTest
 		Scenes.Title();
 		IntroScene.instance.SendMessage("OnClick", "quit");
 		Assert.True(Engine.quitRequested);
+	}
+
+	[Fact]
+	public void AStartedSteamClientStillRefusesUnpaidAndOwnedTheTitleOpensWherePlayStartsTheTutorialThenTheLevelSelect()
+	{
+		SteamClient client = SteamClient.Start(76561190000000001, "Tess");
+		Scenes.Title();
+		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
+		Assert.False(Social.localUser.authenticated);
+
+		// The app id that SteamManager checks.
+		client.bought[480] = DateTime.UtcNow;
+		Scenes.Title();
+		Assert.Equal(NNMODE.TITLE, NNManager.instance.mode);
+		Assert.Equal("Tess", Social.localUser.userName);
+		Engine.AddScene(3, "Tutorial", Scenes.Loaded);
+		Click(Button("Play", "OnClickPlay"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "Tutorial", 300));
+
+		// The game started again for a player who has played the tutorial: the Steam id saved at the sign-in came
+		// back from the cloud with the prefs, and Play goes to the level select.
+		Restart();
+		XPlayerPrefs.SetInt("level-completed-Tutorial", 1);
+		Scenes.Title();
+		Assert.True(SteamManager.CheckOffline());
+		Assert.Equal(NNMODE.TITLE, NNManager.instance.mode);
+		Engine.AddScene(3, Scenes.levelSelect, Scenes.Loaded);
+		Click(Button("Play", "OnClickPlay"));
+		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == Scenes.levelSelect, 300));
+		Assert.Empty(Engine.exceptions);
 	}
 }

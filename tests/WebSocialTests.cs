@@ -1,9 +1,10 @@
 // The game data server's jobs through WebSocial's own calls, against the server stand-in (GameDataServer) on
 // 127.0.0.1: login, register refused for its key, guest, offline authentication, save sync, logout, and the redeem
 // panels' codes and referral bonus through LoginRegisterManager.
-// SteamManager.STEAM_ENABLED stays true and no Steam client runs, so the calls that take a Steam path meet a
-// SteamManager that found no client.
+// SteamManager.STEAM_ENABLED stays true: each test starts its own Steam client (unpaid), so the calls that take a
+// Steam path meet a SteamManager on that client.
 using System;
+using ManagedSteam;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -11,10 +12,12 @@ using Xunit;
 public class WebSocialTests : EngineTest
 {
 	readonly GameDataServer server = new GameDataServer();
+	readonly SteamClient client;
 	static WebSocial social { get { return WebSocial.instance; } }
 
 	public WebSocialTests()
 	{
+		client = SteamClient.Start(76561190000000002, "Tess");
 		int port = server.Start(0);
 		Engine.BuildScene(() =>
 		{
@@ -100,6 +103,8 @@ public class WebSocialTests : EngineTest
 		ana.forestResource = 120;
 		ana.research.Add("laser mk1");
 		ana.scores["forest1"] = 900;
+		ana.achievements.Add("mutagel");
+		ana.achievements.Add("escape");
 
 		Assert.Equal("Incorrect email or password.", Login("ana@example.com", "wrong"));
 		Assert.False(User.authenticated);
@@ -112,6 +117,9 @@ public class WebSocialTests : EngineTest
 		Assert.Equal(120, ResearchResourceManager.instance.resource);
 		Assert.True(ResearchResourceManager.instance.IsResearchedCampaign("laser mk1"));
 		Assert.Equal(900, social.GetLevelScore("forest1"));
+		// The record's achievements are the player's, here and on Steam.
+		Assert.True(social.IsAchievementDone("mutagel") && social.IsAchievementDone("escape"));
+		Assert.Subset(client.achievements, new System.Collections.Generic.HashSet<string> { "mutagel", "escape" });
 		Assert.NotEqual("", XPlayerPrefs.GetString("loginToken", ""));
 		Assert.Empty(Engine.exceptions);
 	}
@@ -137,24 +145,37 @@ public class WebSocialTests : EngineTest
 	}
 
 	[Fact]
-	public void OfflineAuthenticationTakesTheSteamPathAndNeverUsesTheSavedToken()
+	public void SteamSignsInOnlyAnOwnerUnderThePersonaNameInOfflineModeWhateverTokenIsSaved()
 	{
 		server.AddUser("ana@example.com", "secret", "Ana");
 		Login("ana@example.com", "secret");
 		string token = XPlayerPrefs.GetString("loginToken", "");
-		Assert.NotEqual("", token);
 		Restart();
 		XPlayerPrefs.SetString("loginToken", token);
 		XPlayerPrefs.SetString("lastUserName", "Ana");
 
-		// With no Steam client the SteamManager destroyed itself, and the Steam path meets no SteamManager.instance.
-		Assert.Null(SteamManager.instance);
-		bool? answer = null;
-		Assert.Throws<NullReferenceException>(() => social.AuthenticateOffline(User, ok => answer = ok));
-		Assert.Throws<NullReferenceException>(() => User.Authenticate(ok => answer = ok));
-		Assert.Null(answer);
+		// Unpaid, Steam signs nobody in.
+		string answer = null;
+		bool? offline = null;
+		social.Authenticate(User, (ok, e) => answer = e);
+		social.AuthenticateOffline(User, ok => offline = ok);
+		Assert.Equal("No steam connection found", answer);
+		Assert.False(offline);
 		Assert.False(User.authenticated);
-		Assert.False(User.offlineMode);
+
+		// The app id that SteamManager checks.
+		client.bought[480] = DateTime.UtcNow;
+		social.AuthenticateOffline(User, ok => offline = ok);
+		Assert.True(offline);
+		Assert.True(User.authenticated && User.offlineMode);
+		Assert.Equal("Tess", User.userName);
+
+		// The offline check matches only the Steam id saved last.
+		XPlayerPrefs.SetString("lastSteamID", "76561190000000009");
+		Assert.False(SteamManager.CheckOffline());
+		XPlayerPrefs.SetString("lastSteamID", client.user.AsUInt64.ToString());
+		Assert.True(SteamManager.CheckOffline());
+		Assert.Empty(Engine.exceptions);
 	}
 
 	[Fact]
