@@ -8,13 +8,6 @@ public class PhotonStream
 	readonly bool write;
 	readonly Queue<object> data = new Queue<object>();
 
-	public PhotonStream(bool write, object[] incomingData)
-	{
-		this.write = write;
-		if (incomingData != null)
-			foreach (object o in incomingData) data.Enqueue(o);
-	}
-
 	public bool isWriting { get { return write; } }
 
 	public bool isReading { get { return !write; } }
