@@ -40,7 +40,7 @@ public class InputTests : EngineTest
 		// In the audio options, pushing down past the last slider stays on it (effects volume); left lowers it a tenth.
 		for (int i = 0; i < 8; i++) Push("Menu Vertical", -1f);
 		Push("Menu Horizontal", -1f);
-		Assert.Equal(0.9f, PlayerPrefs.GetFloat("effectsVolume"), 4);
+		Assert.Equal(0.9f, PlayerPrefs.GetFloat("effectsVolume", 0f), 4);
 		Assert.Equal(1f, PlayerPrefs.GetFloat("masterVolume", 1f));
 
 		Push("Horizontal", 1f);

@@ -31,7 +31,7 @@ public class LocalizationTests : EngineTest
 		Press("Deutsch flag");
 		Assert.Equal("Spielen", play.text);
 		Assert.Equal("HIGH SCORES", scores.text);
-		Assert.Equal("Deutsch", PlayerPrefs.GetString("Language"));
+		Assert.Equal("Deutsch", PlayerPrefs.GetString("Language", ""));
 
 		// A language that is not offered has no flag in the menu.
 		Press("Francais flag");

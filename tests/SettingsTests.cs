@@ -19,7 +19,7 @@ public class SettingsTests : EngineTest
 		Press("APPLY");
 		Assert.Equal(1600, Screen.width);
 		Press("CONFIRM");
-		Assert.Equal("1600x900@60", PlayerPrefs.GetString("resolution"));
+		Assert.Equal("1600x900@60", PlayerPrefs.GetString("resolution", ""));
 		Press("BACK");
 
 		// The controls' toggles have no text: pressing "" flips each of them.

@@ -7,8 +7,7 @@ namespace UnityEngine
 {
 	public enum AnimationBlendMode
 	{
-		Blend = 0,
-		Additive = 1
+		Blend = 0
 	}
 
 	[Serializable]	// so that Instantiate copies the states of a copied Animation

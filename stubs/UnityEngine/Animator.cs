@@ -21,12 +21,6 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value) { bools[name] = value; }
 
-		internal bool GetBool(string name)
-		{
-			bool b;
-			return bools.TryGetValue(name, out b) && b;
-		}
-
 		public void SetTrigger(string name) { if (!triggers.Contains(name)) triggers.Add(name); }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

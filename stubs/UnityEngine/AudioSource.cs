@@ -5,9 +5,7 @@ namespace UnityEngine
 {
 	public enum AudioRolloffMode
 	{
-		Logarithmic,
-		Linear,
-		Custom
+		Logarithmic
 	}
 
 	public class AudioSource : Behaviour

@@ -42,15 +42,6 @@ namespace UnityEngine
 			m_Center = nlo + m_Extents;
 		}
 
-		public static bool operator ==(Bounds a, Bounds b) { return a.m_Center == b.m_Center && a.m_Extents == b.m_Extents; }
-		public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
-		public override bool Equals(object other)
-		{
-			if (!(other is Bounds)) return false;
-			Bounds b = (Bounds)other;
-			return m_Center.Equals(b.m_Center) && m_Extents.Equals(b.m_Extents);
-		}
-		public override int GetHashCode() { return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2); }
 		public override string ToString() { return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents); }
 	}
 }

@@ -3,8 +3,7 @@ namespace UnityEngine
 {
 	public enum CursorMode
 	{
-		Auto = 0,
-		ForceSoftware = 1
+		Auto = 0
 	}
 
 	public sealed class Cursor

@@ -256,8 +256,6 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static bool HasMethod(MonoBehaviour mb, string name) { return Methods(mb.GetType(), name).Length > 0; }
-
 		static MethodInfo Pick(MethodInfo[] methods, object[] args)
 		{
 			int n = args == null ? 0 : args.Length;

@@ -4,8 +4,7 @@ namespace UnityEngine
 {
 	public enum EventType
 	{
-		Repaint = 7,
-		Layout = 8
+		Repaint = 7
 	}
 
 	public class Event

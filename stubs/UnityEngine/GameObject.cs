@@ -25,11 +25,6 @@ namespace UnityEngine
 			Engine.Register(this);
 		}
 
-		public GameObject(string name, params Type[] types) : this(name)
-		{
-			foreach (Type t in types) AddComponent(t);
-		}
-
 		public Transform transform { get { return ownTransform; } }
 		public GameObject gameObject { get { return this; } }
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input (Unity 4): keys, buttons, axes and the mouse as the start or a test sets them
-// (SetKey, SetButton, SetAxis, SetMouseButton, mousePosition); "down" and "up" compare with the last frame.
+// (SetKey, SetButton, SetAxis, mousePosition); "down" and "up" compare with the last frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,7 +23,6 @@ namespace UnityEngine
 
 		public static void SetKey(KeyCode key, bool down) { Set("key:" + key, down); }
 		public static void SetButton(string name, bool down) { Set("button:" + name, down); }
-		public static void SetMouseButton(int button, bool down) { Set("mouse:" + button, down); }
 		public static void SetAxis(string name, float value) { axes[name] = value; }
 
 		static void Set(string id, bool down)

@@ -41,8 +41,6 @@ namespace UnityEngine
 			if (playing && !loop && now - playStart >= startDelay + duration + startLifetime) playing = false;
 		}
 
-		internal int particleCount { get { Settle(); return particles.Count; } }
-
 		// This system and, with children, the systems below it.
 		List<ParticleSystem> Systems(bool withChildren)
 		{

@@ -10,8 +10,6 @@ namespace UnityEngine
 		internal static Dictionary<string, Texture> globalTextures = new Dictionary<string, Texture>();
 		internal static Dictionary<string, float> globalFloats = new Dictionary<string, float>();
 
-		internal Shader(string name) { this.name = name; }
-
 		public static int PropertyToID(string name)
 		{
 			int id;

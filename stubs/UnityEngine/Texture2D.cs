@@ -30,21 +30,11 @@ namespace UnityEngine
 			pixels = new Color[width * height];
 		}
 
-		internal Color GetPixel(int x, int y)
-		{
-			if (texWidth == 0 || texHeight == 0) return new Color(0f, 0f, 0f, 0f);
-			x = Math.Clamp(x, 0, texWidth - 1);
-			y = Math.Clamp(y, 0, texHeight - 1);
-			return pixels[y * texWidth + x];
-		}
-
 		internal void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= texWidth || y >= texHeight) return;
 			pixels[y * texWidth + x] = Stored(color);
 		}
-
-		internal Color[] GetPixels() { return (Color[])pixels.Clone(); }
 
 		// An array longer than the texture fills it from its start; a shorter one is refused.
 		public void SetPixels(Color[] colors)

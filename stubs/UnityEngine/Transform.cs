@@ -164,8 +164,6 @@ namespace UnityEngine
 
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
-
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -183,8 +181,6 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-
 		public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
 
 		public void Rotate(Vector3 axis, float angle, Space relativeTo)
@@ -200,13 +196,6 @@ namespace UnityEngine
 		public void Translate(Vector3 translation, Space relativeTo)
 		{
 			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-		}
-
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-
-		public void Translate(Vector3 translation, Transform relativeTo)
-		{
-			position += relativeTo == null ? translation : relativeTo.TransformDirection(translation);
 		}
 
 

@@ -20,20 +20,6 @@ namespace UnityEngine
 
 		public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
 
-		public static bool operator ==(Vector4 a, Vector4 b)
-		{
-			Vector4 d = new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-			return d.x * d.x + d.y * d.y + d.z * d.z + d.w * d.w < 1E-05f * 1E-05f;
-		}
-		public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
-
-		public override bool Equals(object other)
-		{
-			if (!(other is Vector4)) return false;
-			Vector4 v = (Vector4)other;
-			return x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z) && w.Equals(v.w);
-		}
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
 }

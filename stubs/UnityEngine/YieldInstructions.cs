@@ -1,5 +1,5 @@
 // Stand-in for the engine's yield instructions (Unity 4): YieldInstruction, Coroutine, WaitForSeconds,
-// WaitForEndOfFrame, WaitForFixedUpdate and AsyncOperation, which Engine's coroutine runner waits on.
+// WaitForEndOfFrame and AsyncOperation, which Engine's coroutine runner waits on.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -25,8 +25,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public class AsyncOperation : YieldInstruction
 	{
