@@ -6,10 +6,16 @@ using UnityEngine;
 /// </summary>
 public class Counter : MonoBehaviour {
 
-	public static Counter instance;
+	static Counter _instance;
 
-	void Awake() {
-		instance = this;
+	public static Counter instance {
+		get {
+			if (!_instance) {
+				_instance = FindObjectOfType(typeof(Counter)) as Counter;
+				if (!_instance) _instance = new GameObject("Counter").AddComponent<Counter>();
+			}
+			return _instance;
+		}
 	}
 
 	/// <summary>

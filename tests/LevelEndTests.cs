@@ -69,6 +69,8 @@ public class LevelEndTests : EngineTest
 			destroy = Mission<MissionDestroy>("destroy the soldiers", true);
 			for (int i = 0; i < 2; i++)
 				destroy.toDestroy.Add(LevelScene.Spawn(soldier, new Vector3(2f * i, 0f, 12f + 3f * i)));
+			// And every soldier, by kind: the copies share the prefab's baseName.
+			destroy.toDestroyAllOfType.Add(soldier);
 			MissionRepaired repaired = Mission<MissionRepaired>("repair the shuttle", true);
 			repaired.stats = s.shuttle.GetComponent<ShuttleStats>();
 			// An optional mission nobody does does not hold the win back.
