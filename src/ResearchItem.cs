@@ -199,8 +199,9 @@ public class ResearchItem : Item
         yield return null;
         if (!string.IsNullOrEmpty(researchThing) && ResearchResourceManager.instance.IsResearched(researchThing))
         {
-            // An already-researched chest has its mission completed and hidden without firing its
-            // activation object.
+            // An already-researched chest counts as done and has its mission completed and hidden
+            // without firing its activation object.
+            researchDone = true;
             if (mission)
             {
                 mission.onCompleteActivate = null;

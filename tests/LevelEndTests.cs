@@ -3,7 +3,7 @@
 // score and stars, and the score and completion saved; the shuttle's parts carried home upgrade it and, all
 // delivered, win the level (DestroySomethingWinCondition); a golem slain loses it and the golem brought to the
 // shuttle wins it (GolemWinCondition); the research chests, each opened by the player, win it once all are open
-// (ResearchWinCondition).
+// (ResearchWinCondition), a chest of research done before counting as open.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -221,8 +221,9 @@ public class LevelEndTests : EngineTest
 			blueprint.iconRenderer = print.AddComponent<MeshRenderer>();
 			Find<ObjectManager>().researchBlueprintPickupPrefab = blueprint;
 			chests = new[] { Chest("tesla", new Vector3(-6f, 0f, 6f)), Chest("tesla mk2", new Vector3(6f, 0f, 6f)) };
-			// A slot left empty counts as done.
-			Make("Win Condition").AddComponent<ResearchWinCondition>().research = new[] { chests[0], null, chests[1] };
+			// A slot left empty counts as done, and so does a chest of research done before (given free at start),
+			// which hides.
+			Make("Win Condition").AddComponent<ResearchWinCondition>().research = new[] { chests[0], null, chests[1], Chest("laser mk2", new Vector3(0f, 0f, 8f)) };
 		});
 
 		foreach (ResearchItem chest in chests)
