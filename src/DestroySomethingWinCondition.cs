@@ -18,11 +18,12 @@ public class DestroySomethingWinCondition : MonoBehaviour
 			bool	allDestroyed =	true;
 			
 			for( int index = 0; index < destroyMeToWin.Length; index++ )
-				if( destroyMeToWin[index])
+				if( destroyMeToWin[index] && !RecycleManager.instance.IsRecycled( destroyMeToWin[index] ) )
 					allDestroyed =	false;
 			
-			// Destroyed Unity objects compare false, so an empty array or all entries gone counts
-			// as a win. Nothing here sets triggered, so this fires every frame once true.
+			// Destroyed Unity objects compare false and a unit that died is recycled, so an empty
+			// array or all entries gone or recycled counts as a win. Nothing here sets triggered, so
+			// this fires every frame once true.
 			if( allDestroyed )
 				Level.instance.WinConditionAchieved();
 			

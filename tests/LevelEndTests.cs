@@ -1,9 +1,9 @@
 // Jobs 12 and 13, win, lose, after-game and missions: the shuttle shot down ends the level in defeat, and so does
 // the player's death after a retry; the level's required missions completing bring the victory, the after-game
 // score and stars, and the score and completion saved; the shuttle's parts carried home upgrade it and, all
-// delivered, win the level (DestroySomethingWinCondition); a golem slain loses it and the golem brought to the
-// shuttle wins it (GolemWinCondition); the research chests, each opened by the player, win it once all are open
-// (ResearchWinCondition), a chest of research done before counting as open.
+// delivered and a named monster killed (recycled), win the level (DestroySomethingWinCondition); a golem slain
+// loses it and the golem brought to the shuttle wins it (GolemWinCondition); the research chests, each opened by
+// the player, win it once all are open (ResearchWinCondition), a chest of research done before counting as open.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -117,6 +117,7 @@ public class LevelEndTests : EngineTest
 	public void TheShuttlesPartsCarriedHomeUpgradeItAndAllDeliveredWinTheLevel()
 	{
 		ShuttleComponentTurret armour = null, bliss = null;
+		AISoldier brute = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
 			s.Shop();
@@ -132,9 +133,13 @@ public class LevelEndTests : EngineTest
 			}
 			(armour = parts[0]).armour = 1;
 			(bliss = parts[1]).booster = 1;
-			Make("Win Condition").AddComponent<DestroySomethingWinCondition>().destroyMeToWin = new[] { armour.gameObject, bliss.gameObject };
+			// And a monster, which is recycled when it dies.
+			brute = LevelScene.Spawn(LevelScene.Monster("Brute", 50f, 0), new Vector3(30f, 0f, 30f));
+			Make("Win Condition").AddComponent<DestroySomethingWinCondition>().destroyMeToWin = new[] { armour.gameObject, bliss.gameObject, brute.gameObject };
 		});
 		Player player = scene.player;
+		brute.Damage(null, 100f, Damageable.DamageType.PHYSICAL);
+		Assert.True(Engine.RunUntil(() => RecycleManager.instance.IsRecycled(brute.gameObject), 500));
 
 		foreach (ShuttleComponentTurret part in new[] { armour, bliss })
 		{
