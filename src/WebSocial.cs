@@ -1262,11 +1262,11 @@ public class WebSocial : ISocialPlatform {
 	}
 
 	private void SetLevelScore(string level, int score) {
-		XPlayerPrefs.SetInt("level-score-" + level, score);
+		XPlayerPrefs.SetInt("level-score-" + level.Replace(" ", string.Empty), score);
 	}
 	
 	private void SetLevelCompleted(string level) {
-		XPlayerPrefs.SetInt("level-completed-" + level, 1);
+		XPlayerPrefs.SetInt("level-completed-" + level.Replace(" ", string.Empty), 1);
 	}
 
 	/// <summary>
@@ -1327,8 +1327,8 @@ public class WebSocial : ISocialPlatform {
 				scoreChange = XPlayerPrefs.GetString("score-change", string.Empty);
 				scoreChange += "\n";
 			}
-			// The raw name is recorded, spaces included. Replaying it writes to a key built from
-			// that name, while the key above has its spaces stripped.
+			// The raw name is recorded, spaces included; replaying it strips them for the key, as
+			// above.
 			scoreChange += name + ":" + timeTaken + ":" + score;
 			XPlayerPrefs.SetString("score-change", scoreChange);
 		}

@@ -163,8 +163,9 @@ public class WebSocialTests : EngineTest
 		server.AddUser("ana@example.com", "secret", "Ana");
 		Login("ana@example.com", "secret");
 		social.LogResearch("laser mk1");
-		social.LogLevelWin("forest1", 42f, 300);
-		social.LogLevelScore("forest1", 40f, 350);
+		// A level whose name holds a space: the game keys its progress without the space.
+		social.LogLevelWin("forest 1", 42f, 300);
+		social.LogLevelScore("forest 1", 40f, 350);
 		social.LogSpeciesEncountered("beetle");
 		social.LogAddInventory("hat");
 		social.LogPersistence("wave", "{\"n\":3}");
@@ -178,13 +179,13 @@ public class WebSocialTests : EngineTest
 		social.Logout();
 		Assert.False(User.authenticated);
 		Assert.False(XPlayerPrefs.HasKey("lastUserName"));
-		Assert.Equal(0, social.GetLevelScore("forest1"));
+		Assert.Equal(0, social.GetLevelScore("forest 1"));
 		Assert.False(ResearchResourceManager.instance.IsResearchedCampaign("laser mk1"));
 
 		Assert.Equal("", Login("ana@example.com", "secret"));
 		Assert.True(ResearchResourceManager.instance.IsResearchedCampaign("laser mk1"));
-		Assert.Equal(350, social.GetLevelScore("forest1"));
-		Assert.Equal(1, XPlayerPrefs.GetInt("level-completed-forest1", 0));
+		Assert.Equal(350, social.GetLevelScore("forest 1"));
+		Assert.True(LevelManager.IsLevelCompleted("forest 1"));
 		Assert.True(social.IsSpeciesEncountered("beetle"));
 		Assert.Equal(1, social.GetInventoryCount("hat"));
 		Assert.Equal("{\"n\":3}", XPlayerPrefs.GetString("challenge-wave", ""));
