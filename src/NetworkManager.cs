@@ -576,8 +576,8 @@ public class NetworkManager : MonoBehaviour {
 
 		for( int i = 0; i < profanities.Length; i++ ) {
 			string badWord = profanities[i];
-			int index = str.IndexOf( badWord, System.StringComparison.CurrentCultureIgnoreCase );
-			if( index >= 0 ) {
+			for( int index = str.IndexOf( badWord, System.StringComparison.CurrentCultureIgnoreCase ); index >= 0;
+				index = str.IndexOf( badWord, index + 1, System.StringComparison.CurrentCultureIgnoreCase ) ) {
 				for( int j = 0; j < badWord.Length; j++ ) {
 					message[ index + j] = '*';
 				}

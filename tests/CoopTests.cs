@@ -161,9 +161,9 @@ public class CoopTests : EngineTest
 		PhotonPlayer bo = new PhotonPlayer(false, 2, "Bo");
 
 		// What PUN does when Bo's SendChat arrives.
-		network.RPCChat("Oh SHIT, a bitch of a wave", new PhotonMessageInfo(bo));
+		network.RPCChat("Oh SHIT, a bitch of a wave, holy shit", new PhotonMessageInfo(bo));
 
-		Assert.Equal("Bo: Oh ****, a ***** of a wave", chat.chatTextList.textLabel.text);
+		Assert.Equal("Bo: Oh ****, a ***** of a wave, holy ****", chat.chatTextList.textLabel.text);
 		Assert.Equal("Bo", NetworkManager.chatMessages[NetworkManager.chatMessages.Count - 1].senderName);
 	}
 }
