@@ -1,5 +1,6 @@
-// Job 25, analytics: the game's own events reaching Countly with their segmentation (the Countly stand-in logs
-// each event it is posted; the test reads that log). A plain Analytics.Event (quit) is SteamTests'.
+// Job 25, analytics: the game's own events reaching Countly, kept from the first scene across a level load, with
+// their segmentation (the Countly stand-in logs each event it is posted; the test reads that log). A plain
+// Analytics.Event (quit) is SteamTests'.
 using System;
 using System.IO;
 using UnityEngine;
@@ -28,10 +29,14 @@ public class AnalyticsTests : EngineTest
 			Scenes.Researchable(Scenes.Research("laser", "", 0, true), Scenes.Research("laser mk1", "laser", 20));
 		});
 		Engine.AddScene(2, "level one", () => Scenes.Build());
+		Countly countly = Countly.Instance;
 
 		CampaignMap.instance.LoadLevel(CampaignMap.instance.levels[0], false);
 		Assert.True(Engine.RunUntil(() => Events("Start Level").Length > 0, 500));
 		Assert.Contains("segmentation {level=first level, user=", Assert.Single(Events("Start Level")));
+		// The first scene's Countly stays for the level; the level's own copy goes.
+		Assert.Same(countly, Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(Countly))));
+		Assert.Same(countly, Countly.Instance);
 
 		ResearchResourceManager research = ResearchResourceManager.instance;
 		Research laser = research.GetResearch("laser mk1");

@@ -1,5 +1,6 @@
 // Stand-in for the Countly analytics component: it takes each event the game posts and logs it with Debug.Log
-// (no analytics server is contacted). Instance is the live component, set in Awake.
+// (no analytics server is contacted). Instance is the live component, set in Awake; its object stays across level
+// loads, and a second copy (a later scene's) destroys itself.
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -11,7 +12,9 @@ public class Countly : MonoBehaviour
 	public string AppVersion;
 
 	void Awake() {
+		if(Instance && Instance != this) { Destroy(gameObject); return; }
 		Instance = this;
+		DontDestroyOnLoad(gameObject);
 	}
 
 	void OnDestroy() {
