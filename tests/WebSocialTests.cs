@@ -210,9 +210,9 @@ public class WebSocialTests : EngineTest
 
 		redeems[1].redeemCodeText.text = ana.diamondCode;
 		Click(redeems[1].redeemForm.transform.Find("Submit").gameObject);
-		Says("You won 50 McDiamonds and you gifted Ana 50 McDiamonds!");
+		Says("You won 500 McDiamonds and you gifted Ana 250 McDiamonds!");
 		Assert.All(redeems, r => Assert.False(r.redeemForm.activeSelf));
-		Assert.Equal(50, ResearchResourceManager.instance.resource);
+		Assert.Equal(500, ResearchResourceManager.instance.resource);
 		// Ten seconds on, the panels greet the player again.
 		Says("Hello Bo!");
 
@@ -221,9 +221,9 @@ public class WebSocialTests : EngineTest
 		Says("1 new player redeemed your code: [aaaa00]Bo[-]");
 		Assert.All(redeems, r => Assert.True(r.collectButton.activeSelf));
 		Click(redeems[0].collectButton);
-		Says("Om nom nom, [00aaff]50[-] McDiamonds!");
-		Assert.Equal(50, ResearchResourceManager.instance.resource);
-		Assert.Equal("50", NNDiamond.instance.diamonds.text);
+		Says("Om nom nom, [00aaff]250[-] McDiamonds!");
+		Assert.Equal(250, ResearchResourceManager.instance.resource);
+		Assert.Equal("250", NNDiamond.instance.diamonds.text);
 		Assert.All(redeems, r => Assert.False(r.collectButton.activeSelf));
 		Says("Hello Ana!");
 		// Collected once: the next login brings no bonus to collect.

@@ -40,8 +40,9 @@ public class GameDataServer
 	/// <summary>The build number the server reports (version); older builds are told to update.</summary>
 	public int version;
 	public string patchNotes = string.Empty;
-	/// <summary>Diamonds a redeemed code gives the redeemer (amount) and the code's owner (amountThem).</summary>
-	public int redeemAmount = 50, redeemAmountThem = 50;
+	/// <summary>Diamonds a redeemed code gives the redeemer (amount) and the code's owner (amountThem), as the game's
+	/// redeem panel states them.</summary>
+	public int redeemAmount = 500, redeemAmountThem = 250;
 
 	public int port;
 
