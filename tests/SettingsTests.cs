@@ -1,4 +1,4 @@
-// Job 21, pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons.
+// Job 21, pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons and sliders.
 using UnityEngine;
 using Xunit;
 
@@ -28,6 +28,13 @@ public class SettingsTests : EngineTest
 		Assert.Equal(1, PlayerPrefs.GetInt("invertMouseLook"));
 		Assert.Equal(1, PlayerPrefs.GetInt("DisableScreenshake"));
 		Assert.Equal(0, PlayerPrefs.GetInt("PauseInBG"));
+		Press("BACK");
+
+		// The sound sliders, in the order drawn: master, music, dialogue, voice chat, effects.
+		Press("AUDIO OPTIONS");
+		GUI.Slide(1, 0.25f);
+		Engine.Step();
+		Assert.Equal(0.25f, PlayerPrefs.GetFloat("musicVolume"));
 		Press("BACK");
 
 		Press("BACK");

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.GUI (Unity 4, immediate-mode GUI): nothing is drawn. Controls return what they were
 // given, except that Button answers true, and Toggle flips its value, for a label text that was pressed in this
 // frame: the start or a test calls GUI.Press(text) and the frame loop calls GUI.EndFrame() after OnGUI. A button
-// that shows only an image is pressed by the image's name.
+// that shows only an image is pressed by the image's name. HorizontalSlider answers the value that GUI.Slide set in
+// this frame for it, a slider being known by its place among the frame's sliders (0 for the first drawn).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,6 +10,8 @@ namespace UnityEngine
 	public class GUI
 	{
 		static HashSet<string> pressed = new HashSet<string>();
+		static Dictionary<int, float> slid = new Dictionary<int, float>();
+		static int sliders;
 		static GUISkin currentSkin;
 		static GUISkin defaultSkin;
 		internal static string nextControlName;
@@ -40,8 +43,11 @@ namespace UnityEngine
 			if (text != null) pressed.Add(text);
 		}
 
-		// Stand-in only: ends the frame; pressed texts are forgotten.
-		internal static void EndFrame() { pressed.Clear(); }
+		// Stand-in only: moves the frame's slider-th slider (counted from 0) to value in the current frame.
+		public static void Slide(int slider, float value) { slid[slider] = value; }
+
+		// Stand-in only: ends the frame; pressed texts and slid sliders are forgotten.
+		internal static void EndFrame() { pressed.Clear(); slid.Clear(); sliders = 0; }
 
 		internal static bool IsPressed(string text) { return text != null && pressed.Contains(text); }
 
@@ -70,7 +76,7 @@ namespace UnityEngine
 		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
 		public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { }
 
-		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { return value; }
+		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) { float v; return slid.TryGetValue(sliders++, out v) ? v : value; }
 
 		public static string TextField(Rect position, string text) { TakeControlName(); return text; }
 
