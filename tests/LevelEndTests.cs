@@ -61,6 +61,7 @@ public class LevelEndTests : EngineTest
 		TurretAI laser = LevelScene.Turret("Laser", 200, 25);
 		AISoldier soldier = LevelScene.Monster("Soldier", 50f, 5);
 		MissionDestroy destroy = null;
+		MissionRepaired repaired = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
 			CampaignMap.instance.levels[0].starScoreThresholds = new int[] { 1, 2, 5 };
@@ -71,8 +72,12 @@ public class LevelEndTests : EngineTest
 				destroy.toDestroy.Add(LevelScene.Spawn(soldier, new Vector3(2f * i, 0f, 12f + 3f * i)));
 			// And every soldier, by kind: the copies share the prefab's baseName.
 			destroy.toDestroyAllOfType.Add(soldier);
-			MissionRepaired repaired = Mission<MissionRepaired>("repair the shuttle", true);
+			repaired = Mission<MissionRepaired>("repair the shuttle", true);
 			repaired.stats = s.shuttle.GetComponent<ShuttleStats>();
+			// The last one done, whose completion takes the tutorial arrow off its region.
+			MissionEnterRegion pad = Mission<MissionEnterRegion>("reach the landing pad", true);
+			pad.triggerMe = 1 << LevelScene.Layer("PLAYER");
+			LevelScene.Box(pad.gameObject, Vector3.one, true).transform.position = new Vector3(6f, 1f, -6.5f);
 			// An optional mission nobody does does not hold the win back.
 			MissionEnterRegion beacon = Mission<MissionEnterRegion>("reach the beacon", false);
 			LevelScene.Box(beacon.gameObject, Vector3.one, true).transform.position = new Vector3(40f, 0f, 40f);
@@ -87,8 +92,13 @@ public class LevelEndTests : EngineTest
 			Engine.RunFor(0.2f);
 		}
 		Assert.Equal(2, level.score);
-		// Then up to the shuttle, which the player's arm mends.
+		// Then up to the shuttle, which the player's arm mends, and over to the pad.
 		scene.player.transform.position = new Vector3(0f, 1f, -6.5f);
+		Assert.True(Engine.RunUntil(() => repaired.completed, 1000));
+		// Its rewards paid and the win checked three seconds on, the pad still holds the win back.
+		Engine.RunFor(3.5f);
+		Assert.False(level.victoryAchieved);
+		scene.player.transform.position = new Vector3(6f, 1f, -6.5f);
 
 		Assert.True(Engine.RunUntil(() => level.victoryAchieved, 1000));
 		Assert.True(destroy.completed);

@@ -117,6 +117,11 @@ public class LevelScene
 		shuttle = BuildShuttle();
 		player = BuildPlayer();
 		Make("MissionManager").AddComponent<MissionManager>();
+		// The arrow that points the player to what a mission highlights.
+		TutorialArrow arrow = Make("TutorialArrow").AddComponent<TutorialArrow>();
+		arrow.geometry = Make("Arrow", arrow.transform).AddComponent<MeshRenderer>();
+		arrow.arrow = arrow.geometry.transform;
+		arrow.targetCircle = Make("Target Circle", arrow.transform).transform;
 		Make("MessageManager").AddComponent<MessageManager>();
 		Make("DialogueManager").AddComponent<DialogueManager>();
 		Make("GlobalGameEventListener").AddComponent<GlobalGameEventListener>();
