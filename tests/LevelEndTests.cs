@@ -1,9 +1,9 @@
 // Jobs 12 and 13, win, lose, after-game and missions: the shuttle shot down ends the level in defeat, and so does
 // the player's death after a retry; the level's required missions completing bring the victory, the after-game
 // score and stars, and the score and completion saved; the shuttle's parts carried home upgrade it and, all
-// delivered, win the level (DestroySomethingWinCondition); a golem slain loses it and the golem brought to the
-// shuttle wins it (GolemWinCondition); the research chests, each opened by the player, win it once all are open
-// (ResearchWinCondition).
+// delivered and a named monster killed (recycled), win the level (DestroySomethingWinCondition); a golem slain
+// loses it and the golem brought to the shuttle wins it (GolemWinCondition); the research chests, each opened by
+// the player, win it once all are open (ResearchWinCondition), a chest of research done before counting as open.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -61,6 +61,7 @@ public class LevelEndTests : EngineTest
 		TurretAI laser = LevelScene.Turret("Laser", 200, 25);
 		AISoldier soldier = LevelScene.Monster("Soldier", 50f, 5);
 		MissionDestroy destroy = null;
+		MissionRepaired repaired = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
 			CampaignMap.instance.levels[0].starScoreThresholds = new int[] { 1, 2, 5 };
@@ -69,8 +70,14 @@ public class LevelEndTests : EngineTest
 			destroy = Mission<MissionDestroy>("destroy the soldiers", true);
 			for (int i = 0; i < 2; i++)
 				destroy.toDestroy.Add(LevelScene.Spawn(soldier, new Vector3(2f * i, 0f, 12f + 3f * i)));
-			MissionRepaired repaired = Mission<MissionRepaired>("repair the shuttle", true);
+			// And every soldier, by kind: the copies share the prefab's baseName.
+			destroy.toDestroyAllOfType.Add(soldier);
+			repaired = Mission<MissionRepaired>("repair the shuttle", true);
 			repaired.stats = s.shuttle.GetComponent<ShuttleStats>();
+			// The last one done, whose completion takes the tutorial arrow off its region.
+			MissionEnterRegion pad = Mission<MissionEnterRegion>("reach the landing pad", true);
+			pad.triggerMe = 1 << LevelScene.Layer("PLAYER");
+			LevelScene.Box(pad.gameObject, Vector3.one, true).transform.position = new Vector3(6f, 1f, -6.5f);
 			// An optional mission nobody does does not hold the win back.
 			MissionEnterRegion beacon = Mission<MissionEnterRegion>("reach the beacon", false);
 			LevelScene.Box(beacon.gameObject, Vector3.one, true).transform.position = new Vector3(40f, 0f, 40f);
@@ -85,8 +92,13 @@ public class LevelEndTests : EngineTest
 			Engine.RunFor(0.2f);
 		}
 		Assert.Equal(2, level.score);
-		// Then up to the shuttle, which the player's arm mends.
+		// Then up to the shuttle, which the player's arm mends, and over to the pad.
 		scene.player.transform.position = new Vector3(0f, 1f, -6.5f);
+		Assert.True(Engine.RunUntil(() => repaired.completed, 1000));
+		// Its rewards paid and the win checked three seconds on, the pad still holds the win back.
+		Engine.RunFor(3.5f);
+		Assert.False(level.victoryAchieved);
+		scene.player.transform.position = new Vector3(6f, 1f, -6.5f);
 
 		Assert.True(Engine.RunUntil(() => level.victoryAchieved, 1000));
 		Assert.True(destroy.completed);
@@ -115,6 +127,7 @@ public class LevelEndTests : EngineTest
 	public void TheShuttlesPartsCarriedHomeUpgradeItAndAllDeliveredWinTheLevel()
 	{
 		ShuttleComponentTurret armour = null, bliss = null;
+		AISoldier brute = null;
 		LevelScene scene = LevelScene.Load(s =>
 		{
 			s.Shop();
@@ -130,9 +143,13 @@ public class LevelEndTests : EngineTest
 			}
 			(armour = parts[0]).armour = 1;
 			(bliss = parts[1]).booster = 1;
-			Make("Win Condition").AddComponent<DestroySomethingWinCondition>().destroyMeToWin = new[] { armour.gameObject, bliss.gameObject };
+			// And a monster, which is recycled when it dies.
+			brute = LevelScene.Spawn(LevelScene.Monster("Brute", 50f, 0), new Vector3(30f, 0f, 30f));
+			Make("Win Condition").AddComponent<DestroySomethingWinCondition>().destroyMeToWin = new[] { armour.gameObject, bliss.gameObject, brute.gameObject };
 		});
 		Player player = scene.player;
+		brute.Damage(null, 100f, Damageable.DamageType.PHYSICAL);
+		Assert.True(Engine.RunUntil(() => RecycleManager.instance.IsRecycled(brute.gameObject), 500));
 
 		foreach (ShuttleComponentTurret part in new[] { armour, bliss })
 		{
@@ -219,8 +236,9 @@ public class LevelEndTests : EngineTest
 			blueprint.iconRenderer = print.AddComponent<MeshRenderer>();
 			Find<ObjectManager>().researchBlueprintPickupPrefab = blueprint;
 			chests = new[] { Chest("tesla", new Vector3(-6f, 0f, 6f)), Chest("tesla mk2", new Vector3(6f, 0f, 6f)) };
-			// A slot left empty counts as done.
-			Make("Win Condition").AddComponent<ResearchWinCondition>().research = new[] { chests[0], null, chests[1] };
+			// A slot left empty counts as done, and so does a chest of research done before (given free at start),
+			// which hides.
+			Make("Win Condition").AddComponent<ResearchWinCondition>().research = new[] { chests[0], null, chests[1], Chest("laser mk2", new Vector3(0f, 0f, 8f)) };
 		});
 
 		foreach (ResearchItem chest in chests)

@@ -1,5 +1,5 @@
-// Job 21, pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons; clear progress with the
-// test's own Steam client, for a guest and for the player signed in through Steam.
+// Job 21, pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons and sliders; clear progress
+// with the test's own Steam client, for a guest and for the player signed in through Steam.
 using System;
 using ManagedSteam;
 using UnityEngine;
@@ -34,6 +34,13 @@ public class SettingsTests : EngineTest
 		Assert.Equal(1, PlayerPrefs.GetInt("invertMouseLook"));
 		Assert.Equal(1, PlayerPrefs.GetInt("DisableScreenshake"));
 		Assert.Equal(0, PlayerPrefs.GetInt("PauseInBG"));
+		Press("BACK");
+
+		// The sound sliders, in the order drawn: master, music, dialogue, voice chat, effects.
+		Press("AUDIO OPTIONS");
+		GUI.Slide(1, 0.25f);
+		Engine.Step();
+		Assert.Equal(0.25f, PlayerPrefs.GetFloat("musicVolume", 0f));
 		Press("BACK");
 
 		Press("BACK");

@@ -184,8 +184,9 @@ public class WebSocialTests : EngineTest
 		server.AddUser("ana@example.com", "secret", "Ana");
 		Login("ana@example.com", "secret");
 		social.LogResearch("laser mk1");
-		social.LogLevelWin("forest1", 42f, 300);
-		social.LogLevelScore("forest1", 40f, 350);
+		// A level whose name holds a space: the game keys its progress without the space.
+		social.LogLevelWin("forest 1", 42f, 300);
+		social.LogLevelScore("forest 1", 40f, 350);
 		social.LogSpeciesEncountered("beetle");
 		social.LogAddInventory("hat");
 		social.LogPersistence("wave", "{\"n\":3}");
@@ -199,13 +200,13 @@ public class WebSocialTests : EngineTest
 		social.Logout();
 		Assert.False(User.authenticated);
 		Assert.False(XPlayerPrefs.HasKey("lastUserName"));
-		Assert.Equal(0, social.GetLevelScore("forest1"));
+		Assert.Equal(0, social.GetLevelScore("forest 1"));
 		Assert.False(ResearchResourceManager.instance.IsResearchedCampaign("laser mk1"));
 
 		Assert.Equal("", Login("ana@example.com", "secret"));
 		Assert.True(ResearchResourceManager.instance.IsResearchedCampaign("laser mk1"));
-		Assert.Equal(350, social.GetLevelScore("forest1"));
-		Assert.Equal(1, XPlayerPrefs.GetInt("level-completed-forest1", 0));
+		Assert.Equal(350, social.GetLevelScore("forest 1"));
+		Assert.True(LevelManager.IsLevelCompleted("forest 1"));
 		Assert.True(social.IsSpeciesEncountered("beetle"));
 		Assert.Equal(1, social.GetInventoryCount("hat"));
 		Assert.Equal("{\"n\":3}", XPlayerPrefs.GetString("challenge-wave", ""));
@@ -230,9 +231,9 @@ public class WebSocialTests : EngineTest
 
 		redeems[1].redeemCodeText.text = ana.diamondCode;
 		Click(redeems[1].redeemForm.transform.Find("Submit").gameObject);
-		Says("You won 50 McDiamonds and you gifted Ana 50 McDiamonds!");
+		Says("You won 500 McDiamonds and you gifted Ana 250 McDiamonds!");
 		Assert.All(redeems, r => Assert.False(r.redeemForm.activeSelf));
-		Assert.Equal(50, ResearchResourceManager.instance.resource);
+		Assert.Equal(500, ResearchResourceManager.instance.resource);
 		// Ten seconds on, the panels greet the player again.
 		Says("Hello Bo!");
 
@@ -241,9 +242,9 @@ public class WebSocialTests : EngineTest
 		Says("1 new player redeemed your code: [aaaa00]Bo[-]");
 		Assert.All(redeems, r => Assert.True(r.collectButton.activeSelf));
 		Click(redeems[0].collectButton);
-		Says("Om nom nom, [00aaff]50[-] McDiamonds!");
-		Assert.Equal(50, ResearchResourceManager.instance.resource);
-		Assert.Equal("50", NNDiamond.instance.diamonds.text);
+		Says("Om nom nom, [00aaff]250[-] McDiamonds!");
+		Assert.Equal(250, ResearchResourceManager.instance.resource);
+		Assert.Equal("250", NNDiamond.instance.diamonds.text);
 		Assert.All(redeems, r => Assert.False(r.collectButton.activeSelf));
 		Says("Hello Ana!");
 		// Collected once: the next login brings no bonus to collect.
