@@ -729,7 +729,7 @@ public class SteamManager : MonoBehaviour {
 			if(size.Result) {
 				texture = new UnityEngine.Texture2D((int)size.Width, (int)size.Height, UnityEngine.TextureFormat.ARGB32, false);
 				
-				int[] buffer = new int[texture.width * texture.height * 4];
+				byte[] buffer = new byte[texture.width * texture.height * 4];
 				// The buffer is pinned so native code can write into it while the GC leaves it in
 				// place.
 				var buffptr = System.Runtime.InteropServices.GCHandle.Alloc(buffer, System.Runtime.InteropServices.GCHandleType.Pinned);
@@ -743,10 +743,10 @@ public class SteamManager : MonoBehaviour {
 								// Rows are flipped because Unity textures start at the bottom row.
 								pixels[((texture.height - y - 1) * texture.width) + x]
 									= new UnityEngine.Color32(
-											(byte)buffer[(y * texture.width) + x],
-											(byte)buffer[(y * texture.width) + x + 1],
-											(byte)buffer[(y * texture.width) + x + 2],
-											(byte)buffer[(y * texture.width) + x + 3]);
+											buffer[((y * texture.width) + x) * 4],
+											buffer[((y * texture.width) + x) * 4 + 1],
+											buffer[((y * texture.width) + x) * 4 + 2],
+											buffer[((y * texture.width) + x) * 4 + 3]);
 							}
 						}
 						texture.SetPixels32(pixels);
