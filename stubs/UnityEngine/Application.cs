@@ -32,7 +32,8 @@ namespace UnityEngine
 		{
 			Engine.quitCancelled = false;
 			Engine.SendToAll("OnApplicationQuit");
-			if (Engine.quitCancelled) return;
+			// Cancelled, or quit already by a handler that quit again in its place.
+			if (Engine.quitCancelled || Engine.quitRequested) return;
 			PlayerPrefs.Save();
 			Engine.quitRequested = true;
 			Debug.Log("Application.Quit");
