@@ -1,7 +1,10 @@
 // Co-op and chat on the Photon stand-in (a room server on this machine: only the local player is ever in a room,
 // RPCs to Others reach nobody, callbacks come on the next frame): NetworkManager connecting, creating and joining
-// games, CanJoinRoom and KickPlayer, a remote level load reaching LevelManager, and chat from NNChat's input.
+// games, CanJoinRoom and KickPlayer, a remote level load reaching LevelManager, and chat from NNChat's input; and
+// co-op through the test's own Steam client: a game's lobby, the invite overlay, and a friend's invite joined.
 using System;
+using ManagedSteam;
+using ManagedSteam.SteamTypes;
 using UnityEngine;
 using Xunit;
 
@@ -165,5 +168,105 @@ public class CoopTests : EngineTest
 
 		Assert.Equal("Bo: Oh ****, a ***** of a wave, holy ****", chat.chatTextList.textLabel.text);
 		Assert.Equal("Bo", NetworkManager.chatMessages[NetworkManager.chatMessages.Count - 1].senderName);
+	}
+
+	/// <summary>The title scene with the network manager and the co-op and Steam invite panels that co-op uses.</summary>
+	/// <summary>The network manager that every scene of a game holds.</summary>
+	static void Network()
+	{
+		GameObject manager = Make("NetworkManager");
+		manager.AddComponent<PhotonView>().viewID = 1;
+		manager.AddComponent<NetworkManager>();
+	}
+
+	static void SteamTitle()
+	{
+		Scenes.Title();
+		Engine.AddScene(1, Host.Boot.introLevelName, () => { Host.Boot.TitleScene(); Network(); });
+		Engine.BuildScene(() =>
+		{
+			Network();
+			Transform ui = NNManager.instance.transform;
+			NNListCreateCoop lobby = Make("NNListCreateCoop", ui).AddComponent<NNListCreateCoop>();
+			lobby.childToHide = Make("Lobby Panel", lobby.transform);
+			lobby.createJoinList = Make("List", lobby.childToHide.transform);
+			lobby.connecting = Make("Connecting", lobby.childToHide.transform);
+			lobby.cantConnect = Make("Can't Connect", lobby.childToHide.transform);
+			lobby.anim = lobby.childToHide.AddComponent<Animation>();
+			lobby.anim.AddClip(new AnimationClip(lobby.clipAppear = "appear", 0.25f), "appear");
+			lobby.anim.AddClip(new AnimationClip(lobby.clipDisappear = "disappear", 0.25f), "disappear");
+			GameObject panel = Make("NNSteamInvite", ui);
+			NNSteamInvite invite = panel.AddComponent<NNSteamInvite>();
+			invite.picture = Make("Avatar", panel.transform).AddComponent<UITexture>();
+			invite._name = Make("Name", panel.transform).AddComponent<UILabel>();
+			invite.testLobbyID = Make("Lobby", panel.transform).AddComponent<UILabel>();
+			invite.anim = panel.AddComponent<Animation>();
+			invite.anim.AddClip(invite.anim.clip = new AnimationClip("invite", 0.25f), "invite");
+			invite.sound = new AudioClip("invite", 0.5f);
+		});
+	}
+
+	[Fact]
+	public void ThroughSteamAGamesLobbyTakesInvitesAndAFriendsInviteJoinsTheirLobbyAndRoomFromTheTitleAndALevel()
+	{
+		SteamClient client = SteamClient.Start(76561190000000007, "Tess");
+		client.bought[480] = DateTime.UtcNow;
+		SteamTitle();
+
+		// The invite button before there is a game: it connects, creates one, and opens the overlay on its lobby,
+		// which carries the room's name while the room carries the lobby's id.
+		SteamManager.instance.CreateInviteDialogue();
+		Frames(() => client.inviteOverlay != SteamID.Invalid);
+		Room room = PhotonNetwork.room;
+		SteamClient.Lobby lobby = client.lobbies[client.inviteOverlay.AsUInt64];
+		Assert.Equal(room.name, lobby.data["photonRoomName"]);
+		Assert.Equal(lobby.id.AsUInt64.ToString(), room.customProperties["steam"]);
+		// Pressed in the game, it opens the overlay on that lobby at once.
+		client.inviteOverlay = SteamID.Invalid;
+		SteamManager.instance.CreateInviteDialogue();
+		Assert.Equal(lobby.id, client.inviteOverlay);
+		// Leaving the room leaves the lobby, which closes with no one in it.
+		NetworkManager.instance.LeaveRoom();
+		Frames(() => !client.lobbies.ContainsKey(lobby.id.AsUInt64));
+
+		// Kim invites Tess to Kim's lobby, whose game is the room left above (which the server still lists).
+		SteamClient.Friend kim = client.AddFriend(76561190000000008, "Kim");
+		kim.avatarWidth = kim.avatarHeight = 2;
+		kim.avatar = new byte[] { 255, 0, 0, 255, 0, 255, 0, 255, 0, 0, 255, 255, 255, 255, 255, 128 };
+		SteamClient.Lobby kims = client.CreateLobby(kim.id);
+		kims.data["photonRoomName"] = room.name;
+		client.Invite(kim, kims);
+		NNSteamInvite invite = NNSteamInvite.instance;
+		Frames(() => invite.gameObject.activeSelf);
+		Assert.Equal("Kim", invite._name.text);
+		// The avatar's top row (red, green) is the texture's upper row.
+		Texture2D avatar = (Texture2D)invite.picture.mainTexture;
+		Assert.Equal(new Color[] { Color.blue, new Color(1f, 1f, 1f, 128 / 255f), Color.red, Color.green }, avatar.pixels);
+
+		// Join from the title: into Kim's lobby, then its room.
+		invite.SendMessage("OnJoin");
+		Frames(() => PhotonNetwork.room != null && !NetworkManager.joining);
+		Assert.Same(room, PhotonNetwork.room);
+		Assert.Contains(client.user, kims.members);
+
+		// From a level played alone, joining an invite goes back to the title and joins from there.
+		NetworkManager.instance.LeaveRoom();
+		Engine.AddScene(3, "forest1", () =>
+		{
+			Scenes.Loaded();
+			Network();
+			Make("Analytics").AddComponent<Analytics>();
+			GameObject camera = Make("Main Camera");
+			camera.tag = "MainCamera";
+			camera.AddComponent<Camera>();
+		});
+		Application.LoadLevel(3);
+		Engine.Step();
+		client.Invite(kim, kims);
+		Frames(() => invite.gameObject.activeSelf);
+		invite.SendMessage("OnJoin");
+		Assert.True(Engine.RunUntil(() => Application.loadedLevel == 1 && PhotonNetwork.room != null, 200));
+		Assert.Same(room, PhotonNetwork.room);
+		Assert.Empty(Engine.exceptions);
 	}
 }

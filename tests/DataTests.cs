@@ -1,6 +1,9 @@
 // The data the game keeps: the server's user record as JSON parses it, the change log that JSON writes and reads
-// back, and XPlayerPrefs on the Steam provider, which keeps working with no cloud.
+// back, and XPlayerPrefs on the Steam provider, in memory with no cloud and in the cloud file of the test's own
+// Steam client.
 using System.Collections.Generic;
+using ManagedSteam;
+using UnityEngine;
 using Xunit;
 
 public class DataTests : EngineTest
@@ -37,23 +40,50 @@ public class DataTests : EngineTest
 		Assert.Equal("x", log["base2"]);
 	}
 
-	[Fact]
-	public void XPlayerPrefsOnTheSteamProviderKeepValuesApartByTypeWithNoCloud()
+	static void SetPrefs()
 	{
-		Assert.IsType<SteamPlayerPrefs>(XPlayerPrefs.provider);
 		XPlayerPrefs.SetInt("levels", 3);
 		XPlayerPrefs.SetFloat("musicVolume", 0.25f);
 		XPlayerPrefs.SetString("name", "tester");
 		XPlayerPrefs.SetString("gone", "x");
 		XPlayerPrefs.DeleteKey("gone");
+	}
 
-		XPlayerPrefs.Save();
-
-		Assert.False(SteamPlayerPrefs.locked);
+	static void AssertPrefs()
+	{
 		Assert.Equal(3, XPlayerPrefs.GetInt("levels", 0));
 		Assert.Equal(0.25f, XPlayerPrefs.GetFloat("musicVolume", 1f));
 		Assert.Equal("tester", XPlayerPrefs.GetString("name", ""));
 		Assert.Equal(7, XPlayerPrefs.GetInt("name", 7));
 		Assert.False(XPlayerPrefs.HasKey("gone"));
+	}
+
+	[Fact]
+	public void XPlayerPrefsOnTheSteamProviderKeepValuesApartByTypeInMemoryAndThroughTheCloudFile()
+	{
+		Assert.IsType<SteamPlayerPrefs>(XPlayerPrefs.provider);
+		SetPrefs();
+		XPlayerPrefs.Save();
+		Assert.False(SteamPlayerPrefs.locked);
+		AssertPrefs();
+		// With no client there is no cloud: the game started again has none of them.
+		Restart();
+		Assert.False(XPlayerPrefs.HasKey("levels"));
+
+		// With a client, quitting the game writes them to the cloud file and ends the game's Steam.
+		SteamClient client = SteamClient.Start(76561190000000011, "Tess");
+		Engine.BuildScene(() => Make("SteamManager").AddComponent<SteamManager>());
+		SetPrefs();
+		Application.Quit();
+		Assert.True(Engine.quitRequested);
+		Assert.True(client.cloud.ContainsKey(SteamPlayerPrefs.FILENAME));
+		Assert.Null(client.steam);
+
+		// The game started again reads them back from the cloud.
+		Engine.Reset();
+		Restart();
+		Engine.BuildScene(() => Make("SteamManager").AddComponent<SteamManager>());
+		AssertPrefs();
+		Assert.Empty(Engine.exceptions);
 	}
 }

@@ -44,6 +44,9 @@ public abstract class EngineTest : IDisposable
 		typeof(SteamManager).GetField("quitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		typeof(SteamManager).GetField("lobbyID", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, SteamID.Invalid);
 		SteamManager.autoJoinLobby = null;
+		// The room events that a SteamManager subscribes to, once a game.
+		foreach (EventInfo e in typeof(NetworkManager).GetEvents(BindingFlags.Public | BindingFlags.Static))
+			typeof(NetworkManager).GetField(e.Name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 
 	public virtual void Dispose()

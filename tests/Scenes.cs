@@ -87,6 +87,7 @@ public static class Scenes
 		chat.localPlayer.activatedClip = new AnimationClip("slot on", 0.25f);
 		chat.localPlayer.root.AddComponent<Animation>().AddClip(chat.localPlayer.activatedClip, "slot on");
 		chat.localPlayer.crown = Make("Crown", chat.localPlayer.root.transform);
+		chat.localPlayer.ping = Make("Ping", chat.localPlayer.root.transform).AddComponent<UILabel>();
 		chat.tabListParent = Make("Tabs", chat.root.transform).AddComponent<UIGrid>();
 		chat.ingameTab = Make("In-game Tab", chat.tabListParent.transform).AddComponent<NNIRCTab>();
 		chat.ingameTab.bm = chat.ingameTab.gameObject.AddComponent<UIButtonMessage>();

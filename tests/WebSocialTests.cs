@@ -179,6 +179,37 @@ public class WebSocialTests : EngineTest
 	}
 
 	[Fact]
+	public void ALevelsScoreGoesToItsSteamBoardWhichLoadsInRankOrderAmongFriendsKeepingTheBest()
+	{
+		SteamClient.Friend kim = client.AddFriend(76561190000000008, "Kim");
+		SteamClient.Friend cassandra = client.AddFriend(76561190000000009, "Cassandra");
+		client.Upload("forest 1", kim.id, 500, null);
+		client.Upload("forest 1", cassandra.id, 200, null);
+		// Not a friend: not on the friends' board.
+		client.Upload("forest 1", new ManagedSteam.SteamTypes.SteamID(76561190000000010), 900, null);
+
+		social.LogLevelScore("forest 1", 40f, 350);
+		// A worse run later does not replace it.
+		social.LogLevelScore("forest 1", 60f, 100);
+		// The level's sign asks for its board, as SignClick does.
+		WebSocialLeaderboard board = social.GetLeaderboard("forest 1");
+		bool? loaded = null;
+		social.LoadScores(board, ok => loaded = ok);
+		Until(() => loaded != null);
+
+		Assert.True(loaded);
+		Assert.Equal(new[] { "1-Kim 500", "2-YOU 350", "3-Cassan... 200" }, Array.ConvertAll(board.scores, sc => sc.formattedValue));
+		Assert.Equal(2, board.localUserScore.rank);
+		Assert.Equal(350, ((WebSocialScore)board.localUserScore).value);
+
+		// A board nobody has posted to is not found: the load fails.
+		WebSocialLeaderboard empty = social.GetLeaderboard("forest 2");
+		social.LoadScores(empty, ok => loaded = ok);
+		Until(() => loaded == false);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void SaveSendsTheLoggedChangesClearsThemAndTheNextLoginBringsThemBack()
 	{
 		server.AddUser("ana@example.com", "secret", "Ana");
