@@ -67,6 +67,8 @@ public class TitleTests : EngineTest
 		Scenes.Title();
 		Assert.Equal(NNMODE.STEAM_ERROR, NNManager.instance.mode);
 		Assert.False(Social.localUser.authenticated);
+		Engine.RunFor(10.5f);
+		Assert.True(Engine.quitRequested);
 
 		// The app id that SteamManager checks.
 		client.bought[480] = DateTime.UtcNow;
