@@ -338,6 +338,8 @@ public class CampaignMap : MonoBehaviour {
             SteamManager.instance.SaveStats();
         }
 
+        ReloadAchievements();
+
         ChatManager.instance.SetInGame (false);
 
         // ---------------------------------------------------------------------------------------
@@ -1303,6 +1305,16 @@ public class CampaignMap : MonoBehaviour {
     public    void ReloadAchievements()
     {
         achievements   = AchievementManager.instance.GetAchievements();
+
+        NNAchievement.instance.Reset();
+        NNAchievement.instance.ClearCallbacks();
+        NNAchievement.instance.claimAchievementAction  += AchievementManager.instance.ClaimAchivement;
+
+        for (int i = 0; i < achievements.Count; ++i)
+        {
+            AchievementManager.Achievement a    = achievements[i];
+            NNAchievement.instance.AddAchievement(a.friendlyName, a.description, a.icon, a.color, a.rewardAmount, !AchievementManager.instance.IsAchievementClaimed(a.name));
+        }
     }
 
     /// <summary>

@@ -35,8 +35,8 @@ public static class Scenes
 	}
 
 	/// <summary>The UI root, as the boot scene's Loader makes it once for the whole game, with the panels that a level
-	/// load, the pause menu and the dialogue use (a bubble, a typed label and a voice for each speaker), and the chat
-	/// panel with its ChatManager where asked.</summary>
+	/// load, the pause menu and the dialogue use (a bubble, a typed label and a voice for each speaker), the
+	/// achievements panel that the campaign fills, and the chat panel with its ChatManager where asked.</summary>
 	public static Transform UI(bool chat = false)
 	{
 		Transform ui = ((GameObject)UnityEngine.Object.Instantiate(Host.Boot.UIContainer())).transform;
@@ -62,12 +62,45 @@ public static class Scenes
 			text.AddComponent<NNTypewriterRegen>();
 			dialogue.personages.Add(p);
 		}
+		AchievementPanel(ui);
 		if (chat) Chat(ui);
 		return ui;
 	}
 
+	/// <summary>The achievements panel and the backdrop it turns on: a grid of entries copied from one whose claim
+	/// button, shown while the entry is claimable, sends Claim to the entry.</summary>
+	static void AchievementPanel(Transform ui)
+	{
+		Make("NNBG", ui).AddComponent<NNBG>();
+		NNAchievement panel = Make("NNAchievement", ui).AddComponent<NNAchievement>();
+		panel.root = Panel("Achievements Panel", panel.transform);
+		panel.open = panel.show = panel.root.animation.clip;
+		panel.gridParent = Make("Grid", panel.root.transform).AddComponent<UIGrid>();
+		panel.unclaimedAchievementBlinker = Make("Blinker", panel.root.transform);
+		NNAchiementDraggableButton entry = Make("Achievement").AddComponent<NNAchiementDraggableButton>();
+		entry.bg = entry.gameObject.AddComponent<UISprite>();
+		entry.sprite = Make("Icon", entry.transform).AddComponent<UITexture>();
+		entry.label = Make("Name", entry.transform).AddComponent<UILabel>();
+		entry.description = Make("Description", entry.transform).AddComponent<UILabel>();
+		entry.padlock = Make("Padlock", entry.transform);
+		entry.claim = Make("Claim", entry.transform);
+		entry.claimPrize = Make("Prize", entry.claim.transform).AddComponent<UILabel>();
+		entry.claimButton = Button("Claim Button", entry, "Claim", entry.claim.transform);
+		Engine.Prefab(entry.gameObject);
+		panel.buttonPrefab = entry;
+	}
+
+	/// <summary>The achievement manager with these achievements, each pop-up sliding in and out in half a second.</summary>
+	public static AchievementManager Achievements(params AchievementManager.Achievement[] achievements)
+	{
+		AchievementManager manager = Make("AchievementManager").AddComponent<AchievementManager>();
+		manager.achievementScrollIn = manager.achievementScrollOut = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
+		manager.achievements = achievements;
+		return manager;
+	}
+
 	/// <summary>The chat panel as NNChat and ChatManager use it, and the ChatManager.</summary>
-	static void Chat(Transform ui)
+	public static void Chat(Transform ui)
 	{
 		NNChat chat = Make("NNChat", ui).AddComponent<NNChat>();
 		chat.root = Make("Chat Panel", chat.transform);
@@ -113,8 +146,7 @@ public static class Scenes
 		Engine.BuildScene(() =>
 		{
 			UI(true);
-			AchievementManager achievements = Make("AchievementManager").AddComponent<AchievementManager>();
-			achievements.achievementScrollIn = achievements.achievementScrollOut = AnimationCurve.Linear(0f, 0f, 0.5f, 1f);
+			Achievements();
 			Host.Boot.TitleScene();
 			CampaignMap.instance.levels = new CampaignMap.LevelPin[] { Pin("Tutorial", "Tutorial", null, false, false) };
 			HintManager hints = Find<HintManager>();

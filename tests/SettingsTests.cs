@@ -15,7 +15,8 @@ public class SettingsTests : EngineTest
 		XPlayerPrefs.SetInt("level-score-levelone", 40);
 		// The chat's manager, which the campaign tells it is out of a game.
 		Engine.BuildScene(() => Scenes.UI(true));
-		GameGUIManager gui = Scenes.Load(() => { Make("SteamManager").AddComponent<SteamManager>(); Scenes.Customise(); });
+		// The campaign's cleared state lists the achievements anew.
+		GameGUIManager gui = Scenes.Load(() => { Make("SteamManager").AddComponent<SteamManager>(); Scenes.Customise(); Scenes.Achievements(); });
 		Tap(KeyCode.Escape);
 		Assert.True(gui.paused);
 
