@@ -27,7 +27,25 @@ public class LSCustomize : MonoBehaviour {
 	
 	public void XOnMouseUp () {
 		if (interactable) {
-			NNCustomize.instance.Show ();
+			CustomiseManager customise = CustomiseManager.instance;
+			NNCustomize screen = NNCustomize.instance;
+			if (!screen.panelsInitialized) {
+				foreach (CustomiseManager.SpiderColour colour in customise.spiderColours) screen.colorPanel.AddColor (colour.name, colour.color);
+				foreach (CustomiseManager.SpiderDecal decal in customise.spiderDecals) screen.decalPanel.AddDecal (decal.name, decal.uiTex);
+				foreach (NNClothingPanel panel in screen.clothingPanels) {
+					foreach (Clothing c in customise.allClothing.FindAll (a => a.clothingType == panel.clothingType)) {
+						panel.AddClothing (c);
+						panel.SetClothingLocked (c, WebSocial.instance.GetInventoryCount (c.baseName) < 1);
+					}
+				}
+				screen.PanelsInitialized ();
+			}
+			screen.ClearCallbacks ();
+			screen.chooseColorAction += customise.ChooseSpiderColour;
+			screen.chooseDecalAction += decalName => customise.ChooseSpiderDecal (customise.GetSpiderDecal (decalName));
+			screen.okAction += customise.FinishCustomisation;
+			screen.okAction += screen.Hide;
+			screen.Show ();
 		}
 	}
 }

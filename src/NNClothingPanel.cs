@@ -100,7 +100,7 @@ public class NNClothingPanel : MonoBehaviour
   {
     NNClothingPanel.ClothingButton clothingButton = this.buttons.Find((Predicate<NNClothingPanel.ClothingButton>) (a => (UnityEngine.Object) a.draggableButton.gameObject == (UnityEngine.Object) go));
     // A null lookup, the clear entry or reselecting the current clothing falls through to clearing
-    // the selection.
+    // the selection and taking off what is worn of this type.
     if (clothingButton != null && (bool) (UnityEngine.Object) clothingButton.clothing && (UnityEngine.Object) clothingButton.clothing != (UnityEngine.Object) this.selected)
     {
       this.selected = clothingButton.clothing;
@@ -115,6 +115,7 @@ public class NNClothingPanel : MonoBehaviour
         {
           NGUITools.SetActive(this.buyButton.gameObject, false);
           this.SelectClothing(clothingButton.clothing);
+          CustomiseManager.instance.ChooseClothing(clothingButton.clothing.baseName);
         }
         else
         {
@@ -130,7 +131,10 @@ public class NNClothingPanel : MonoBehaviour
       }
     }
     else
+    {
       this.SelectClothing((Clothing) null);
+      CustomiseManager.instance.ClearClothing(this.clothingType);
+    }
   }
 
   public void SelectClothing(Clothing c)
@@ -162,6 +166,8 @@ public class NNClothingPanel : MonoBehaviour
 
   public void BuySelected()
   {
+    if (CustomiseManager.instance.BuyInventoryItem(this.selected.baseName))
+      this.SetClothingLocked(this.selected, false);
   }
 
   [Serializable]
