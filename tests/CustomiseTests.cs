@@ -142,14 +142,20 @@ public class CustomiseTests : EngineTest
 		Assert.False(stand.customizeObject.activeSelf);
 
 		// The next level: the spider comes back red, striped, in its hat.
+		NextLevel("hat");
+		Assert.Empty(Engine.exceptions);
+	}
+
+	/// <summary>The next level loaded: the spider comes back red and striped, wearing these.</summary>
+	static void NextLevel(params string[] worn)
+	{
 		Engine.Reset();
 		LevelScene scene = Level();
 		Engine.RunFor(0.5f);
 		Assert.Equal(Color.red, scene.player.skinColour);
 		Assert.Equal("stripes", CustomiseManager.instance.chosenDecal.name);
-		Assert.Equal(new[] { "hat" }, CustomiseManager.instance.wornClothing.ConvertAll(c => c.baseName));
-		Assert.Single(scene.player.GetComponentsInChildren<Clothing>());
-		Assert.Empty(Engine.exceptions);
+		Assert.Equal(worn, CustomiseManager.instance.wornClothing.ConvertAll(c => c.baseName));
+		Assert.Equal(worn.Length, scene.player.GetComponentsInChildren<Clothing>().Length);
 	}
 
 	[Fact]
@@ -195,13 +201,7 @@ public class CustomiseTests : EngineTest
 		Assert.False(screen.childToHide.activeSelf);
 
 		// The next level: the spider comes back red, striped, in its scarf and hat; the scarf stays bought.
-		Engine.Reset();
-		LevelScene scene = Level();
-		Engine.RunFor(0.5f);
-		Assert.Equal(Color.red, scene.player.skinColour);
-		Assert.Equal("stripes", CustomiseManager.instance.chosenDecal.name);
-		Assert.Equal(new[] { "scarf", "hat" }, CustomiseManager.instance.wornClothing.ConvertAll(c => c.baseName));
-		Assert.Equal(2, scene.player.GetComponentsInChildren<Clothing>().Length);
+		NextLevel("scarf", "hat");
 		Assert.Equal(10, ResearchResourceManager.instance.resource);
 		Assert.True(CustomiseManager.instance.BuyInventoryItem("scarf"));
 		Assert.Equal(10, ResearchResourceManager.instance.resource);
