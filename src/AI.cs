@@ -546,7 +546,7 @@ public abstract class AI : Controllable {
 				//NaN, or Infinity
 				return;
 			} else {
-				if(NetworkManager.time >= animationCheckTime) {
+				if(animQueue && NetworkManager.time >= animationCheckTime) {
 					float animationTime = animationCheckDelay;
 
 					Vector3 velocity = agent.velocity;
@@ -572,7 +572,8 @@ public abstract class AI : Controllable {
 							SetAgentSpeed(walkSpeed * tmpSpeedFactor);
 						}
 						
-						sound.Play("walk", Mathf.Clamp01(velocityMagnitude / modifiedWalkSpeed));
+						if(sound)
+							sound.Play("walk", Mathf.Clamp01(velocityMagnitude / modifiedWalkSpeed));
 					} else {
 						if(threatLevel == ThreatLevel.AGGRESSIVE) {
 							animationTime = animQueue.Play("idle aggressive", tmpSpeedFactor, true, true);
