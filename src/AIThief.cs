@@ -524,7 +524,7 @@ public class AIThief : AI {
             }
         }
 
-        if (mode != Mode.TO_SEED && mode != Mode.RETURN_HOME && mode != Mode.TETHER_STOP && mode != Mode.TETHER_STOP_ANGRY && mode != Mode.ONWAY_TO_SEED && mode != Mode.GRABBING_SEED && mode != Mode.SELL_FRUIT)
+        if (mode != Mode.TO_SEED && mode != Mode.RETURN_HOME && mode != Mode.TETHER_STOP && mode != Mode.TETHER_STOP_ANGRY && mode != Mode.ONWAY_TO_SEED && mode != Mode.GRABBING_SEED && mode != Mode.SELL_FRUIT && mode != Mode.GOTO_ORDER)
         {
             if (seeds && seeds.seedStored < seeds.maxSeedStored || 
                 fruitCollector && fruitCollector.fruitStored<fruitCollector.fruitSockets.Length)
