@@ -193,7 +193,14 @@ public class AchievementManager : MonoBehaviour {
 
 	public void AwardAchievement(string name)
 	{
+        bool wasDone = IsAchievementDone(name);
         WebSocial.instance.LogAchievement(name);
+        Achievement ach = FindAchievement(name);
+        if (!SteamManager.STEAM_ENABLED && !wasDone && ach != null && !displaying.Contains(ach))
+        {
+            ach.animationState = 0;
+            displaying.Add(ach);
+        }
 	}
 
 
