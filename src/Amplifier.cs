@@ -185,7 +185,7 @@ public class Amplifier : MonoBehaviour
 		
 		List<Amplifier> ret = new List<Amplifier>();
 		
-		if (weapon.canBeAmplified)
+		if (weapon && weapon.canBeAmplified)
 		{
 			// The search covers only this object's own layer, within the weapon's attack range.
 			Collider[] amplifiers = Physics.OverlapSphere(transform.position, weapon.attackRange, 1 << gameObject.layer);
