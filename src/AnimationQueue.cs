@@ -263,7 +263,7 @@ public class AnimationQueue : MonoBehaviour {
                 }
 				// The returned length covers only the first clip, scaled by speed. For example, a
 				// 2 s clip at speed 0.5 gives 4 s.
-				animLength += anim[q.animations[0]].length/ tempSpeed;
+				animLength += tempSpeed != 0 ? anim[q.animations[0]].length / Mathf.Abs(tempSpeed) : 0;
                 anim[q.animations[0]].speed = tempSpeed;
 				if(q.blend){
 					anim.Blend(q.animations[0]);
@@ -432,8 +432,8 @@ public class AnimationQueue : MonoBehaviour {
 		animQueue.Clear();
 	}
 	/// <summary>
-	/// Sums every clip in the queue, scaled by the global modifier. This differs from Play, which
-	/// divides the first clip by speed.
+	/// Sums every clip in the queue, each divided by the global modifier, so a modifier of 2 halves
+	/// it. This differs from Play, which covers only the first clip and divides it by speed too.
 	/// </summary>
 	public float GetLength(string nom)
 	{
@@ -446,7 +446,7 @@ public class AnimationQueue : MonoBehaviour {
 				for(int i =0; i < q.animations.Length; i++){
 					if(anim[q.animations[i]])
 					{
-	                length += anim[q.animations[i]].length * globalAnimationSpeedModifier;
+	                length += anim[q.animations[i]].length / globalAnimationSpeedModifier;
 					}
 	            }
 	            return length;
