@@ -42,11 +42,11 @@ public class Birth : MonoBehaviour {
         if (agent)
         {
             NavMeshHit myNavHit;
-            NavMesh.SamplePosition(transform.position, out myNavHit, 10f, agent.walkableMask);
+            bool found = NavMesh.SamplePosition(transform.position, out myNavHit, 10f, agent.walkableMask);
 
-            // A failed sample leaves NaN, so the creature is moved only when a navmesh point
+            // The sample reports success, so the creature is moved only when a navmesh point
             // within 10 units was found.
-            if (!float.IsNaN(myNavHit.position.x) && !float.IsNaN(myNavHit.position.y) && !float.IsNaN(myNavHit.position.z))
+            if (found)
             {
                 transform.position = myNavHit.position;
                 ActivateAI();
