@@ -56,13 +56,12 @@ public class CableWobble : MonoBehaviour
         for (int i = 0; i < this.segments; i++)
         {
             float t = (1f * i) / (segments - 1);
-            // Triangle weight, 0 at the ends and segments / 2 at the middle. Example: segments 8,
-            // i 2 gives 2.
-            float multiplier = (segments * 0.5f) - Mathf.Abs(i - (segments * 0.5f));
+            // Triangle weight, 0 at both ends and (segments - 1) / 2 at the middle. Example:
+            // segments 8, i 2 gives 2.
+            float multiplier = ((segments - 1) * 0.5f) - Mathf.Abs(i - ((segments - 1) * 0.5f));
             float value = amplitude * Mathf.Sin((density * t) + (NetworkManager.time * speed) + timeOffset) * multiplier;
-            // Offsets by amplitude, so even the end points sit amplitude away from the straight
-            // line.
-            value = amplitude - value;
+            // Flips the swing direction; with no constant offset both ends stay on their anchors.
+            value = -value;
             arcBeam.SetPosition(i, (this.beamStart.position + (vector3 * t)) + (value * vector32));
         }
     }
