@@ -119,8 +119,7 @@ public class DeployablePersistenceAndLimit : MonoBehaviour
 
             PhotonView pv = GetComponent<PhotonView>();
 
-            // Only the player ID is sent; receivers register again with no check for an earlier
-            // registration.
+            // Only the player ID is sent; receivers re-register only on a change of player.
             pv.RPC("RPCCheckDeployed", PhotonTargets.Others, p.photonView.viewID);
         }
     }
@@ -135,8 +134,7 @@ public class DeployablePersistenceAndLimit : MonoBehaviour
             Player p = pv.GetComponent<Player>();
             if (p)
             {
-                deployingPlayer = p;
-                RegisterMe();
+                ResetDeployingPlayer(p);
             }
         }
     }
