@@ -79,6 +79,7 @@ public class DialogueManager : GameEventListener
 	Dialogue	currentDialogue;
 	bool	skipping;
 	bool	superSkipping;
+	bool	playRoutineActive;
 	
 	void HideOtherUI()
 	{
@@ -149,6 +150,7 @@ public class DialogueManager : GameEventListener
 			if(currentDialogue)
 			{
 				StopAllCoroutines();
+				playRoutineActive = false;
 				
 				Dialogue tempDia = currentDialogue;
 				tempDia.showMissionsAfterDialogue.ForEach(m => {
@@ -168,7 +170,7 @@ public class DialogueManager : GameEventListener
 		queue.Add(d);
 		
 		// Only one PlayDialogue coroutine at a time; the running one drains the queue.
-		if(!currentDialogue)
+		if(!playRoutineActive)
 			StartCoroutine(PlayDialogue());
 	}
 	
@@ -183,6 +185,7 @@ public class DialogueManager : GameEventListener
 		Debug.Log("STOP THE COROUTINES AGAIN!");
 		// Called twice so no coroutine started during the unmute or hide calls survives.
 		StopAllCoroutines();
+		playRoutineActive = false;
 	}
 
 	public void	ClearQueue()
@@ -236,6 +239,7 @@ public class DialogueManager : GameEventListener
 			Debug.Log("SKIP THE DIALOUGE");
 			Dialogue d = currentDialogue;
 			StopAllCoroutines();
+			playRoutineActive = false;
 			
 			NNDialogue.instance.Hide();
 			ClearQueue();
@@ -285,6 +289,7 @@ public class DialogueManager : GameEventListener
 			
 			Debug.Log("STOP THE COROUTINES!");
 			StopAllCoroutines();
+			playRoutineActive = false;
 			
 			NNDialogue.instance.Hide();
 			ShowOtherUI();
@@ -321,6 +326,7 @@ public class DialogueManager : GameEventListener
 
 	IEnumerator		PlayDialogue()
 	{
+		playRoutineActive = true;
 		// Waits a frame so dialogues enabled in the same frame all reach the queue first.
 		yield return null;
 		
@@ -490,6 +496,7 @@ public class DialogueManager : GameEventListener
 			NetworkManager.timeScale	=	1.0f;
 		}
 		GameGUIManager.instance.UnMuteNonDialogue();
+		playRoutineActive = false;
 	}
 	
 	float zoomTime = 0.5f;
