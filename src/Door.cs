@@ -71,6 +71,7 @@ public class Door : MonoBehaviour
 		{
 			startMoveTime = NetworkManager.time;
 			closing = true;
+			opening = false;
 			open = false;
 			closeSoundPlayed = false;
 		}
