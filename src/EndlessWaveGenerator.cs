@@ -479,14 +479,19 @@ public class EndlessWaveGenerator : MonoBehaviour {
 					// A null placeholder keeps waveBubbles aligned with the per-monster indexing
 					// used in ContinueSpawn.
 					this.waveBubbles.Add(null);
+					if (NetworkManager.connected)
+					{
+						this.bubbleViewIDs.Add(0);
+						this.bubblePositions.Add(Vector3.zero);
+					}
 				}
 				else
 				{
 					Quaternion rotation = spawnPoint.transform.rotation;
 					rotation = rotation * Quaternion.AngleAxis(UnityEngine.Random.value * 360f, spawnPoint.transform.up);
 					GameObject bubbleObject = RecycleManager.instance.InstantiateGameObject(this.spawnBubblePrefab.gameObject, navMeshHit.position, rotation);
-					// View IDs and positions are recorded only for placed bubbles, so these lists
-					// can be shorter than waveBubbles when a navmesh sample fails.
+					// A failed navmesh sample records a view ID of 0, so these lists stay aligned
+					// with waveBubbles.
 					if (NetworkManager.connected)
 					{
 						PhotonView bubbleView = bubbleObject.GetComponent<PhotonView>();
@@ -603,6 +608,10 @@ public class EndlessWaveGenerator : MonoBehaviour {
 		}
 		foreach (SpawnBubble waveBubble in this.waveBubbles)
 		{
+			if (!waveBubble)
+			{
+				continue;
+			}
 			waveBubble.gameObject.SetActive(true);
 			waveBubble.ShowBubble(waveBubble.networkSpawnTime - NetworkManager.time);
 			// Once the wave is due the remaining bubbles are shown at once instead of staggered.
@@ -671,9 +680,13 @@ public class EndlessWaveGenerator : MonoBehaviour {
 				// Bubbles are stored flat; bubbleOffset is the total monster count of earlier
 				// troops, so this finds monster spawnProgress[i] of troop i.
 				SpawnBubble spawnBubble = this.waveBubbles[this.spawnProgress[i] + bubbleOffset];
-				// A null placeholder never pops, so a troop with a failed navmesh sample keeps the
-				// wave from completing.
-				if (spawnBubble && spawnBubble.networkSpawnTime < NetworkManager.time)
+				// A null placeholder, left by a failed navmesh sample, is passed over so the wave
+				// can still complete.
+				if (!spawnBubble)
+				{
+					this.spawnProgress[i]++;
+				}
+				else if (spawnBubble.networkSpawnTime < NetworkManager.time)
 				{
 					spawnBubble.Pop();
 					if (NetworkManager.connected)
@@ -778,7 +791,7 @@ public class EndlessWaveGenerator : MonoBehaviour {
 			}
 		}
 		Level.instance.FreezeFields();
-		if (NetworkManager.connected)
+		if (NetworkManager.connected && NetworkManager.isMaster)
 		{
 			this.photonView.RPC("RPCWavesCompleted", PhotonTargets.Others, new object[0]);
 		}
