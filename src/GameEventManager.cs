@@ -50,10 +50,9 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnResearched(Research r)
 	{
-		// Adding a listener from inside a callback changes this list during enumeration, so the
-		// foreach throws InvalidOperationException; that exception is raised outside the
-		// per-listener try, and it stops the loop for the remaining listeners.
-		foreach (GameEventListener g in listeners)
+		// The loop walks a copy of the list, so a listener added from inside a callback does not
+		// disturb it; that new listener receives later events only.
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    // Each listener gets its own try block, so one failing listener cannot keep later
 		    // listeners from receiving the same event.
@@ -70,7 +69,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnPurchase(Shop.Purchaseable p)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -86,7 +85,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnMount(TurretBase tbase, TurretAI turret)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -106,7 +105,7 @@ public class GameEventManager : MonoBehaviour
     /// </summary>
     public virtual void OnEnableThis( GameObject o)
     {
-        foreach( GameEventListener el in listeners)
+        foreach( GameEventListener el in listeners.ToArray())
         {
             try
             {
@@ -123,7 +122,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnUnmount(TurretBase tbase, TurretAI turret)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -139,7 +138,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnUpgrade(Item oldTurret, Item newTurret)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -155,7 +154,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnPause()
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -171,7 +170,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnUnPause()
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -187,7 +186,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnKill(Item item)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -203,7 +202,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnSpawn(Item item)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -219,7 +218,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnPlant(Field f, Plant plant)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -235,7 +234,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnSpawnFruit(Item item)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -251,7 +250,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnPlantMutated(Field f, Plant oldPlant, Plant newPlant)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -267,7 +266,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnEat(Item eater, Item food)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -283,7 +282,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnMutate(Item itemFrom, Item itemTo)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -299,7 +298,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnPickup(Player player, TurretAI turret)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -315,7 +314,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnDrop(Player player, TurretAI turret)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -331,7 +330,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnDeploy(Player player, Deployable deployable)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -351,7 +350,7 @@ public class GameEventManager : MonoBehaviour
 	/// </summary>
 	public void OnWaveStarted(int current, int total)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -367,7 +366,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnWaveCompleted(int current, int total)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -383,7 +382,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnChestOpen(Item chest)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -399,7 +398,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnPlayerCollect(Item collected, Transform collector)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -415,7 +414,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnShuttleCollect(Item collected, Transform collector)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -431,7 +430,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnPlayerChange( Player player)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -446,7 +445,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnNetworkPlayerDisconnected(Player player)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -462,7 +461,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnShuttleChange( Shuttle shuttle)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -482,7 +481,7 @@ public class GameEventManager : MonoBehaviour
 	/// </summary>
 	public void OnEvent( string eventName)
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -498,7 +497,7 @@ public class GameEventManager : MonoBehaviour
 
     public void OnLevelStartScriptFinished()
     {
-        foreach( GameEventListener l in listeners)
+        foreach( GameEventListener l in listeners.ToArray())
         {
             try
             {
@@ -513,7 +512,7 @@ public class GameEventManager : MonoBehaviour
 
     public void OnSpawnResource(Pickup p)
     {
-        foreach( GameEventListener l in listeners)
+        foreach( GameEventListener l in listeners.ToArray())
         {
             try
             {
@@ -534,7 +533,7 @@ public class GameEventManager : MonoBehaviour
 	/// </summary>
 	public void OnLevelWinCondition()
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -550,7 +549,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnLevelWin()
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -566,7 +565,7 @@ public class GameEventManager : MonoBehaviour
 
 	public void OnLevelLose()
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -584,7 +583,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnGoldChange()
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
@@ -600,7 +599,7 @@ public class GameEventManager : MonoBehaviour
 
     public void OnNewSpeciesEncountered( Item item)
     {
-        foreach (GameEventListener g in listeners)
+        foreach (GameEventListener g in listeners.ToArray())
         {
             try
             {
@@ -616,7 +615,7 @@ public class GameEventManager : MonoBehaviour
 	
 	public void OnCrystalize()
 	{
-		foreach (GameEventListener g in listeners)
+		foreach (GameEventListener g in listeners.ToArray())
 		{
 		    try
 		    {
