@@ -1324,7 +1324,10 @@ public class GameGUIManager : MonoBehaviour
 
         // Depth of field is refocused on the local player as the camera starts to return.
         DepthOfFieldScatter dofs = Camera.main.GetComponent<DepthOfFieldScatter>();
-        dofs.focalTransform = Player.me.transform;
+        if (dofs)
+        {
+            dofs.focalTransform = Player.me.transform;
+        }
 
         infoZoomCloseTime = Time.realtimeSinceStartup;
         infoZoomClosing = true;
