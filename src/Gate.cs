@@ -57,6 +57,7 @@ public class Gate : MonoBehaviour {
     public void Open() {
         Debug.Log("OPENING THIS " + name);
         if (!Application.isPlaying) return;
+        open = true;
         // BroadcastMessage reaches this object and all its children; receivers are optional.
         BroadcastMessage("OnOpenGate", SendMessageOptions.DontRequireReceiver);
 
@@ -87,6 +88,7 @@ public class Gate : MonoBehaviour {
     }
 
     public void Close() {
+        open = false;
         BroadcastMessage("OnCloseGate", SendMessageOptions.DontRequireReceiver);
 
         if (GateManager.instance) {
