@@ -465,10 +465,7 @@ public class Interaction : MonoBehaviour
 		{
 			attackGroundDown = false;
 			
-			if( lookTouchSet )
-			{
-				MouseOrbitAndZoomCamera.instance.touch = lookTouch.deltaPosition;
-			}
+			MouseOrbitAndZoomCamera.instance.touch = lookTouchSet ? lookTouch.deltaPosition : Vector2.zero;
 
 			// While a turret is being dragged, the first new touch ends the wait-for-press state.
 			// After that, the move finger aims the turret, and when the finger lifts (ID reset to
@@ -1851,6 +1848,7 @@ public class Interaction : MonoBehaviour
 		{
 			moveTouchSet = false;
 			fireTouchSet = false;
+			lookTouchSet = false;
 			XInput.fireDown = false;
 			
 			for( int i = 0; i < XInput.touchCount; i++ )
