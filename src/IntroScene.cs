@@ -179,6 +179,8 @@ public class IntroScene : MonoBehaviour
 				Debug.Log("DEMO FORCE LOGOUT");
 				WebSocial.instance.ClearUserData();
 			}
+			// Without Steam there is no sign-in to wait for.
+			if(!SteamManager.STEAM_ENABLED) canLoadSteam = true;
 		}
 		else
 		{
