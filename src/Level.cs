@@ -263,7 +263,6 @@ public class Level : MonoBehaviour
 	public void RPCWinConditionAchieved()
 	{
 		victoryAchieved = true;
-		GameEventManager.instance.OnLevelWinCondition();
 		StartCoroutine(ShowVictoryUI());
 	}
 
