@@ -808,6 +808,10 @@ public class LevelPersistence : MonoBehaviour
 					if (found)
 					{
 						TurretAI tt = CreateTurret(lines[n]);
+						if (!tt)
+						{
+							continue;
+						}
 						if (tob.outplugTransform)
 						{
 							tt.transform.position = tob.outplugTransform.position;
@@ -968,18 +972,21 @@ public class LevelPersistence : MonoBehaviour
 			if (playerTurretPersistence != string.Empty)
 			{
 				TurretAI tt = CreateTurret(playerTurretPersistence);
-				tt.transform.position = Player.me.turretLocation.position;
 				if (!tt)
 				{
 					Debug.LogError("COULD NOT FIND TURRET: '"+playerTurretPersistence+"'");
 				}
-				if (NetworkManager.connected)
+				else
 				{
-					photonView.RPC("RPCCreatePlayerTurret",PhotonTargets.Others, playerTurretPersistence, tt.photonView.viewID);
+					tt.transform.position = Player.me.turretLocation.position;
+					if (NetworkManager.connected)
+					{
+						photonView.RPC("RPCCreatePlayerTurret",PhotonTargets.Others, playerTurretPersistence, tt.photonView.viewID);
+					}
+					tt.voiceAudio.enabled = false;
+					Player.me.Pickup(tt);
+					StartCoroutine(EnableVoice(tt));
 				}
-				tt.voiceAudio.enabled = false;
-				Player.me.Pickup(tt);
-				StartCoroutine(EnableVoice(tt));
 			}
 		}
 		//player deployable persistence
@@ -995,6 +1002,10 @@ public class LevelPersistence : MonoBehaviour
 						continue;
 					}
 					Deployable dd = CreateDeployable(ddlines[k]);
+					if (dd == null)
+					{
+						continue;
+					}
 					Player.me.deployables.AddDeployable(dd);
 					if (NetworkManager.connected)
 					{
@@ -1068,6 +1079,7 @@ public class LevelPersistence : MonoBehaviour
 							if (!tt)
 							{
 								Debug.LogError("Could not find turret '"+railLines[k]+"'");
+								continue;
 							}
 							tt.voiceAudio.enabled = false;
 							Player.me.AddMiniTurret(tt, k-1);
@@ -1430,7 +1442,14 @@ public class LevelPersistence : MonoBehaviour
 		PhotonView pv = PhotonView.Find(baseID);
 		TurretBase tb = pv.GetComponent<TurretBase>();
 		TurretAI tt = CreateTurret(name, turretID);
-		tt.transform.position = tb.outplugTransform.position;
+		if (tb.outplugTransform)
+		{
+			tt.transform.position = tb.outplugTransform.position;
+		}
+		else
+		{
+			tt.transform.position = tb.transform.position;
+		}
 		tt.voiceAudio.enabled = false;
 		tb.turret = tt;
 		StartCoroutine(EnableVoice(tt));
