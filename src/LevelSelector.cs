@@ -117,14 +117,14 @@ public class LevelSelector : MonoBehaviour {
         int difficulty = GetIndex(type);
         // Types beyond the booster count are ignored, for example NIGHTMARE when only two levels
         // are registered.
-        if (boosters.Length > difficulty) {
+        if (boosters.Length > difficulty && boosters[difficulty]) {
             boosters[difficulty].boostEnabled = true;
         }
     }
 
     public void NotCompleted(LevelType type) {
         int difficulty = GetIndex(type);
-        if (boosters.Length > difficulty) {
+        if (boosters.Length > difficulty && boosters[difficulty]) {
             boosters[difficulty].boostEnabled = false;
         }
     }
