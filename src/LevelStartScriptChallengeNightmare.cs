@@ -165,7 +165,8 @@ public class LevelStartScriptChallengeNightmare : MonoBehaviour {
 		shuttle.booster.Disable();
 		Shuttle.instance.moving = true;
 
-		Player.players[0].gameObject.SetActive(false);
+		if(Player.me)
+			Player.me.gameObject.SetActive(false);
 		shuttle.ShowDummySpider();
 	}
 
