@@ -25,6 +25,7 @@ public class LevelStartScriptStranded : MonoBehaviour
 	Teletyper teletyper;
 	private Vector3 dummyLocalPosition;
 	private Quaternion dummyLocalRotation;
+	private bool dummyPoseSaved = false;
 
 	
 	/// <summary>
@@ -242,9 +243,13 @@ public class LevelStartScriptStranded : MonoBehaviour
 			teletyper.enabled = false;
 		
 		GameObject player = Player.me.gameObject;
-		// Saved local pose is replaced here too, before the dummy is moved to the player.
-		dummyLocalPosition = shuttle.dummySpider.transform.localPosition;
-		dummyLocalRotation = shuttle.dummySpider.transform.localRotation;
+		// Saved local pose is taken here only once, before the dummy is first moved to the player.
+		if(!dummyPoseSaved)
+		{
+			dummyLocalPosition = shuttle.dummySpider.transform.localPosition;
+			dummyLocalRotation = shuttle.dummySpider.transform.localRotation;
+			dummyPoseSaved = true;
+		}
 		shuttle.dummySpider.transform.position = player.transform.position;
 		shuttle.dummySpider.transform.rotation = player.transform.rotation;
 		shuttle.ShowDummySpider();
