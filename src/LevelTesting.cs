@@ -115,6 +115,8 @@ public class LevelTesting : MonoBehaviour
 		
 		//get gold
 		Level.instance.gold = XPlayerPrefs.GetInt(prefPrefix+"-gold", 0);
+		if(WaveGenerator.instance)
+			WaveGenerator.instance.level = XPlayerPrefs.GetInt(prefPrefix+"-wave", WaveGenerator.instance.level);
 		
 		string saveGamedata = XPlayerPrefs.GetString(prefPrefix+"-turrets", "");
 		
