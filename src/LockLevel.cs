@@ -27,24 +27,26 @@ public class LockLevel : MonoBehaviour
         for (int r = 0; r < renderers.Length; r++) {
             for (int m = 0; m < renderers[r].materials.Length; m++) {
                 materials.Enqueue (renderers[r].materials[m]);
-                // Sets the main material once per slot, so a renderer with several slots ends up
-                // with only blackOut.
-                renderers[r].material = blackOut;
+                // Sets each slot to blackOut so every slot of the renderer is blacked out.
+                Material[] blackMats = renderers[r].materials;
+                blackMats[m] = blackOut;
+                renderers[r].materials = blackMats;
             }
         }
 
         padlockInstance = Instantiate(padlockPrefab) as GameObject;
         padlockInstance.transform.parent = transform;
-        // The padlock position is set in world space, so it goes to the world origin rather than
-        // onto this object.
-        padlockInstance.transform.position = Vector3.zero;
+        // The padlock position is set in local space, so it goes onto this object.
+        padlockInstance.transform.localPosition = Vector3.zero;
 	}
 
     void OnDisable()
     {
         for (int r = 0; r < renderers.Length; r++) {
             for (int m = 0; m < renderers[r].materials.Length; m++) {
-                renderers[r].material = materials.Dequeue();
+                Material[] restoredMats = renderers[r].materials;
+                restoredMats[m] = materials.Dequeue();
+                renderers[r].materials = restoredMats;
             }
         }
 
