@@ -69,6 +69,11 @@ public class MechanicalGUIManager : MonoBehaviour {
 					targetRigidbody.SendMessage("XOnMouseUp",SendMessageOptions.DontRequireReceiver);
 				}
 			}
+		} else {
+			if(lastTarget) {
+				lastTarget.SendMessage("XOnMouseExit",SendMessageOptions.DontRequireReceiver);
+			}
+			targetRigidbody = null;
 		}
 	}
 }
