@@ -210,7 +210,7 @@ public class Missile : Projectile {
     if (boom) {
       return;
     }
-    if (targetCollider != null) {
+    if (targetCollider != null && targetCollider.gameObject.activeInHierarchy) {
       targetPosition = targetCollider.bounds.center;
       hadTarget = true;
     } else {
