@@ -134,6 +134,7 @@ public class MissionCollectAndReturn : Mission
                 if (!carryingThing.deployables.nextDeployable || carryingThing.deployables.nextDeployable.baseName != macguffinBaseName)
                 {
                     carryingThing = null;
+                    returnMe = false;
                 }
                 else if ((carryingThing.transform.position - Shuttle.instance.transform.position).magnitude < 10.0f)
                 {
