@@ -191,8 +191,6 @@ public class MissionManager : MonoBehaviour
         Mission m = missions[id];
 
         DoSetFailed(m);
-        if (!string.IsNullOrEmpty(m.achievementName))
-            WebSocial.instance.LogAchievement(m.achievementName, true);
     }
 
     public void DoSetFailed(Mission m)
