@@ -12,6 +12,7 @@ public class MissionPickup : Mission
  
     string macguffinBaseName;
     bool collectMe;
+    bool collected;
  
     public override void AwakeListener()
     {
@@ -70,7 +71,7 @@ public class MissionPickup : Mission
  
     public override void OnPlayerChange(Player player)
     {
-        if (NetworkManager.isMaster)
+        if (NetworkManager.isMaster && !collected)
         {
             // Only the next stored deployable is checked, so a macguffin held behind other
             // deployables is not detected.
@@ -78,6 +79,7 @@ public class MissionPickup : Mission
             {
                 if (player.deployables.nextDeployable.baseName == macguffinBaseName)
                 {                    
+                    collected = true;
                     MissionManager.instance.SetCompleted(this);
                     if (showArrow)
                     {
