@@ -155,9 +155,9 @@ public class MonsterTube : Stats
                     }
                 }
             }
-            if (NetworkManager.connected)
+            if (NetworkManager.connected && spawnMe)
             {
-                // Sent even when spawnMe is null; the arrays then hold zero view IDs.
+                // Sent only when there is a spawnMe to create.
                 photonView.RPC("RPCCreateCreatures", PhotonTargets.Others, new object[]{positions, viewIDs});
             }
         }
