@@ -77,10 +77,14 @@ public class MouseOrbitAndZoomCamera : MonoBehaviour {
 		}
 
 		// Scales the inspector value once at start, so zoomSpeed read later is six times what was
-		// entered. Calling Start again (editor auto-update, context menu) multiplies it again each
-		// time.
-		zoomSpeed *= 6;
+		// entered. Later calls to Start (editor auto-update, context menu) leave it as it is.
+		if(!zoomSpeedScaled) {
+			zoomSpeed *= 6;
+			zoomSpeedScaled = true;
+		}
 	}
+
+	private bool zoomSpeedScaled = false;
 
 	void Awake() {
 		if(!_instance) {
@@ -93,7 +97,7 @@ public class MouseOrbitAndZoomCamera : MonoBehaviour {
 		// goes to x and xAngle, pitch to y.
 		var angles = transform.eulerAngles;
 		xAngle = x = angles.y;
-		y = angles.x;
+		y = angles.x > 180 ? angles.x - 360 : angles.x;
 
 		targetDistance = distance;
 
@@ -111,7 +115,7 @@ public class MouseOrbitAndZoomCamera : MonoBehaviour {
 	public void Free() {
 		var angles = transform.eulerAngles;
 		x = angles.y;
-		y = angles.x;
+		y = angles.x > 180 ? angles.x - 360 : angles.x;
 
 		lockToTargetRotation = false;
 	}
@@ -290,7 +294,7 @@ public class MouseOrbitAndZoomCamera : MonoBehaviour {
 		// Pulls the camera in front of the first blocking collider, leaving a 0.4 unit margin so
 		// the near plane does not clip it.
 		if(Physics.Raycast(ray, out hit, targetFocalPoint, cameraDontHitThese)) {
-			targetFocalPoint = Mathf.Min(targetFocalPoint, hit.distance - 0.4f);
+			targetFocalPoint = Mathf.Min(targetFocalPoint, Mathf.Max(0, hit.distance - 0.4f));
 		}
 
         // Update position
@@ -362,7 +366,7 @@ public class MouseOrbitAndZoomCamera : MonoBehaviour {
 		RaycastHit hit;
 		Ray ray = new Ray(target.position, rotation * -Vector3.forward);
 		if(Physics.Raycast(ray, out hit, distance, cameraDontHitThese)) {
-			targetFocalPoint = Mathf.Min(distance, hit.distance - 0.4f);
+			targetFocalPoint = Mathf.Min(distance, Mathf.Max(0, hit.distance - 0.4f));
 		}
 
 		Vector3 position = rotation * new Vector3(0, 0, -targetFocalPoint);
