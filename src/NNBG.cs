@@ -24,7 +24,7 @@ public class NNBG : MonoBehaviour {
     }
 
     /// <summary>
-    /// Effects are disabled here too, not restored, once no user remains; removing an absent entry
+    /// Effects are restored here once no user remains; removing an absent entry
     /// is harmless.
     /// </summary>
     public void Disable(MonoBehaviour m)
@@ -36,7 +36,7 @@ public class NNBG : MonoBehaviour {
         catch { }
         if (states.Count == 0)
         {
-            fx.ForEach((MonoBehaviour f) => { if (f != null) { f.enabled = false; } });
+            fx.ForEach((MonoBehaviour f) => { if (f != null) { f.enabled = true; } });
         }
     }
 }
