@@ -36,6 +36,7 @@ public class NNDraggableButton : MonoBehaviour
         }
         else
         {
+            sprite.gameObject.SetActive(true);
             sprite.mainTexture = decal;
             // Forces the widget to redraw with the new texture.
             sprite.MarkAsChanged();
