@@ -101,7 +101,7 @@ public class NNManager : MonoBehaviour {
 	/// </summary>
 	public void Back() {
 		// just go back to  the last in the mode history
-		if(modeHistory.Count > 0) {
+		if(modeHistory.Count > 0 && !fixedMode) {
 			var prevMode = modeHistory[modeHistory.Count-1];
 			modeHistory.RemoveAt(modeHistory.Count-1);
 			DoSetMode(prevMode, logHistory: false);
