@@ -364,10 +364,13 @@ public class NNResearch : NNPanel {
                 t.uibutton.EarlyAccess(false);
             }
 
-            // SelectTree returns early when the tree is already selected, so this reveal happens
-            // only when selectedTree has changed.
-            if (selectedItem == t)
-                SelectTree(selectedTree.ui);
+            // SelectTree returns early when the tree is already selected, so selectedTree is
+            // cleared first to let this reveal happen.
+            if (selectedItem == t) {
+                GameObject treeUi = selectedTree.ui;
+                selectedTree = null;
+                SelectTree(treeUi);
+            }
         }
 
         if (l) t.uibutton.Researched();
