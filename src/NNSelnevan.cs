@@ -25,7 +25,7 @@ public class NNSelnevan : NNPanel {
 
     public override void Show()
     {
-        StartCoroutine(PlayAnimation(true));
+        StartCoroutine("PlayAnimation", true);
     }
 
     private IEnumerator PlayAnimation(bool b)
@@ -52,6 +52,7 @@ public class NNSelnevan : NNPanel {
     }
     public override void Hide()
     {
+        StopCoroutine("PlayAnimation");
         StartCoroutine(PlayAnimation(false));
     }
     public override void HideNow()
