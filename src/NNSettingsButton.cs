@@ -28,7 +28,7 @@ public class NNSettingsButton : NNPanel {
 
     public override void Hide() {
         visible = false;
-        ActiveAnimation.Play(root.animation, root.animation.clip.name, AnimationOrTween.Direction.Reverse, AnimationOrTween.EnableCondition.DoNothing, AnimationOrTween.DisableCondition.DisableAfterForward);
+        ActiveAnimation.Play(root.animation, root.animation.clip.name, AnimationOrTween.Direction.Reverse, AnimationOrTween.EnableCondition.DoNothing, AnimationOrTween.DisableCondition.DisableAfterReverse);
     }
 
     public override void Show() {
