@@ -11,8 +11,8 @@ public class NNSizePanelClipToFit : MonoBehaviour {
     void Start() {
         UIPanel p = GetComponent<UIPanel>();
         Vector4 c = p.clipRange;
-        c.y = reference.relativeSize.x - inset;
-        c.z = reference.relativeSize.y;
+        c.z = reference.relativeSize.x - inset;
+        c.w = reference.relativeSize.y;
         p.clipRange = c;
     }
 }
