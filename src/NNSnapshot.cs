@@ -58,9 +58,8 @@ public class NNSnapshot : NNPanel {
     private IEnumerator DoTransition(Transform target) {
         yield return new WaitForSeconds(duration);
 
-        // Returning the enumerator directly, rather than through StartCoroutine, makes Unity run
-        // it nested before continuing.
-        yield return Flashing();
+        // Yielding the flash through StartCoroutine makes Unity run it nested before continuing.
+        yield return StartCoroutine(Flashing());
 
         root.SetActive(false);
 
