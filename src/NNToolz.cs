@@ -6,6 +6,9 @@ public class NNToolz : MonoBehaviour {
 	static public Dictionary <int, Color> colorStore;
 
 	static public void RegisterButtons (UIImageButton button) {
+		if (colorStore == null) {
+			colorStore = new Dictionary <int, Color> ();
+		}
 		colorStore.Add (button.target.gameObject.GetInstanceID(), button.target.color);
 	}
 		
