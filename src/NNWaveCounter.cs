@@ -237,7 +237,10 @@ public class NNWaveCounter : NNPanel {
 		// Hides after the banner plus delayToHide, then waits the panel's clip plus
 		// delayToVictory.
 		yield return new WaitForSeconds (levelClear.animation.clip.length + delayToHide);
-		Hide ();
+		if (visible) {
+			ActiveAnimation.Play (animation, AnimationOrTween.Direction.Reverse);
+			StartCoroutine (WaitThenHide (animation.clip.length));
+		}
 		yield return new WaitForSeconds (animation.clip.length + delayToVictory);
 		
 		Victory ();
