@@ -38,9 +38,9 @@ public class ParticleControllerShuriken : MonoBehaviour
 	}
 	
 	void OnReviveRecycled() {
-		// Only active children are found here, so systems that recycling deactivated are not
+		// Inactive children are included here, so systems that recycling deactivated are
 		// turned back on.
-		foreach (ParticleSystem system in GetComponentsInChildren<ParticleSystem>()) {
+		foreach (ParticleSystem system in GetComponentsInChildren<ParticleSystem>(true)) {
 			system.enableEmission = true;
 			system.gameObject.SetActive(true);
 		}
