@@ -33,7 +33,7 @@ public class ParticleRecycler : MonoBehaviour {
 		// Cancels a pending CleanUp so it cannot hide the systems right after a revive.
 		StopAllCoroutines();
 
-		ParticleSystem[] particles = GetComponentsInChildren<ParticleSystem>();
+		ParticleSystem[] particles = GetComponentsInChildren<ParticleSystem>(true);
 		foreach (ParticleSystem p in particles) {
 			p.enableEmission = true;
 			p.Clear();
