@@ -228,8 +228,8 @@ public class Radar : UnityEngine.MonoBehaviour {
 		
 		//enemies
 		UnityEngine.GL.Color (enemyColour);
-		// AI that fail the enemy test, including destroyed ones, are kept in temp to be drawn as
-		// friendlies after the spawners.
+		// AI that fail the enemy test, including destroyed ones, are kept in temp; the live ones
+		// are drawn as friendlies after the spawners.
 		System.Collections.Generic.IEnumerator<AI> enumerator = AI.allAI.GetEnumerator ();
 		
 		System.Collections.Generic.List<AI> temp = new System.Collections.Generic.List<AI> ();
@@ -256,6 +256,8 @@ public class Radar : UnityEngine.MonoBehaviour {
 		UnityEngine.GL.Color (friendlyColour);
 		for (int i=0; i<temp.Count; i++) {
 			AI ai = temp [i];
+			if (!ai)
+				continue;
 			TurretAI tai = ai as TurretAI;
 			if (tai && tai.playerMounted)
 				continue;
