@@ -162,12 +162,16 @@ public class RecycleManager : UnityEngine.MonoBehaviour
 		if (key == string.Empty)
 			UnityEngine.Debug.LogWarning(prefab.name + " has no baseName set");
 		
+		if (networkObjects.ContainsKey(viewID) && !networkObjects[viewID])
+			networkObjects.Remove(viewID);
 		if (NetworkManager.connected && viewID > 0 && networkObjects.ContainsKey(viewID))
 		{
 			UnityEngine.GameObject ob = ReuseRecycledNetwork(viewID, pos, rot);
 			return ob;
 		}
 		
+		if (gameObjects.ContainsKey(key))
+			gameObjects[key].RemoveAll(o => !o);
 		// Pooled reuse only applies to unnumbered spawns; a given viewID must go to its own held
 		// object or a new one.
 		if (viewID == 0 && !disableRecycling && key != string.Empty && gameObjects.ContainsKey(key) && gameObjects[key].Count > 0)
@@ -188,9 +192,9 @@ public class RecycleManager : UnityEngine.MonoBehaviour
 					PhotonView existing = PhotonView.Find(viewID);
 					if (existing)
 					{
-						// A view already holding an object of this prefab's name is returned as
-						// is, so a repeated spawn does not create a duplicate.
-						if (existing.gameObject.name == prefab.name)
+						// A view already holding an object of this prefab's name (or, for Items,
+						// the same baseName) is returned as is, so a repeated spawn does not create a duplicate.
+						if (existing.gameObject.name == prefab.name || (item && existing.GetComponent<Item>() && existing.GetComponent<Item>().baseName == item.baseName))
 							return existing.gameObject;
 						else if (existing.gameObject.activeInHierarchy)
 							UnityEngine.Debug.LogError("Tried to create a " + prefab + " for view ID : " + viewID + " but view is already in use as: " + existing.gameObject);
@@ -251,8 +255,8 @@ public class RecycleManager : UnityEngine.MonoBehaviour
 	// revives ones that were put into the active cue
 	private UnityEngine.GameObject ReuseRecycled(string key, UnityEngine.Vector3 pos, UnityEngine.Quaternion rot)
 	{
-		// The head of the list may already have been destroyed; it is still removed and returned,
-		// so callers can get a destroyed object.
+		// Destroyed entries are purged by the caller before this runs, so the head of the list
+		// is a live object.
 		UnityEngine.GameObject ob = gameObjects[key][0];
 		gameObjects[key].Remove(ob);
 		
