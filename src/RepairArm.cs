@@ -567,7 +567,12 @@ public class RepairArm : MonoBehaviour {
 							    }
 						    }
 						    else if (research) {
-							    research.ContinueResearch(healMul);
+							    if (!NetworkManager.connected || NetworkManager.isMaster) {
+								    research.ContinueResearch(healMul);
+							    }
+							    else {
+								    photonView.RPC ("RPCContinueResearch", PhotonTargets.MasterClient, research.photonView.viewID, healMul);
+							    }
 						    }
 					    }
 				    }
