@@ -108,6 +108,7 @@ public class ResearchBlueprintUnlockListener : GameEventListener
             // Game time is frozen while the blueprint is shown; HideBlueprint sets it back to 1.
             NetworkManager.timeScale = 0;
             product = Shop.instance.FindProduct(r);
+            if(animating && category != null) category.hideMe = false;
             category = Shop.instance.GetCategory(product);
             // The shop category and its screen position are looked up now so the close animation
             // has a target to fly toward.
@@ -277,7 +278,7 @@ public class ResearchBlueprintUnlockListener : GameEventListener
             {
                 animating = false;
                 // The category button is shown again only once the blueprint has reached it.
-                category.hideMe = false;
+                if(category != null) category.hideMe = false;
                 GameGUIManager.instance.infoZoomClosing = false;
             }
             else
@@ -346,7 +347,7 @@ public class ResearchBlueprintUnlockListener : GameEventListener
         animationStartTime = NetworkManager.time;
 
         // Hides the real category button during the flight so it does not appear twice.
-        category.hideMe = true;
+        if(category != null) category.hideMe = true;
         // Stop sound and bring sound back up if no dialogue playing
         if(audioPlaying)
         {
