@@ -309,13 +309,19 @@ public class ResearchItem : Item
                 // The blueprint pickup is collected on the spot, which sets off the unlock reveal.
                 gfx.CollectImmediately();
 
-                animQueue.Play("research done", -1);
+                if (animQueue)
+                {
+                    animQueue.Play("research done", -1);
+                }
                 if(sound)
                 {
                     sound.Play("close");
                 }
                 // The chest starts falling only after the closing animation has played.
-                yield return new WaitForSeconds(animQueue.GetLength("research done"));
+                if (animQueue)
+                {
+                    yield return new WaitForSeconds(animQueue.GetLength("research done"));
+                }
                 falling = true;
                 rigidbody.isKinematic = true;
                 allItems.Remove(this);
