@@ -137,7 +137,7 @@ public class ResearchPod : GameEventListener {
         // Once the zoom closes while the button is still in "show", it is told to hide.
         if (button.GetCurrentAnimatorStateInfo(0).IsName("show") && !GameGUIManager.instance.infoZoomActive) {
             button.SetTrigger("hide");
-            button.collider.enabled = true;
+            button.collider.enabled = false;
         }
     }
 
