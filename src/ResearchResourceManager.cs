@@ -265,7 +265,7 @@ public class ResearchResourceManager : MonoBehaviour {
     /// GameObject.
     /// </summary>
     void Awake() {
-        if (_instance) {
+        if (_instance && _instance != this) {
             Destroy(this.gameObject);
             return;
         } else {
