@@ -90,7 +90,7 @@ public class Roam : MonoBehaviour {
 				    atDestination = 0f;
 			    }
 			    else {
-				    anim.CrossFade("idle");
+				    if (anim) anim.CrossFade("idle");
 				    atDestination += Time.deltaTime;
 				    if (atDestination > boredomTimeout) {
 					    bored = true;
