@@ -30,7 +30,7 @@ public class ScorchMark : MonoBehaviour {
 		if (Physics.Raycast(ray, out hit, 10f, layerGround)) {
 			// A small lift keeps the mark from flickering against the ground surface.
 			transform.position = hit.point + Vector3.up * 0.025f;
-			transform.rotation.SetLookRotation(transform.forward, hit.normal);
+			transform.rotation = Quaternion.LookRotation(transform.forward, hit.normal);
 		}
 		Stats stats = GetComponent<Stats>();
 		if (stats) {
