@@ -29,7 +29,7 @@ public class Shake : UnityEngine.MonoBehaviour
 		}
 		else if (!this.onTopOfAnimation)
 		{
-			base.transform.rotation = this.originalRotation;
+			base.transform.localRotation = this.originalRotation;
 		}
 	}
 }
