@@ -9,6 +9,7 @@ public class ShopProductAvailableListener : GameEventListener {
 		public string name;
 		public Texture icon;
 		public int cost;
+		public int goldCost;
 		public string shortcut;
 	}
 	
@@ -236,7 +237,7 @@ public class ShopProductAvailableListener : GameEventListener {
 	{
 		for(int i = 0 ; i < pendingHighlights.Count ; i++)
 		{
-			if(pendingHighlights[i].cost > gold)
+			if(pendingHighlights[i].goldCost > gold)
 			{
 				pendingHighlights.Remove(pendingHighlights[i]);
 				// Step back because Remove shifts the later entries down one index.
@@ -259,6 +260,7 @@ public class ShopProductAvailableListener : GameEventListener {
 				}
 				// Integer division: a cost of 250 shows 12.
 				ph.cost = cost/20;
+				ph.goldCost = cost;
 				ph.icon = products[i].icon;
 				pendingHighlights.Add(ph);
 			}
@@ -301,6 +303,7 @@ public class ShopProductAvailableListener : GameEventListener {
 				PurchaseHighlight ph = new PurchaseHighlight();
 				ph.name = "UPGRADE";
 				ph.cost = upgrade.cost/20;
+				ph.goldCost = upgrade.cost;
 				ph.icon = upgrade.icon;
 				ph.shortcut = "1";
 				pendingHighlights.Add(ph);
