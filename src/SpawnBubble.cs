@@ -155,6 +155,10 @@ public class SpawnBubble : Item {
 			}
 			ai.spawnedBy = spawnedBy;
 
+			if(noScore){
+				ai.noScoreThisTime = true;
+			}
+
 			anim.Play("burst");
 			Invoke ("Consume", anim ["burst"].length);
 
