@@ -62,6 +62,7 @@ public class SpewResources : MonoBehaviour {
 		// spewing is cleared on recycle, so a reused object spews again at its next spawn.
 		if (!spewing) {
 			spewing = true;
+			timer = float.MaxValue;
 			StartCoroutine(ScatterOnInstantiate());
 		}
 		if (spewEveryNSeconds > 0 && NetworkManager.isMaster) {
