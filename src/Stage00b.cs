@@ -170,6 +170,7 @@ public class Stage00b : GameEventListener
 				{
 					GameGUIManager.instance.Highlight(Shuttle.instance.transform);
 					returnToShuttle = true;
+					highlightShop = true;
 				}
 				else
 				{
