@@ -32,7 +32,7 @@ public class StateMachineManager : MonoBehaviour {
 					// Leaving and entering are split so a paused leave handler delays the enter
 					// until the pause ends.
 					pendingState = s;
-					currentState.SendMessage("OnStateLeave", SendMessageOptions.DontRequireReceiver);
+					currentState.BroadcastMessage("OnStateLeave", SendMessageOptions.DontRequireReceiver);
 					if (NetworkManager.connected) {
 						for (int i=0; i<states.Length; i++) {
 							if (states[i] == currentState) {
