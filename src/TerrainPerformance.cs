@@ -32,6 +32,7 @@ public class TerrainPerformance : MonoBehaviour
 		{
 			// First check after 5 seconds, then every 5 seconds; a scene without terrain schedules
 			// nothing.
+			oldQualitySetting = -1;
 			InvokeRepeating("UpdatePerformance", 5, 5);
 		}
 	}
