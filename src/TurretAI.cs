@@ -2151,7 +2151,7 @@ public class TurretAI : AI {
         base.StatsOnSendNetworkState(player);
 
         if (upgrading)
-            photonView.RPC("RPCStartUpgradeClient", PhotonTargets.Others);
+            photonView.RPC("RPCStartUpgradeClient", player);
 
         if (noSell)
             photonView.RPC("RPCNoSell", PhotonTargets.Others);
