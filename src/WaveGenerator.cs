@@ -197,7 +197,7 @@ public class WaveGenerator : MonoBehaviour {
 
         if (GameGUIManager.instance.paused ||
             CampaignMap.instance.enabled ||
-            Shuttle.instance.moving ||
+            (haveShuttle && Shuttle.instance.moving) ||
             Level.instance.Ended())
             return;
 
@@ -874,7 +874,7 @@ public class WaveGenerator : MonoBehaviour {
 
     [RPC]
     private void RPCScatterResource(Vector3 pos, int viewID) {
-        GameObject go = RecycleManager.instance.InstantiateGameObject(ObjectManager.instance.resourcePickup.gameObject, transform.position, Quaternion.identity, viewID);
+        GameObject go = RecycleManager.instance.InstantiateGameObject(ObjectManager.instance.resourcePickup.gameObject, pos, Quaternion.identity, viewID);
         Pickup r = go.GetComponent<Pickup>();
         GameEventManager.instance.OnSpawnResource(r);
     }
