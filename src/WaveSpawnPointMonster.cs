@@ -44,7 +44,8 @@ public class WaveSpawnPointMonster : MonoBehaviour
 	
 	public void SetBoosterRange(int range)
 	{
-		booster.range = range;
+		if (booster)
+			booster.range = range;
 		EnableBooster();
 	}
 	
@@ -59,7 +60,8 @@ public class WaveSpawnPointMonster : MonoBehaviour
 		// Cancels a pending close from the previous EndOfWave so it cannot play over the new open.
 		StopAllCoroutines();
 		
-		booster.range = creepRange;
+		if (booster)
+			booster.range = creepRange;
 
 		sound.Play("open");
 		animQueue.Play("open", 1f, false);
