@@ -50,6 +50,7 @@ public class WaypointNavigator : MonoBehaviour
 			{
 				if (target)
 				{
+					agent.enabled = true;
 					agent.destination = target.transform.position;
 					agent.Resume();
 				}
@@ -132,7 +133,8 @@ public class WaypointNavigator : MonoBehaviour
 				{
 					agent.enabled = true;
 					
-					agent.destination = target.position;
+					if (target)
+						agent.destination = target.position;
 					agent.speed = moveSpeed;
 				}
 				else
