@@ -212,7 +212,8 @@ public class DialogueManager : GameEventListener
 		{
 			zoomStartTime = Time.realtimeSinceStartup;
 			DepthOfFieldScatter dofScatter = Camera.main.GetComponent<DepthOfFieldScatter>();
-			dofScatter.focalTransform = Player.me.transform;
+			if (dofScatter)
+				dofScatter.focalTransform = Player.me.transform;
 		}
 		currentDialogue = null;
 		paused = false;
@@ -489,7 +490,8 @@ public class DialogueManager : GameEventListener
 			{
 				zoomStartTime = Time.realtimeSinceStartup;
 				DepthOfFieldScatter dofScatter = Camera.main.GetComponent<DepthOfFieldScatter>();
-				dofScatter.focalTransform = Player.me.transform;
+				if (dofScatter)
+					dofScatter.focalTransform = Player.me.transform;
 			}
 			while(zooming)
 				yield return null;
