@@ -286,8 +286,8 @@ public class LevelStartScriptStranded : MonoBehaviour
 		Shuttle.instance.moving = true;
 		
 		SwitchCamera( CameraSequence.CLOSE);
-		// Hides players[0] rather than Player.me, so this assumes the list is non-empty.
-		Player.players[0].gameObject.SetActive(false);
+		if(Player.me)
+			Player.me.gameObject.SetActive(false);
 		shuttle.ShowDummySpider();
 		// Puts back the saved seated pose so the dummy takes off from inside the shuttle.
 		shuttle.dummySpider.transform.localPosition = dummyLocalPosition;
