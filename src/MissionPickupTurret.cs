@@ -15,7 +15,7 @@ public class MissionPickupTurret : Mission
     public override void OnPickup(Player player, TurretAI _turret)
     {
         base.OnPickup(player, turret);
-        if (started)
+        if (started && !won)
         {
             if (isInTheScene ? _turret == turret : (_turret.baseName == prefabTurret.baseName))
             {
