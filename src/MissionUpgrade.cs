@@ -12,7 +12,7 @@ public class MissionUpgrade : Mission
         TurretAI t = it2 as TurretAI;
         if (t)
         {
-            if (t.researchName == researchName)
+            if (!completed && t.researchName == researchName)
             {
                 MissionManager.instance.SetCompleted(this);
             }
