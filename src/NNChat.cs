@@ -186,6 +186,7 @@ public class NNChat : NNPanel
 
   public override void Hide()
   {
+    this.CancelInvoke("Open");
     // When open, the slide-out runs first and the hide clip waits for its length, so the two
     // animations do not overlap.
     if (this.opened)
@@ -206,6 +207,7 @@ public class NNChat : NNPanel
 
   public override void HideNow()
   {
+    this.CancelInvoke("Open");
     // Cleared before DoClose so an immediate hide does not schedule a delayed HideIt.
     this.opened = false;
     this.DoClose();
