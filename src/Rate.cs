@@ -18,7 +18,7 @@ public class Rate : UnityEngine.MonoBehaviour
 	private void Awake()
 	{
 		// Only the first Rate survives; later copies destroy themselves in Awake.
-		if (_instance)
+		if (_instance && _instance != this)
 		{
 			Destroy(gameObject);
 			return;
