@@ -29,6 +29,22 @@ public class PanelTests : EngineTest
 	}
 
 	[Fact]
+	public void AShownSettingsButtonIsDeactivatedWhenAModeWithoutItHidesIt()
+	{
+		Object.Instantiate(Host.Boot.UIContainer());
+		GameObject root = NNSettingsButton.instance.root;
+		// Shown as the level select shows it.
+		NNSettingsButton.instance.Show();
+		Engine.RunFor(1f);
+		Assert.True(root.activeSelf);
+
+		NNManager.instance.SetMode(NNMODE.TITLE);
+		Engine.RunFor(1f);
+		Assert.False(root.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void StandardPlayerPrefsKeepAValueAcrossAReloadFromTheFile()
 	{
 		StandardPlayerPrefs prefs = new StandardPlayerPrefs();
