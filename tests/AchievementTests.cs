@@ -78,4 +78,19 @@ public class AchievementTests : EngineTest
 		Assert.Equal(diamonds + 5, ResearchResourceManager.instance.resource);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void OpeningAndClosingTheAchievementsListTurnsTheBackgroundEffectsOffAndBackOn()
+	{
+		Engine.BuildScene(() => Scenes.UI());
+		Bloom bloom = Make("Main Camera").AddComponent<Bloom>();
+		NNBG.instance.fx.Add(bloom);
+		GameObject open = Scenes.Button("Open", NNAchievement.instance, "ToggleOpen");
+
+		Click(open);
+		Assert.False(bloom.enabled);
+		Click(open);
+		Assert.True(bloom.enabled);
+		Assert.Empty(Engine.exceptions);
+	}
 }
