@@ -1,5 +1,6 @@
 // Job 14, research: the research pods of a level spend diamonds on an upgrade whose parent is researched, refuse one
-// the diamonds do not cover, and clearing progress takes the research back.
+// the diamonds do not cover, and clearing progress takes the research back; a pod's zoom closes on a camera without
+// depth of field; the research manager, looked up by a chest that wakes before it, stays and loads the research.
 using UnityEngine;
 using Xunit;
 
@@ -88,6 +89,47 @@ public class ResearchTests : EngineTest
 		ResearchResourceManager.instance.ClearResearch();
 		Assert.False(ResearchResourceManager.instance.IsResearchedCampaign("laser mk2"));
 		Assert.Equal(0, XPlayerPrefs.GetInt("resources-forest", -1));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void APodsZoomClosesOnACameraWithoutDepthOfField()
+	{
+		LevelScene.Load(s =>
+		{
+			GameGUIManager gui = Find<GameGUIManager>();
+			gui.clickSound = gui.clickSoundHeavy = new AudioClip("click", 0.1f);
+			Pod("laser mk2", new Vector3(0f, 0f, -2f));
+		});
+		Engine.RunFor(0.5f);
+		Tap("Interact");
+		Assert.True(GameGUIManager.instance.infoZoomActive);
+
+		Tap(KeyCode.Escape);
+		Assert.True(Engine.RunUntil(() => !GameGUIManager.instance.infoZoomActive, 300));
+		Assert.True(MouseOrbitAndZoomCamera.instance.enabled);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AManagerLookedUpByAChestThatWakesBeforeItStaysAndLoadsTheResearch()
+	{
+		XPlayerPrefs.SetInt("resources-forest", 15);
+		LevelScene scene = new LevelScene();
+		Engine.AddScene(2, LevelScene.levelName, () =>
+		{
+			// Placed ahead of the managers, the chest wakes first and looks the manager up.
+			ResearchItem chest = Make("Chest").AddComponent<ResearchItem>();
+			chest.researchThing = "laser mk2";
+			chest.createMission = false;
+			scene.Build();
+		});
+		Application.LoadLevel(LevelScene.levelName);
+		Engine.RunFor(0.5f);
+
+		Assert.True(Find<ResearchResourceManager>());
+		Assert.Equal(15, ResearchResourceManager.instance.resource);
+		Assert.True(ResearchResourceManager.instance.IsResearchedCampaign("laser"));
 		Assert.Empty(Engine.exceptions);
 	}
 }
