@@ -1,10 +1,13 @@
 // Jobs 12 and 13, win, lose, after-game and missions: the shuttle shot down ends the level in defeat, and so does
-// the player's death after a retry; the level's required missions completing bring the victory, the after-game
-// score and stars, and the score and completion saved; the shuttle's parts carried home upgrade it and, all
-// delivered and a named monster killed (recycled), win the level (DestroySomethingWinCondition); a golem slain
-// loses it and the golem brought to the shuttle wins it (GolemWinCondition); the research chests, each opened by
-// the player, win it once all are open (ResearchWinCondition), a chest of research done before counting as open.
+// the player's death after a retry; the level's required missions completing bring the victory, the after-game score
+// and stars, and the score and completion saved, a mission failed by the master's call failing on a client without
+// its achievement; the shuttle's parts carried home upgrade it and, all delivered and a named monster killed
+// (recycled), win the level (DestroySomethingWinCondition); a golem slain loses it and the golem brought to the
+// shuttle wins it (GolemWinCondition); the research chests, each opened by the player, win it once all are open
+// (ResearchWinCondition), a chest of research done before counting as open, and a chest without animations completes
+// its mission and falls away.
 using System.Linq;
+using ManagedSteam;
 using UnityEngine;
 using Xunit;
 
@@ -120,6 +123,27 @@ public class LevelEndTests : EngineTest
 		Assert.True(LevelManager.IsLevelCompleted(LevelScene.levelName));
 		Assert.Equal(2, LevelManager.GetLevelScore(LevelScene.levelName));
 		Assert.Equal(2, CampaignMap.instance.GetLevelStars(CampaignMap.instance.levels[0], LevelSpecifics.LevelType.NORMAL));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AMissionFailedByTheMastersCallFailsOnTheClientWithoutItsAchievement()
+	{
+		SteamClient client = SteamClient.Start(76561190000000005, "Tess");
+		Mission beacon = null;
+		LevelScene.Load(s =>
+		{
+			Make("SteamManager").AddComponent<SteamManager>();
+			beacon = Mission<Mission>("reach the beacon", false);
+			beacon.achievementName = "beacon reached";
+		});
+		// What a client's PUN does on the master's RPC, which names the mission by its place among the scene's.
+		int id = System.Array.IndexOf(Object.FindObjectsOfType(typeof(Mission)), beacon);
+		MissionManager.instance.RPCFailMission(id);
+
+		Assert.True(beacon.failed);
+		Assert.Equal(0, XPlayerPrefs.GetInt("achievement-beacon reached", 0));
+		Assert.Empty(client.achievements);
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -252,6 +276,37 @@ public class LevelEndTests : EngineTest
 		}
 		Assert.True(scene.level.victoryAchieved);
 		Assert.True(Engine.RunUntil(() => NNVictory.instance.visible, 300));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AResearchChestWithoutAnimationsCompletesItsMissionOnceOpenedAndFallsAway()
+	{
+		ResearchItem chest = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			ResearchResourceManager research = Find<ResearchResourceManager>();
+			research.researchable = research.researchable.Concat(new[] { Scenes.Research("tesla", "", 10) }).ToArray();
+			GameObject print = Engine.Prefab(Make("Blueprint"));
+			print.AddComponent<PickupGFX>();
+			PickupResearchBlueprint blueprint = print.AddComponent<PickupResearchBlueprint>();
+			blueprint.iconRenderer = print.AddComponent<MeshRenderer>();
+			Find<ObjectManager>().researchBlueprintPickupPrefab = blueprint;
+			chest = Chest("tesla", new Vector3(0f, 0f, 6f));
+			chest.createMission = true;
+			// A chest placed with no animations.
+			Object.DestroyImmediate(chest.GetComponent<AnimationQueue>());
+		});
+		Mission mission = chest.GetComponent<MissionResearchItem>();
+		// The chest rises out of the ground into its place first.
+		Engine.RunFor(2f);
+
+		scene.player.transform.position = chest.transform.position + new Vector3(0f, 1f, -2f);
+		Engine.Step();
+		Tap("Interact");
+		Assert.True(chest.researchDone);
+		Assert.True(Engine.RunUntil(() => mission.completed, 300));
+		Assert.True(Engine.RunUntil(() => !chest.gameObject.activeSelf, 1000));
 		Assert.Empty(Engine.exceptions);
 	}
 }
