@@ -86,4 +86,47 @@ public class SaveTests : EngineTest
 		Assert.Equal(3f, pickup.transform.position.z, 3);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void ASavedTurretNoLongerInTheChallengesListIsLeftOutAndTheRestOfTheBaseIsRestored()
+	{
+		TurretAI laser = LevelScene.Turret("Laser", 200, 10);
+		RobotUpgradePickup armour = Upgrade("Armour Upgrade");
+		Action<LevelScene, LevelSpecifics.LevelType, TurretAI[]> persistent = (s, type, turrets) =>
+		{
+			LevelPersistence persistence = Make("LevelPersistence").AddComponent<LevelPersistence>();
+			persistence.turrets = turrets;
+			persistence.pickups = new RobotUpgradePickup[] { armour };
+			Make("GateManager").AddComponent<GateManager>();
+			GameObject networkPlayer = Make("Network Player");
+			networkPlayer.AddComponent<Player>().maxHealth = 100f;
+			NetworkManager.instance.networkPlayerPrefab = Engine.Prefab(networkPlayer).GetComponent<Player>();
+			Find<CampaignMap>().levels = new CampaignMap.LevelPin[] { Scenes.Pin("test", LevelScene.levelName, "") };
+			s.Shop();
+			s.specifics.levelType = type;
+			s.specifics.challengeName = LevelScene.levelName;
+		};
+		TurretBase stand = null;
+		LevelScene.Load(s =>
+		{
+			persistent(s, LevelSpecifics.LevelType.NORMAL, new TurretAI[] { laser });
+			NNSnapshot snapshot = Find<NNSnapshot>();
+			snapshot.photo = Make("Photo", snapshot.transform).AddComponent<UITexture>();
+			snapshot.overlay = Make("Flash", snapshot.transform).AddComponent<UISprite>();
+			stand = Base(new Vector3(2f, 0f, -4f));
+			UnityEngine.Object.Instantiate(armour, new Vector3(0f, 0.5f, 3f), Quaternion.identity);
+		});
+		stand.turret = (TurretAI)UnityEngine.Object.Instantiate(laser);
+		LevelSpecifics.instance.SendMessage("OnEndLevel");
+
+		// The challenge's list no longer has the laser: its base stays empty, the pickup lying about is still restored.
+		LevelScene.Load(s =>
+		{
+			persistent(s, LevelSpecifics.LevelType.CHALLENGE, new TurretAI[0]);
+			stand = Base(new Vector3(2f, 0f, -4f));
+		});
+		Assert.Null(stand.turret);
+		Assert.NotNull(Find<RobotUpgradePickup>());
+		Assert.Empty(Engine.exceptions);
+	}
 }
