@@ -13,14 +13,14 @@ public class CampaignTests : EngineTest
 		Scenes.Pin("_stage3", "_stage3", "_stage2", false, false),
 	};
 
-	/// <summary>One difficulty of a stage: its LaunchLevel (with the booster that glows once it is won) beside its
-	/// padlock, exit and, for challenge and nightmare, the screenshot sign.</summary>
-	static void Launcher(GameObject stage, LevelType type)
+	/// <summary>One difficulty of a stage: its LaunchLevel (with the booster that glows once it is won, unless left
+	/// out) beside its padlock, exit and, for challenge and nightmare, the screenshot sign.</summary>
+	static void Launcher(GameObject stage, LevelType type, bool booster = true)
 	{
 		Transform group = Make(type.ToString(), stage.transform).transform;
 		GameObject launch = Make("Launch", group);
 		launch.AddComponent<LaunchLevel>().type = type;
-		Make("Booster", launch.transform).AddComponent<Booster>();
+		if (booster) Make("Booster", launch.transform).AddComponent<Booster>();
 		GameObject padlock = Make("Padlock", group);
 		padlock.AddComponent<LevelPadlock>().fx = Make("Unlock FX");
 		padlock.GetComponent<LevelPadlock>().animator = padlock.AddComponent<Animator>();
@@ -31,8 +31,9 @@ public class CampaignTests : EngineTest
 	}
 
 	/// <summary>The level select: the campaign's pins, a LevelSelector for each (woken after its launchers have
-	/// registered with it, as its Awake expects) and the LevelSelectorManager; the pins' scenes can be loaded.</summary>
-	static void LevelSelect()
+	/// registered with it, as its Awake expects) and the LevelSelectorManager; the pins' scenes can be loaded. The
+	/// normal launcher of the stage named boosterless has no booster.</summary>
+	static void LevelSelect(string boosterless = null)
 	{
 		Engine.Reset();
 		int index = 3;
@@ -50,7 +51,7 @@ public class CampaignTests : EngineTest
 			foreach (CampaignMap.LevelPin pin in pins)
 			{
 				GameObject stage = Make(pin.name);
-				Launcher(stage, LevelType.NORMAL);
+				Launcher(stage, LevelType.NORMAL, pin.name != boosterless);
 				if (pin.challengeLevelName != "") Launcher(stage, LevelType.CHALLENGE);
 				if (pin.nightmareLevelName != "") Launcher(stage, LevelType.NIGHTMARE);
 				stage.AddComponent<LevelSelector>().stageName = pin.levelName;
@@ -101,6 +102,17 @@ public class CampaignTests : EngineTest
 		LevelSelect();
 		Launcher("_stage1", LevelType.NIGHTMARE).StartLevel();
 		Assert.True(Engine.RunUntil(() => Application.loadedLevelName == "_stage1 nightmare", 300));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void ACompletedLevelWhoseLauncherHasNoBoosterStillOpensWhatItUnlocks()
+	{
+		XPlayerPrefs.SetInt("level-completed-_stage1", 1);
+		LevelSelect(boosterless: "_stage1");
+
+		Assert.True(Open("_stage1", LevelType.CHALLENGE));
+		Assert.True(Open("_stage2", LevelType.NORMAL));
 		Assert.Empty(Engine.exceptions);
 	}
 }
