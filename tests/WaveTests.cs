@@ -34,6 +34,28 @@ public class WaveTests : EngineTest
 	}
 
 	[Fact]
+	public void AWaveStartsAtASpawnPointWhoseOwnSpawnerHasNoBooster()
+	{
+		GameObject a = LevelScene.Monster("Soldier A", 50f, 1).gameObject;
+		LevelScene.Load(s =>
+		{
+			WaveGenerator waves = s.Waves(3f, new[] { a, a });
+			waves.waveSpawnerPrefab = LevelScene.Spawner();
+			WaveGenerator.Spawn spawn = waves.waves[0].spawns[0];
+			spawn.createWaveSpawnerMother = true;
+			// The spawn point's own spawner, named as the prefab so the generator uses it instead of making one.
+			GameObject own = Make("Spawner", spawn.spawnPoint);
+			own.AddComponent<AudioSource>();
+			own.AddComponent<SoundController>();
+			own.AddComponent<AnimationQueue>();
+			own.AddComponent<WaveSpawnPointMonster>();
+		});
+
+		Assert.True(Engine.RunUntil(() => Spawned().Count == 2, 500));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void AnEndlessGeneratorPlaysItsFixedWaveThenKeepsBuyingBiggerWaves()
 	{
 		GameObject a = LevelScene.Monster("Soldier A", 50f, 0).gameObject, b = LevelScene.Monster("Soldier B", 50f, 0).gameObject;
