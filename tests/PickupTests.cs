@@ -103,4 +103,24 @@ public class PickupTests : EngineTest
 		Assert.Equal(1, level.score);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void ARepeatingSpewerSpewsOnceAtItsSpawnAndAgainOnlyAfterItsPeriod()
+	{
+		GameObject geyser = LevelScene.Effect("Berry Geyser");
+		SpewResources spew = geyser.AddComponent<SpewResources>();
+		spew.strawberries = 1;
+		spew.spewEveryNSeconds = 10f;
+		LevelScene.Load(s =>
+		{
+			ObjectManager.instance.fruitPrefab = LevelScene.Pickup("Strawberry", Pickup.PickupType.STRAWBERRY);
+			Object.Instantiate(geyser, new Vector3(10f, 0f, 10f), Quaternion.identity);
+		});
+		System.Func<int> berries = () => Object.FindObjectsOfType(typeof(Pickup)).Length;
+
+		Engine.RunFor(2f);
+		Assert.Equal(1, berries());
+		Assert.True(Engine.RunUntil(() => berries() == 2, 1000));
+		Assert.Empty(Engine.exceptions);
+	}
 }
