@@ -89,4 +89,27 @@ public class SpawnerTests : EngineTest
 		Assert.True(spare.damageStages[0].activeSelf && spare.hideOnBreak[0].activeSelf);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void AMonsterANestBredLeavesNoScoreWhenKilled()
+	{
+		AISoldier grub = LevelScene.Monster("Nest Grub", 50f, 0);
+		LevelScene.Load(s =>
+		{
+			MonsterGenerator nest = Make("Nest").AddComponent<MonsterGenerator>();
+			nest.transform.position = new Vector3(20f, 0f, 20f);
+			nest.monsters = new GameObject[] { grub.gameObject };
+			nest.waitForAnimationTilSpawn = 0.5f;
+			nest.spawnLimit = 1;
+			nest.spawnBubblePrefab = LevelScene.Bubble();
+		});
+		Assert.True(Engine.RunUntil(() => Alive("Nest").Length == 1, 1000));
+
+		AI bred = AI.allAI.First(ai => ai && ai.baseName == "Nest Grub");
+		bred.Damage(null, 100f, Damageable.DamageType.PHYSICAL);
+		Assert.True(Engine.RunUntil(() => RecycleManager.instance.IsRecycled(bred.gameObject), 500));
+		Engine.RunFor(1f);
+		Assert.Empty(Object.FindObjectsOfType(typeof(ScorePickup)));
+		Assert.Empty(Engine.exceptions);
+	}
 }
