@@ -87,6 +87,30 @@ public class CombatTests : EngineTest
 	}
 
 	[Fact]
+	public void AThiefOrderedToAPointGoesThereBeforeTurningToASeedNearby()
+	{
+		Pickup seed = LevelScene.Pickup("Seed", Pickup.PickupType.SEED);
+		seed.gameObject.layer = LevelScene.Layer("SEED");
+		GameObject body = LevelScene.Body("Thief", "acknowledge");
+		SeedCollector crop = body.AddComponent<SeedCollector>();
+		crop.maxSeedStored = 1;
+		crop.seedSockets = new Transform[] { Make("Crop", body.transform).transform };
+		AIThief prefab = body.AddComponent<AIThief>();
+		prefab.walkSpeed = prefab.runSpeed = 3f;
+		prefab.seed = 1 << LevelScene.Layer("SEED");
+		AIThief thief = null;
+		LevelScene.Load(s => thief = (AIThief)Object.Instantiate(prefab, new Vector3(6f, 0f, 5f), Quaternion.identity));
+		Engine.Step();
+
+		Vector3 point = new Vector3(-6f, 0f, 5f);
+		thief.CommandGoto(point);
+		Pickup dropped = (Pickup)Object.Instantiate(seed, new Vector3(6f, 0.3f, 8f), Quaternion.identity);
+		Assert.True(Engine.RunUntil(() => (thief.transform.position - point).magnitude < 2f, 1000));
+		Assert.True(dropped.gameObject.activeInHierarchy && !dropped.consuming);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void WormlingsMergeIntoTheirGrownFormAndAToxifierRootsNearItsLureAndBreeds()
 	{
 		AISoldier grown = LevelScene.Monster("Grown Worm", 80f, 0), grub = LevelScene.Monster("Grub", 30f, 0);

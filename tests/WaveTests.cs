@@ -34,6 +34,7 @@ public class WaveTests : EngineTest
 	}
 
 	[Fact]
+<<<<<<< HEAD
 	public void AWaveStartsAtASpawnPointWhoseOwnSpawnerHasNoBooster()
 	{
 		GameObject a = LevelScene.Monster("Soldier A", 50f, 1).gameObject;
@@ -52,6 +53,20 @@ public class WaveTests : EngineTest
 		});
 
 		Assert.True(Engine.RunUntil(() => Spawned().Count == 2, 500));
+=======
+	public void AMonsterDestroyedWhilePooledIsNotHandedToTheNextWaveANewOneIs()
+	{
+		GameObject a = LevelScene.Monster("Soldier A", 50f, 0).gameObject;
+		LevelScene.Load(s => s.Waves(3f, new[] { a }, new[] { a }));
+		Assert.True(Engine.RunUntil(() => Spawned().Count == 1, 500));
+		AI first = AI.allAI.First(ai => ai);
+		first.Damage(null, 100f, Damageable.DamageType.PHYSICAL);
+		Assert.True(Engine.RunUntil(() => RecycleManager.instance.IsRecycled(first.gameObject), 500));
+		// Something else in the level destroys the slain monster while it waits in the pool.
+		Object.Destroy(first.gameObject);
+
+		Assert.True(Engine.RunUntil(() => Spawned().Count == 1, 1000));
+>>>>>>> 2e5e41d (WaveTests: a monster destroyed while pooled is not handed to the next wave, a new one is)
 		Assert.Empty(Engine.exceptions);
 	}
 
