@@ -34,7 +34,6 @@ public class WaveTests : EngineTest
 	}
 
 	[Fact]
-<<<<<<< HEAD
 	public void AWaveStartsAtASpawnPointWhoseOwnSpawnerHasNoBooster()
 	{
 		GameObject a = LevelScene.Monster("Soldier A", 50f, 1).gameObject;
@@ -53,7 +52,10 @@ public class WaveTests : EngineTest
 		});
 
 		Assert.True(Engine.RunUntil(() => Spawned().Count == 2, 500));
-=======
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void AMonsterDestroyedWhilePooledIsNotHandedToTheNextWaveANewOneIs()
 	{
 		GameObject a = LevelScene.Monster("Soldier A", 50f, 0).gameObject;
@@ -62,11 +64,10 @@ public class WaveTests : EngineTest
 		AI first = AI.allAI.First(ai => ai);
 		first.Damage(null, 100f, Damageable.DamageType.PHYSICAL);
 		Assert.True(Engine.RunUntil(() => RecycleManager.instance.IsRecycled(first.gameObject), 500));
-		// Something else in the level destroys the slain monster while it waits in the pool.
+		// Destroyed while it waits in the pool, as the objects of a player who leaves a co-op game are.
 		Object.Destroy(first.gameObject);
 
 		Assert.True(Engine.RunUntil(() => Spawned().Count == 1, 1000));
->>>>>>> 2e5e41d (WaveTests: a monster destroyed while pooled is not handed to the next wave, a new one is)
 		Assert.Empty(Engine.exceptions);
 	}
 
