@@ -25,6 +25,7 @@ public class LevelStartScriptStranded : MonoBehaviour
 	Teletyper teletyper;
 	private Vector3 dummyLocalPosition;
 	private Quaternion dummyLocalRotation;
+	private bool dummyPoseSaved = false;
 
 	
 	/// <summary>
@@ -242,9 +243,13 @@ public class LevelStartScriptStranded : MonoBehaviour
 			teletyper.enabled = false;
 		
 		GameObject player = Player.me.gameObject;
-		// Saved local pose is replaced here too, before the dummy is moved to the player.
-		dummyLocalPosition = shuttle.dummySpider.transform.localPosition;
-		dummyLocalRotation = shuttle.dummySpider.transform.localRotation;
+		// Saved local pose is taken here only once, before the dummy is first moved to the player.
+		if(!dummyPoseSaved)
+		{
+			dummyLocalPosition = shuttle.dummySpider.transform.localPosition;
+			dummyLocalRotation = shuttle.dummySpider.transform.localRotation;
+			dummyPoseSaved = true;
+		}
 		shuttle.dummySpider.transform.position = player.transform.position;
 		shuttle.dummySpider.transform.rotation = player.transform.rotation;
 		shuttle.ShowDummySpider();
@@ -281,8 +286,8 @@ public class LevelStartScriptStranded : MonoBehaviour
 		Shuttle.instance.moving = true;
 		
 		SwitchCamera( CameraSequence.CLOSE);
-		// Hides players[0] rather than Player.me, so this assumes the list is non-empty.
-		Player.players[0].gameObject.SetActive(false);
+		if(Player.me)
+			Player.me.gameObject.SetActive(false);
 		shuttle.ShowDummySpider();
 		// Puts back the saved seated pose so the dummy takes off from inside the shuttle.
 		shuttle.dummySpider.transform.localPosition = dummyLocalPosition;
