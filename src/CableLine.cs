@@ -46,25 +46,25 @@ public class CableLine : MonoBehaviour
             Disable();
             return;
         }
-        Vector3 vector = beamEnd.position - beamStart.position;
-        float num3 = 1;
+        Vector3 span = beamEnd.position - beamStart.position;
+        float sagScale = 1;
         if (tautLength > 0)
         {
             // Sag scale goes from 1 at zero length to 0 at tautLength. Example: tautLength 10,
             // length 6 gives 0.4.
-            num3 = (tautLength - vector.magnitude) / tautLength;
-            if (num3 < 0)
-                num3 = 0;
+            sagScale = (tautLength - span.magnitude) / tautLength;
+            if (sagScale < 0)
+                sagScale = 0;
         }
-        float num4 = arcHeight * num3;
+        float sag = arcHeight * sagScale;
         for (int i = 0; i < segments; i++)
         {
             float t = (1f * i) / (segments - 1);
-            // Parabola that is num4 at the middle and 0 at both ends. Example: t 0.25 gives 0.75 *
-            // num4.
-            float num6 = num4 * 4 * Mathf.Pow(t - 0.5f, 2);
-            num6 = num4 - num6;
-            arcBeam.SetPosition(i, (beamStart.position + (vector * t)) + (num6 * Vector3.up));
+            // Parabola that is sag at the middle and 0 at both ends. Example: t 0.25 gives 0.75 *
+            // sag.
+            float height = sag * 4 * Mathf.Pow(t - 0.5f, 2);
+            height = sag - height;
+            arcBeam.SetPosition(i, (beamStart.position + (span * t)) + (height * Vector3.up));
         }
         arcBeam.material.mainTextureOffset = new Vector2(beamTextureChangeSpeed * NetworkManager.time, 0);
     }

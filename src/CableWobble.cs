@@ -50,9 +50,9 @@ public class CableWobble : MonoBehaviour
             Disable();
             return;
         }
-        Vector3 vector3 = beamEnd.position - beamStart.position;
+        Vector3 span = beamEnd.position - beamStart.position;
         // Zero when the cable points straight up, so the wobble then vanishes.
-        Vector3 vector32 = Vector3.Cross(vector3, Vector3.up).normalized;
+        Vector3 side = Vector3.Cross(span, Vector3.up).normalized;
         for (int i = 0; i < this.segments; i++)
         {
             float t = (1f * i) / (segments - 1);
@@ -62,7 +62,7 @@ public class CableWobble : MonoBehaviour
             float value = amplitude * Mathf.Sin((density * t) + (NetworkManager.time * speed) + timeOffset) * multiplier;
             // Flips the swing direction; with no constant offset both ends stay on their anchors.
             value = -value;
-            arcBeam.SetPosition(i, (this.beamStart.position + (vector3 * t)) + (value * vector32));
+            arcBeam.SetPosition(i, (this.beamStart.position + (span * t)) + (value * side));
         }
     }
 }
