@@ -11,29 +11,29 @@ public class SetCameraFX : UnityEngine.MonoBehaviour
 	private void Start()
 	{
 		this.blur = base.GetComponent<Blur>();
-		MouseOrbitAndZoomCamera component = base.GetComponent<MouseOrbitAndZoomCamera>();
-		if (component && Player.me)
+		MouseOrbitAndZoomCamera orbit = base.GetComponent<MouseOrbitAndZoomCamera>();
+		if (orbit && Player.me)
 		{
 			// Keeps a target set in the inspector unless overrideTargetToPlayer is on.
-			if (!component.target || this.overrideTargetToPlayer)
+			if (!orbit.target || this.overrideTargetToPlayer)
 			{
-				component.target = Player.me.cameraTarget;
+				orbit.target = Player.me.cameraTarget;
 			}
 		}
-		DepthOfFieldScatter component2 = base.GetComponent<DepthOfFieldScatter>();
-		SSAOEffect component3 = base.GetComponent<SSAOEffect>();
-		if (component2)
+		DepthOfFieldScatter dof = base.GetComponent<DepthOfFieldScatter>();
+		SSAOEffect ssao = base.GetComponent<SSAOEffect>();
+		if (dof)
 		{
-			if (component)
+			if (orbit)
 			{
 				// Depth of field focuses on the orbit camera's target.
-				component2.focalTransform = component.target;
+				dof.focalTransform = orbit.target;
 			}
-			component2.enabled = true;
+			dof.enabled = true;
 		}
-		if (component3)
+		if (ssao)
 		{
-			component3.enabled = true;
+			ssao.enabled = true;
 		}
         // Saved SSAO and depth of field choices only apply when automatic quality is stored and
         // turned off. Otherwise both stay on from the steps above.
@@ -53,33 +53,33 @@ public class SetCameraFX : UnityEngine.MonoBehaviour
 
 	public void SetSSAO(bool on)
 	{
-		SSAOEffect component = base.GetComponent<SSAOEffect>();
-		if (component)
+		SSAOEffect ssao = base.GetComponent<SSAOEffect>();
+		if (ssao)
 		{
-			component.enabled = on;
+			ssao.enabled = on;
 		}
-        AmbientObscurance comp2 = base.GetComponent<AmbientObscurance>();
-        if (comp2)
+        AmbientObscurance obscurance = base.GetComponent<AmbientObscurance>();
+        if (obscurance)
         {
-            comp2.enabled = on;
+            obscurance.enabled = on;
         }
 	}
 
 	public void SetDepthOfField(bool on)
 	{
-		DepthOfFieldScatter component = base.GetComponent<DepthOfFieldScatter>();
-		if (component)
+		DepthOfFieldScatter dof = base.GetComponent<DepthOfFieldScatter>();
+		if (dof)
 		{
-			component.enabled = on;
+			dof.enabled = on;
 		}
 	}
 
 	public void SetBloom(bool on)
 	{
-		Bloom component = base.GetComponent<Bloom>();
-		if (component)
+		Bloom bloom = base.GetComponent<Bloom>();
+		if (bloom)
 		{
-			component.enabled = on;
+			bloom.enabled = on;
 		}
 	}
 
@@ -88,20 +88,20 @@ public class SetCameraFX : UnityEngine.MonoBehaviour
 	/// </summary>
 	public void DisableEffects()
 	{
-		DepthOfFieldScatter component = base.GetComponent<DepthOfFieldScatter>();
-		if (component)
+		DepthOfFieldScatter dof = base.GetComponent<DepthOfFieldScatter>();
+		if (dof)
 		{
-			component.enabled = false;
+			dof.enabled = false;
 		}
-		SSAOEffect component2 = base.GetComponent<SSAOEffect>();
-		if (component2)
+		SSAOEffect ssao = base.GetComponent<SSAOEffect>();
+		if (ssao)
 		{
-			component2.enabled = false;
+			ssao.enabled = false;
 		}
-		Bloom component3 = base.GetComponent<Bloom>();
-		if (component3)
+		Bloom bloom = base.GetComponent<Bloom>();
+		if (bloom)
 		{
-			component3.enabled = false;
+			bloom.enabled = false;
 		}
 		if (GameGUIManager.instance)
 		{
@@ -113,20 +113,20 @@ public class SetCameraFX : UnityEngine.MonoBehaviour
 
 	public void EnableEffects()
 	{
-		DepthOfFieldScatter component = base.GetComponent<DepthOfFieldScatter>();
-		if (component)
+		DepthOfFieldScatter dof = base.GetComponent<DepthOfFieldScatter>();
+		if (dof)
 		{
-			component.enabled = true;
+			dof.enabled = true;
 		}
-		SSAOEffect component2 = base.GetComponent<SSAOEffect>();
-		if (component2)
+		SSAOEffect ssao = base.GetComponent<SSAOEffect>();
+		if (ssao)
 		{
-			component2.enabled = true;
+			ssao.enabled = true;
 		}
-		Bloom component3 = base.GetComponent<Bloom>();
-		if (component3)
+		Bloom bloom = base.GetComponent<Bloom>();
+		if (bloom)
 		{
-			component3.enabled = true;
+			bloom.enabled = true;
 		}
 		if (GameGUIManager.instance)
 		{
