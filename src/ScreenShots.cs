@@ -32,15 +32,14 @@ public class ScreenShots : UnityEngine.MonoBehaviour
         {
             path = path + "/" + dirName;
         }
-		string text;
-		string text2;
-		text = System.DateTime.Now.ToLongTimeString();
-		text2 = System.DateTime.Now.ToShortDateString();
-		text2 = text2.Replace("/", "-");
-		text = text.Replace("/", ".");
-		text = text.Replace(":", ".");
-		string ext = path;
-		path = ext + "/" + prefix + " on " + text2 + " at " + text + ".png";
+		string time;
+		string date;
+		time = System.DateTime.Now.ToLongTimeString();
+		date = System.DateTime.Now.ToShortDateString();
+		date = date.Replace("/", "-");
+		time = time.Replace("/", ".");
+		time = time.Replace(":", ".");
+		path = path + "/" + prefix + " on " + date + " at " + time + ".png";
 		return path;
 	}
 
@@ -58,23 +57,23 @@ public class ScreenShots : UnityEngine.MonoBehaviour
 			GameGUIManager.instance.ShowHealthBars();
 			this.hideHealthBars = false;
 		}
-		bool flag = false;
+		bool highRes = false;
 		bool buttonDown = XInput.GetButtonDown("Screenshot");
 		if (buttonDown)
 		{
 			if (XInput.GetKey(UnityEngine.KeyCode.LeftControl) || XInput.GetKey(UnityEngine.KeyCode.RightControl))
 			{
-				flag = true;
+				highRes = true;
 			}
 		}
 		if (buttonDown || XInput.GetKeyDown(UnityEngine.KeyCode.Print))
 		{
 			GameGUIManager.instance.PlayGUISound(GameGUIManager.instance.screenshotSound, 1f);
-			if (flag)
+			if (highRes)
 			{
 				// Supersize factor that brings the capture up to 1080 rows, e.g. 720 rows gives
 				// 1.5, rounded up to 2.
-				float num = 1080f / UnityEngine.Screen.height;
+				float supersize = 1080f / UnityEngine.Screen.height;
 				this.hideHealthBars = true;
 				GameGUIManager.instance.HideHealthBars();
 				if (XInput.GetKey(UnityEngine.KeyCode.LeftAlt) || XInput.GetKey(UnityEngine.KeyCode.RightAlt))
@@ -87,11 +86,11 @@ public class ScreenShots : UnityEngine.MonoBehaviour
 						GameGUIManager.instance.hideGUI = true;
 					}
 					// Alt adds hiding the whole GUI to the hidden health bars.
-					UnityEngine.Application.CaptureScreenshot(GetFilePath("Screenshot HRG L" + UnityEngine.Application.loadedLevel), UnityEngine.Mathf.CeilToInt(num));
+					UnityEngine.Application.CaptureScreenshot(GetFilePath("Screenshot HRG L" + UnityEngine.Application.loadedLevel), UnityEngine.Mathf.CeilToInt(supersize));
 				}
 				else
 				{
-					UnityEngine.Application.CaptureScreenshot(GetFilePath("Screenshot HR L" + UnityEngine.Application.loadedLevel), UnityEngine.Mathf.CeilToInt(num));
+					UnityEngine.Application.CaptureScreenshot(GetFilePath("Screenshot HR L" + UnityEngine.Application.loadedLevel), UnityEngine.Mathf.CeilToInt(supersize));
 				}
 			}
 			else
