@@ -43,15 +43,15 @@ public class ExplosionShake : MonoBehaviour
 
 			// Perlin noise is in 0..1, so 0.5 minus it gives a signed offset; each axis samples a
 			// different noise row so they move independently.
-			float num = (0.5f - Mathf.PerlinNoise(timer * speed, 15.73f)) * amplitude * globalAmplitudeModifier / 360f;
-			num = Mathf.Clamp(num, -maxAmp, maxAmp);
+			float angle = (0.5f - Mathf.PerlinNoise(timer * speed, 15.73f)) * amplitude * globalAmplitudeModifier / 360f;
+			angle = Mathf.Clamp(angle, -maxAmp, maxAmp);
 
-			transform.Rotate(transform.up, num);
+			transform.Rotate(transform.up, angle);
 
-			num = (0.5f - Mathf.PerlinNoise(timer * speed, 63.36f)) * amplitude * globalAmplitudeModifier / 360f;
-			num = Mathf.Clamp(num, -maxAmp, maxAmp);
+			angle = (0.5f - Mathf.PerlinNoise(timer * speed, 63.36f)) * amplitude * globalAmplitudeModifier / 360f;
+			angle = Mathf.Clamp(angle, -maxAmp, maxAmp);
 
-			transform.Rotate(transform.right, num);
+			transform.Rotate(transform.right, angle);
 
 			// Exponential decay: each frame removes deltaTime*decaySpeed of what is left, so the
 			// shake stops once amplitude falls to 0.001 or below.

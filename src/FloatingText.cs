@@ -34,23 +34,23 @@ public class FloatingText : MonoBehaviour
 
 	private void Update()
 	{
-		Vector2 vector;
+		Vector2 start;
 		if (guiSpace)
 		{
-			vector = sourcePosition2;
+			start = sourcePosition2;
 		}
 		else
 		{
-			Vector3 vector2 = McTools.WorldToGUIPos(sourcePosition);
-			vector = new Vector2(vector2.x, vector2.y);
+			Vector3 guiPosition = McTools.WorldToGUIPos(sourcePosition);
+			start = new Vector2(guiPosition.x, guiPosition.y);
 		}
-		Vector2 normalized = (targetPosition - vector).normalized;
+		Vector2 normalized = (targetPosition - start).normalized;
 		// The sine goes 0 to 1 to 0 over the flight, which bows the path sideways by up to 100
 		// scaled pixels before it lands on the target.
-		float num = Mathf.Sin((Time.realtimeSinceStartup - startTime) * moveSpeed * Mathf.PI);
+		float bow = Mathf.Sin((Time.realtimeSinceStartup - startTime) * moveSpeed * Mathf.PI);
 		// The lerp factor is elapsed time times moveSpeed. With moveSpeed 1 the text arrives after
 		// 1 second.
-		currentPosition = Vector2.Lerp(vector, targetPosition, (Time.realtimeSinceStartup - startTime) * moveSpeed) + 100f * XGUI.gscale * new Vector2(num * normalized.x, (0f - num) * normalized.y);
+		currentPosition = Vector2.Lerp(start, targetPosition, (Time.realtimeSinceStartup - startTime) * moveSpeed) + 100f * XGUI.gscale * new Vector2(bow * normalized.x, (0f - bow) * normalized.y);
 		// The float ends when it arrives or when the shop opens. Research floats report to the
 		// campaign map, others to the level, before the object is destroyed.
 		if ((Time.realtimeSinceStartup - startTime) * moveSpeed > 1f || GameGUIManager.instance.shopping)
@@ -102,21 +102,21 @@ public class FloatingText : MonoBehaviour
 			return;
 		}
 		GUI.skin = ObjectManager.instance.skin;
-		if ((bool)base.transform)
+		if (base.transform)
 		{
 			GUI.color = ((!goldFloat) ? ((!scoreFloat) ? Color.white : Color.green) : Color.yellow);
-			float num = 40f * XGUI.gscale;
-			float num2 = 20f * XGUI.gscale;
+			float width = 40f * XGUI.gscale;
+			float height = 20f * XGUI.gscale;
 			if (icon != null)
 			{
 				// An icon keeps its aspect ratio at 40 scaled pixels wide. A 64x32 icon becomes
 				// 40x20.
-				num2 = num * (float)icon.height / (float)icon.width;
-				GUI.Label(new Rect(currentPosition.x - num / 2f, currentPosition.y - num2 / 2f, num, num2), icon);
+				height = width * icon.height / icon.width;
+				GUI.Label(new Rect(currentPosition.x - width / 2f, currentPosition.y - height / 2f, width, height), icon);
 			}
 			else
 			{
-				GUI.Label(new Rect(currentPosition.x - num / 2f, currentPosition.y - num2 / 2f, num, num2), text);
+				GUI.Label(new Rect(currentPosition.x - width / 2f, currentPosition.y - height / 2f, width, height), text);
 			}
 		}
 	}
