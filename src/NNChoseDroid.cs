@@ -26,18 +26,18 @@ public class NNChoseDroid : MonoBehaviour
   /// </summary>
   private void CheckDrag()
   {
-    float num = -1f;
-    NNChoseDroid.Droid droid = (NNChoseDroid.Droid) null;
+    float nearest = -1f;
+    NNChoseDroid.Droid droid = null;
     for (int index = 0; index < this.droids.Count; ++index)
     {
-      Vector3 vector3 = this.droids[index].draggableButton.transform.position - this.gridCenter.transform.position;
-      vector3.z = 0.0f;
-      float magnitude = vector3.magnitude;
-      // A negative num marks that no distance has been recorded yet.
-      if ((double) num < 0.0 || (double) magnitude < (double) num)
+      Vector3 offset = this.droids[index].draggableButton.transform.position - this.gridCenter.transform.position;
+      offset.z = 0.0f;
+      float magnitude = offset.magnitude;
+      // A negative nearest marks that no distance has been recorded yet.
+      if (nearest < 0f || magnitude < nearest)
       {
         droid = this.droids[index];
-        num = magnitude;
+        nearest = magnitude;
       }
     }
     if (droid == null)
@@ -66,13 +66,13 @@ public class NNChoseDroid : MonoBehaviour
     droid.price = price;
     GameObject gameObject = NGUITools.AddChild(this.gridParent.gameObject, this.buttonPrefab.gameObject);
     gameObject.name = name;
-    NNDraggableButton component = gameObject.GetComponent<NNDraggableButton>();
-    component.SetDecal(droid.image);
-    component.SetName(droid.name);
-    component.SetCallBack(this.gameObject, "ChooseDroid");
-    component.checkBoxRoot = this.gridParent.transform;
-    component.GetComponent<CenterGrid>().centerTarget = this.gridCenter;
-    droid.draggableButton = component;
+    NNDraggableButton button = gameObject.GetComponent<NNDraggableButton>();
+    button.SetDecal(droid.image);
+    button.SetName(droid.name);
+    button.SetCallBack(this.gameObject, "ChooseDroid");
+    button.checkBoxRoot = this.gridParent.transform;
+    button.GetComponent<CenterGrid>().centerTarget = this.gridCenter;
+    droid.draggableButton = button;
     this.droids.Add(droid);
   }
 

@@ -27,49 +27,49 @@ public class NNChoseItem : MonoBehaviour
   /// </summary>
   private void CheckDrag()
   {
-    float num = -1f;
-    NNChoseItem.Item obj = (NNChoseItem.Item) null;
+    float nearest = -1f;
+    NNChoseItem.Item item = null;
     for (int index = 0; index < this.items.Count; ++index)
     {
-      Vector3 vector3 = this.items[index].draggableButton.transform.position - this.gridCenter.transform.position;
-      vector3.z = 0.0f;
-      float magnitude = vector3.magnitude;
-      if ((double) num < 0.0 || (double) magnitude < (double) num)
+      Vector3 offset = this.items[index].draggableButton.transform.position - this.gridCenter.transform.position;
+      offset.z = 0.0f;
+      float magnitude = offset.magnitude;
+      if (nearest < 0f || magnitude < nearest)
       {
-        obj = this.items[index];
-        num = magnitude;
+        item = this.items[index];
+        nearest = magnitude;
       }
     }
-    if (obj == null)
+    if (item == null)
       return;
-    obj.draggableButton.GetComponent<CenterGrid>().Center();
+    item.draggableButton.GetComponent<CenterGrid>().Center();
   }
 
   public void AddItem(string name, Texture image, int armor, int power, int speed, int price)
   {
-    NNChoseItem.Item obj = new NNChoseItem.Item();
-    obj.name = name;
-    obj.image = image;
-    obj.armor = armor;
-    obj.power = power;
-    obj.speed = speed;
-    obj.price = price;
+    NNChoseItem.Item item = new NNChoseItem.Item();
+    item.name = name;
+    item.image = image;
+    item.armor = armor;
+    item.power = power;
+    item.speed = speed;
+    item.price = price;
     GameObject gameObject = NGUITools.AddChild(this.gridParent.gameObject, this.buttonPrefab.gameObject);
     gameObject.name = name;
-    NNDraggableButton component = gameObject.GetComponent<NNDraggableButton>();
-    component.SetDecal(obj.image);
-    component.SetName(obj.name);
-    component.SetCallBack(this.gameObject, "ChooseItem");
-    component.checkBoxRoot = this.gridParent.transform;
-    component.GetComponent<CenterGrid>().centerTarget = this.gridCenter;
-    obj.draggableButton = component;
-    this.items.Add(obj);
+    NNDraggableButton button = gameObject.GetComponent<NNDraggableButton>();
+    button.SetDecal(item.image);
+    button.SetName(item.name);
+    button.SetCallBack(this.gameObject, "ChooseItem");
+    button.checkBoxRoot = this.gridParent.transform;
+    button.GetComponent<CenterGrid>().centerTarget = this.gridCenter;
+    item.draggableButton = button;
+    this.items.Add(item);
   }
 
   public void SetColor(Color color)
   {
-    foreach (NNChoseItem.Item obj in this.items)
-      obj.draggableButton.SetColor(color);
+    foreach (NNChoseItem.Item item in this.items)
+      item.draggableButton.SetColor(color);
   }
 
   private void ChooseDecal(GameObject go)
