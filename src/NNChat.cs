@@ -447,16 +447,16 @@ public class NNChat : NNPanel
 
   private void AddIRCTab(string name)
   {
-    NNIRCTab component1 = NGUITools.AddChild(this.tabListParent.gameObject, this.channelTabPrefab.gameObject).GetComponent<NNIRCTab>();
-    component1.SetName(name);
+    NNIRCTab tab = NGUITools.AddChild(this.tabListParent.gameObject, this.channelTabPrefab.gameObject).GetComponent<NNIRCTab>();
+    tab.SetName(name);
     // The tab calls SelectTab by name on this object.
-    component1.SetCallback(this.gameObject, "SelectTab");
+    tab.SetCallback(this.gameObject, "SelectTab");
     GameObject gameObject = NGUITools.AddChild(this.textListParent, this.channelTextPrefab.gameObject);
     gameObject.name = "text " + name;
-    component1.text = gameObject.GetComponent<UITextList>();
+    tab.text = gameObject.GetComponent<UITextList>();
     // New channel text stays hidden until its tab is selected.
     gameObject.SetActive(false);
-    this.channels[name] = component1;
+    this.channels[name] = tab;
     this.tabListParent.Reposition();
   }
 
