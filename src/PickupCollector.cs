@@ -72,11 +72,11 @@ public class PickupCollector : MonoBehaviour
 
 	
 	[RPC]
-	public void RPCSellFruit(int num, Vector3 pos) {
+	public void RPCSellFruit(int slot, Vector3 pos) {
 		// Clients destroy the sold fruit on arrival instead of beaming it up, since only the
 		// master awards gold.
-		if (fruitStored > 0 && num >= 0) {
-			PickupGFX gfx = RemoveFruitGFX(num);
+		if (fruitStored > 0 && slot >= 0) {
+			PickupGFX gfx = RemoveFruitGFX(slot);
 			if (gfx) {
 				gfx.destroyOnCollect = true;
 				gfx.selling = true;
@@ -96,23 +96,23 @@ public class PickupCollector : MonoBehaviour
 		if (isFruitStoreFull) return false;
 
 
-		int num = GetEmptySlot();
-		if (num >= 0) {
+		int slot = GetEmptySlot();
+		if (slot >= 0) {
 			
 			if (NetworkManager.connected && photonView) {
 				PhotonView gfxView = s.photonView;
 				// Sent before the local add so clients get the same slot number; view ID 0 means
 				// the pickup has no network view.
-				photonView.RPC("RPCAddFruit", PhotonTargets.Others, gfxView ? gfxView.viewID : 0, num);
+				photonView.RPC("RPCAddFruit", PhotonTargets.Others, gfxView ? gfxView.viewID : 0, slot);
 			}
-			AddFruitGFX(num, s);
+			AddFruitGFX(slot, s);
 			return true;
 		}
 		return false;
 	}
 	
 	[RPC]
-	void RPCAddFruit(int viewID, int num, PhotonMessageInfo info) {		
+	void RPCAddFruit(int viewID, int slot, PhotonMessageInfo info) {		
 		PhotonView view = PhotonView.Find(viewID);
 		if (view) {
 			Pickup p = view.GetComponent<Pickup>();
@@ -123,14 +123,14 @@ public class PickupCollector : MonoBehaviour
 			// The master rejects the add when the pickup is already gone, e.g. taken by another
 			// player, and others empty that slot.
 			if (!view.gameObject.activeInHierarchy && NetworkManager.isMaster) {
-				photonView.RPC("RPCAddFruitFail", PhotonTargets.Others, num);
+				photonView.RPC("RPCAddFruitFail", PhotonTargets.Others, slot);
 				return;
 			}
 			
 			// Recounted in AddFruitGFX; this increment is overwritten there.
 			fruitStored++;
 			
-			AddFruitGFX(num, p);
+			AddFruitGFX(slot, p);
 			p.Consume();
 		}
 	}
