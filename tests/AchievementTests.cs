@@ -1,4 +1,4 @@
-// Job 16, achievements: earned from their game events in a level, recorded in the prefs and on the test's own Steam
+// Achievements: earned from their game events in a level, recorded in the prefs and on the test's own Steam
 // client, and done only where both hold them; the campaign lists them in the achievements panel, whose claim buttons
 // pay each reward once.
 using System;

@@ -1,4 +1,4 @@
-// Job 25, analytics: the game's own events reaching Countly, kept from the first scene across a level load, with
+// Analytics: the game's own events reaching Countly, kept from the first scene across a level load, with
 // their segmentation (the Countly stand-in logs each event it is posted; the test reads that log). A plain
 // Analytics.Event (quit) is SteamTests'.
 using System;

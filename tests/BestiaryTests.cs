@@ -1,4 +1,4 @@
-// Job 17, the bestiary: species met in a level are recorded, announced as new once, and shown in the bestiary's cages.
+// The bestiary: species met in a level are recorded, announced as new once, and shown in the bestiary's cages.
 using UnityEngine;
 using Xunit;
 

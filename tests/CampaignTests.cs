@@ -1,4 +1,4 @@
-// Job 4, the campaign map and level select: a level opens once the level it needs is completed, a locked one stays
+// The campaign map and level select: a level opens once the level it needs is completed, a locked one stays
 // shut, stars add up from the saved scores, and each difficulty's launcher loads its own scene.
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 6, monster AI and attacks: a monster placed in the level picks the nearest target in front of it, walks up
+// Monster AI and attacks: a monster placed in the level picks the nearest target in front of it, walks up
 // to it and hits it with its melee swing; a thief eats a seed and becomes the monster it feeds, a corruptor turns
 // a field's bush into its corrupted kind; wormlings merge into their grown form, a toxifier roots at its lure and
 // breeds; a boss changes claws below half health and takes the pods it carries with it when it dies.

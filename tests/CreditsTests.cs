@@ -1,4 +1,4 @@
-// Job 30, credits: the pause menu's credits with their music, and the credits scene's Play Again going back to
+// Credits: the pause menu's credits with their music, and the credits scene's Play Again going back to
 // the level select.
 using UnityEngine;
 using Xunit;

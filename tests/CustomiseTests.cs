@@ -1,4 +1,4 @@
-// Job 15, customising the spider: colour, decal and clothing picked at the hub's stations or on the customise screen
+// Customising the spider: colour, decal and clothing picked at the hub's stations or on the customise screen
 // are saved and come back with the next level; clothing bought on the screen with diamonds, a piece the diamonds do not
 // cover refused.
 using System.Collections.Generic;

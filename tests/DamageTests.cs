@@ -1,4 +1,4 @@
-// Job 9, damage, health, death and revive: a lava pool burns what stands in it by damage type, once a tick per
+// Damage, health, death and revive: a lava pool burns what stands in it by damage type, once a tick per
 // body; a wreck that may be revived is mended back to life by the player's repair arm; a hit barrel catches fire
 // and its blast sets off the next; a pit swallows what falls in, and a seed store it swallows lets its seeds out;
 // a hit that leaves nothing kills, unless a last chance holds the unit at nothing for five seconds or it cannot die.

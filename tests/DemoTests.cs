@@ -1,4 +1,4 @@
-// Job 31, demo gating: a demo build (WebSocialConfig.isDemo) starts on its own first level and leaves out the
+// Demo gating: a demo build (WebSocialConfig.isDemo) starts on its own first level and leaves out the
 // research that is not in the demo, even research the full game saved as done.
 using System.Collections.Generic;
 using UnityEngine;

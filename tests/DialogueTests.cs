@@ -1,4 +1,4 @@
-// Job 26, dialogue, tutorials, hints and level intros: the dialogue file parsed and said line by line, a
+// Dialogue, tutorials, hints and level intros: the dialogue file parsed and said line by line, a
 // one-time hint dialogue played once; a level intro marked as seen.
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 28, input modes and gamepad: XInput switching between mouse and gamepad from the input, the pause menu's
+// Input modes and gamepad: XInput switching between mouse and gamepad from the input, the pause menu's
 // XGUI controls and the gamepad hints following it.
 using UnityEngine;
 using Xunit;

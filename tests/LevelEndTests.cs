@@ -1,4 +1,4 @@
-// Jobs 12 and 13, win, lose, after-game and missions: the shuttle shot down ends the level in defeat, and so does
+// Win, lose, after-game and missions: the shuttle shot down ends the level in defeat, and so does
 // the player's death after a retry; the level's required missions completing bring the victory, the after-game score
 // and stars, and the score and completion saved, a mission failed by the master's call failing on a client without
 // its achievement; the shuttle's parts carried home upgrade it and, all delivered and a named monster killed

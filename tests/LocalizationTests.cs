@@ -1,4 +1,4 @@
-// Job 29, localization: texts in the loaded language, a missing key kept as it is, the language switched from
+// Localization: texts in the loaded language, a missing key kept as it is, the language switched from
 // the pause menu's flags.
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 11, level mechanics: a pressure plate opens a gate, whose door slides open and whose nav mesh layer the
+// Level mechanics: a pressure plate opens a gate, whose door slides open and whose nav mesh layer the
 // monsters may then walk; a monster that walks into a portal comes out of the exit portal and drops to the ground;
 // the shuttle's upgrades bought at its shop armour it and make the ground round it blissful; in a challenge level
 // meteor showers strike round the player and corrupt the ground, and a magnet draws pickups but not turrets; a

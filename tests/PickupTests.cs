@@ -1,4 +1,4 @@
-// Job 10, pickups, resources and farming: the player's scoops take strawberries into the bag (one too many for it
+// Pickups, resources and farming: the player's scoops take strawberries into the bag (one too many for it
 // is left on the ground) and a seed; the seed is planted in a field, the plant grows and drops fruit; the bag's
 // fruit is sold at the shuttle for gold; a slain monster's remains spew fruit and a diamond, and its score pickup
 // scores once.

@@ -1,4 +1,4 @@
-// Job 7, player control and interaction: the player walks with the input axes, picks the turret up off its base
+// Player control and interaction: the player walks with the input axes, picks the turret up off its base
 // with the interact button and sets it down on another base; clicks command the turrets near the player; the
 // camera follows the player and zooms.
 using UnityEngine;

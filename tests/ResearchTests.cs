@@ -1,4 +1,4 @@
-// Job 14, research: the research pods of a level spend diamonds on an upgrade whose parent is researched, refuse one
+// Research: the research pods of a level spend diamonds on an upgrade whose parent is researched, refuse one
 // the diamonds do not cover, and clearing progress takes the research back; a pod's zoom closes on a camera without
 // depth of field; the research manager, looked up by a chest that wakes before it, stays and loads the research.
 using UnityEngine;

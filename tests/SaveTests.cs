@@ -1,4 +1,4 @@
-// Job 22, saving: a level's base (its turrets on their bases, its gold and the upgrade pickups lying about) saved
+// Saving: a level's base (its turrets on their bases, its gold and the upgrade pickups lying about) saved
 // by LevelPersistence when the level is won, and restored into the fresh scene of its challenge.
 using System;
 using UnityEngine;

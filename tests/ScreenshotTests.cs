@@ -1,4 +1,4 @@
-// Job 23, screenshots: ScreenShots capturing PNG files into the player's pictures folder (here a folder of the
+// Screenshots: ScreenShots capturing PNG files into the player's pictures folder (here a folder of the
 // test's own, with a Pictures folder), at the window's size or supersized, with the GUI hidden for one frame.
 using System.IO;
 using UnityEngine;

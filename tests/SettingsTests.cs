@@ -1,4 +1,4 @@
-// Job 21, pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons and sliders; clear progress
+// Pause menu and settings: GameGUIManager's OnGUI menus driven by their buttons and sliders; clear progress
 // with the test's own Steam client, for a guest and for the player signed in through Steam.
 using System;
 using ManagedSteam;

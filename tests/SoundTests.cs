@@ -1,4 +1,4 @@
-// Job 27, music and sound: Muzak's layers following the level's threat, at the volumes the prefs give.
+// Music and sound: Muzak's layers following the level's threat, at the volumes the prefs give.
 using UnityEngine;
 using Xunit;
 

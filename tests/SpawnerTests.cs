@@ -1,4 +1,4 @@
-// Job 5, the other spawners: a nest breeds its monsters in order through spawn bubbles up to its limit and
+// The other spawners: a nest breeds its monsters in order through spawn bubbles up to its limit and
 // breeds again when one dies; the arena's stage breaks a monster tube open, which lets its creatures out;
 // a cocoon in a wave drops to the ground and hatches its monster.
 using System.Linq;

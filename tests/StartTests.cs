@@ -1,4 +1,4 @@
-// Job 1, start and boot: the start's own scenes run to the Steam ownership check, which refuses, and the game quits.
+// Start and boot: the start's own scenes run to the Steam ownership check, which refuses, and the game quits.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

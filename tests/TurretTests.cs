@@ -1,4 +1,4 @@
-// Job 8, turrets: buying from the shuttle's shop spends gold (and is refused without enough), the carried turret
+// Turrets: buying from the shuttle's shop spends gold (and is refused without enough), the carried turret
 // is upgraded, set on a base where it shoots the nearest monster first and kills both (the kills counted), the
 // player's arm repairs it, and selling it gives gold back.
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 5, waves and spawning: the level's wave generator spawns each wave's monsters in order and moves its
+// Waves and spawning: the level's wave generator spawns each wave's monsters in order and moves its
 // counter on; an arena's endless generator plays its fixed waves and keeps buying waves after the last of them.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,7 @@
-// Job 6, the attacks other than melee and the instant ray: turrets with a bomb thrower, a missile launcher, a
+// The attacks other than melee and the instant ray: turrets with a bomb thrower, a missile launcher, a
 // laser, a flamethrower, a wave gun and a lightning gun each damage the monster dummy in front of them (the
-// lightning leaping on to the two next to it, nearest first, and amplified by the tesla coils linked to it, job 11's
-// Amplifier); a kamikaze runs at the player and blows up, and a mine the player laid goes off under a monster.
+// lightning leaping on to the two next to it, nearest first, and amplified by the tesla coils linked to it, the level
+// mechanics' Amplifier); a kamikaze runs at the player and blows up, and a mine the player laid goes off under a monster.
 using UnityEngine;
 using Xunit;
 
