@@ -68,6 +68,30 @@ public class DialogueTests : EngineTest
 		Assert.Empty(Engine.exceptions);
 	}
 
+	[Fact]
+	public void TwoDialoguesEnabledInOneFrameAreSaidOneAfterTheOther()
+	{
+		Dialogue welcome = null, hint = null;
+		Scenes.Load(() =>
+		{
+			Scenes.Languages(Scenes.Language("English", null, dialogueFile));
+			welcome = Make("Welcome").AddComponent<Dialogue>();
+			welcome.dialogueID = "WELCOME";
+			hint = Make("Hint").AddComponent<Dialogue>();
+			hint.dialogueID = "Upgrade laser mk1 first time";
+		}, 2, "forest");
+		NNDialogue panel = NNDialogue.instance;
+		UILabel droid = panel.personages[(int)DialoguePersonage.McDROID].dialogueLabel;
+		UILabel shuttle = panel.personages[(int)DialoguePersonage.SHUTTLE].dialogueLabel;
+
+		welcome.gameObject.SetActive(true);
+		hint.gameObject.SetActive(true);
+		Assert.True(Engine.RunUntil(() => droid.text == "Twice the laser!", 1000));
+		Assert.Equal("Systems online.\nReady.", shuttle.text);
+		Assert.True(Engine.RunUntil(() => !DialogueManager.instance.playing, 1000));
+		Assert.Empty(Engine.exceptions);
+	}
+
 	static Camera Camera(string name, float flight = 0f)
 	{
 		GameObject go = Make(name);
