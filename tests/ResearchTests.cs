@@ -93,6 +93,32 @@ public class ResearchTests : EngineTest
 	}
 
 	[Fact]
+	public void APodsResearchedSignWakingItsSoundStillLetsTheNextPodLearnOfTheResearch()
+	{
+		XPlayerPrefs.SetInt("resources-forest", 15);
+		ResearchPod mk2 = null, mk3 = null;
+		LevelScene.Load(s =>
+		{
+			Scenes.Researchable(Scenes.Research("laser", null, 0, true), Scenes.Research("laser mk2", "laser", 10), Scenes.Research("laser mk3", "laser mk2", 30));
+			GameGUIManager gui = Find<GameGUIManager>();
+			gui.clickSound = gui.clickSoundHeavy = new AudioClip("click", 0.1f);
+			mk2 = Pod("laser mk2", new Vector3(0f, 0f, -2f));
+			// The sign is off in the scene, so its sound (a game event listener) first wakes when the research is done.
+			mk2.researchedGUI.SetActive(false);
+			mk2.researchedGUI.AddComponent<AudioSource>();
+			mk2.researchedGUI.AddComponent<PlaySoundAwakeDelayed>();
+			mk3 = Pod("laser mk3", new Vector3(8f, 0f, -2f));
+		});
+		Engine.RunFor(0.5f);
+
+		Tap("Interact");
+		mk2.button.SendMessage("XOnMouseUp");
+		Assert.True(mk2.researchedGUI.activeSelf);
+		Assert.True(mk3.notEnoughDiamond.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void APodsZoomClosesOnACameraWithoutDepthOfField()
 	{
 		LevelScene.Load(s =>
