@@ -196,6 +196,52 @@ public class LevelEndTests : EngineTest
 	}
 
 	[Fact]
+	public void AMacguffinDroppedAndPickedUpAgainStillCompletesItsMissionAtTheShuttle()
+	{
+		// The macguffin: a crate giving a core to carry, which set down becomes the crate again (that does not bob, as a
+		// recycled one would bob back where it first lay).
+		GameObject crate = Make("Core Crate");
+		LevelScene.Box(crate, new Vector3(0.5f, 0.5f, 0.5f), true);
+		RobotUpgradePickup pickup = crate.AddComponent<RobotUpgradePickup>();
+		pickup.baseName = "Core Crate";
+		pickup.rotate = false;
+		GameObject core = Make("Core");
+		core.AddComponent<AudioSource>();
+		pickup.deployablePrefab = core.AddComponent<Deployable>();
+		pickup.deployablePrefab.baseName = "Core";
+		pickup.deployablePrefab.deployed = Engine.Prefab(crate);
+		Engine.Prefab(core);
+		MissionCollectAndReturn mission = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			s.Shop();
+			Find<GameGUIManager>().clickSoundHeavy = new AudioClip("click", 0.1f);
+			// The player's back holds one deployable, set down three ahead.
+			DeployableCollector back = s.player.deployables;
+			back.maxDeployables = 1;
+			back.sockets = new[] { Make("Socket", back.transform).transform };
+			back.deployPoint = Make("Deploy Point", s.player.transform).transform;
+			back.deployPoint.localPosition = new Vector3(0f, 0f, 3f);
+			mission = Mission<MissionCollectAndReturn>("bring the core home", true);
+			mission.prefabCollectMe = pickup;
+			mission.inSceneCollectMe = LevelScene.Spawn(pickup, new Vector3(0f, 0f, 20f));
+		});
+		DeployableCollector carried = scene.player.deployables;
+
+		scene.player.transform.position = new Vector3(0f, 1f, 20f);
+		Assert.True(Engine.RunUntil(() => carried.deployablesStored == 1, 50));
+		Tap("Deploy");
+		Engine.RunFor(1f);
+		Assert.Equal(0, carried.deployablesStored);
+		scene.player.transform.position = Find<RobotUpgradePickup>().transform.position;
+		Assert.True(Engine.RunUntil(() => carried.deployablesStored == 1, 50));
+		scene.player.transform.position = new Vector3(0f, 1f, -4f);
+
+		Assert.True(Engine.RunUntil(() => mission.completed, 300));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void AGolemSlainLosesTheLevelAndAfterARetryTheGolemBroughtToTheShuttleWinsIt()
 	{
 		AISoldier brute = LevelScene.Monster("Brute", 500f, 100);
