@@ -151,4 +151,31 @@ public class WeaponTests : EngineTest
 		Assert.Equal(stepper.maxHealth - 40f, stepper.health);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void ACoilWithoutAWeaponOfItsOwnStillAmplifiesTheLightning()
+	{
+		LightningAttack zapper = LevelScene.Gun<LightningAttack>("Lightning Gun", 10, 6f);
+		ChainBomb bolt = Shot<ChainBomb>("Bolt", true);
+		bolt.line = bolt.gameObject.AddComponent<LineRenderer>();
+		bolt.blissLine = Make("Bliss Line", bolt.transform).AddComponent<LineRenderer>();
+		bolt.sparkEffects = LevelScene.Effect("Spark");
+		zapper.projectilePrefab = bolt;
+		zapper.canBeAmplified = true;
+		zapper.amplifierMask = 1 << LevelScene.FriendLayer;
+		DestructibleProp dummy = null;
+		LevelScene.Load(s =>
+		{
+			Object.Instantiate(zapper.gameObject, new Vector3(0f, 0f, 10f), Quaternion.identity);
+			dummy = Dummy(0f, 14f);
+			// A coil that is only an amplifier, with no lightning gun of its own to pass on from.
+			Amplifier coil = LevelScene.Solid("Coil", LevelScene.FriendLayer, Vector3.one, new Vector3(4f, 0f, 8f)).AddComponent<Amplifier>();
+			coil.amplifyLine = coil.gameObject.AddComponent<LineRenderer>();
+		});
+
+		// The bolt struck 5 stronger for the coil.
+		Assert.True(Engine.RunUntil(() => dummy.health < Full, 1000));
+		Assert.Equal(Full - 15f, dummy.health, 3);
+		Assert.Empty(Engine.exceptions);
+	}
 }
