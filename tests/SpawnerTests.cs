@@ -91,6 +91,32 @@ public class SpawnerTests : EngineTest
 	}
 
 	[Fact]
+	public void ACreatureLandingOffTheNavMeshStaysAsleepWhereItLanded()
+	{
+		AISoldier crawler = LevelScene.Monster("Crawler", 50f, 0);
+		// It walks only a nav mesh layer the level does not have, so no nav mesh lies within its reach.
+		crawler.GetComponent<NavMeshAgent>().walkableMask = 1 << NavMesh.GetNavMeshLayerFromName("cave floor");
+		MonsterTube tube = null;
+		LevelScene.Load(s =>
+		{
+			tube = Tube("Monster Tube", new Vector3(-20f, 0f, 20f), crawler);
+			// Its creatures drop on to a rock, not the ground.
+			LevelScene.Solid("Rock", 0, new Vector3(4f, 2f, 4f), new Vector3(-20f, 0f, 21f));
+		});
+
+		tube.Damage(null, tube.maxHealth + 1f, Damageable.DamageType.ELECTRICAL);
+		Engine.RunFor(5f);
+		AISoldier[] crawlers = Object.FindObjectsOfType(typeof(AISoldier)).Cast<AISoldier>().ToArray();
+		Assert.Equal(2, crawlers.Length);
+		foreach (AISoldier landed in crawlers)
+		{
+			Assert.InRange(landed.transform.position.y, 1f, 3f);
+			Assert.False(landed.enabled || landed.agent.enabled);
+		}
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void AMonsterANestBredLeavesNoScoreWhenKilled()
 	{
 		AISoldier grub = LevelScene.Monster("Nest Grub", 50f, 0);
