@@ -475,7 +475,10 @@ public class NetworkManager : MonoBehaviour {
 
 
 	[RPC]
-	public void RPCKick() {
+	public void RPCKick( PhotonMessageInfo info ) {
+		if( info.sender != PhotonNetwork.masterClient ) {
+			return;
+		}
 		Debug.Log("KICKED!");
 		kickedFromServer = true;
 		kickerName = PhotonNetwork.masterClient.name;

@@ -1,7 +1,8 @@
 // Co-op and chat on the Photon stand-in (a room server on this machine: only the local player is ever in a room,
 // RPCs to Others reach nobody, callbacks come on the next frame): NetworkManager connecting, creating and joining
-// games, CanJoinRoom and KickPlayer, a remote level load reaching LevelManager, and chat from NNChat's input; and
-// co-op through the test's own Steam client: a game's lobby, the invite overlay, and a friend's invite joined.
+// games, CanJoinRoom and KickPlayer (only the master's kick counts), a remote level load reaching LevelManager, and
+// chat from NNChat's input; and co-op through the test's own Steam client: a game's lobby, the invite overlay, and a
+// friend's invite joined.
 using System;
 using ManagedSteam;
 using ManagedSteam.SteamTypes;
@@ -112,6 +113,11 @@ public class CoopTests : EngineTest
 		Assert.False(network.CanJoinRoom(bo, room));
 		Assert.True(network.CanJoinRoom(cy, room));
 		Assert.False(NetworkManager.kickedFromServer);
+
+		// What PUN does when Bo, who is not the master, sends Cy a kick: Cy stays.
+		network.RPCKick(new PhotonMessageInfo(bo));
+		Assert.False(NetworkManager.kickedFromServer);
+		Assert.Same(room, PhotonNetwork.room);
 	}
 
 	[Fact]
