@@ -216,11 +216,11 @@ public class NNChat : NNPanel
 
   private void Open()
   {
+    this.DoOpen();
     // Opening from the button outside chat-only mode keeps the panel auto-opening on later Show
     // calls.
     if (!this.chatOnly)
       this.autoOpen = true;
-    this.DoOpen();
   }
 
   private void DoOpen()
@@ -233,8 +233,8 @@ public class NNChat : NNPanel
     this.OPENCHATButton.SetActive(false);
     this.anim.gameObject.SetActive(true);
     ActiveAnimation.Play(this.anim, this.coopSlide.name, AnimationOrTween.Direction.Forward, AnimationOrTween.EnableCondition.EnableThenPlay, AnimationOrTween.DisableCondition.DoNotDisable);
-    // An auto-open does not grab keyboard focus and the flag is consumed, so only the first
-    // automatic open is silent.
+    // An auto-open does not grab keyboard focus and the flag is consumed; Open sets it again
+    // afterwards outside chat-only mode.
     if (!this.autoOpen)
     {
       if (this.chatOnly)

@@ -164,6 +164,24 @@ public class CoopTests : EngineTest
 	}
 
 	[Fact]
+	public void TheOpenButtonFocusesTheChatWhichThenOpensAgainEachTimeItIsShown()
+	{
+		HostGame();
+		// The co-op panel as the campaign map shows it, not the level's chat-only one.
+		ChatManager.instance.SetInGame(false);
+		ChatManager.instance.ShowChatUI();
+		Engine.RunFor(0.5f);
+
+		chat.SendMessage("Open");
+		Assert.True(UICamera.inputHasFocus);
+		chat.Hide();
+		Engine.RunFor(0.5f);
+		chat.Show();
+		Engine.RunFor(0.5f);
+		Assert.True(chat.CLOSEButton.activeSelf);
+	}
+
+	[Fact]
 	public void AReceivedLineIsShownWithTheListedWordsMasked()
 	{
 		HostGame();
