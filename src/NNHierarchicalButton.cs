@@ -58,11 +58,11 @@ public class NNHierarchicalButton : MonoBehaviour
     public void TooMuch(bool b)
     {
         // Locked and researched states override affordability, but the flag is still wanted on
-        // unlock, so it is not stored here.
+        // unlock, so it is stored first.
+        _tooMuch = b;
+
         if (_locked || _researched)
             return;
-
-        _tooMuch = b;
 
         if (b)
         {

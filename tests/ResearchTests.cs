@@ -1,6 +1,7 @@
 // Research: the research pods of a level spend diamonds on an upgrade whose parent is researched, refuse one
 // the diamonds do not cover, and clearing progress takes the research back; a pod's zoom closes on a camera without
-// depth of field; the research manager, looked up by a chest that wakes before it, stays and loads the research.
+// depth of field; the research manager, looked up by a chest that wakes before it, stays and loads the research; a
+// research button keeps the affordability it was told while locked.
 using UnityEngine;
 using Xunit;
 
@@ -116,6 +117,20 @@ public class ResearchTests : EngineTest
 		Assert.True(mk2.researchedGUI.activeSelf);
 		Assert.True(mk3.notEnoughDiamond.activeSelf);
 		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AResearchButtonUnlockedAfterTheDiamondsFellShowsItTooDear()
+	{
+		NNHierarchicalButton button = Make("Button").AddComponent<NNHierarchicalButton>();
+		button.imageHolder = button.gameObject.AddComponent<UITexture>();
+		button.ok = Make("OK", button.transform);
+		button.tooExpensive = Make("Too Expensive", button.transform);
+		button.Locked(true);
+		button.TooMuch(true);
+		button.Locked(false);
+		Assert.True(button.tooExpensive.activeSelf);
+		Assert.False(button.ok.activeSelf);
 	}
 
 	[Fact]
