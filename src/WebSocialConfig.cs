@@ -56,10 +56,10 @@ public class WebSocialConfig : MonoBehaviour {
 				Destroy(gameObject);
 			}else{
 				instance = this;
-				UnityEngine.Object.DontDestroyOnLoad(gameObject);
 				// DontDestroyOnLoad applies only to root objects, so the object is detached from
-				// any parent.
+				// any parent first.
 				transform.parent = null;
+				UnityEngine.Object.DontDestroyOnLoad(gameObject);
 				name += "(Persistent)";
 				WebSocial.instance.Initialise();
 			}

@@ -1,5 +1,6 @@
 // Demo gating: a demo build (WebSocialConfig.isDemo) starts on its own first level and leaves out the
-// research that is not in the demo, even research the full game saved as done.
+// research that is not in the demo, even research the full game saved as done; its settings object keeps to the
+// next scene.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -20,7 +21,8 @@ public class DemoTests : EngineTest
 		XPlayerPrefs.SetInt("level-completed-tutorial", 1);
 		Scenes.Load(() =>
 		{
-			Make("WebSocialConfig").AddComponent<WebSocialConfig>().isDemo = true;
+			// Placed under another object of the scene, it still keeps to the next scene.
+			Make("WebSocialConfig", Make("Settings").transform).AddComponent<WebSocialConfig>().isDemo = true;
 			CampaignMap map = Find<CampaignMap>();
 			CampaignMap.LevelPin full = Scenes.Pin("tutorial", "tutorial", "");
 			full.hideInDemo = true;
@@ -40,5 +42,10 @@ public class DemoTests : EngineTest
 		List<string> offered = research.ResearchesAvailable(Research.Category.TURRET).ConvertAll(r => r.name);
 		Assert.Equal(new List<string> { "laser mk1" }, offered);
 		Assert.Empty(Engine.exceptions);
+
+		Engine.AddScene(2, "demo tutorial", () => { });
+		Application.LoadLevel(2);
+		Engine.Step();
+		Assert.True(WebSocialConfig.instance && WebSocialConfig.instance.isDemo);
 	}
 }
