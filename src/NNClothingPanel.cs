@@ -132,6 +132,7 @@ public class NNClothingPanel : MonoBehaviour
     }
     else
     {
+      this.selected = (Clothing) null;
       this.SelectClothing((Clothing) null);
       CustomiseManager.instance.ClearClothing(this.clothingType);
     }
