@@ -260,11 +260,11 @@ public class Booster : MonoBehaviour
 
     void OnRecycling()
     {
+        Disable(false);
+
         // Resets any range multiplier before pooling so a reused booster does not compound it.
         if (initialRange != -1)
             range = initialRange;
-
-        Disable(false);
     }
 
     void OnReviveRecycled()

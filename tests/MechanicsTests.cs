@@ -2,7 +2,8 @@
 // monsters may then walk; a monster that walks into a portal comes out of the exit portal and drops to the ground;
 // the shuttle's upgrades bought at its shop armour it and make the ground round it blissful; in a challenge level
 // meteor showers strike round the player and corrupt the ground, and a magnet draws pickups but not turrets; a
-// secret gate pulls the player in and loads its secret level (one to a missing level takes itself away).
+// crater widened for more players clears all it corrupted when recycled; a secret gate pulls the player in and
+// loads its secret level (one to a missing level takes itself away).
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -227,6 +228,27 @@ public class MechanicsTests : EngineTest
 		}
 		Assert.False(scene.level.Ended());
 		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void ACraterWidenedForMorePlayersTakesAllItsCorruptionAwayWhenRecycled()
+	{
+		LevelScene.Load();
+		GameObject prefab = LevelScene.Effect("Crater");
+		Booster corrupt = prefab.AddComponent<Booster>();
+		corrupt.boostAmount = -1;
+		corrupt.range = 2;
+		Vector3 at = new Vector3(20f, 0f, 20f), edge = new Vector3(23f, 0f, 20f);
+		GameObject crater = RecycleManager.instance.InstantiateGameObject(prefab, at, Quaternion.identity);
+		// As a meteor's explosion does with three players.
+		crater.SendMessage("SetBoostRangeMultiplier", 2f);
+		Engine.RunFor(1.5f);
+		Assert.Equal(-1, BlissManager.instance.GetBoost(edge));
+
+		RecycleManager.instance.Recycle(crater);
+		Engine.RunFor(0.5f);
+		Assert.Equal(0, BlissManager.instance.GetBoost(at));
+		Assert.Equal(0, BlissManager.instance.GetBoost(edge));
 	}
 
 	static SecretGate Gate(Vector3 at, string level)
