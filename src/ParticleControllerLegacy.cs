@@ -5,8 +5,11 @@ using UnityEngine;
 /// </summary>
 public class ParticleControllerLegacy : MonoBehaviour
 {
+	ParticleEmitter[] detached = new ParticleEmitter[0];
+
 	void OnExploding() {
-		foreach (var emitter in GetComponentsInChildren<ParticleEmitter>())
+		detached = GetComponentsInChildren<ParticleEmitter>();
+		foreach (var emitter in detached)
 		{
 			// Emitters are detached, so their remaining particles can finish after the parent
 			// goes.
@@ -16,6 +19,10 @@ public class ParticleControllerLegacy : MonoBehaviour
 	}
 
 	void OnRecycling() {
+		// The detached emitters come back under this object, so recycling and reviving reach them.
+		foreach (var emitter in detached) {
+			emitter.transform.parent = transform;
+		}
 		foreach( var emitter in GetComponentsInChildren<ParticleEmitter>( ) ) {
 			emitter.emit = false;
 		}
