@@ -1008,22 +1008,22 @@ public class WebSocial : ISocialPlatform {
 				DateTime now = DateTime.Now;
 				XPlayerPrefs.SetString(dateKey, now.ToShortDateString());
 				
-				//clear changes
-				XPlayerPrefs.DeleteKey("encounter-change");
-				XPlayerPrefs.DeleteKey("globalEvents-change");
-				XPlayerPrefs.DeleteKey("achievement-change");
-				XPlayerPrefs.DeleteKey("achievementclaimed-change");
+				//clear the changes that were sent
+				ClearSavedChange("encounter-change", encounterChange);
+				ClearSavedChange("globalEvents-change", globalEventsChange);
+				ClearSavedChange("achievement-change", achievementChange);
+				ClearSavedChange("achievementclaimed-change", achievementClaimedChange);
 				XPlayerPrefs.DeleteKey("specialisation-change");
-				XPlayerPrefs.DeleteKey("research-change");
-				XPlayerPrefs.DeleteKey("consumable-change");
-				XPlayerPrefs.DeleteKey("resource-change");
-				XPlayerPrefs.DeleteKey("score-change");
-				XPlayerPrefs.DeleteKey("level-change");
-				XPlayerPrefs.DeleteKey("persistence-change");
-				XPlayerPrefs.DeleteKey("spidercolour-change");
-				XPlayerPrefs.DeleteKey("spiderdecal-change");
-				XPlayerPrefs.DeleteKey("inventory-change");
-				XPlayerPrefs.DeleteKey("player-clothing-change");
+				ClearSavedChange("research-change", researchChange);
+				ClearSavedChange("consumable-change", consumableChange);
+				ClearSavedChange("resource-change", resourceChange);
+				ClearSavedChange("score-change", scoreChange);
+				ClearSavedChange("level-change", levelChange);
+				ClearSavedChange("persistence-change", persistenceChange);
+				ClearSavedChange("spidercolour-change", colourChange);
+				ClearSavedChange("spiderdecal-change", decalChange);
+				ClearSavedChange("inventory-change", inventoryChange);
+				ClearSavedChange("player-clothing-change", clothingChange);
 				XPlayerPrefs.Save();
 				callback(true, string.Empty);
 			} else {
@@ -1037,6 +1037,19 @@ public class WebSocial : ISocialPlatform {
 		} catch(Exception ex) {
 			Debug.LogError("error saving: " + ex + "\n" + www.text);
 			callback(false, string.Empty);
+		}
+	}
+	
+	/// <summary>
+	/// Drops what a save sent from a change log. Records added while the save was in flight stay
+	/// for the next save.
+	/// </summary>
+	private void ClearSavedChange(string key, string sent) {
+		string now = XPlayerPrefs.GetString(key, string.Empty);
+		if(now == sent) {
+			XPlayerPrefs.DeleteKey(key);
+		} else if(sent != string.Empty && now.StartsWith(sent + "\n")) {
+			XPlayerPrefs.SetString(key, now.Substring(sent.Length + 1));
 		}
 	}
 	

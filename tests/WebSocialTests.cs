@@ -245,6 +245,20 @@ public class WebSocialTests : EngineTest
 	}
 
 	[Fact]
+	public void AChangeLoggedWhileASaveIsInFlightIsKeptForTheNextSave()
+	{
+		server.AddUser("ana@example.com", "secret", "Ana");
+		Login("ana@example.com", "secret");
+		social.LogResearch("laser mk1");
+		bool? saved = null;
+		social.SaveUpdatesToServer((ok, e) => saved = ok);
+		social.LogResearch("laser mk2");
+		Until(() => saved != null);
+		Assert.True(saved);
+		Assert.Equal("laser mk2", XPlayerPrefs.GetString("research-change", ""));
+	}
+
+	[Fact]
 	public void RedeemingAnotherUsersCodeOnThePanelAddsItsAmountAndItsOwnerCollectsTheBonusOnce()
 	{
 		GameDataServer.User ana = server.AddUser("ana@example.com", "secret", "Ana");
