@@ -252,7 +252,7 @@ public class WebSocial : ISocialPlatform {
 	/// <summary>
 	/// Restores the last session from prefs without contacting the server. A saved token is enough
 	/// to mark the user authenticated in offline mode. Without a token, the last name, if any,
-	/// becomes a guest login. Off Steam, that branch never invokes the callback.
+	/// becomes a guest login, and the callback is told false.
 	/// </summary>
 	public void AuthenticateOffline(ILocalUser user, Action <bool> callback) {
 		if(SteamManager.STEAM_ENABLED) {
@@ -279,9 +279,7 @@ public class WebSocial : ISocialPlatform {
 					SetGuestLogin(username);
 				}
 				
-				if(SteamManager.STEAM_ENABLED) {
-					callback(false);
-				}
+				callback(false);
 			}
 		}
 	}
