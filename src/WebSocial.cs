@@ -1057,6 +1057,7 @@ public class WebSocial : ISocialPlatform {
 	/// </summary>
 	public bool UnsavedChanges() {
 		bool result = XPlayerPrefs.HasKey("globalEvents-change")
+			|| XPlayerPrefs.HasKey("encounter-change")
 			|| XPlayerPrefs.HasKey("research-change")
 				|| XPlayerPrefs.HasKey("achievement-change")
 				|| XPlayerPrefs.HasKey("achievementclaimed-change")

@@ -214,11 +214,13 @@ public class WebSocialTests : EngineTest
 	{
 		server.AddUser("ana@example.com", "secret", "Ana");
 		Login("ana@example.com", "secret");
+		// A new species alone is a change to save.
+		social.LogSpeciesEncountered("beetle");
+		Assert.True(social.UnsavedChanges());
 		social.LogResearch("laser mk1");
 		// A level whose name holds a space: the game keys its progress without the space.
 		social.LogLevelWin("forest 1", 42f, 300);
 		social.LogLevelScore("forest 1", 40f, 350);
-		social.LogSpeciesEncountered("beetle");
 		social.LogAddInventory("hat");
 		social.LogPersistence("wave", "{\"n\":3}");
 
