@@ -350,14 +350,16 @@ public class SteamManager : MonoBehaviour {
 	}
 
 	IEnumerator PostCleanupQuit() {
+		// Cleanup clears SteamInterface once this has started, so the interface is kept here.
+		Steam steam = SteamInterface;
 		while(SteamPlayerPrefs.locked) yield return null;
 
 		// In the editor, only the managed side is released, so Steam can be loaded again on the
 		// next play session.
 		if( Application.isEditor ) {
-			SteamInterface.ReleaseManagedResources();
+			steam.ReleaseManagedResources();
 		} else {
-			SteamInterface.Shutdown();
+			steam.Shutdown();
 		}
 		Application.Quit();
 	}
