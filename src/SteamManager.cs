@@ -573,27 +573,30 @@ public class SteamManager : MonoBehaviour {
 	
 	void HandleLeaderboardFindResult(LeaderboardFindResult value, bool ioFailure) {
 
-		if(ioFailure!=true) {
-			// A board that is not found fails the pending load with a null score list and false. A
-			// pending save is left as it is.
-			if(value.LeaderboardFound == 0) {
-				if(currentLoadScore!=null) {
-					if(currentLoadScore.callback!=null) currentLoadScore.callback(null);
-					if(currentLoadScore.callback2!=null) currentLoadScore.callback2(false);
-					currentLoadScore = null;
-				}
+		// A lookup that fails or finds no board fails the pending load with a null score list and
+		// false, or, with no load pending, drops the pending save. The next one in that queue then
+		// starts.
+		if(ioFailure || value.LeaderboardFound == 0) {
+			if(currentLoadScore!=null) {
+				if(currentLoadScore.callback!=null) currentLoadScore.callback(null);
+				if(currentLoadScore.callback2!=null) currentLoadScore.callback2(false);
+				currentLoadScore = null;
+				QueueLoadScores();
 			} else {
-				string board = SteamInterface.Stats.GetLeaderboardName(value.Leaderboard);
+				currentSaveScore = null;
+				QueueNextScore();
+			}
+		} else {
+			string board = SteamInterface.Stats.GetLeaderboardName(value.Leaderboard);
 
-				handleLookup[board] = value.Leaderboard;
+			handleLookup[board] = value.Leaderboard;
 
-				if(currentSaveScore != null && board == currentSaveScore.board) {
-					UploadCurrentScore();
-				}
+			if(currentSaveScore != null && board == currentSaveScore.board) {
+				UploadCurrentScore();
+			}
 
-				if(currentLoadScore != null && board == currentLoadScore.board) {
-					DownloadCurrentScoreboard();
-				}
+			if(currentLoadScore != null && board == currentLoadScore.board) {
+				DownloadCurrentScoreboard();
 			}
 		}
 	}
@@ -626,7 +629,7 @@ public class SteamManager : MonoBehaviour {
 	
 	void DownloadCurrentScoreboard() {
 		// The request moves to the download queue and is matched by board name when the entries
-		// arrive. This frees the slot for the next lookup.
+		// arrive. This frees the slot, and the next lookup starts.
 		scoreBoardDownloadQueue.Add(currentLoadScore);
 		LeaderboardHandle handle = handleLookup [currentLoadScore.board];
 
@@ -635,6 +638,7 @@ public class SteamManager : MonoBehaviour {
 		// This asks for friends' entries. The range is passed to the call but does not change what
 		// Friends returns.
 		SteamInterface.Stats.DownloadLeaderboardEntries(handle, LeaderboardDataRequest.Friends, -10, 10);
+		QueueLoadScores();
 	}
 
 	void HandleLeaderboardScoresDownloaded (LeaderboardScoresDownloaded value, bool ioFailure) {

@@ -210,6 +210,19 @@ public class WebSocialTests : EngineTest
 	}
 
 	[Fact]
+	public void BoardsAskedForTogetherEachLoadEvenWhenOneIsNotFound()
+	{
+		client.Upload("forest 1", client.user, 350, null);
+		client.Upload("forest 3", client.user, 120, null);
+		bool? first = null, missing = null, last = null;
+		social.LoadScores(social.GetLeaderboard("forest 1"), ok => first = ok);
+		social.LoadScores(social.GetLeaderboard("forest 2"), ok => missing = ok);
+		social.LoadScores(social.GetLeaderboard("forest 3"), ok => last = ok);
+		Until(() => last != null);
+		Assert.True(first == true && missing == false && last == true);
+	}
+
+	[Fact]
 	public void SaveSendsTheLoggedChangesClearsThemAndTheNextLoginBringsThemBack()
 	{
 		server.AddUser("ana@example.com", "secret", "Ana");
