@@ -665,7 +665,7 @@ public class SteamManager : MonoBehaviour {
 			int end = 10;
 
 			// With more than 10 entries, the 10 shown are placed around the local user's rank. For
-			// example, 30 entries with the user at rank 20 gives start 5 and end 15. If the user
+			// example, 30 entries with the user at rank 20 gives start 15 and end 25. If the user
 			// is not found, the first 10 are shown.
 			if(value.EntryCount > end) {
 				int rank = 0;
@@ -681,7 +681,7 @@ public class SteamManager : MonoBehaviour {
 				}
 
 				if(rank>0) {
-					start = Mathf.Max(0,rank - value.EntryCount/2);
+					start = Mathf.Max(0,rank - 5);
 					end = start+10;
 				}
 			}

@@ -210,6 +210,20 @@ public class WebSocialTests : EngineTest
 	}
 
 	[Fact]
+	public void ABoardOfMoreThanTenFriendsShowsTheTenAroundTheUser()
+	{
+		for(int i = 1; i <= 21; i++)
+			client.Upload("forest 1", client.AddFriend(76561190000000100 + (ulong)i, "F" + i).id, i * 100, null);
+		client.Upload("forest 1", client.user, 1050, null);
+		WebSocialLeaderboard board = social.GetLeaderboard("forest 1");
+		bool? loaded = null;
+		social.LoadScores(board, ok => loaded = ok);
+		Until(() => loaded != null);
+		Assert.Equal(10, board.scores.Length);
+		Assert.Equal("12-YOU 1050", board.scores[4].formattedValue);
+	}
+
+	[Fact]
 	public void BoardsAskedForTogetherEachLoadEvenWhenOneIsNotFound()
 	{
 		client.Upload("forest 1", client.user, 350, null);
