@@ -25,6 +25,7 @@ public class AISoldier : AI {
 
 	[SerializeField] private Mode mode = Mode.IDLE;
 	private Mode lastMode = Mode.IDLE;
+	private Mode siegeOffMode = Mode.IDLE;
 
 	public bool patrol = true;
 	public bool willSellFruit = true;
@@ -1203,9 +1204,10 @@ public class AISoldier : AI {
 			break;
         // Second half of the siege exit begun in ResumeMovement. siegeOn is cleared here before
         // base movement resumes, so the ResumeMovement call below reaches the base implementation
-        // instead of starting another siege-off.
+        // instead of starting another siege-off. A move order given before the siege-off is taken
+        // up again.
         case Mode.SIEGE_OFF:
-            mode = Mode.IDLE;
+            mode = siegeOffMode == Mode.GOTO_ORDER ? Mode.GOTO_ORDER : Mode.IDLE;
             siegeOn = false;
             emerging = false;
             ResumeMovement();
@@ -1706,6 +1708,7 @@ public class AISoldier : AI {
         if (siegeOn) {
             if (mode != Mode.SIEGE_OFF) {
                 animQueue.Play("siege off");
+                siegeOffMode = mode;
                 mode = Mode.SIEGE_OFF;
                 if (booster) {
                     booster.range = normalBoosterRange;

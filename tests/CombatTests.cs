@@ -87,6 +87,25 @@ public class CombatTests : EngineTest
 	}
 
 	[Fact]
+	public void ASiegeSoldierDeployedAtItsTargetStillGoesWhereItIsOrdered()
+	{
+		AISoldier prefab = LevelScene.Monster("Siege", 50f, 0);
+		prefab.siegeMode = true;
+		prefab.gameObject.AddComponent<Booster>().range = 2;
+		AISoldier soldier = null;
+		LevelScene.Load(s => soldier = LevelScene.Spawn(prefab, new Vector3(0f, 0f, 4f)));
+		Booster booster = soldier.GetComponent<Booster>();
+		// Deployed beside the player, its boost reaches twice as far.
+		Assert.True(Engine.RunUntil(() => booster.range == 4, 1000));
+
+		Vector3 point = new Vector3(10f, 0f, 6f);
+		soldier.GotoPosition(point);
+		Assert.True(Engine.RunUntil(() => (soldier.transform.position - point).magnitude < 2f, 1000));
+		Assert.Equal(2, booster.range);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void AThiefOrderedToAPointGoesThereBeforeTurningToASeedNearby()
 	{
 		Pickup seed = LevelScene.Pickup("Seed", Pickup.PickupType.SEED);
