@@ -199,11 +199,11 @@ public class MeleeAttack : Weapon {
 			r = c.rigidbody;
 			if(!r) {
 				r = c.attachedRigidbody;
-				if(r) {
-					targetStats = r.GetComponent<Stats>();
-					if(targetStats) {
-						haveTarget = true;
-					}
+			}
+			if(r) {
+				targetStats = r.GetComponent<Stats>();
+				if(targetStats) {
+					haveTarget = true;
 				}
 			}
 		}

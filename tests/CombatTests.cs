@@ -35,6 +35,33 @@ public class CombatTests : EngineTest
 	}
 
 	[Fact]
+	public void AMonsterBreaksOffItsChainOfBlowsOnceItsTargetFalls()
+	{
+		AISoldier prefab = LevelScene.Monster("Brute", 50f, 10);
+		MeleeAttack melee = prefab.GetComponent<MeleeAttack>();
+		melee.delayBeforeLethal = 0.1f;
+		GameObject follow = Make("Second Claw", prefab.transform);
+		follow.transform.localPosition = new Vector3(0f, 0f, 1f);
+		Collider[][] claws = { melee.weaponTriggers, new Collider[] { LevelScene.Box(follow, new Vector3(1.5f, 1f, 1.5f), true) } };
+		follow.AddComponent<WeaponTrigger>();
+		melee.multiStageAttacks = System.Array.ConvertAll(claws, c => new MeleeAttack.MeleeAttackStage { weaponTriggers = c, damage = 10, stageActiveTime = 0.2f, stageWaitTime = 0.1f });
+		AISoldier brute = null;
+		DestructibleProp post = null;
+		LevelScene.Load(s =>
+		{
+			brute = LevelScene.Spawn(prefab, new Vector3(10f, 0f, 12f));
+			post = LevelScene.Solid("Post", LevelScene.FriendLayer, Vector3.one, new Vector3(10f, 0.5f, 9f)).AddComponent<DestructibleProp>();
+			post.maxHealth = 10f;
+		});
+		Collider second = brute.transform.Find("Second Claw").collider;
+
+		// The first blow fells the post; the chain's second blow is not swung at it.
+		Assert.True(Engine.RunUntil(() => post.dead, 1000));
+		Assert.False(Engine.RunUntil(() => second.enabled, 25));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void AThiefEatsASeedAndMutatesAndACorruptorCorruptsABush()
 	{
 		AISoldier mutant = LevelScene.Monster("Mutant", 80f, 0);
