@@ -258,10 +258,10 @@ public class AISoldier : AI {
 			diff.y = 0;
 			enemyRange = diff.magnitude;
 
-            // This overwrites the inspector value on every chase step, so inside FindAction
-            // effectively only attackRange and patience end a pursuit. AcquireNewTarget and the
-            // gizmo also read detectionRange, so they see 900 after the first chase.
-            detectionRange = 900f;
+            // A pursuit reaches past detectionRange, so inside FindAction effectively only
+            // attackRange and patience end it. The inspector value is left as it is for
+            // AcquireNewTarget, DefendAction and the gizmo.
+            float chaseRange = 900f;
 
 			// Revenge on a player expires for melee soldiers 40 seconds (revengeForgetTime) after
 			// the last hit, letting target reacquisition run again.
@@ -367,7 +367,7 @@ public class AISoldier : AI {
 				mode = Mode.TO_ATTACK_TARGET;
 				lastSeen = NetworkManager.time;
 			}
-			else if (enemyRange < detectionRange) {
+			else if (enemyRange < chaseRange) {
 				
 				if (mode == Mode.TO_GOTO_TARGET) {
 					mode = Mode.GOTO_TARGET;

@@ -35,6 +35,28 @@ public class CombatTests : EngineTest
 	}
 
 	[Fact]
+	public void AMonsterThatNoticesOnlyWhatIsNearStillDoesAfterAChase()
+	{
+		AISoldier prefab = LevelScene.Monster("Lurker", 50f, 10);
+		prefab.useDetectionRange = true;
+		prefab.detectionRange = 8f;
+		AISoldier lurker = null;
+		DestructibleProp post = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			lurker = LevelScene.Spawn(prefab, new Vector3(12f, 0f, 20f));
+			post = LevelScene.Solid("Post", LevelScene.FriendLayer, Vector3.one, new Vector3(12f, 0.5f, 16f)).AddComponent<DestructibleProp>();
+			post.maxHealth = 10f;
+		});
+
+		// It goes for the post beside it and fells it; the player, some 25 units off, it does not notice.
+		Assert.True(Engine.RunUntil(() => post.dead, 1000));
+		Engine.RunFor(2f);
+		Assert.NotSame(scene.player.transform, lurker.target);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void AMonsterBreaksOffItsChainOfBlowsOnceItsTargetFalls()
 	{
 		AISoldier prefab = LevelScene.Monster("Brute", 50f, 10);
