@@ -1569,7 +1569,9 @@ public class AISoldier : AI {
 						threatLevel = ThreatLevel.AGGRESSIVE;
 						AttackTransform(revengeTarget);
 						revengeCollider = attackCollider;
-						sound.Play("found you");
+						if (sound) {
+							sound.Play("found you");
+						}
 						animQueue.Play("alert", 1, false);
 						cannotReachTarget = false;
 						Think(0f);

@@ -85,7 +85,9 @@ public class MeleeAttack : Weapon {
 
 	public override void StopAttack () {
 		base.StopAttack();
-		sound.Stop(string.IsNullOrEmpty(attackSoundName) ? "attack" : attackSoundName);
+		if(sound) {
+			sound.Stop(string.IsNullOrEmpty(attackSoundName) ? "attack" : attackSoundName);
+		}
 		animQueue.Stop("attack");
 		isAttacking = false;
 		if(multiStageAttacks.Length > 0) {
@@ -185,7 +187,9 @@ public class MeleeAttack : Weapon {
 	public override IEnumerator DoAttack (Vector3 pos, Collider c, bool manual) {
 		hitTargets = new HashSet<Transform>();
 		float speedmod = GetSpeedModifier();
-		sound.Play(attackSoundName == string.Empty ? "attack" : attackSoundName, speedmod);
+		if(sound) {
+			sound.Play(attackSoundName == string.Empty ? "attack" : attackSoundName, speedmod);
+		}
 		animQueue.Play("attack", speedmod, true, false);
 		if(slamEffect && slamLocation) {
 			Invoke("PlaySlam", slamEffectTime / speedmod);

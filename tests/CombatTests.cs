@@ -1,7 +1,9 @@
 // Monster AI and attacks: a monster placed in the level picks the nearest target in front of it, walks up
 // to it and hits it with its melee swing; a thief eats a seed and becomes the monster it feeds, a corruptor turns
 // a field's bush into its corrupted kind; wormlings merge into their grown form, a toxifier roots at its lure and
-// breeds; a boss changes claws below half health and takes the pods it carries with it when it dies.
+// breeds; a boss changes claws below half health and takes the pods it carries with it when it dies. A monster
+// keeps its own detection range after a chase, strikes back without sounds of its own and breaks off its chain of
+// blows once its target falls; a siege soldier packs up and goes where it is ordered.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -53,6 +55,25 @@ public class CombatTests : EngineTest
 		Assert.True(Engine.RunUntil(() => post.dead, 1000));
 		Engine.RunFor(2f);
 		Assert.NotSame(scene.player.transform, lurker.target);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
+	public void AMonsterWithoutSoundsOfItsOwnTurnsOnWhoeverHitsItAndStrikesBack()
+	{
+		AISoldier prefab = LevelScene.Monster("Mute", 50f, 5);
+		Object.DestroyImmediate(prefab.GetComponent<SoundController>());
+		AISoldier mute = null;
+		LevelScene scene = LevelScene.Load(s =>
+		{
+			mute = LevelScene.Spawn(prefab, new Vector3(12f, 0f, 20f));
+			LevelScene.Solid("Post", LevelScene.FriendLayer, Vector3.one, new Vector3(12f, 0.5f, 16f)).AddComponent<DestructibleProp>();
+		});
+		Assert.True(Engine.RunUntil(() => mute.target && mute.target.name == "Post", 100));
+
+		mute.Damage(scene.player.transform, 5f, Damageable.DamageType.PHYSICAL);
+		Assert.Same(scene.player.transform, mute.target);
+		Assert.True(Engine.RunUntil(() => scene.player.health < scene.player.maxHealth, 1000));
 		Assert.Empty(Engine.exceptions);
 	}
 
