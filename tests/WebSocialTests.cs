@@ -1,6 +1,7 @@
 // The game data server's jobs through WebSocial's own calls, against the server stand-in (GameDataServer) on
-// 127.0.0.1: login, register refused for its key, guest, offline authentication, save sync, logout, and the redeem
-// panels' codes and referral bonus through LoginRegisterManager.
+// 127.0.0.1: login, register refused for its key, guest, offline authentication, save sync (a change logged during
+// a save kept for the next), logout, the Steam boards (one not found holding up no other, more than ten friends
+// shown round the user), and the redeem panels' codes and referral bonus through LoginRegisterManager.
 // SteamManager.STEAM_ENABLED stays true: each test starts its own Steam client (unpaid), so the calls that take a
 // Steam path meet a SteamManager on that client.
 using System;
